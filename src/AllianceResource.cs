@@ -1,0 +1,7 @@
+using MelriLor.FenbeLio;
+
+/// <summary>
+/// Resource loader for the alliance database.
+/// </summary>
+public class AllianceResource : Resource<AllianceDatabase> {
+}

@@ -1,0 +1,8 @@
+using MelriLor.ASG;
+
+/// <summary>
+/// Resource loader for board layouts.
+/// </summary>
+public class BoardLayoutResource : Resource<BoardLayout>
+{
+}

@@ -1,0 +1,14 @@
+/// <summary>
+/// None is last, value 7; the zero default is Normal, not None.
+/// </summary>
+public enum ButtonType
+{
+	Normal,
+	CTP,
+	CTA,
+	Social,
+	Inactive,
+	Loading,
+	Tab,
+	None
+}

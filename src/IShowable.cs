@@ -1,0 +1,7 @@
+/// <summary>
+/// Show is synchronous, unlike IEnterable, whose entry is a coroutine.
+/// </summary>
+public interface IShowable
+{
+	void Show();
+}

@@ -1,0 +1,67 @@
+using UnityEngine;
+using MelriLor;
+using MelriLor.FenbeLio.Services;
+using System;
+using System.Collections.Generic;
+using MelriLor.FenbeLio;
+using MelriLor.FenbeLio.Net;
+using MM.Online;
+using MM.Online.Models;
+
+namespace MM.Online
+{
+	public class EventService : MMService
+	{
+		private UserService m_userService;
+
+		public EventService ()
+		{
+		}
+
+		//__________________________________________________________________________________________
+
+		public override void Start(MMRequestManager requestManager, OnlineServiceManager serviceManager)
+		{
+			base.Start(requestManager, serviceManager);
+			m_userService = CoreObjectManager.ServiceManager.GetService<UserService>();
+		}
+
+		//__________________________________________________________________________________________
+		public AsyncMMOperation<PayoutRewardResponse> ClaimEventReward(List<int> eventIds)
+		{
+			// Event rewards are claimed through the alliance payout endpoint.
+			var request = new Request("/mm/alliance/claim_payout_rewards", m_userService.CurrentUser, Request.Type.POST);
+			request.SetArgument("event_ids", eventIds);
+			var op = new AsyncMMOperation<PayoutRewardResponse>(request);
+
+			request.SetCompleteCallback(r => 
+				{
+					var result = new PayoutRewardResponse();
+					// On failure Success stays false and Summary null.
+					if (r.IsSuccessful && r.ResponseData != null)
+					{
+						MessageDispatcher.Instance.OnMessageReceived(request);
+						result.Success = true;
+						result.RequestStatus = r.Status;
+						result.Summary = AllianceLabWeeklyPayout.CreateFromDataTree(request.ResponseData);
+					}
+
+					op.Complete(result);
+				});
+
+			m_requestManager.Post(request);
+
+			return op;
+		}
+	}
+
+	/// <summary>
+	/// Reply to a reward claim; Summary is set only on success.
+	/// </summary>
+	public class PayoutRewardResponse : ServerResponse
+	{
+		public PayoutRewardResponse() : base(null){}
+
+		public AllianceLabWeeklyPayout Summary;
+	}
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class MapResource : Resource<MapDatabase>
+{
+    public MapResource()
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace MelriLor.Core.Platform
+{
+	public interface INetworkConnectivity
+	{
+		void Start(string messageReceiverName);
+		void Stop();
+		NetworkState.Status GetNetworkState();
+	}
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class MonsterCollectionSlot : MonoBehaviour
+{
+    public GameObject Container;
+    public GameObject TapAndHold;
+}

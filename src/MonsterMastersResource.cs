@@ -1,0 +1,8 @@
+using UnityEngine;
+
+using Definitions;
+
+public class MonsterMastersResource : Resource<MonstersDatabase>
+{
+
+}

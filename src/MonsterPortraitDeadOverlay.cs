@@ -1,0 +1,25 @@
+using UnityEngine;
+
+/// <summary>
+/// Overlay that passes an info click to the MonsterPortrait above it.
+/// </summary>
+public class MonsterPortraitDeadOverlay : MonoBehaviour
+{
+    private MonsterPortrait m_context;
+
+    public void OnEnable()
+    {
+        // Looked up on each enable; a click before enable, or with no parent portrait, has nothing
+        // to call.
+        m_context = GetComponentInParent<MonsterPortrait>();
+    }
+
+    public void OnDisable()
+    {
+    }
+
+    public void OnInfoClicked()
+    {
+        m_context.InformationClicked( m_context );
+    }
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+using MM.Definitions;
+
+public class PricingResource : Resource<PricingDatabase>
+{
+
+}

@@ -1,0 +1,9 @@
+using System;
+using UnityEngine;
+
+[Serializable]
+public class ResourceObjectAssetBundlePath
+{
+	public string AssetPath;
+	public string AssetGuid;
+}

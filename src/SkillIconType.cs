@@ -1,0 +1,34 @@
+/// <summary>
+/// Null and NONE are distinct members, values 0 and 1.
+/// </summary>
+public enum SkillIconType
+{
+	Null,
+	NONE,
+	HEAL,
+	HEAL_TEAM,
+	NUKE,
+	NUKE_TEAM,
+	DAMAGE_OVER_TIME,
+	TAUNT,
+	STEALTH,
+	ENRAGE,
+	TRAP,
+	DOUBLE_STRIKE,
+	CLEAVE,
+	SHROUD,
+	SILENCE,
+	SPELL_IMMUNE,
+	EVADE,
+	SKILL_CHARGE,
+	SKILL_DISCHARGE,
+	ARMOUR_BUFF,
+	DAMAGE_BUFF,
+	CRIT_BUFF,
+	MAX_HEALTH_BUFF,
+	ARMOUR_DEBUFF,
+	DAMAGE_DEBUFF,
+	CRIT_DEBUFF,
+	MAX_DEHEALTH_BUFF,
+	SKILL_CLONE
+}
