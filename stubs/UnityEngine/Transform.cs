@@ -1,0 +1,372 @@
+// Stand-in for UnityEngine.Transform and RectTransform (Unity engine): the hierarchy, sibling order and local/world
+// position, rotation and scale. No layout: a RectTransform only keeps its rect values.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine
+{
+	public partial class Transform : Component, IEnumerable
+	{
+		internal readonly List<Transform> m_children = new List<Transform>();
+		Transform m_parent;
+		Vector3 m_localPosition = Vector3.zero;
+		Quaternion m_localRotation = Quaternion.identity;
+		Vector3 m_localScale = Vector3.one;
+
+		internal void CopyLocalFrom(Transform other)
+		{
+			m_localPosition = other.m_localPosition;
+			m_localRotation = other.m_localRotation;
+			m_localScale = other.m_localScale;
+			(this as RectTransform)?.CopyRectFrom(other as RectTransform);
+		}
+
+		internal void SetParentRaw(Transform parent)
+		{
+			m_parent?.m_children.Remove(this);
+			m_parent = parent;
+			parent?.m_children.Add(this);
+		}
+
+		public Transform parent
+		{
+			get { return m_parent; }
+			set { SetParent(value, true); }
+		}
+
+		public Transform root
+		{
+			get { return m_parent == null ? this : m_parent.root; }
+		}
+
+		public int childCount
+		{
+			get { return m_children.Count; }
+		}
+
+		public void SetParent(Transform p)
+		{
+			SetParent(p, true);
+		}
+
+		public void SetParent(Transform p, bool worldPositionStays)
+		{
+			if (p == m_parent)
+			{
+				return;
+			}
+			Vector3 worldPos = position;
+			Quaternion worldRot = rotation;
+			Vector3 worldScale = lossyScale;
+			bool wasActive = gameObject.activeInHierarchy;
+			SetParentRaw(p);
+			if (p == null)
+			{
+				gameObject.m_scene = SceneManagement.SceneManager.GetActiveScene();
+			}
+			if (worldPositionStays)
+			{
+				position = worldPos;
+				rotation = worldRot;
+				Vector3 parentScale = p == null ? Vector3.one : p.lossyScale;
+				m_localScale = new Vector3(Div(worldScale.x, parentScale.x), Div(worldScale.y, parentScale.y), Div(worldScale.z, parentScale.z));
+			}
+			if (!wasActive && gameObject.activeInHierarchy)
+			{
+				gameObject.ActivateTree();
+			}
+		}
+
+		static float Div(float a, float b)
+		{
+			return b == 0f ? a : a / b;
+		}
+
+		public Transform GetChild(int index)
+		{
+			return m_children[index];
+		}
+
+		public int GetSiblingIndex()
+		{
+			return m_parent == null ? 0 : m_parent.m_children.IndexOf(this);
+		}
+
+		public void SetSiblingIndex(int index)
+		{
+			if (m_parent == null)
+			{
+				return;
+			}
+			List<Transform> siblings = m_parent.m_children;
+			siblings.Remove(this);
+			siblings.Insert(Math.Max(0, Math.Min(index, siblings.Count)), this);
+		}
+
+		public void SetAsFirstSibling()
+		{
+			SetSiblingIndex(0);
+		}
+
+		public void SetAsLastSibling()
+		{
+			SetSiblingIndex(int.MaxValue);
+		}
+
+		public void DetachChildren()
+		{
+			foreach (Transform child in m_children.ToList())
+			{
+				child.SetParent(null, true);
+			}
+		}
+
+		public bool IsChildOf(Transform other)
+		{
+			for (Transform t = this; t != null; t = t.m_parent)
+			{
+				if (t == other)
+				{
+					return true;
+				}
+			}
+			return false;
+		}
+
+		public Transform Find(string path)
+		{
+			Transform current = this;
+			foreach (string part in path.Split('/'))
+			{
+				current = current.m_children.FirstOrDefault(c => c.name == part);
+				if (current == null)
+				{
+					return null;
+				}
+			}
+			return current;
+		}
+
+		public Transform FindChild(string path)
+		{
+			return Find(path);
+		}
+
+		public IEnumerator GetEnumerator()
+		{
+			return m_children.ToList().GetEnumerator();
+		}
+
+		// Space ----------------------------------------------------------------------------------
+
+		public Vector3 localPosition
+		{
+			get { return m_localPosition; }
+			set { m_localPosition = value; }
+		}
+
+		public Quaternion localRotation
+		{
+			get { return m_localRotation; }
+			set { m_localRotation = value; }
+		}
+
+		public Vector3 localScale
+		{
+			get { return m_localScale; }
+			set { m_localScale = value; }
+		}
+
+		public Vector3 localEulerAngles
+		{
+			get { return m_localRotation.eulerAngles; }
+			set { m_localRotation = Quaternion.Euler(value); }
+		}
+
+		public Vector3 position
+		{
+			get { return m_parent == null ? m_localPosition : m_parent.TransformPoint(m_localPosition); }
+			set { m_localPosition = m_parent == null ? value : m_parent.InverseTransformPoint(value); }
+		}
+
+		public Quaternion rotation
+		{
+			get { return m_parent == null ? m_localRotation : m_parent.rotation * m_localRotation; }
+			set { m_localRotation = m_parent == null ? value : Quaternion.Inverse(m_parent.rotation) * value; }
+		}
+
+		public Vector3 eulerAngles
+		{
+			get { return rotation.eulerAngles; }
+			set { rotation = Quaternion.Euler(value); }
+		}
+
+		public Vector3 lossyScale
+		{
+			get { return m_parent == null ? m_localScale : Vector3.Scale(m_parent.lossyScale, m_localScale); }
+		}
+
+		public Vector3 forward
+		{
+			get { return rotation * Vector3.forward; }
+		}
+
+		public Vector3 right
+		{
+			get { return rotation * Vector3.right; }
+		}
+
+		public Vector3 up
+		{
+			get { return rotation * Vector3.up; }
+		}
+
+		public Matrix4x4 localToWorldMatrix
+		{
+			get { return Matrix4x4.TRS(position, rotation, lossyScale); }
+		}
+
+		public Vector3 TransformPoint(Vector3 p)
+		{
+			return position + rotation * Vector3.Scale(lossyScale, p);
+		}
+
+		public Vector3 InverseTransformPoint(Vector3 p)
+		{
+			Vector3 local = Quaternion.Inverse(rotation) * (p - position);
+			Vector3 s = lossyScale;
+			return new Vector3(Div(local.x, s.x), Div(local.y, s.y), Div(local.z, s.z));
+		}
+
+		public Vector3 TransformDirection(Vector3 direction)
+		{
+			return rotation * direction;
+		}
+
+		public Vector3 InverseTransformDirection(Vector3 direction)
+		{
+			return Quaternion.Inverse(rotation) * direction;
+		}
+
+		public Vector3 TransformVector(Vector3 vector)
+		{
+			return rotation * Vector3.Scale(lossyScale, vector);
+		}
+
+		public void Translate(Vector3 translation)
+		{
+			Translate(translation, Space.Self);
+		}
+
+		public void Translate(Vector3 translation, Space relativeTo)
+		{
+			position += relativeTo == Space.World ? translation : TransformDirection(translation);
+		}
+
+		public void Translate(float x, float y, float z)
+		{
+			Translate(new Vector3(x, y, z));
+		}
+
+		public void Rotate(Vector3 eulers)
+		{
+			Rotate(eulers, Space.Self);
+		}
+
+		public void Rotate(Vector3 eulers, Space relativeTo)
+		{
+			Quaternion q = Quaternion.Euler(eulers);
+			if (relativeTo == Space.Self)
+			{
+				m_localRotation = m_localRotation * q;
+			}
+			else
+			{
+				rotation = q * rotation;
+			}
+		}
+
+		public void Rotate(float x, float y, float z)
+		{
+			Rotate(new Vector3(x, y, z), Space.Self);
+		}
+
+		public void Rotate(float x, float y, float z, Space relativeTo)
+		{
+			Rotate(new Vector3(x, y, z), relativeTo);
+		}
+
+		public void Rotate(Vector3 axis, float angle)
+		{
+			m_localRotation = m_localRotation * Quaternion.AngleAxis(angle, axis);
+		}
+
+		public void Rotate(Vector3 axis, float angle, Space relativeTo)
+		{
+			if (relativeTo == Space.Self)
+			{
+				Rotate(axis, angle);
+			}
+			else
+			{
+				rotation = Quaternion.AngleAxis(angle, axis) * rotation;
+			}
+		}
+
+		public void LookAt(Transform target)
+		{
+			LookAt(target.position);
+		}
+
+		public void LookAt(Vector3 worldPosition)
+		{
+			Vector3 direction = worldPosition - position;
+			if (direction.sqrMagnitude > 0f)
+			{
+				rotation = Quaternion.LookRotation(direction);
+			}
+		}
+	}
+
+	public sealed partial class RectTransform : Transform
+	{
+		public Vector2 anchoredPosition { get; set; }
+
+		public Vector2 sizeDelta { get; set; } = new Vector2(100f, 100f);
+
+		public Vector2 anchorMin { get; set; } = new Vector2(0.5f, 0.5f);
+
+		public Vector2 anchorMax { get; set; } = new Vector2(0.5f, 0.5f);
+
+		public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
+
+		internal void CopyRectFrom(RectTransform other)
+		{
+			if (other == null)
+			{
+				return;
+			}
+			anchoredPosition = other.anchoredPosition;
+			sizeDelta = other.sizeDelta;
+			anchorMin = other.anchorMin;
+			anchorMax = other.anchorMax;
+			pivot = other.pivot;
+		}
+
+		public Rect rect
+		{
+			get { return new Rect(-pivot.x * sizeDelta.x, -pivot.y * sizeDelta.y, sizeDelta.x, sizeDelta.y); }
+		}
+
+		public void GetWorldCorners(Vector3[] fourCornersArray)
+		{
+			Rect r = rect;
+			fourCornersArray[0] = TransformPoint(new Vector3(r.xMin, r.yMin, 0f));
+			fourCornersArray[1] = TransformPoint(new Vector3(r.xMin, r.yMax, 0f));
+			fourCornersArray[2] = TransformPoint(new Vector3(r.xMax, r.yMax, 0f));
+			fourCornersArray[3] = TransformPoint(new Vector3(r.xMax, r.yMin, 0f));
+		}
+	}
+}
