@@ -39,3 +39,10 @@ namespace UnityEngine
 		}
 	}
 }
+
+namespace UnityEngine
+{
+	public partial class Mesh : Object
+	{
+	}
+}

@@ -218,7 +218,7 @@ namespace UnityEngine
 				e = tie.InnerException;
 			}
 			Exceptions.Add(e);
-			Debug.LogException(e);
+			Debug.LogError(e.ToString());
 		}
 
 		/// <summary>Calls a parameterless Unity message (Awake, Start, Update, ...) if the behaviour's class declares it.</summary>

@@ -56,7 +56,7 @@ namespace UnityEngine
 
 		public SceneManagement.Scene scene
 		{
-			get { return transform.root.gameObject.m_scene; }
+			get { return transform.Root.gameObject.m_scene; }
 		}
 
 		public bool activeSelf
@@ -178,12 +178,9 @@ namespace UnityEngine
 		{
 			foreach (RequireComponent req in componentType.GetCustomAttributes(typeof(RequireComponent), true))
 			{
-				foreach (Type needed in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
+				if (req.m_Type0 != null && GetComponent(req.m_Type0) == null)
 				{
-					if (needed != null && GetComponent(needed) == null)
-					{
-						AddComponent(needed);
-					}
+					AddComponent(req.m_Type0);
 				}
 			}
 			if (typeof(Transform).IsAssignableFrom(componentType))

@@ -125,7 +125,7 @@ namespace UnityEngine
 			GameObject go = target as GameObject ?? (target as Component)?.gameObject;
 			if (go != null)
 			{
-				SceneManagement.SceneManager.MoveToDontDestroyOnLoad(go.transform.root.gameObject);
+				SceneManagement.SceneManager.MoveToDontDestroyOnLoad(go.transform.Root.gameObject);
 			}
 		}
 

@@ -36,9 +36,9 @@ namespace UnityEngine
 			set { SetParent(value, true); }
 		}
 
-		public Transform root
+		internal Transform Root
 		{
-			get { return m_parent == null ? this : m_parent.root; }
+			get { return m_parent == null ? this : m_parent.Root; }
 		}
 
 		public int childCount
@@ -105,36 +105,6 @@ namespace UnityEngine
 			siblings.Insert(Math.Max(0, Math.Min(index, siblings.Count)), this);
 		}
 
-		public void SetAsFirstSibling()
-		{
-			SetSiblingIndex(0);
-		}
-
-		public void SetAsLastSibling()
-		{
-			SetSiblingIndex(int.MaxValue);
-		}
-
-		public void DetachChildren()
-		{
-			foreach (Transform child in m_children.ToList())
-			{
-				child.SetParent(null, true);
-			}
-		}
-
-		public bool IsChildOf(Transform other)
-		{
-			for (Transform t = this; t != null; t = t.m_parent)
-			{
-				if (t == other)
-				{
-					return true;
-				}
-			}
-			return false;
-		}
-
 		public Transform Find(string path)
 		{
 			Transform current = this;
@@ -179,12 +149,6 @@ namespace UnityEngine
 			set { m_localScale = value; }
 		}
 
-		public Vector3 localEulerAngles
-		{
-			get { return m_localRotation.eulerAngles; }
-			set { m_localRotation = Quaternion.Euler(value); }
-		}
-
 		public Vector3 position
 		{
 			get { return m_parent == null ? m_localPosition : m_parent.TransformPoint(m_localPosition); }
@@ -195,12 +159,6 @@ namespace UnityEngine
 		{
 			get { return m_parent == null ? m_localRotation : m_parent.rotation * m_localRotation; }
 			set { m_localRotation = m_parent == null ? value : Quaternion.Inverse(m_parent.rotation) * value; }
-		}
-
-		public Vector3 eulerAngles
-		{
-			get { return rotation.eulerAngles; }
-			set { rotation = Quaternion.Euler(value); }
 		}
 
 		public Vector3 lossyScale
@@ -215,12 +173,7 @@ namespace UnityEngine
 
 		public Vector3 right
 		{
-			get { return rotation * Vector3.right; }
-		}
-
-		public Vector3 up
-		{
-			get { return rotation * Vector3.up; }
+			get { return rotation * new Vector3(1f, 0f, 0f); }
 		}
 
 		public Matrix4x4 localToWorldMatrix
@@ -245,69 +198,26 @@ namespace UnityEngine
 			return rotation * direction;
 		}
 
-		public Vector3 InverseTransformDirection(Vector3 direction)
-		{
-			return Quaternion.Inverse(rotation) * direction;
-		}
-
-		public Vector3 TransformVector(Vector3 vector)
-		{
-			return rotation * Vector3.Scale(lossyScale, vector);
-		}
-
 		public void Translate(Vector3 translation)
 		{
-			Translate(translation, Space.Self);
-		}
-
-		public void Translate(Vector3 translation, Space relativeTo)
-		{
-			position += relativeTo == Space.World ? translation : TransformDirection(translation);
-		}
-
-		public void Translate(float x, float y, float z)
-		{
-			Translate(new Vector3(x, y, z));
+			position += TransformDirection(translation);
 		}
 
 		public void Rotate(Vector3 eulers)
 		{
-			Rotate(eulers, Space.Self);
-		}
-
-		public void Rotate(Vector3 eulers, Space relativeTo)
-		{
-			Quaternion q = Quaternion.Euler(eulers);
-			if (relativeTo == Space.Self)
-			{
-				m_localRotation = m_localRotation * q;
-			}
-			else
-			{
-				rotation = q * rotation;
-			}
+			m_localRotation = m_localRotation * Quaternion.Euler(eulers.x, eulers.y, eulers.z);
 		}
 
 		public void Rotate(float x, float y, float z)
 		{
-			Rotate(new Vector3(x, y, z), Space.Self);
-		}
-
-		public void Rotate(float x, float y, float z, Space relativeTo)
-		{
-			Rotate(new Vector3(x, y, z), relativeTo);
-		}
-
-		public void Rotate(Vector3 axis, float angle)
-		{
-			m_localRotation = m_localRotation * Quaternion.AngleAxis(angle, axis);
+			Rotate(new Vector3(x, y, z));
 		}
 
 		public void Rotate(Vector3 axis, float angle, Space relativeTo)
 		{
 			if (relativeTo == Space.Self)
 			{
-				Rotate(axis, angle);
+				m_localRotation = m_localRotation * Quaternion.AngleAxis(angle, axis);
 			}
 			else
 			{
@@ -315,12 +225,7 @@ namespace UnityEngine
 			}
 		}
 
-		public void LookAt(Transform target)
-		{
-			LookAt(target.position);
-		}
-
-		public void LookAt(Vector3 worldPosition)
+		public void LookAt(Vector3 worldPosition, Vector3 worldUp)
 		{
 			Vector3 direction = worldPosition - position;
 			if (direction.sqrMagnitude > 0f)
@@ -363,10 +268,10 @@ namespace UnityEngine
 		public void GetWorldCorners(Vector3[] fourCornersArray)
 		{
 			Rect r = rect;
-			fourCornersArray[0] = TransformPoint(new Vector3(r.xMin, r.yMin, 0f));
-			fourCornersArray[1] = TransformPoint(new Vector3(r.xMin, r.yMax, 0f));
-			fourCornersArray[2] = TransformPoint(new Vector3(r.xMax, r.yMax, 0f));
-			fourCornersArray[3] = TransformPoint(new Vector3(r.xMax, r.yMin, 0f));
+			fourCornersArray[0] = TransformPoint(new Vector3(r.x, r.y, 0f));
+			fourCornersArray[1] = TransformPoint(new Vector3(r.x, r.y + r.height, 0f));
+			fourCornersArray[2] = TransformPoint(new Vector3(r.x + r.width, r.y + r.height, 0f));
+			fourCornersArray[3] = TransformPoint(new Vector3(r.x + r.width, r.y, 0f));
 		}
 	}
 }
