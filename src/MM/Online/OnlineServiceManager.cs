@@ -1,6 +1,6 @@
 namespace MM.Online
 {
-    using MM.Online.Services;
+    using static MM.Online.Services;
     using MelriLor.Core;
     using MelriLor.Core.Storage;
     using MelriLor.FenbeLio;

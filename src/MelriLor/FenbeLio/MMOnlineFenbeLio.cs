@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using MelriLor.Core;
-using MelriLor.Core.Serialization;
 
-using ProjectRest = App.Shared.Rest;
 using DictStrStr = System.Collections.Generic.Dictionary<string, string>;
 
 namespace MelriLor.FenbeLio

@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using MelriLor.Core;
-using MelriLor.Core.Serialization;
 
-using ProjectRest = App.Shared.Rest;
 using DictStrStr  = System.Collections.Generic.Dictionary<string, string>;
 
 namespace MelriLor.FenbeLio
