@@ -4,7 +4,6 @@ using MelriLor.Core;
 using UnityEngine.UI;
 using MM.Online;
 using MM.Online.Requests;
-using Notifications;
 
 /// <summary>
 /// Entry screen for players without a guild: join a random guild, search for one, or create one.

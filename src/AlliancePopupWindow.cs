@@ -1,4 +1,3 @@
-using MM.Onboarding;
 using MM.Online;
 using MelriLor;
 using UnityEngine;

@@ -1,7 +1,6 @@
 using Definitions;
 using MM.Online;
 using MelriLor.Core;
-using P31RestKit;
 using System.Collections.Generic;
 using UnityEngine;
 using MM.Online.Models;

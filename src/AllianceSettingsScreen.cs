@@ -4,7 +4,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using MM.Online;
 using MM.Online.Requests;
-using MM.Online.Monsters;
 using MelriLor.Core;
 
 /// <summary>

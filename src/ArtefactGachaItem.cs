@@ -1,7 +1,5 @@
-using MM.GameConfiguration;
-using MM.GameConfiguration.Definitions;
+using Definitions;
 using UnityEngine;
-using UnityEngine.Assertions;
 
 public class ArtefactGachaItem : MonoBehaviour
 {

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 
-using MM.Online.PayloadService;
 
 using MelriLor.Core;
 

@@ -3,7 +3,6 @@ using System.Collections;
 
 using UnityEngine;
 
-using Holoville.HOTween;
 
 public class AttackChargeEffect : MonoBehaviour
 {

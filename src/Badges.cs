@@ -1,6 +1,6 @@
 using Definitions;
 using MelriLor.Core;
-using MelriLor.FenbeLio.CoreObjectManager;
+using MelriLor.FenbeLio;
 using MelriLor.FenbeLio.Services;
 using System;
 using UnityEngine;

@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using MelriLor.Core;
-using MM.Messages;
 
 public class Battle : SceneSingleton<Battle>
 {

@@ -1,9 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Core.Analytics;
 using Definitions;
-using Extensions;
 using Fabric;
 using MelriLor.Core;
 using UnityEngine;

@@ -3,7 +3,6 @@ using MelriLor.Core;
 using System;
 using System.Collections;
 using UnityEngine;
-using UnityEngine.Assertions;
 
 /// <summary>
 /// Drives the battle as an endless coroutine loop of turn, pick, board and end-turn phases, raising

@@ -1,10 +1,6 @@
-using ConditionUtilities.ConditionData;
 using MM;
 using MM.Online;
 using MM.Online.Models;
-using MinigameInteractions;
-using MM.Data.BattleRequest;
-using MelriLor.Core.Battle;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;

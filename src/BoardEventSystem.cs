@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using MM.Diagnostics;
 using MelriLor.Core;
 using UnityEngine;
 using UnityEngine.EventSystems;

@@ -1,4 +1,3 @@
-using MelriLor.ASG;
 
 /// <summary>
 /// Resource loader for board layouts.

@@ -1,5 +1,4 @@
 using Definitions;
-using P31.UGUI;
 using MelriLor.Core;
 using System;
 using System.Collections.Generic;

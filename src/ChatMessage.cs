@@ -1,4 +1,3 @@
-using MM.Store;
 using MelriLor.FenbeLio;
 using System;
 using System.Collections.Generic;

@@ -2,14 +2,12 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using System;
-using Mono.Xml;
 using MelriLor.Core;
 using GooglePlayGames;
 using GooglePlayGames.BasicApi.SavedGame;
 using GooglePlayGames.BasicApi;
 using MelriLor.FenbeLio;
 using MelriLor.FenbeLio.Services;
-using MelriLor.FenbeLio.UnityServices;
 using MM.Online;
 
 /// <summary>

@@ -1,17 +1,9 @@
-using MM.BattleEngine;
-using MM.Board;
-using MM.Command.Server;
-using MM.Dev;
-using P31RestKit;
 
 using UnityEngine;
 using UnityEngine.UI;
 
 using Definitions;
-using MM.Attributes;
-using MM.Command;
 using MM.CheatTools;
-using MM.Command.Client;
 using MelriLor.Core;
 
 /// <summary>

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using MM.Online.Monsters;
 using UnityEngine;
 using UnityEngine.UI;
 using MelriLor.Core;

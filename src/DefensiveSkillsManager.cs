@@ -1,4 +1,3 @@
-using MM.Board;
 using MM.Online.Models;
 using MelriLor.Core;
 using UnityEngine;

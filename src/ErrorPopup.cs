@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using MelriLor.UI;
 
-using MM.Req;
 using MM;
 using MM.Online;
 

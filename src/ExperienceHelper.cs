@@ -1,4 +1,3 @@
-using DALVERO;
 using UnityEngine;
 using Definitions;
 

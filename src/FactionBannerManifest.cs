@@ -1,9 +1,6 @@
 using Fabric;
 using MM.Online;
-using MM.UI.Information;
 using MelriLor;
-using MelriLor.FenbeLio.Fabric;
-using SecurityModules.RST;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

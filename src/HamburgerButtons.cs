@@ -1,6 +1,5 @@
 using UnityEngine;
 using MelriLor.Core;
-using UnityEngine.SocialPlatforms;
 using MM.Online;
 
 public class HamburgerButtons : MonoBehaviour

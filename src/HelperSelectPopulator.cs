@@ -1,6 +1,6 @@
 using MelriLor;
 using MelriLor.Advertising;
-using MelriLor.Advertising.Video;
+using static MelriLor.Advertising.Video;
 using MelriLor.Core;
 using System;
 using System.Collections;

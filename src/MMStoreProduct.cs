@@ -1,8 +1,6 @@
 using UnityEngine;
 using MelriLor;
 using MelriLor.CrossPromo;
-using MelriLor.Localization;
-using MelriLor.Balance;
 using MelriLor.Core;
 using Definitions;
 

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Definitions;
-using MM.ConfigTable;
 
 /// <summary>
 /// Runtime state of one city: its regions and nodes built from the definition, and the star gate

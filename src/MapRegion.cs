@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Definitions;
-using MM.ConfigTable;
 
 /// <summary>
 /// A zone of nodes within a city, unlocked in order.

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using DALVERO;
 using UnityEngine;
 using UnityEngine.UI;
 using MelriLor.FenbeLio;

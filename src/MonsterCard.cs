@@ -4,9 +4,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 
-using FabricV2;
 
-using ItemDefinitions;
 
 using MelriLor.Core;
 

@@ -1,9 +1,7 @@
 using System;
 using UnityEngine;
 
-using FabricV2;
 
-using Monsters;
 
 using Skills;
 

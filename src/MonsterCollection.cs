@@ -1,6 +1,5 @@
 using System.Collections;
 using Definitions;
-using DG.Tweening;
 using MelriLor;
 using MelriLor.Core;
 using UnityEngine;

@@ -3,7 +3,6 @@ using System.Collections;
 using Definitions;
 using UnityEngine;
 using UnityEngine.UI;
-using P31RestKit;
 using MelriLor.Core;
 using MM.Online;
 

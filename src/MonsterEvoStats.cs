@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using Version01.Game;
 
 /// <summary>
 /// Shows stats before and after an evolution: the old ones are rebuilt from the database and the

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Definitions;
 using MM;
-using MM.Util.Storage;
 using MelriLor.Core;
 using MelriLor.Core.Storage;
 

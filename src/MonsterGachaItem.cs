@@ -1,4 +1,3 @@
-using MM.Online.Responses;
 using UnityEngine;
 using UnityEngine.UI;
 

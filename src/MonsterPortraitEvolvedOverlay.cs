@@ -1,7 +1,6 @@
 using UnityEngine;
 
 
-using MelriLor.UI.Extensions;
 
 /// <summary>
 /// Overlay that passes an info click to the MonsterPortrait above it.

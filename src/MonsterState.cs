@@ -1,7 +1,6 @@
 using System;
 
 using UnityEngine;
-using Holoville.HOTween;
 
 public class MonsterState : StateMachineBehaviour 
 {

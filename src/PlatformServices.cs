@@ -8,7 +8,6 @@ using GooglePlayGames.BasicApi;
 using System.Collections;
 using UnityEngine;
 using System;
-using MM.Online.Services.Parameters;
 
 /// <summary>
 /// Sets up Google Play Games sign-in, cloud saves, screen recording and player spend stats, and

@@ -5,8 +5,6 @@ using MM.Online;
 using MM.Online.Models;
 
 using MelriLor.FenbeLio;
-using MelriLor.FenbeLio.Units;
-using MelriLor.FenbeLio.Helpers;
 using MelriLor.FenbeLio.Services;
 
 /// <summary>

@@ -3,7 +3,6 @@ using UnityEngine;
 
 using MM.Online;
 using MM.Online.Models;
-using MM.Utils;
 using MelriLor.FenbeLio.Services;
 using MelriLor.FenbeLio;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 using MelriLor.FenbeLio;
 using MelriLor.Core;
-using MelriLor.MissionEngine;
 using MM.Online.Models;
 using MM.Online;
 using Definitions;

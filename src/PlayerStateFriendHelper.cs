@@ -3,7 +3,6 @@ using System;
 using MelriLor.FenbeLio;
 using MelriLor.FenbeLio.Services;
 using MelriLor.Social;
-using MelriLor.FenbeLio.Units;
 
 using Definitions;
 using MM.Online.Models;

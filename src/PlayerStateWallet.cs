@@ -1,6 +1,5 @@
 using MM.Online.Models;
 using MelriLor.FenbeLio;
-using MelriLor.FenbeLio.Events;
 using System;
 using System.Linq;
 using UnityEngine;

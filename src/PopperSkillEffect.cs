@@ -1,7 +1,5 @@
 using UnityEngine;
 
-using Popper;
-using Popper.Lib;
 
 /// <summary>
 /// Holds the sprite renderer for a skill effect, assigned in the inspector.

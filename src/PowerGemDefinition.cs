@@ -1,5 +1,4 @@
 using System;
-using MelriLor.ASG;
 using UnityEngine;
 
 [Serializable]

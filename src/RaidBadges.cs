@@ -1,7 +1,7 @@
 using Definitions;
 using MM.Online;
 using MelriLor.Core;
-using MelriLor.FenbeLio.CoreObjectManager;
+using static MelriLor.FenbeLio.CoreObjectManager;
 using MelriLor.FenbeLio.Services;
 using System;
 using System.Collections.Generic;

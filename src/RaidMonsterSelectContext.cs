@@ -2,12 +2,8 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Definitions;
-using MM.Battle;
-using MM.Managers;
-using MM.Monsters.Controllers;
 using MelriLor;
 using UnityEngine;
-using MM.Monsters.Evolution;
 
 /// <summary>
 /// Keeps the player's raid lineup, which holds up to PlayerMonsterCount distinct, available

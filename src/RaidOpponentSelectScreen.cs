@@ -4,7 +4,6 @@ using MelriLor.Core;
 using System.Linq;
 using System.Collections.Generic;
 using UnityEngine;
-using P31RestKit;
 
 public class RaidOpponentSelectScreen : MonoBehaviour
 {

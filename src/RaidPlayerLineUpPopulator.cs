@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Definitions;
-using MM.Data;
 using MM.Online;
 using MelriLor;
 using UnityEngine;

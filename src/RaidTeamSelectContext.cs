@@ -1,7 +1,6 @@
 using Definitions;
 using MM.Online;
 using MM.Online.Models;
-using P31RestKit;
 using MelriLor.Core;
 using System.Collections;
 using System.Collections.Generic;

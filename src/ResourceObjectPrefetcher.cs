@@ -5,7 +5,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using PlayerState = MM.Online.PlayerState;
 
 /// <summary>
 /// Keeps at most one prefetch request per resource key and tops up prefetching when map progress,

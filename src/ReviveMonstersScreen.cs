@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using MM.Online;
-using P31RestKit;
 using MelriLor.Core;
 using UnityEngine;
 using UnityEngine.UI;

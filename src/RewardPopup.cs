@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using MelriLor.FenbeLio;
-using MelriLor.Core.UI;
 using MelriLor.Core;
 using UnityEngine;
 using UnityEngine.UI;

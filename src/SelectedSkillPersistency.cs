@@ -1,7 +1,4 @@
 using Definitions;
-using MM.Battle;
-using MM.Managers;
-using MM.Monsters.Controllers;
 using MelriLor;
 using UnityEngine;
 using MM.Online;

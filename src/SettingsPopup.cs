@@ -3,15 +3,10 @@ using UnityEngine;
 using UnityEngine.UI;
 using MelriLor.Core;
 using MM;
-using MM.Embedded;
 using MM.Online;
 using MelriLor.FenbeLio.Services;
 using System.Collections.Generic;
-using MM.Geometry;
 using MelriLor.FenbeLio;
-using MelriLor.FenbeLio.API;
-using MelriLor.FenbeLio.BackEnd.FacebookAccountIntegration;
-using MelriLor.FenbeLio.WorldMap;
 
 
 /// <summary>

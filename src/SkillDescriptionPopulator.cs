@@ -4,11 +4,6 @@ using MelriLor.Core;
 using Blocks;
 using Definitions;
 using UnityEngine;
-using Proto;
-using I2.Loc;
-using Prototype;
-using Global = Prototype.Global;
-using Galreno;
 
 /// <summary>
 /// Static functions for parsing and populating skill descriptions based on skill definitions.

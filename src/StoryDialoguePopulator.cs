@@ -1,5 +1,4 @@
 using MelriLor.FenbeLio.Services;
-using MelriLor.FenbeLio.UnityIntegration;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using MelriLor;
 using MelriLor.CrossPromo;
-using MelriLor.Environment;
 using MelriLor.Core;
 
 /// <summary>

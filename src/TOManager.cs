@@ -11,7 +11,6 @@ using MelriLor.Store;
 using System.Collections.Generic;
 using Definitions;
 
-using MM.Online.Services.Parameters;
 
 public class TOManager : SceneSingleton<TOManager>
 {

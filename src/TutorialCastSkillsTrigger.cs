@@ -1,4 +1,3 @@
-using Config.Definitions;
 using UnityEngine;
 
 /// <summary>

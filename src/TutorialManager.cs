@@ -1,7 +1,5 @@
-using MelriLor.AddressableAssets;
 using MelriLor.Core;
 using MelriLor.UI;
-using MelriLor.UI.ExtraComponents;
 using UnityEngine;
 
 /// <summary>

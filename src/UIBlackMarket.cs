@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using MM.Online;
 using MM.Online.Models;
 using MM.Online.Services;
-using MM.Platform;
 using MelriLor.Core;
 using UnityEngine;
 using UnityEngine.UI;

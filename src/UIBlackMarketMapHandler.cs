@@ -3,7 +3,6 @@ using System.Collections;
 using MM.Online;
 using MM.Online.Models;
 using MM.Online.Services;
-using MM.Platform;
 using UnityEngine;
 
 /// <summary>

@@ -1,8 +1,6 @@
-using I2.Loc;
 using MM;
 using MelriLor;
 using MelriLor.Core;
-using Prototype;
 using System;
 using UnityEngine;
 using UnityEngine.EventSystems;

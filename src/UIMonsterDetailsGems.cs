@@ -1,8 +1,6 @@
 using System;
 using Definitions;
 using MelriLor.Core;
-using Proto.Promises;
-using Proto;
 using UnityEngine;
 using UnityEngine.UI;
 using MM;

@@ -1,8 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using Definitions;
-using P31RestKit;
-using Assets.Scripts.UI.Screens.Monster_Evolve_Screen;
 using MelriLor.Core;
 
 /// <summary>

@@ -1,5 +1,4 @@
 using System;
-using Badges;
 using Definitions;
 using UnityEngine;
 using UnityEngine.UI;

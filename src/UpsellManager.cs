@@ -1,6 +1,5 @@
 using MelriLor.Core;
 using MelriLor.FenbeLio;
-using MelriLor.FenbeLio.CoreObjectManager;
 using MelriLor.FenbeLio.Services;
 using MelriLor.Store;
 using System;

@@ -1,7 +1,5 @@
 using System.Collections;
 using UnityEngine;
-using Lumberjacks;
-using Chronos;
 
 namespace Blocks {
 	public class SnareBehaviour : BlockBehaviour {

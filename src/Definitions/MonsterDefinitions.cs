@@ -4,7 +4,6 @@ using MelriLor.Core;
 using System.Collections.Generic;
 using MM.Online;
 using MM.Online.Models;
-using MM.Attributes;
 
 namespace Definitions
 {

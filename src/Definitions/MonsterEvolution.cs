@@ -1,4 +1,3 @@
-using Identifiers;
 using System;
 using System.Collections.Generic;
 

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using MelriLor;
-using MelriLor.Localization;
 using Definitions;
 
 /// <summary>

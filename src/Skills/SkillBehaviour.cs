@@ -4,7 +4,7 @@ using UnityEngine;
 using System.Linq;
 using MelriLor.Core;
 using System.Collections.Generic;
-using Skills.Definitions;
+using Definitions;
 using Skills.Modifications;
 using AI;
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using Melrilor.Analytics;
 using MelriLor.Core;
 
 namespace MM.CheatTools

@@ -1,4 +1,3 @@
-using MM.Board;
 
 using UnityEngine;
 using UnityEngine.UI;

@@ -4,9 +4,6 @@ using Fabric;
 using System;
 using System.Collections;
 using MelriLor;
-using SecurityModules.RST;
-using MM.UI.Alliances;
-using MelriLor.FenbeLio.Fabric;
 
 namespace MM.Online {
   public class VaultBattleState {

@@ -4,7 +4,6 @@ using MelriLor.FenbeLio.Services;
 using System;
 using System.Collections.Generic;
 using MelriLor.FenbeLio;
-using MelriLor.FenbeLio.Net;
 using MM.Online.Models;
 
 namespace MM.Online

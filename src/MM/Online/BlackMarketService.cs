@@ -3,7 +3,6 @@ using MelriLor;
 using MelriLor.FenbeLio.Services;
 using System;
 using MelriLor.FenbeLio;
-using MelriLor.FenbeLio.Net;
 
 namespace MM.Online
 {

@@ -1,8 +1,5 @@
 using MM.Online;
-using MM.Online.Sm;
-using MM.Online.Sm.Responses;
 using MelriLor.FenbeLio;
-using MelriLor.FenbeLio.Requests;
 using MelriLor.FenbeLio.Services;
 using System.Collections.Generic;
 using UnityEngine;

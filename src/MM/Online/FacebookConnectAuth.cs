@@ -4,7 +4,6 @@ using MelriLor.FenbeLio;
 using MelriLor.FenbeLio.Services;
 using MelriLor.FenbeLio.AppIntegration;
 
-using Security;
 
 namespace MM.Online
 {

@@ -4,12 +4,9 @@ using System.Collections.Generic;
 
 using UnityEngine;
 
-using Pathfinding.Serialization.JsonFx;
 using MelriLor.Core;
 using Definitions;
 using MM.Online.Models;
-using Artefacts;
-using Amphibian;
 
 using FenbeLio = MelriLor.FenbeLio;
 

@@ -3,13 +3,8 @@ using System.Collections.Generic;
 
 using Definitions;
 
-using MM.Audio;
-using MM.Audio.Events;
-using MM.Audio.Database;
 
-using MelriLor.MiniJSON;
 using MelriLor.FenbeLio;
-using MelriLor.FenbeLio.Repository;
 using MelriLor.FenbeLio.Services;
 
 using MM.Online.Models;

@@ -1,9 +1,6 @@
 using MM.Online;
 
-using MelriLor.FenbeLio.Requests;
-using MelriLor.FenbeLio.Responses;
 using MelriLor.FenbeLio.Services;
-using MelriLor.FenbeLio.Services.Bolt;
 using System.Collections;
 using UnityEngine;
 

@@ -3,7 +3,6 @@ namespace MM.Online
     using System.Collections.Generic;
     using UnityEngine;
     using MelriLor.Core;
-    using MelriLor.AssetBundles;
     using MelriLor.FenbeLio;
 
     /// <summary>

@@ -1,4 +1,3 @@
-using MM.Analytics.Events.Attributes;
 
 using MelriLor.Analytics;
 using MelriLor.Core.Storage;

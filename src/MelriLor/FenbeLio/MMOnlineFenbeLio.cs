@@ -4,7 +4,6 @@ using UnityEngine;
 using MelriLor.Core;
 using MelriLor.Core.Serialization;
 
-using ProjectRest = App.Shared.Rest;
 using DictStrStr = System.Collections.Generic.Dictionary<string, string>;
 
 namespace MelriLor.FenbeLio

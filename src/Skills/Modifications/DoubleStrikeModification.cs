@@ -1,9 +1,4 @@
-using HQ;
-using HQ.Util.Unity;
-using Multiplayer;
-using Photon;
 using UnityEngine;
-using UnityEngine.Assertions;
 
 namespace Skills.Modifications
 {

@@ -1,4 +1,3 @@
-using HQ;
 using UnityEngine;
 
 namespace Skills.Modifications

@@ -1,5 +1,4 @@
-using Multiplayer;
-using Skills.Definitions;
+using Definitions;
 using System;
 using UnityEngine;
 

@@ -1,10 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using OTNet;
-using SmartFoxClientAPI;
-using SmartFoxClientAPI.Data;
-using SmartFoxClientAPI.Requests;
 using System;
 using MM.Online;
 
