@@ -4,7 +4,6 @@ using MM.Online.Models;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using MM.Util;
 
 /// <summary>
 /// Holds the outcome of the current battle: star counts, level snapshots from before the battle,

@@ -1,4 +1,3 @@
-using MM.Util;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using MelriLor.Core;
-using MelriLor.Core.Serialization;
 
 using DictStrStr = System.Collections.Generic.Dictionary<string, string>;
 
