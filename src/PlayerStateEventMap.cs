@@ -78,7 +78,7 @@ public class PlayerStateEventMap : PlayerStateMapBase
 			// updates for the same area.
 			if ( City == null || City.Definition.Identifier != area.Identifier )
 			{
-				m_city = new MapCity ( this, area );
+				m_city = new MapCity ( this, area, null, true );
 			}
 			
 			// Copies only up to the shorter node list, so extra server or client nodes are left as

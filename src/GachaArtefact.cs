@@ -1,0 +1,7 @@
+using Definitions;
+
+public class GachaArtefact
+{
+	public ArtefactDefinition Artefact;
+	public long Count;
+}

@@ -1,0 +1,7 @@
+using Definitions;
+
+public class GachaMonster
+{
+	public MonsterDescription Monster;
+	public long Count;
+}
