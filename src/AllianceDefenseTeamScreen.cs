@@ -29,9 +29,9 @@ public class AllianceDefenseTeamScreen : MonoBehaviour
 	///--------------------------------------------------------------------------------------------
 	#region Properties
 
-	private List<MM.Online.Models.AllianceMember>	m_allianceMembers;
+	private List<MM.Online.AllianceMember>	m_allianceMembers;
 
-	private MM.Online.Models.AllianceMember			m_playerMember;
+	private MM.Online.AllianceMember			m_playerMember;
 
 	#endregion
 	///--------------------------------------------------------------------------------------------
@@ -60,7 +60,7 @@ public class AllianceDefenseTeamScreen : MonoBehaviour
 		// Works on a sorted copy so the shared member list in player state keeps its order.
 		PlayerStateAlliance alliance = MelriLor.Core.Singleton<PlayerState>.Instance.Alliance;
 
-		m_allianceMembers = new List<MM.Online.Models.AllianceMember>(alliance.AllianceMembers);
+		m_allianceMembers = new List<MM.Online.AllianceMember>(alliance.AllianceMembers);
 		m_allianceMembers.Sort(AllianceMemberSorting.s_SortMembers);
 
 		m_playerMember = alliance.PlayerMember;
@@ -97,7 +97,7 @@ public class AllianceDefenseTeamScreen : MonoBehaviour
 		// 11.
 		for (int i = m_pagingPopulator.FirstItemIndex; i < m_pagingPopulator.LastItemIndex; ++i)
 		{
-			MM.Online.Models.AllianceMember member = m_allianceMembers[i];
+			MM.Online.AllianceMember member = m_allianceMembers[i];
 
 			AllianceDefenseEntry entry = m_defenceEntries[index];
 			entry.Populate(member, false);

@@ -122,7 +122,7 @@ public class AllianceWeeklyPayoutPopup : WindowScene, IShowable<MM.Online.Models
 		{
 			MM.Online.Models.AllianceLabWeeklyPayout.Contribution contributor = topContributors[i];
 			Color highlightColour = (contributor.FenbelioID == userId) ? m_highlightSelfColor : m_highlightOtherColor;
-			MM.Online.Models.AllianceMember allianceMember = playerState.GetMemberWithID(contributor.FenbelioID);
+			MM.Online.AllianceMember allianceMember = playerState.GetMemberWithID(contributor.FenbelioID);
 
 			// A VIP icon is added only when the contributor is a current alliance member flagged
 			// VIP.

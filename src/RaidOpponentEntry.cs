@@ -131,7 +131,7 @@ public class RaidOpponentEntry : MonoBehaviour
 
 	public string GetAttackingAlias(int id)
 	{
-		MM.Online.Models.AllianceMember member = MelriLor.Core.Singleton<PlayerState>.Instance.Alliance.GetMemberWithID(id);
+		MM.Online.AllianceMember member = MelriLor.Core.Singleton<PlayerState>.Instance.Alliance.GetMemberWithID(id);
 
 		if (member != null)
 		{

@@ -9,7 +9,7 @@ using MM.Online.Requests;
 using MelriLor.Core;
 using MelriLor.FenbeLio;
 using MelriLor.FenbeLio.Services;
-using Alliance = MM.Online.Models.Alliance;
+using Alliance = MM.Online.Alliance;
 using UnityEngine;
 
 public class ChatManager : Singleton<ChatManager>, IChatClientListener

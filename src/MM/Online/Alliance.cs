@@ -21,6 +21,37 @@ namespace MM.Online {
         public long League { get; private set; }        // Deprecated - Team Battles
         public long Lvl { get; private set; }           // Deprecated - Team Battles
         public FactionType FactionType { get;private set; }
+        public long Level { get { return Lvl; } }
+        public long Exp { get; private set; }
+        public long MaxLevel { get; private set; }
+        public bool AtMaxLevel { get { return MaxLevel > 0 && Lvl >= MaxLevel; } }
+        public long MemberCount { get; private set; }
+        public int MemberJoinLevelCap { get; private set; }
+        public string ChannelName { get { return "alliance_" + Id; } }
+        public string ChannelHidden { get { return "alliance_" + Id + "_hidden"; } }
+
+        public void SyncFrom(MM.Online.Models.ServerAlliance serverAlliance)
+        {
+            Id = serverAlliance.Id;
+            Name = serverAlliance.Name;
+            Description = serverAlliance.Description;
+            Language = serverAlliance.Language;
+            Region = serverAlliance.Region;
+            MemberCap = serverAlliance.MemberCap;
+            InviteOn = serverAlliance.InviteOn;
+            League = serverAlliance.League;
+            Lvl = serverAlliance.Level;
+            Exp = serverAlliance.Exp;
+            MaxLevel = serverAlliance.MaxLevel;
+            FactionType = serverAlliance.FactionType;
+            MemberCount = serverAlliance.MemberCount;
+            MemberJoinLevelCap = serverAlliance.MemberJoinLevelCap;
+        }
+
+        public void UpdateMemberCount(int memberCount)
+        {
+            MemberCount = memberCount;
+        }
 
 	/// <summary>
 	/// Returns null unless all seven keys are present with the expected types; League, Lvl and
@@ -62,11 +93,57 @@ namespace MM.Online {
 
         public long UserId;
         public string Alias;
+        public long MasterLevel;
+        public bool VIP;
+
+        public enum RoleType {
+            Member,
+            Officer,
+            Elder,
+            SecondInCommand,
+            Leader
+        }
 
         public class Role {
 
+            static readonly string[] s_permissions = { "edit_alliance", "start_raid", "kick_member", "promote_member" };
+
             public string Name;
             public long Permission;
+
+            /// <summary>
+            /// Each permission is one bit of the mask, in the order of s_permissions.
+            /// </summary>
+            public bool HasPermission(string permission) {
+                int bit = System.Array.IndexOf(s_permissions, permission);
+                return bit >= 0 && (Permission & (1L << bit)) != 0;
+            }
+
+            public RoleType GetRoleType() {
+                RoleType roleType;
+                return System.Enum.TryParse(Name, true, out roleType) ? roleType : RoleType.Member;
+            }
+        }
+
+        public RoleType GetRoleType() {
+            return MemberRole.GetRoleType();
+        }
+
+        public void SyncFrom(AllianceMember member) {
+            MemberRole = member.MemberRole;
+            Lineup = member.Lineup ?? Lineup;
+            Alias = member.Alias;
+            MasterLevel = member.MasterLevel;
+            VIP = member.VIP;
+        }
+
+        public override bool Equals(object obj) {
+            AllianceMember other = obj as AllianceMember;
+            return other != null && other.UserId == UserId;
+        }
+
+        public override int GetHashCode() {
+            return UserId.GetHashCode();
         }
 
         /// <summary>
@@ -91,6 +168,8 @@ namespace MM.Online {
             AllianceMember member = new AllianceMember();
             member.UserId = userId;
             member.Alias = alias;
+            dataTree.TryGetTypedValue("master_level", out member.MasterLevel);
+            dataTree.TryGetTypedValue("vip", out member.VIP);
             member.MemberRole = new Role() {
                 Name = membername,
                 Permission = permissionMask
