@@ -19,7 +19,7 @@ public class WarningData
     public bool ShowWarning { get; private set; }
 }
 
-public class WarningPopup : Fabric.Popup<WarningData>
+public class WarningPopup : Popup<WarningData>
 {
     [SerializeField]
     private Button m_buttonOk = null;

@@ -19,7 +19,7 @@ namespace Skills
         public Action<SkillBehaviour> Deactivated = delegate {};
 
         public GameObject                           SkillEffectPrefab;
-        public Skills.Definitions.SkillBehaviourDefinition Definition;
+        public Definitions.SkillBehaviourDefinition Definition;
 
         public DefinitionSkill DefinitionBestSkillSelfTeam;
         public DefinitionSkill DefinitionBestSkillEnemyTeam;
@@ -62,7 +62,7 @@ namespace Skills
 
         public SkillBehaviourTargets Targetting { get { return m_targetting; } }
 
-        public virtual SkillBehaviour Construct(Monster monster, Skills.Definitions.SkillBehaviourDefinition definition)
+        public virtual SkillBehaviour Construct(Monster monster, Definitions.SkillBehaviourDefinition definition)
         {
             CastingMonster = monster;
             Definition     = definition;

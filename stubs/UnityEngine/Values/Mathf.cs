@@ -24,6 +24,7 @@ namespace UnityEngine
 		public static float Min(float a, float b) { return a < b ? a : b; }
 		public static int Min(int a, int b) { return a < b ? a : b; }
 		public static float Max(float a, float b) { return a > b ? a : b; }
+		public static float Max(params float[] values) { float m = values[0]; foreach (float v in values) { m = v > m ? v : m; } return m; }
 		public static int Max(int a, int b) { return a > b ? a : b; }
 
 		// 1 for zero and positive values, -1 for negative ones (Unity never returns 0).
