@@ -49,6 +49,11 @@ namespace UnityEngine
 			get { return isDone ? m_task.Result.m_bytes : new byte[0]; }
 		}
 
+		public string text
+		{
+			get { return System.Text.Encoding.UTF8.GetString(bytes); }
+		}
+
 		public AssetBundle assetBundle
 		{
 			get
