@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 
-using MM.Online.PayloadService;
+using static MM.Online.PayloadService;
 
 using MelriLor.Core;
 

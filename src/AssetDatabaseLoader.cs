@@ -1,6 +1,6 @@
 using System.Collections;
 
-using MM.Definitions;
+using Definitions;
 
 using UnityEngine.SceneManagement;
 

@@ -57,7 +57,7 @@ public static class Badges
     public static bool MonsterIsNew(MonsterDefinition definition)
     {
         // Tier 0 and helper monsters, and one listed monster, are never flagged as new.
-        if (definition.Type.Tier == 0 || definition.HelperType != MonsterHelperType.None || definition.MonsterIdentifier == "DJINN_DAMAGE_FIRE_WARRIOR")
+        if (definition.Type.Tier == 0 || definition.HelperType != HelperType.None || definition.MonsterIdentifier == "DJINN_DAMAGE_FIRE_WARRIOR")
         {
             return false;
         }
@@ -74,7 +74,7 @@ public static class Badges
     {
         // This check lacks the listed-identifier exclusion; that monster still never records a key
         // because MonsterIsNew returns false for it.
-        if (definition.Type.Tier == 0 || definition.HelperType != MonsterHelperType.None)
+        if (definition.Type.Tier == 0 || definition.HelperType != HelperType.None)
         {
             return;
         }

@@ -6,5 +6,8 @@ public enum BattleType
 	Campaign,
 	Vault,
 	Debug,
-	Event
+	Event,
+	Dig = Campaign,
+	Wild = Campaign,
+	Primary_Mission = Campaign
 }

@@ -6,5 +6,6 @@ public enum BattleVictoryType
 	Retreated,
 	Lost,
 	Won,
-	OutOfTime
+	OutOfTime,
+	Defeat = Lost
 }

@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using System.Collections;
 using System.Collections.Generic;
-using MM.Definitions;
+using Definitions;
 
 /// <summary>
 /// Shows one loading screen prefab, cycling through the list from a random start.

@@ -10,5 +10,14 @@ public enum ButtonType
 	Inactive,
 	Loading,
 	Tab,
-	None
+	None,
+	Secondary = Normal,
+	Green = CTA,
+	Notification = CTA,
+	Dispatch = CTP,
+	Facebook = Social,
+	FacebookLogout = Normal,
+	Off = Inactive,
+	Disabled = Inactive,
+	LoadingLightDisable = Loading
 }

@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using MM.Online;
 using MM.Online.Services;
-using MM.GameConfiguration;
+using Definitions;
 using MelriLor.Core;
 
 /// <summary>

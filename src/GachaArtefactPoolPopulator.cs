@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using MM.GameConfiguration.Definitions;
+using Definitions;
 using MelriLor.Core;
 using UnityEngine;
 

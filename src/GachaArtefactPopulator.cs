@@ -1,5 +1,4 @@
-using MM.GameConfiguration;
-using MM.GameConfiguration.Definitions;
+using Definitions;
 using MelriLor.Core;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-using MM.GameConfiguration.Definitions;
+using Definitions;
 using MelriLor.Core;
 using UnityEngine;
 

@@ -1,7 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using MM;
-using MM.Definitions;
+using Definitions;
 using MM.Online.Requests;
 using MelriLor.Core;
 using UnityEngine;

@@ -1,6 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
-using MM.Definitions;
+using Definitions;
 using MelriLor.Core;
 using UnityEngine;
 using UnityEngine.UI;

@@ -17,6 +17,7 @@ public class MonsterEvolution
         MaxTier,
 
         Count,
+        None = NotTraining,
     }
 
     /// <summary>

@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 
-using MM.Definitions;
+using Definitions;
 
 using UnityEngine;
 

@@ -1,5 +1,5 @@
 using UnityEngine;
-using MM.Definitions;
+using Definitions;
 
 public class PricingResource : Resource<PricingDatabase>
 {

@@ -1,8 +1,8 @@
 using System;
 using System.Collections;
 
-using MM.Definitions;
-using MM.Online.PayloadService;
+using Definitions;
+using static MM.Online.PayloadService;
 
 using MelriLor.Core;
 

@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.IO;
 
-using MM.Definitions;
+using Definitions;
 
 using UnityEngine;
 using UnityEngine.SceneManagement;

@@ -58,7 +58,7 @@ public class UIEventButton : MonoBehaviour
             case MapEventService.MapEventStatusResult.StatusType.Locked:
             case MapEventService.MapEventStatusResult.StatusType.New:
             case MapEventService.MapEventStatusResult.StatusType.Active:
-                var eventType = m_event.Definition.Type == MapEventDefinition.EventType.Daily ? locService.Translate("DAILY" ) : locService.Translate("WEEKLY");
+                var eventType = m_event.Definition.Type == EventDefinition.EventType.Daily ? locService.Translate("DAILY" ) : locService.Translate("WEEKLY");
                 EventName.text = eventType;
                 break;
             case MapEventService.MapEventStatusResult.StatusType.Collect:

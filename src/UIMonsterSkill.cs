@@ -1,5 +1,5 @@
 using System;
-using Badges;
+using static Badges;
 using Definitions;
 using UnityEngine;
 using UnityEngine.UI;

@@ -15,6 +15,7 @@ namespace AI
 		ai_league_2,
 		ai_league_3,
 		ai_league_4,
-		COUNT
+		COUNT,
+		normal = ai_league_1
 	}
 }

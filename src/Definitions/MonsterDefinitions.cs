@@ -103,12 +103,15 @@ namespace Definitions
         public int Exp { get; set; }
         public MonsterSubtype Subtype;
         public MonsterEvoDefinition Evo;
+        public MonsterEvoDefinition Evolution { get { return Evo; } }
+        public static class Tier { public const int Base = 0; }
         public MonsterDescription Description;
         public ArtefactDefinition Artefact;
         public int SkillPreference = 1;
         public int Shards;
         public bool LevelCappedRaid;
         public bool IsRaidDefender { get; set; }
+        public bool IsDefendingVault { get { return IsRaidDefender; } }
         public bool IsRaidAttacker { get; set; }
         public int RaidAttackerOrder { get; set; }
         public int RaidDefenseOrder { get; set; }

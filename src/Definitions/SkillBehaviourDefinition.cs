@@ -1,5 +1,5 @@
 using AI;
-using BattleFlow;
+using static BattleFlow;
 
 namespace Definitions
 {

@@ -4,7 +4,7 @@ using UnityEngine;
 using System.Linq;
 using MelriLor.Core;
 using System.Collections.Generic;
-using Skills.Definitions;
+using Definitions;
 using Skills.Modifications;
 using AI;
 
@@ -19,7 +19,7 @@ namespace Skills
         public Action<SkillBehaviour> Deactivated = delegate {};
 
         public GameObject                           SkillEffectPrefab;
-        public Skills.Definitions.SkillBehaviourDefinition Definition;
+        public global::Definitions.SkillBehaviourDefinition Definition;
 
         public DefinitionSkill DefinitionBestSkillSelfTeam;
         public DefinitionSkill DefinitionBestSkillEnemyTeam;
@@ -62,7 +62,7 @@ namespace Skills
 
         public SkillBehaviourTargets Targetting { get { return m_targetting; } }
 
-        public virtual SkillBehaviour Construct(Monster monster, Skills.Definitions.SkillBehaviourDefinition definition)
+        public virtual SkillBehaviour Construct(Monster monster, global::Definitions.SkillBehaviourDefinition definition)
         {
             CastingMonster = monster;
             Definition     = definition;
@@ -106,7 +106,7 @@ namespace Skills
             if (m_activatedCount == 0 && Definition.LastsForNumberOfTurns > 0)
             {
                 m_battleFlow = SceneSingleton<Battle>.Instance.GetComponent<BattleFlow>();
-                if (Definition.TurnOverride != Definitions.SkillBehaviourDefinition.TOType.None)
+                if (Definition.TurnOverride != BattleFlow.State.None)
                 {
                     m_battleFlow.AttachPhase(OnTurnCompleted, Definition.TurnOverride);
                 }
@@ -171,7 +171,7 @@ namespace Skills
             // otherwise.
             if (Definition.LastsForNumberOfTurns > 0 && m_battleFlow)
             {
-                if (Definition.TurnOverride != Definitions.SkillBehaviourDefinition.TOType.None)
+                if (Definition.TurnOverride != BattleFlow.State.None)
                 {
                     m_battleFlow.DetachFromPhase(OnTurnCompleted);
                 }

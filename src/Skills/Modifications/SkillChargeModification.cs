@@ -1,4 +1,4 @@
-using Skills.Definitions;
+using Definitions;
 using UnityEngine;
 
 namespace Skills.Modifications

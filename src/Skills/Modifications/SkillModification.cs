@@ -1,5 +1,5 @@
 using Multiplayer;
-using Skills.Definitions;
+using Definitions;
 using System;
 using UnityEngine;
 

@@ -1,4 +1,4 @@
-using Skills.Definitions;
+using Definitions;
 using System.Collections.Generic;
 using UnityEngine;
 
