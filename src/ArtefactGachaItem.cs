@@ -1,6 +1,5 @@
 using Definitions;
 using UnityEngine;
-using UnityEngine.Assertions;
 
 public class ArtefactGachaItem : MonoBehaviour
 {

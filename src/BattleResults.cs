@@ -1,14 +1,9 @@
-using ConditionUtilities.ConditionData;
 using MM;
 using MM.Online;
 using MM.Online.Models;
-using MinigameInteractions;
-using MM.Data.BattleRequest;
-using MelriLor.Core.Battle;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using MM.Util;
 
 /// <summary>
 /// Holds the outcome of the current battle: star counts, level snapshots from before the battle,

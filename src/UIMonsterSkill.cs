@@ -1,5 +1,4 @@
 using System;
-using static Badges;
 using Definitions;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,4 +1,3 @@
-using Multiplayer;
 using Definitions;
 using System;
 using UnityEngine;
