@@ -19,11 +19,7 @@ namespace Skills
         public Action<SkillBehaviour> Deactivated = delegate {};
 
         public GameObject                           SkillEffectPrefab;
-<<<<<<< HEAD
-        public Definitions.SkillBehaviourDefinition Definition;
-=======
         public global::Definitions.SkillBehaviourDefinition Definition;
->>>>>>> model
 
         public DefinitionSkill DefinitionBestSkillSelfTeam;
         public DefinitionSkill DefinitionBestSkillEnemyTeam;
@@ -66,11 +62,7 @@ namespace Skills
 
         public SkillBehaviourTargets Targetting { get { return m_targetting; } }
 
-<<<<<<< HEAD
-        public virtual SkillBehaviour Construct(Monster monster, Definitions.SkillBehaviourDefinition definition)
-=======
         public virtual SkillBehaviour Construct(Monster monster, global::Definitions.SkillBehaviourDefinition definition)
->>>>>>> model
         {
             CastingMonster = monster;
             Definition     = definition;
