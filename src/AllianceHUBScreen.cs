@@ -7,7 +7,6 @@ using System.Collections;
 using System;
 using System.Collections.Generic;
 using Definitions;
-using Achievements = MM.Achievements.Achievements;
 using MM.Online.Requests;
 
 /// <summary>

@@ -5,7 +5,6 @@ using MM.Definitions;
 
 using UnityEngine;
 
-using Log = MelriLor.Core.Log;
 
 /// <summary>
 /// Bundle loader for on-demand resources.  Loading through this loader currently yields no asset.

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using MM.Diagnostics;
 using MelriLor.Core;
-using Tracking.Events;
 using UnityEngine;
 
 /// <summary>
