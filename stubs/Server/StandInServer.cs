@@ -11,7 +11,7 @@ using System.Threading.Tasks;
 
 namespace StandIn.Server
 {
-	public class StandInServer
+	public partial class StandInServer
 	{
 		public class User
 		{
@@ -142,6 +142,7 @@ namespace StandIn.Server
 				lock (this.m_lock)
 				{
 					this.Calls.Add(path);
+					this.m_method = context.Request.HttpMethod;
 					int fail;
 					if (this.m_failNext.TryGetValue(path, out fail) && fail > 0)
 					{
@@ -351,6 +352,11 @@ namespace StandIn.Server
 					left.Members.Remove(user.Id);
 					user.AllianceId = 0;
 					return new Dictionary<string, object>() { { "alliance", null } };
+			}
+
+			if (this.AnswerShop(path, user, args, out object shop))
+			{
+				return shop;
 			}
 
 			throw new Failure(404, 1003, "Unknown path /mm/" + path);

@@ -1,0 +1,339 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Http;
+using System.Text;
+using System.Text.Json;
+using Billing;
+using MelriLor.Store;
+using StandIn.Server;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	[Collection("Engine")]
+	public class StoreTests : IDisposable
+	{
+		private readonly StandInServer m_server = new StandInServer();
+		private readonly HttpClient m_http = new HttpClient();
+		private long m_userId;
+
+		public StoreTests()
+		{
+			Engine.Reset();
+			BillingClient.Reset();
+			m_server.Start(0);
+		}
+
+		public void Dispose()
+		{
+			m_server.Stop();
+			Engine.Reset();
+		}
+
+		private JsonElement Call(string path, object args, HttpMethod method = null)
+		{
+			if (m_userId == 0)
+			{
+				JsonElement login = Send(HttpMethod.Post, "/user/v1/login", new { type = "guid", id = Guid.NewGuid().ToString("N"), token = "t" });
+				m_userId = login.GetProperty("user").GetProperty("id").GetInt64();
+				m_session = login.GetProperty("user").GetProperty("session").GetString();
+				Send(HttpMethod.Post, "/mm/user/login", new { });
+			}
+			return Send(method ?? HttpMethod.Post, path, args);
+		}
+
+		private string m_session;
+		private int m_lastStatus;
+
+		private JsonElement Send(HttpMethod method, string path, object args)
+		{
+			HttpRequestMessage request = new HttpRequestMessage(method, m_server.Url + path);
+			if (method == HttpMethod.Post)
+			{
+				request.Content = new StringContent(JsonSerializer.Serialize(args), Encoding.UTF8, "application/json");
+			}
+			if (m_session != null)
+			{
+				request.Headers.Add("mm-user", m_userId.ToString());
+				request.Headers.Add("mm-session", m_session);
+			}
+			HttpResponseMessage response = m_http.Send(request);
+			m_lastStatus = (int)response.StatusCode;
+			return JsonDocument.Parse(response.Content.ReadAsStringAsync().Result).RootElement.Clone();
+		}
+
+		private long Wallet(string currency)
+		{
+			return m_server.FindUser(m_userId).Wallet[currency];
+		}
+
+		private StoreManager ReadyStore()
+		{
+			StoreManager store = StoreManager.Instance;
+			Assert.True(Engine.RunUntil(() => store.StoreReady, 600));
+			return store;
+		}
+
+		[Fact]
+		public void MonsterPullSpendsPremiumAndAddsTheMonster()
+		{
+			Call("/mm/gacha/monsters/claim", new { free = true });
+			long premium = Wallet("premium") + 500;
+			m_server.FindUser(m_userId).Wallet["premium"] = premium;
+
+			JsonElement reply = Call("/mm/gacha/monsters/claim", new { free = false });
+
+			Assert.Equal(200, m_lastStatus);
+			Assert.Equal(premium - StandInServer.MonsterGachaCost, Wallet("premium"));
+			string type = reply.GetProperty("monsters")[0].GetProperty("m").GetString();
+			Assert.Contains(m_server.FindUser(m_userId).Monsters, m => (string)m["m"] == type);
+			Assert.Equal(premium - StandInServer.MonsterGachaCost, reply.GetProperty("wallet").GetProperty("premium").GetInt64());
+		}
+
+		[Fact]
+		public void FreePlayWaitsForItsTimerUnlessASummonIsHeld()
+		{
+			JsonElement first = Call("/mm/gacha/monsters/claim", new { free = true });
+			Assert.Equal(200, m_lastStatus);
+			Assert.True(first.GetProperty("monster_free").GetInt64() > DateTimeOffset.UtcNow.ToUnixTimeSeconds());
+
+			JsonElement refused = Call("/mm/gacha/monsters/claim", new { free = true });
+			Assert.Equal(400, m_lastStatus);
+			Assert.Equal(10041, refused.GetProperty("code").GetInt32());
+
+			m_server.FindUser(m_userId).Wallet["summons"] = 1;
+			Call("/mm/gacha/monsters/claim", new { free = true });
+			Assert.Equal(200, m_lastStatus);
+			Assert.Equal(0, Wallet("summons"));
+		}
+
+		[Fact]
+		public void PaidPullIsRefusedWhenTheWalletIsShort()
+		{
+			Call("/mm/gacha/artefacts/play", new { free = true });
+			m_server.FindUser(m_userId).Wallet["premium"] = StandInServer.ArtefactGachaCost - 1;
+
+			JsonElement refused = Call("/mm/gacha/artefacts/play", new { free = false });
+
+			Assert.Equal(10082, refused.GetProperty("code").GetInt32());
+			Assert.Equal(StandInServer.ArtefactGachaCost - 1, Wallet("premium"));
+		}
+
+		[Fact]
+		public void SurplusPullGivesRewardsAndStartsItsTimer()
+		{
+			JsonElement reply = Call("/mm/gacha/surplus/play", new { free = true });
+
+			Assert.Equal(200, m_lastStatus);
+			Assert.Equal(2, reply.GetProperty("rewards").GetArrayLength());
+			Assert.Equal(1250, Wallet("soft"));
+			Assert.True(reply.GetProperty("surplus_free").GetInt64() > DateTimeOffset.UtcNow.ToUnixTimeSeconds());
+		}
+
+		[Fact]
+		public void PurchaseStaysUnpaidAndIsNotClaimed()
+		{
+			StoreManager store = ReadyStore();
+			StoreProduct pack;
+			Assert.True(store.Catalogue.TryGetProduct("mm.obsidian_02", out pack));
+			string failed = null;
+			Transaction paid = null;
+			Action<string> onFailed = e => failed = e;
+			Action<Transaction> onPaid = t => paid = t;
+			StoreManager.PurchaseFailed += onFailed;
+			StoreManager.PurchaseSucceeded += onPaid;
+			try
+			{
+				Assert.True(store.PurchaseProduct(pack));
+				Engine.RunFrames(5);
+
+				Assert.NotNull(failed);
+				Assert.Null(paid);
+				Assert.Empty(BillingClient.QueryPurchases());
+
+				JsonElement refused = Call("/mm/store/claim_purchase", new { receipt = "{\"orderId\":\"GPA.forged\",\"productId\":\"obsidian_02\",\"purchaseState\":\"unpaid\"}", os = "android" });
+				Assert.Equal(10141, refused.GetProperty("code").GetInt32());
+				Assert.Equal(50, Wallet("premium"));
+			}
+			finally
+			{
+				StoreManager.PurchaseFailed -= onFailed;
+				StoreManager.PurchaseSucceeded -= onPaid;
+			}
+		}
+
+		[Fact]
+		public void PurchaseSetPaidByTheTestIsClaimedOnce()
+		{
+			StoreManager store = ReadyStore();
+			StoreProduct pack;
+			Assert.True(store.Catalogue.TryGetProduct("mm.obsidian_01", out pack));
+			Transaction paid = null;
+			Transaction finished = null;
+			Action<Transaction> onPaid = t => paid = t;
+			Action<Transaction> onFinished = t => finished = t;
+			BillingPurchase launched = null;
+			Action<BillingPurchase> onLaunched = p => launched = p;
+			BillingClient.PurchasesUpdated += onLaunched;
+			StoreManager.PurchaseSucceeded += onPaid;
+			StoreManager.PurchaseFinished += onFinished;
+			try
+			{
+				Assert.True(store.PurchaseProduct(pack));
+				Assert.Equal(PurchaseState.Unpaid, launched.State);
+				Assert.Empty(BillingClient.QueryPurchases());
+				BillingClient.SetPaid(launched.OrderId);
+
+				Assert.NotNull(paid);
+				Assert.Same(pack, paid.Product);
+				Call("/mm/store/claim_purchase", new { receipt = paid.Receipt, os = "android" });
+				Assert.Equal(200, m_lastStatus);
+				Assert.Equal(150, Wallet("premium"));
+
+				store.FinishTransaction(paid);
+				Assert.Same(paid, finished);
+				Assert.Empty(BillingClient.QueryPurchases());
+
+				JsonElement again = Call("/mm/store/claim_purchase", new { receipt = paid.Receipt, os = "android" });
+				Assert.Equal(10140, again.GetProperty("code").GetInt32());
+				Assert.Equal(150, Wallet("premium"));
+			}
+			finally
+			{
+				BillingClient.PurchasesUpdated -= onLaunched;
+				StoreManager.PurchaseSucceeded -= onPaid;
+				StoreManager.PurchaseFinished -= onFinished;
+			}
+		}
+
+		[Fact]
+		public void PaidPurchaseNotFinishedComesBackOnRestore()
+		{
+			StoreManager store = ReadyStore();
+			BillingPurchase purchase = BillingClient.LaunchPurchaseFlow("obsidian_03");
+			BillingClient.SetPaid(purchase.OrderId);
+			List<Transaction> restored = new List<Transaction>();
+			Action<Transaction> onPaid = t => restored.Add(t);
+			StoreManager.PurchaseSucceeded += onPaid;
+			try
+			{
+				store.RestorePurchases();
+				Assert.Equal("mm.obsidian_03", Assert.Single(restored).ProductIdentifier);
+			}
+			finally
+			{
+				StoreManager.PurchaseSucceeded -= onPaid;
+			}
+		}
+
+		[Fact]
+		public void ShadowDealPutsTheHighestSaleOnItsProductUntilItExpires()
+		{
+			StoreManager store = ReadyStore();
+			StoreProduct pack;
+			store.Catalogue.TryGetProduct("mm.obsidian_02", out pack);
+			SaleInformation deal = new SaleInformation() { Name = "shadow_deal", Priority = 1, Expires = DateTime.UtcNow.AddDays(1) };
+			deal.ProductsIdentifiers.Add(pack.Identifier);
+			SaleInformation lower = new SaleInformation() { Name = "spring", Priority = 0, Expires = DateTime.UtcNow.AddDays(1) };
+			lower.ProductsIdentifiers.Add(pack.Identifier);
+
+			store.EnableSale(lower);
+			store.EnableSale(deal);
+			Assert.Same(deal, pack.Sale);
+			Assert.Equal("obsidian_02_shadow", pack.PurchaseInformation.PlatformIdentifier);
+			Assert.Null(pack.PurchaseInformation.Pricing);
+
+			store.DisableSale(deal);
+			Assert.Same(lower, pack.Sale);
+			Assert.Equal("obsidian_02", pack.PurchaseInformation.PlatformIdentifier);
+
+			lower.Expires = DateTime.UtcNow.AddSeconds(-1);
+			Assert.Null(pack.Sale);
+		}
+
+		[Fact]
+		public void ShadowDealReceiptGrantsItsPack()
+		{
+			BillingPurchase purchase = BillingClient.LaunchPurchaseFlow("obsidian_02_shadow");
+			BillingClient.SetPaid(purchase.OrderId);
+
+			Call("/mm/store/claim_purchase", new { receipt = purchase.OriginalJson, os = "android" });
+
+			Assert.Equal(200, m_lastStatus);
+			Assert.Equal(600, Wallet("premium"));
+		}
+
+		[Fact]
+		public void SubscriptionDeliveryIsDoubledFirstAndCollectedOnce()
+		{
+			BillingPurchase purchase = BillingClient.LaunchPurchaseFlow("subscription_00");
+			BillingClient.SetPaid(purchase.OrderId);
+			JsonElement claimed = Call("/mm/store/subscription/claim_purchase", new { receipt = purchase.OriginalJson, os = "android" });
+			Assert.Equal(1, claimed.GetProperty("subscription").GetProperty("pending").GetInt32());
+
+			JsonElement delivery = Call("/mm/subscription/delivery", null, HttpMethod.Get).GetProperty("delivery");
+			Assert.Equal(1, delivery.GetProperty("days").GetInt32());
+			Assert.Equal(1, delivery.GetProperty("first").GetInt32());
+			Assert.Equal(2 * StandInServer.DailySummons, delivery.GetProperty("summons").GetInt64());
+
+			JsonElement collected = Call("/mm/subscription/delivery", new { });
+			Assert.Equal(200, m_lastStatus);
+			Assert.Equal(2 * StandInServer.DailySummons, Wallet("summons"));
+			Assert.Equal(2 * StandInServer.DailyAllianceCurrency, Wallet("alliance"));
+			Assert.Equal(0, collected.GetProperty("subscription").GetProperty("pending").GetInt32());
+
+			Call("/mm/subscription/delivery", new { });
+			Assert.Equal(400, m_lastStatus);
+		}
+
+		[Fact]
+		public void TimelineOfferIsShownAndAcceptedThroughTheStore()
+		{
+			StoreManager store = ReadyStore();
+			JsonElement offer = Call("/mm/store/tlo_view", new { predicted_spend = 0 }).GetProperty("offer");
+			string productName = offer.GetProperty("product_id").GetString();
+			StoreProduct product = store.Catalogue.Products.Find(p => p.Name == productName);
+			Assert.NotNull(product);
+
+			Transaction paid = null;
+			Action<Transaction> onPaid = t => paid = t;
+			StoreManager.PurchaseSucceeded += onPaid;
+			try
+			{
+				BillingClient.SetPaid(BillingClient.LaunchPurchaseFlow(product.PurchaseInformation.PlatformIdentifier).OrderId);
+				Call("/mm/store/claim_purchase", new { receipt = paid.Receipt, os = "android" });
+				Assert.Equal(550, Wallet("premium"));
+				Assert.Equal(200, Wallet("alliance"));
+			}
+			finally
+			{
+				StoreManager.PurchaseSucceeded -= onPaid;
+			}
+		}
+
+		[Fact]
+		public void BlackMarketRefreshesAndSellsEachSlotOnce()
+		{
+			JsonElement market = Call("/mm/black_market/refresh", new { }).GetProperty("black_market");
+			Assert.Equal(3, market.GetProperty("slots").EnumerateObject().Count());
+			Assert.Equal(3, market.GetProperty("refresh_left").GetInt32());
+			m_server.FindUser(m_userId).Wallet["premium"] = 300;
+
+			JsonElement bought = Call("/mm/black_market/purchase", new { slot_id = "p1" });
+			Assert.Equal(200, m_lastStatus);
+			Assert.Equal(100, Wallet("premium"));
+			Assert.Equal(1, bought.GetProperty("monsters").GetArrayLength());
+			Assert.Equal(1, bought.GetProperty("black_market").GetProperty("slots").GetProperty("p1").GetProperty("purchased").GetInt32());
+
+			Call("/mm/black_market/purchase", new { slot_id = "p1" });
+			Assert.Equal(400, m_lastStatus);
+
+			JsonElement again = Call("/mm/black_market/refresh", new { }).GetProperty("black_market");
+			Assert.Equal(2, again.GetProperty("refresh_left").GetInt32());
+			Assert.Equal(50, Wallet("premium"));
+			Assert.Equal(0, again.GetProperty("slots").GetProperty("p1").GetProperty("purchased").GetInt32());
+		}
+	}
+}
