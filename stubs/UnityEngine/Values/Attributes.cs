@@ -72,7 +72,7 @@ namespace UnityEngine
 	}
 
 	[AttributeUsage(AttributeTargets.Class)]
-	public class SelectionBase : Attribute
+	public class SelectionBaseAttribute : Attribute
 	{
 	}
 }
