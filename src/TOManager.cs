@@ -3,7 +3,6 @@ using MelriLor;
 using System.Collections;
 
 using MM.Online;
-using MM.Online.Data;
 
 using MelriLor.Core;
 using MelriLor.Store;
