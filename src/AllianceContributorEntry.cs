@@ -1,5 +1,5 @@
 using MM.Online;
-using MM.Online.Services;
+using static MM.Online.Services;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using MM.Online;
-using MM.Online.Services;
+using static MM.Online.Services;
 using MelriLor.Core;
 using UnityEngine.UI;
 

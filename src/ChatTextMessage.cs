@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using MelriLor.FenbeLio;
-using MM.Online.Services;
+using static MM.Online.Services;
 
 /// <summary>
 /// Text chat message with the sender's alliance rank and send time, built locally for sending or

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using MM;
 using MM.Online;
-using MM.Online.Services;
 using MelriLor.Core;
 using MelriLor.UI;
 using UnityEngine;
@@ -233,7 +232,7 @@ public class EventOfferPopup : Window, IShowable<EventOfferContext>
 
     private IEnumerator OfferExpiredHandler()
     {
-        TimeSpan timeSpan = m_context.ExpireTime - TimeService.ComputedCurrentServerTime;
+        TimeSpan timeSpan = m_context.ExpireTime - Services.TimeService.ComputedCurrentServerTime;
         yield return new WaitForSecondsRealtime((float)timeSpan.TotalSeconds);
 
         // An active purchase holds back the expiry popup until it finishes or fails.

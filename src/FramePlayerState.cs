@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using MM.Online;
-using MM.Online.Services;
 using Definitions;
 using MelriLor.Core;
 
@@ -279,7 +278,7 @@ public class FramePlayerState : MelriLor.Core.SceneSingleton<FramePlayerState>
             return FreeGiftState.Locked;
         }
 
-        bool onCooldown = TimeService.ComputedCurrentServerTime < PlayerState.Instance.Gacha.NextIVIUseAvailable;
+        bool onCooldown = Services.TimeService.ComputedCurrentServerTime < PlayerState.Instance.Gacha.NextIVIUseAvailable;
         //Not on cooldown, is the current placement iVi And is a video available?
         if (!onCooldown && SceneSingleton<MMAdvertising>.Instance.LastPlacement == MMAdDefinition.GachaIVIAd && SceneSingleton<MMAdvertising>.Instance.IsVideoAvailable())
         {
@@ -340,7 +339,7 @@ public class FramePlayerState : MelriLor.Core.SceneSingleton<FramePlayerState>
                         m_Animator.SetBool(GiftPending, true);
                     }                                        
 
-                    TimeSpan NextIVIUseRemaining = PlayerState.Instance.Gacha.NextIVIUseAvailable.Subtract(TimeService.ComputedCurrentServerTime);
+                    TimeSpan NextIVIUseRemaining = PlayerState.Instance.Gacha.NextIVIUseAvailable.Subtract(Services.TimeService.ComputedCurrentServerTime);
                     // Clamped at 0 because server time can pass the cooldown end while the state
                     // is still Waiting.
                     int secondsRemaining = UnityEngine.Mathf.Max(0, (int)NextIVIUseRemaining.TotalSeconds);

@@ -1,6 +1,5 @@
 using UnityEngine;
 using MM.Online;
-using MM.Online.Services;
 using System;
 using MelriLor.Notifications;
 
@@ -40,7 +39,7 @@ public class MapNotificationsManager : MelriLor.Core.Singleton<MapNotificationsM
             if (lastCleanupTime != null) {
                 // Remaining server time added to device time, e.g. 30 minutes left schedules
                 // DateTime.Now plus 30 minutes.
-                TimeSpan offset = lastCleanupTime.Value.Subtract(TimeService.ComputedCurrentServerTime);
+                TimeSpan offset = lastCleanupTime.Value.Subtract(Services.TimeService.ComputedCurrentServerTime);
 
                 LocalNotification.Builder builder = new LocalNotification.Builder();
                 LocalNotification notification = builder

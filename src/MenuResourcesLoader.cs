@@ -1,7 +1,6 @@
 using System.Collections;
 using MM;
 using MM.Online;
-using MM.Online.Services;
 using MelriLor;
 using MelriLor.Core;
 using UnityEngine;
@@ -21,7 +20,7 @@ public class MenuResourcesLoader : MonoBehaviour, ISceneLoader
 
 		yield return new WaitUntil( () => OnlineServiceManager.Instance.Ready );
 
-        AsyncMMOperation<ServerResponse> syncRequest = TimeService.Synchronise( true );
+        AsyncMMOperation<ServerResponse> syncRequest = Services.TimeService.Synchronise( true );
 		yield return syncRequest;
         
 		SceneSingleton<BootLoader>.Instance.RefreshInboxMessage();

@@ -3,7 +3,6 @@ using System;
 using Definitions;
 using MelriLor.Core;
 using MM.Online;
-using MM.Online.Services;
 using MelriLor.Notifications;
 
 /// <summary>
@@ -20,7 +19,7 @@ public class MonsterEvolutionNotifications : SceneSingleton<MonsterEvolutionNoti
     public void RegisterTrainingNotifications(MonsterDefinition definition) {
         // The remaining time is measured against server time, then added to the device clock, so a
         // skewed device clock does not shift the reminder.
-        TimeSpan offset = definition.TrainingFinishTime.Subtract(TimeService.ComputedCurrentServerTime);
+        TimeSpan offset = definition.TrainingFinishTime.Subtract(Services.TimeService.ComputedCurrentServerTime);
         
         LocalNotification.Builder builder = new LocalNotification.Builder();
         LocalNotification notification = builder

@@ -1,4 +1,4 @@
-using MM.Online.Services;
+using static MM.Online.Services;
 using MelriLor.Core;
 using UnityEngine;
 using UnityEngine.UI;

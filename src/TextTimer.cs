@@ -1,7 +1,7 @@
 using System;
 using UnityEngine;
 using UnityEngine.UI;
-using MM.Online.Services;
+using static MM.Online.Services;
 using MelriLor.Core;
 
 public class TextTimer : MonoBehaviour

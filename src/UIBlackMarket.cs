@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using MM.Online;
 using MM.Online.Models;
-using MM.Online.Services;
 using MelriLor.Core;
 using UnityEngine;
 using UnityEngine.UI;
@@ -92,7 +91,7 @@ public class UIBlackMarket : Window, IShowable
     {
         // If the offer has already expired, the span is negative and the wait ends at once, so the
         // ended popup shows straight away.
-        TimeSpan timeSpan = m_blackMarket.ExpireTime - TimeService.ComputedCurrentServerTime;
+        TimeSpan timeSpan = m_blackMarket.ExpireTime - Services.TimeService.ComputedCurrentServerTime;
 
         yield return new WaitForSecondsRealtime((float)timeSpan.TotalSeconds);
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using MM.Online;
 using MM.Online.Models;
-using MM.Online.Services;
 using UnityEngine;
 
 /// <summary>
@@ -54,7 +53,7 @@ public class UIBlackMarketMapHandler : MonoBehaviour
     private IEnumerator WaitOfferEnd()
     {
         var playerService = OnlineServiceManager.Instance.GetService<PlayerService>();
-        TimeSpan timeSpan = playerService.Player.BlackMarket.ExpireTime - TimeService.ComputedCurrentServerTime;
+        TimeSpan timeSpan = playerService.Player.BlackMarket.ExpireTime - Services.TimeService.ComputedCurrentServerTime;
         yield return new WaitForSecondsRealtime((float)timeSpan.TotalSeconds);
 
         gameObject.DestroyChildren();
