@@ -1,7 +1,6 @@
 using System.Collections;
 using MM;
 using MM.Online;
-using MM.Online.Services;
 using MelriLor;
 using MelriLor.Core;
 using UnityEngine;
@@ -21,8 +20,8 @@ public class MenuResourcesLoader : MonoBehaviour, ISceneLoader
 
 		yield return new WaitUntil( () => OnlineServiceManager.Instance.Ready );
 
-        AsyncMMOperation<ServerResponse> syncRequest = TimeService.Synchronise( true );
-		yield return syncRequest;
+        AsyncMMOperation<ServerResponse> syncRequest = Services.TimeService.Synchronise( true );
+		yield return syncRequest.Wait();
         
 		SceneSingleton<BootLoader>.Instance.RefreshInboxMessage();
 

@@ -44,7 +44,7 @@ public class StoryScreen : WindowScene, IShowable<StoryScreenContext>
 		var user = CoreObjectManager.ServiceManager.GetService<UserService>();
 		if (user != null && user.CurrentUser != null)
 		{
-			m_playerName = user.CurrentUser.Alias;
+			m_playerName = user.CurrentUser.Name;
 		}
 		StartCoroutine(StoryCoroutine());
 	}

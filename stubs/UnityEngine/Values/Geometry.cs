@@ -64,6 +64,11 @@ namespace UnityEngine
 			m_Center = min + m_Extents;
 		}
 
+		public void Encapsulate(Bounds bounds)
+		{
+			SetMinMax(Vector3.Min(min, bounds.min), Vector3.Max(max, bounds.max));
+		}
+
 		// Slab test. distance is where the ray enters the box; it is negative when the ray
 		// starts inside, and 0 when there is no hit.
 		public bool IntersectRay(Ray ray, out float distance)
