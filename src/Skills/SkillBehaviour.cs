@@ -19,7 +19,11 @@ namespace Skills
         public Action<SkillBehaviour> Deactivated = delegate {};
 
         public GameObject                           SkillEffectPrefab;
+<<<<<<< HEAD
         public Definitions.SkillBehaviourDefinition Definition;
+=======
+        public global::Definitions.SkillBehaviourDefinition Definition;
+>>>>>>> model
 
         public DefinitionSkill DefinitionBestSkillSelfTeam;
         public DefinitionSkill DefinitionBestSkillEnemyTeam;
@@ -62,7 +66,11 @@ namespace Skills
 
         public SkillBehaviourTargets Targetting { get { return m_targetting; } }
 
+<<<<<<< HEAD
         public virtual SkillBehaviour Construct(Monster monster, Definitions.SkillBehaviourDefinition definition)
+=======
+        public virtual SkillBehaviour Construct(Monster monster, global::Definitions.SkillBehaviourDefinition definition)
+>>>>>>> model
         {
             CastingMonster = monster;
             Definition     = definition;
@@ -106,7 +114,7 @@ namespace Skills
             if (m_activatedCount == 0 && Definition.LastsForNumberOfTurns > 0)
             {
                 m_battleFlow = SceneSingleton<Battle>.Instance.GetComponent<BattleFlow>();
-                if (Definition.TurnOverride != Definitions.SkillBehaviourDefinition.TOType.None)
+                if (Definition.TurnOverride != BattleFlow.State.None)
                 {
                     m_battleFlow.AttachPhase(OnTurnCompleted, Definition.TurnOverride);
                 }
@@ -171,7 +179,7 @@ namespace Skills
             // otherwise.
             if (Definition.LastsForNumberOfTurns > 0 && m_battleFlow)
             {
-                if (Definition.TurnOverride != Definitions.SkillBehaviourDefinition.TOType.None)
+                if (Definition.TurnOverride != BattleFlow.State.None)
                 {
                     m_battleFlow.DetachFromPhase(OnTurnCompleted);
                 }
