@@ -11,7 +11,7 @@ using System.Threading.Tasks;
 
 namespace StandIn.Server
 {
-	public class StandInServer
+	public partial class StandInServer
 	{
 		public class User
 		{
@@ -339,6 +339,12 @@ namespace StandIn.Server
 						}
 					}
 					return states;
+				case "map/node/start":
+				case "map/node/end":
+				case "3/map/city/start":
+				case "map/city/go":
+				case "map/node/cleanup/start":
+				case "3/map/node/cleanup/finish": return this.AnswerMap(user, path, args);
 				case "battle/begin": return this.BattleBegin(user, args);
 				case "battle/submit": return this.BattleSubmit(user, args);
 				case "alliance": return args.ContainsKey("name") ? this.AllianceCreate(user, args) : this.AllianceOf(user);
@@ -370,10 +376,7 @@ namespace StandIn.Server
 
 		private Dictionary<string, object> Map(User user)
 		{
-			return new Dictionary<string, object>()
-			{
-				{ "nodes", user.MapStars.Select(p => (object)new Dictionary<string, object>() { { "n", p.Key }, { "s", p.Value }, { "c", true } }).ToList() }
-			};
+			return this.MapMessage(user);
 		}
 
 		/// <summary>
@@ -382,7 +385,7 @@ namespace StandIn.Server
 		private object BattleBegin(User user, Dictionary<string, object> args)
 		{
 			long node = Long(args, "node");
-			if (node > 0 && !user.MapStars.ContainsKey(node - 1))
+			if (node > 1 && !user.MapStars.ContainsKey(node - 1))
 			{
 				throw new Failure(400, 10115, "Map node not unlocked");
 			}
