@@ -114,7 +114,7 @@ public class Carousel : MonoBehaviour
 
 				// When the reward is not a shard, a random gacha monster's shard acts as a decoy.
 				var monster = monsters[Random.Range(0, monsters.Count)];
-				Definitions.MonsterDefinition definition = monster.Monster;
+				Definitions.MonsterDescription definition = monster.Monster;
 				m_shardIcon.Resource = GameManifest.Instance.Monsters.GetMonster(definition.Identifier).ShardIcon;
 			}
 			else

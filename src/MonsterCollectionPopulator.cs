@@ -198,7 +198,7 @@ public class MonsterCollectionPopulator : MonoBehaviour
             }
             else if (m.IsDefendingVault)
             {
-                portrait.ShowDefendingState(true);
+                portrait.ShowRaidState(true, true);
                 portrait.Disabled = true;
             }
             else if (state == MonsterEvolution.State.Training)
@@ -244,15 +244,15 @@ public class MonsterCollectionPopulator : MonoBehaviour
     {
         var sorted = new List<MonsterDefinition>();
 
-        if (data.Element)
+        if (data.SortBy == MonsterFilterData.SortingOptions.Element)
         {
             sorted = m_allMonsters.OrderByDescending(x => x.Element.Identifier).ToList();
         }
-        else if (data.Class)
+        else if (data.SortBy == MonsterFilterData.SortingOptions.Class)
         {
             sorted = m_allMonsters.OrderByDescending(x => x.Subtype.Subtype).ToList();
         }
-        else if (data.Power)
+        else if (data.SortBy == MonsterFilterData.SortingOptions.Power)
         {
             sorted = m_allMonsters
                 .OrderByDescending(x => x.Type.Tier)

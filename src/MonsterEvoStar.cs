@@ -51,7 +51,7 @@ public class MonsterEvoStar : MonoBehaviour
     /// Both animator flags are cleared before activating so a reused star does not keep showing
     /// complete or pulsing.
     /// </summary>
-    public void Init(bool active, float fill)
+    public void Init(bool active, float fill = 1f)
     {
         StarAnimator.SetBool("StarComplete", false);
         StarAnimator.SetBool("StarPulse", false);

@@ -99,8 +99,8 @@ public class MonsterFilterSorter : Singleton<MonsterFilterSorter>
             data.Ascending          = PlayerSettingsStorage.GetBool(m_keyAscending);
             // The stored ints are cast straight to the enums, so the enums' numeric values must
             // stay fixed or saved settings will load as different options.
-            data.SortBy             = (MonsterFilterData.SortingOptions)PlayerSettingsStorage.GetInt(m_keySortBy);
-            data.DisplayBy          = (MonsterFilterData.DisplayOptions)PlayerSettingsStorage.GetInt(m_keyDisplayBy);
+            data.SortBy             = (MonsterFilterData.SortingOptions)PlayerSettingsStorage.GetInt(m_keySortBy, 0);
+            data.DisplayBy          = (MonsterFilterData.DisplayOptions)PlayerSettingsStorage.GetInt(m_keyDisplayBy, 0);
 
         MM.Log.DebugYellow("Loaded Sorting Information");
 

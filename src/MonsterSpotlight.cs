@@ -53,6 +53,6 @@ public class MonsterSpotlight : Window, IShowable<Definitions.MonsterDefinition>
   }
   public void UIClose()
   {
-    WindowFlow.Instance.Trigger("Back");
+    global::WindowFlow.Instance.Trigger("Back");
   }
 }

@@ -228,7 +228,7 @@ public class UIMonsterDetails : Window, IShowable<UMonsterDetailsContext>
     private void UpdateBadges()
     {
         // Skill lists are built before they are read, because the badge checks depend on them.
-        Definitions.MonstersDatabase.Instance.ConstructMonsterSkills(m_selectedDefinition);
+        Definitions.MonstersDatabase.Instance.ConstructMonsterSkills(m_selectedDefinition, false);
         m_selectedDefinition.ActiveSkillDefinitions.ForEach(s => MM.Log.Info("active: {0}", s.Identifier));
         m_selectedDefinition.PassiveSkillDefinitions.ForEach(s => MM.Log.Info("passive: {0}", s.Identifier));
 

@@ -10,7 +10,7 @@ namespace Definitions
 	{
 		public SkillType SkillType;
 		public SkillBehaviourCategory Category;
-		public State TurnOverride;
+		public BattleFlow.State TurnOverride;
 		public bool Reversible = false;
 		public bool CastsPerTurn = false;
 		public string TriggerNext = null;
