@@ -11,7 +11,7 @@ using System.Threading.Tasks;
 
 namespace StandIn.Server
 {
-	public class StandInServer
+	public partial class StandInServer
 	{
 		public class User
 		{
@@ -351,6 +351,11 @@ namespace StandIn.Server
 					left.Members.Remove(user.Id);
 					user.AllianceId = 0;
 					return new Dictionary<string, object>() { { "alliance", null } };
+			}
+
+			if (this.AnswerMonsters(path, user, args, out object monsters))
+			{
+				return monsters;
 			}
 
 			throw new Failure(404, 1003, "Unknown path /mm/" + path);
