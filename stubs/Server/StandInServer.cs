@@ -365,6 +365,11 @@ namespace StandIn.Server
 				return shop;
 			}
 
+			if (this.AnswerMonsters(path, user, args, out object monsters))
+			{
+				return monsters;
+			}
+
 			throw new Failure(404, 1003, "Unknown path /mm/" + path);
 		}
 
