@@ -192,6 +192,22 @@ public class AllianceHUBScreen : MonoBehaviour
         }
     }
 
+    public void OnShieldBuyConfirmation()
+    {
+        StartCoroutine(RefreshFromServer());
+    }
+
+    public void OnShieldExpired()
+    {
+        StartCoroutine(RefreshFromServer());
+    }
+
+    private IEnumerator RefreshFromServer()
+    {
+        yield return AllianceRequest.GetUserAlliance();
+        Refresh();
+    }
+
     public void OnJoinAttackPressed()
     {
         m_hubContext.OnJoinRaid();

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
+using MM.Online;
 using MM.Online.Models;
 using MM.Online.Requests;
 using MelriLor.Core;

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using MM.Online;
+using MM.Online.Requests;
 
 /*
 
@@ -45,7 +46,7 @@ public class AllianceJoinSearchScreen : MonoBehaviour {
         yield return request;
 
         if(request.IsSuccessful) {
-            PopulateContent(request.Alliances);
+            PopulateContent(request.Alliances.ConvertAll(serverAlliance => { Alliance alliance = new Alliance(); alliance.SyncFrom(serverAlliance); return alliance; }));
         }
     }
 
@@ -86,7 +87,7 @@ public class AllianceJoinSearchScreen : MonoBehaviour {
     System.Collections.IEnumerator JoinRequestHandle(AllianceSearchEntry entry) {
 
         AllianceService allianceService = OnlineServiceManager.Instance.GetService<AllianceService>();
-        AsyncMMOperation<AllianceService.AllianceJoinResult> operation = allianceService.JoinAlliance(entry.Alliance.Id);
+        AsyncMMOperation<ServerResponse> operation = allianceService.JoinAlliance(entry.Alliance.Id);
         yield return operation.Wait();
 
         // On a successful join the flow moves to the alliance hub.

@@ -3,6 +3,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine.UI;
+using MM.Online;
 using MM.Online.Models;
 using MM.Online.Requests;
 using MelriLor;

@@ -26,6 +26,16 @@ public class ErrorContext
         Unknown
     }
 
+    public static class OptionResult
+    {
+        public const Response Accept = Response.Yes, Reject = Response.No;
+    }
+
+    public static class Option
+    {
+        public const Response Option1 = Response.Yes;
+    }
+
     /// <summary>
     /// Defaults give one "OK" button and no "No" button, which also locks the back button.
     /// </summary>
@@ -150,6 +160,11 @@ public class ErrorContext
 /// </summary>
 public class ErrorPopup: SceneSingleton< ErrorPopup >
 {
+    public static class Result
+    {
+        public const ErrorContext.Response Confirm = ErrorContext.Response.Yes, Negative = ErrorContext.Response.Yes;
+    }
+
     [SerializeField]
     public GameObject m_root;
 

@@ -44,6 +44,7 @@ public class PlayerStateAlliance
 	public AllianceXPLeaderboard AllianceXPLeaderboard { get; private set; }
 
 	public AllianceMember.Role PlayerRole { get; private set; }
+	public int AllianceRank { get; set; }
 	public bool HasContribution { get; set; }
 
 	/// <summary>

@@ -1,5 +1,6 @@
 using Definitions;
 using MM.Online;
+using MM.Online.Models;
 using MelriLor.Core;
 using static MelriLor.FenbeLio.CoreObjectManager;
 using MelriLor.FenbeLio.Services;
@@ -172,6 +173,24 @@ public static class RaidBadges
     {
         Singleton<PlayerState>.Instance.Inbox.ReadAllVaultPayoutMessages();
         VaultPayoutWasSeen();
+    }
+
+    /// <summary>
+    /// True when the daily soft currency contribution to the alliance XP can be made again.
+    /// </summary>
+    public static bool HasFreeContributions()
+    {
+        bool isLoggedIn = Singleton<PlayerState>.Instance.Alliance.IsLoggedIn;
+        if (!isLoggedIn)
+        {
+            return false;
+        }
+        AllianceLevelingState leveling = Singleton<PlayerState>.Instance.Alliance.AllianceLeveling;
+        if (leveling == null || Singleton<PlayerState>.Instance.Alliance.Alliance.AtMaxLevel)
+        {
+            return false;
+        }
+        return leveling.Costs.SoftCurrencyCost.HasValue && leveling.Costs.ResetDateTime.GetValueOrDefault() <= MM.Online.Services.TimeService.ComputedCurrentServerTime;
     }
 
     public static bool HasNewPerk()

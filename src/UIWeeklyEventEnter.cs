@@ -9,7 +9,7 @@ using MelriLor.FenbeLio;
 /// Shows the rewards of one weekly event and either enters it or closes it when the window goes
 /// away.
 /// </summary>
-public class UIWeeklyEventEnter : MelriLor.Core.Window, IShowable<MapEvent>
+public class UIWeeklyEventEnter : Window, IShowable<MapEvent>
 {
     #region Private Fields
 	[SerializeField]

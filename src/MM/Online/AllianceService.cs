@@ -42,6 +42,14 @@ namespace MM.Online
 		}
 
 
+		public class AllianceLeaderboardResult : ServerResponse
+		{
+			public List< ServerAllianceRank > Current = new List< ServerAllianceRank >();
+			public List< ServerAllianceRank > Previous = new List< ServerAllianceRank >();
+			public ServerAllianceRank AllianceCurrent;
+			public ServerAllianceRank AlliancePrevious;
+		}
+
 		public AllianceService()
 		{
 
@@ -70,6 +78,23 @@ namespace MM.Online
 		{
 			base.Start( requestManager , serviceManager );
 			m_userService = CoreObjectManager.ServiceManager.GetService<UserService>();
+
+			MessageDispatcher dispatcher = MessageDispatcher.Instance;
+			dispatcher.AddMessageObjectHandler( "alliance" , OnAllianceReceived );
+			dispatcher.AddMessageHandler( "alliance_members" , data => Alliance.OnServerMembers( ReadList( data , "list" , AllianceMember.CreateFromDataTree ) ) );
+			dispatcher.AddMessageHandler( "alliance_role" , data => Alliance.OnServerPlayerRole( new AllianceMember.Role() { Name = data.TryGetTypedValue( "name" , out string name ) ? name : null , Permission = data.TryGetTypedValue( "permission_mask" , out long mask ) ? mask : 0 } ) );
+			dispatcher.AddMessageHandler( "alliance_defense" , OnDefenseTeamsReceived );
+			dispatcher.AddMessageHandler( "alliance_leveling" , data => Alliance.OnLeveling( AllianceLevelingState.CreateFromDataTree( data ) ) );
+			dispatcher.AddMessageHandler( "alliance_xp_contributions" , data => Alliance.OnXPLeaderboardReceived( AllianceXPLeaderboard.ConstructFromDataTree( data ) ) );
+			dispatcher.AddMessageHandler( "alliance_lab" , data => Alliance.OnServerLab( AllianceLab.CreateFromDataTree( data ) ) );
+			dispatcher.AddMessageHandler( "alliance_attack_costs" , data => Alliance.OnInitiateCosts( AllianceAttackCosts.CreateFromDataTree( data ) ) );
+			dispatcher.AddMessageHandler( "raid_costs" , data => Alliance.OnRaidCostsReceived( RaidCostVariables.CreateFromDataTree( data ) ) );
+			dispatcher.AddMessageHandler( "raid" , OnRaidReceived );
+		}
+
+		private PlayerStateAlliance Alliance
+		{
+			get { return Singleton<PlayerState>.Instance.Alliance; }
 		}
 
 		#region Load/create Alliance Info Methods
@@ -174,6 +199,28 @@ namespace MM.Online
 	 }
 		#endregion
 
+		public AsyncMMOperation< AllianceLeaderboardResult > GetAllianceLeaderboardForUser()
+		{
+			Request r = new Request("/mm/alliance/leaderboard" , m_userService.CurrentUser , Request.Type.POST );
+			AsyncMMOperation< AllianceLeaderboardResult > op = new AsyncMMOperation< AllianceLeaderboardResult >( r );
+			r.SetCompleteCallback( (Request callbackRequest) => {
+				AllianceLeaderboardResult result = null;
+				if(callbackRequest.IsSuccessful && (callbackRequest.ResponseData != null))
+				{
+					IDictionary< string , object > current, previous;
+					result = new AllianceLeaderboardResult() { Success = true , RequestStatus = callbackRequest.Status };
+					result.Current = ReadList( callbackRequest.ResponseData , "current" , ServerAllianceRank.CreateFromDataTree );
+					result.Previous = ReadList( callbackRequest.ResponseData , "previous" , ServerAllianceRank.CreateFromDataTree );
+					result.AllianceCurrent = callbackRequest.ResponseData.TryGetTypedValue( "alliance_current" , out current ) ? ServerAllianceRank.CreateFromDataTree( current ) : null;
+					result.AlliancePrevious = callbackRequest.ResponseData.TryGetTypedValue( "alliance_previous" , out previous ) ? ServerAllianceRank.CreateFromDataTree( previous ) : null;
+				}
+				op.Complete( result );
+			} );
+			m_requestManager.Post( r );
+			return op;
+		}
+		#endregion
+
 		#region AllianceJoin/Leave/Promote/Demote etc
 		public AsyncMMOperation< ServerResponse > JoinAlliance(long allianceId)
         {
@@ -247,6 +294,11 @@ namespace MM.Online
             m_requestManager.Get(r);
             return op;
         }
+
+		public AsyncMMOperation< AllianceSearchResult > SearchRandomAlliance()
+		{
+			return FindAlliance( null );
+		}
 
 		public AsyncMMOperation< AllianceSearchResult > SearchAllianceByName(string keyword)
         {
@@ -599,6 +651,62 @@ namespace MM.Online
 			op.Complete(searchResult);
 		}
         
+		private static List< T > ReadList< T >( IDictionary< string , object > data , string key , Func< IDictionary< string , object > , T > create ) where T : class
+		{
+			List< T > items = new List< T >();
+			IList< object > list;
+			if( data.TryGetTypedValue( key , out list ) )
+			{
+				foreach( var item in list )
+				{
+					T parsed = item is IDictionary< string , object > ? create( (IDictionary< string , object >)item ) : null;
+					if( parsed != null )
+					{
+						items.Add( parsed );
+					}
+				}
+			}
+			return items;
+		}
+
+		/// <summary>
+		/// An alliance message without an alliance means the player is in none.
+		/// </summary>
+		private void OnAllianceReceived( object data )
+		{
+			IDictionary< string , object > tree = data as IDictionary< string , object >;
+			m_currentAlliance = tree != null ? ServerAlliance.CreateFromDataTree( tree ) : null;
+			Alliance.OnPlayerLoginCheckAlliance( m_currentAlliance != null );
+			Alliance.OnServerAlliance( m_currentAlliance );
+		}
+
+		/// <summary>
+		/// Each member's defence crew comes under their user id.
+		/// </summary>
+		private void OnDefenseTeamsReceived( IDictionary< string , object > data )
+		{
+			foreach( var entry in data )
+			{
+				long userId;
+				AllianceMember member = long.TryParse( entry.Key , out userId ) ? Alliance.GetMemberWithID( userId ) : null;
+				if( member != null && entry.Value is List< object > )
+				{
+					member.Lineup = AllianceMember.DefenceTeam.CreateFromDataTree( (List< object >)entry.Value );
+				}
+			}
+			Alliance.AllianceInfoUpdated();
+		}
+
+		private void OnRaidReceived( IDictionary< string , object > data )
+		{
+			IDictionary< string , object > eventTree, battleTree, userTree;
+			m_raidBattleState = data.TryGetTypedValue( "user" , out userTree ) ? RaidUserAttackContext.CreateFromDataTree( userTree ) : null;
+			Alliance.OnRaidStateReceived(
+				data.TryGetTypedValue( "event" , out eventTree ) ? RaidEventContext.LoadFromDataTree( eventTree ) : null ,
+				data.TryGetTypedValue( "battle" , out battleTree ) ? RaidBattleContext.LoadFromDataTree( battleTree ) : null ,
+				m_raidBattleState );
+		}
+
 		private void OnClaimEventRewardComplete( Request r , AsyncMMOperation< ServerResponse > op , Action< ServerResponse > onCompleteCallback )
 		{
 		}

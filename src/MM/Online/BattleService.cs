@@ -231,6 +231,28 @@ namespace MM.Online
 			return op;
 		}
 
+		public AsyncMMOperation<ServerResponse> AllianceBuyRaidShield()
+		{
+			var request = new Request("/mm/battle/raid/buy_shield", m_userService.CurrentUser, Request.Type.POST);
+			var op = new AsyncMMOperation<ServerResponse>(request);
+
+			request.SetCompleteCallback(r =>	{
+					ServerResponse result = null;
+					if (r.IsSuccessful && r.ResponseData != null)
+					{
+						MessageDispatcher.Instance.OnMessageReceived(r);
+
+						result = new ServerResponse(r);
+					}
+
+					op.Complete(result);
+				});
+
+			m_requestManager.Post(request);
+
+			return op;
+		}
+
 		public AsyncMMOperation<ServerBattleResult> RaidTeamWithdraw()
 		{
 			var request = new Request("/mm/battle/raid/team_withdraw", m_userService.CurrentUser, Request.Type.POST);

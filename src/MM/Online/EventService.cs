@@ -52,6 +52,70 @@ namespace MM.Online
 
 			return op;
 		}
+
+		public AsyncMMOperation<UserEventMessages> RequestEventUserMessages()
+		{
+			var request = new Request("/mm/messaging/events", m_userService.CurrentUser, Request.Type.POST);
+			var op = new AsyncMMOperation<UserEventMessages>(request);
+
+			request.SetCompleteCallback(r =>
+				{
+					var result = new UserEventMessages();
+					if (r.IsSuccessful && r.ResponseData != null)
+					{
+						result.Success = true;
+						result.RequestStatus = r.Status;
+						ReadList(r.ResponseData, "user", tree => result.UserEvents.Add(EventMessage.LoadFromDataTree(tree)));
+						ReadList(r.ResponseData, "alliance", tree => result.AllianceEvents.Add(EventMessage.LoadFromDataTree(tree)));
+						ReadList(r.ResponseData, "app", tree => result.AppEvents.Add(EventMessage.LoadFromDataTree(tree)));
+					}
+
+					op.Complete(result);
+				});
+
+			m_requestManager.Post(request);
+
+			return op;
+		}
+
+		public AsyncMMOperation<UserEventRewards> RequestEventRewards()
+		{
+			var request = new Request("/mm/messaging/event_rewards", m_userService.CurrentUser, Request.Type.POST);
+			var op = new AsyncMMOperation<UserEventRewards>(request);
+
+			request.SetCompleteCallback(r =>
+				{
+					var result = new UserEventRewards();
+					if (r.IsSuccessful && r.ResponseData != null)
+					{
+						result.Success = true;
+						result.RequestStatus = r.Status;
+						ReadList(r.ResponseData, "rewards", tree => result.RewardMessages.Add(Message.LoadFromDataTree(tree)));
+					}
+
+					op.Complete(result);
+				});
+
+			m_requestManager.Post(request);
+
+			return op;
+		}
+
+		private static void ReadList(IDictionary<string, object> data, string key, Action<Dictionary<string, object>> read)
+		{
+			List<object> items;
+			if (Helpers.TryGetTypedValue(data, key, out items))
+			{
+				foreach (var item in items)
+				{
+					var tree = item as Dictionary<string, object>;
+					if (tree != null)
+					{
+						read(tree);
+					}
+				}
+			}
+		}
 	}
 
 	/// <summary>

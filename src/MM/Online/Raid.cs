@@ -43,6 +43,11 @@ namespace MM.Online
 		{
 			return new RaidFetchLatestDefenseReport();
 		}
+
+		public static RaidBuyDefenseShield BuyRaidShield()
+		{
+			return new RaidBuyDefenseShield();
+		}
 	}
 
 	public class SubmitRaidBattle : ServiceRequest
