@@ -105,5 +105,25 @@ namespace UnityEngine
 			Color32 c = color;
 			return string.Format(CultureInfo.InvariantCulture, "{0:X2}{1:X2}{2:X2}{3:X2}", c.r, c.g, c.b, c.a);
 		}
+
+		// "#RGB", "#RRGGBB" or "#RRGGBBAA"; colour names are not known here.
+		public static bool TryParseHtmlString(string htmlString, out Color color)
+		{
+			color = new Color(0f, 0f, 0f, 1f);
+			if (string.IsNullOrEmpty(htmlString))
+				return false;
+			if (htmlString[0] != '#')
+				return false;
+			string hex = htmlString.Substring(1);
+			if (hex.Length == 3)
+				hex = new string(new[] { hex[0], hex[0], hex[1], hex[1], hex[2], hex[2] });
+			if (hex.Length == 6)
+				hex += "FF";
+			uint v;
+			if (hex.Length != 8 || !uint.TryParse(hex, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out v))
+				return false;
+			color = new Color32((byte)(v >> 24), (byte)(v >> 16), (byte)(v >> 8), (byte)v);
+			return true;
+		}
 	}
 }
