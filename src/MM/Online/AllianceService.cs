@@ -219,7 +219,6 @@ namespace MM.Online
 			m_requestManager.Post( r );
 			return op;
 		}
-		#endregion
 
 		#region AllianceJoin/Leave/Promote/Demote etc
 		public AsyncMMOperation< ServerResponse > JoinAlliance(long allianceId)
