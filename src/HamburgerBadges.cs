@@ -23,7 +23,7 @@ public class HamburgerBadges : MonoBehaviour {
 	[SerializeField] private Text m_cleanupText;
     private PrivateUserStateService m_privateUserState;
 	private PlayerState m_playerState;
-	private TimeService m_timeService;
+	private MM.Online.TimeService m_timeService;
 	private bool m_hasNewMonster;
 	private bool m_hasNewInbox;
 	private bool m_hasFreeGacha;

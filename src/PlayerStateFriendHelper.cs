@@ -113,7 +113,7 @@ public class PlayerStateFriendHelper
 		m_hasFriends = true;
 	}
 	
-	public void OnServerMercenaryHelper( ServerMonster mercenaryMonster )
+	public void OnServerMercenaryHelper( MM.Online.ServerMonster mercenaryMonster )
 	{
 		MonsterDefinition previous = CurrentMercenaryMonster;
 

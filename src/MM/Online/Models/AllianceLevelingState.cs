@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using MelriLor.FenbeLio;
 
-namespace MM.Online.Models
+namespace MM.Online
 {
 	/// <summary>
 	/// What a member may donate towards the alliance level today and the experience each currency
