@@ -63,35 +63,35 @@ public class Battle : SceneSingleton<Battle>
     public Player PlayerTwo { get { return m_playerTwo; } }
     public int TurnsPlayed { get; private set; }
     public BattleContext BattleContext { get { return m_battleContext; } }
-    public List<Monster> AttackingMonsters { get { return AttackerPlayer == Player.Type.One ? m_playerMonsters : m_opponentMonsters; } }
-    public List<Monster> DefendingMonsters { get { return AttackerPlayer == Player.Type.One ? m_opponentMonsters : m_playerMonsters; } }
+    public List<Monster> AttackingMonsters { get { return AttackerPlayer == Player.Type.Human ? m_playerMonsters : m_opponentMonsters; } }
+    public List<Monster> DefendingMonsters { get { return AttackerPlayer == Player.Type.Human ? m_opponentMonsters : m_playerMonsters; } }
     public List<Monster> PlayerMonsters { get { return m_playerMonsters; } }
     public List<Monster> OpponentMonsters { get { return m_opponentMonsters; } }
     #endregion Properties
 
     public List<Monster> GetAdversaryMonsters(Player.Type player)
     {
-        return player == Player.Type.One ? OpponentMonsters : PlayerMonsters;
+        return player == Player.Type.Human ? OpponentMonsters : PlayerMonsters;
     }
 
     public List<Monster> GetTeamMonsters(Player.Type player)
     {
-        return player == Player.Type.One ? PlayerMonsters : OpponentMonsters;
+        return player == Player.Type.Human ? PlayerMonsters : OpponentMonsters;
     }
 
     public Monster GetAdversaryMonster(Player.Type player)
     {
-        return player == Player.Type.One ? OpponentMonster : PlayerMonster;
+        return player == Player.Type.Human ? OpponentMonster : PlayerMonster;
     }
 
     public Monster GetAttackingMonster(Player.Type player)
     {
-        return player == Player.Type.One ? PlayerMonster : OpponentMonster;
+        return player == Player.Type.Human ? PlayerMonster : OpponentMonster;
     }
 
     public Player GetAdversary(Player.Type player)
     {
-        return player == Player.Type.One ? PlayerTwo : PlayerOne;
+        return player == Player.Type.Human ? PlayerTwo : PlayerOne;
     }
 
     /// <summary>
@@ -99,7 +99,7 @@ public class Battle : SceneSingleton<Battle>
     /// </summary>
     public void GetAttackingMonsters(Player.Type player, List<Monster> attackers)
     {
-        List<Monster> pool = player == Player.Type.One ? m_playerMonsters : m_opponentMonsters;
+        List<Monster> pool = player == Player.Type.Human ? m_playerMonsters : m_opponentMonsters;
 
         for (int i = 0; i < pool.Count; i++)
         {
@@ -187,7 +187,7 @@ public class Battle : SceneSingleton<Battle>
     /// </summary>
     public void AddMonsters(Player.Type player, List<Monster> monsters)
     {
-        List<Monster> source = (player == Player.Type.One ? m_playerMonsters : m_opponentMonsters);
+        List<Monster> source = (player == Player.Type.Human ? m_playerMonsters : m_opponentMonsters);
         source.AddRange(monsters);
 
         for (int i = 0; i < monsters.Count; i++)
@@ -204,7 +204,7 @@ public class Battle : SceneSingleton<Battle>
     {
         Monster previous = null;
 
-        if (player == Player.Type.One)
+        if (player == Player.Type.Human)
         {
             previous = PlayerMonster;
             PlayerMonster = monster;
@@ -312,11 +312,11 @@ public class Battle : SceneSingleton<Battle>
         bool battleFinished = victoryType == BattleVictoryType.Lost || ( victoryType == BattleVictoryType.Won  && !m_battleContext.HasNextWave);
         // Every result other than Won counts as a win for player two, including Retreated and
         // OutOfTime.
-        Player.Type victor = victoryType == BattleVictoryType.Won ? Player.Type.One : Player.Type.Two;
+        Player.Type victor = victoryType == BattleVictoryType.Won ? Player.Type.Human : Player.Type.Opponent;
 
         if (battleFinished)
         {
-            if (victor == Player.Type.One)
+            if (victor == Player.Type.Human)
             {
                 yield return DoFinalBlowSeq(lastMonster, damage);
                 // After the final-blow sequence the last monster is dealt exactly its remaining
@@ -367,7 +367,7 @@ public class Battle : SceneSingleton<Battle>
             }
             
             CleanupBattle();
-            BattleEnded(victoryType == BattleVictoryType.Won ? Player.Type.One : Player.Type.Two);
+            BattleEnded(victoryType == BattleVictoryType.Won ? Player.Type.Human : Player.Type.Opponent);
 
             TimeScaleManager.Flush();
 
@@ -412,7 +412,7 @@ public class Battle : SceneSingleton<Battle>
     /// </summary>
     public void ForceBattleOver(bool victory)
     {
-        Player.Type victor = victory ? Player.Type.One : Player.Type.Two; ;
+        Player.Type victor = victory ? Player.Type.Human : Player.Type.Opponent; ;
         BattleEnded(victor);
         m_battleResults.VictoryType = victory ? BattleVictoryType.Won : BattleVictoryType.Retreated;
         StartCoroutine(MenuCoroutine(victory ? BattleVictoryType.Won : BattleVictoryType.Retreated));
@@ -534,7 +534,7 @@ public class Battle : SceneSingleton<Battle>
         var player = PlayerOne as HumanPlayer;
         player.LockAllActions = false;
         Board.PopNoDarkenLock();
-        if (AttackerPlayer == Player.Type.One)
+        if (AttackerPlayer == Player.Type.Human)
             PlayerMonster.MonstersCard.ShowDamageText();
     }
 

@@ -16,7 +16,7 @@ public class CleaveContext : SkillEffectContext
     public MonsterAttack.CalculateDamageDelegate CalculateDamageFunction;
     public MonsterAttackEffect AttackEffect;
 
-    public CleaveContext(Monster caster, Monster target, List<Monster> aoeTargets, int gemCount, bool crit, MonsterAttack.CalculateDamageDelegate calculateDamage, MonsterAttackEffect attackEffect)
+    public CleaveContext(Monster caster, Monster target, List<Monster> aoeTargets, int gemCount, bool crit, MonsterAttack.CalculateDamageDelegate calculateDamage, MonsterAttackEffect attackEffect = null)
     {
         CastingMonster              = caster;
         Target                      = target;

@@ -15,7 +15,7 @@ public class CleaveImpact : SkillEffect
         GameObject effect = ObjectPool.Instance.Spawn(VisualEffectPrefab);
         ObjectPool.Instance.Despawn(effect, DestroyTime);
 
-        MonsterBattlePositions2 battlePosition = context.Target.PlayerType == MonsterBattlePositions.Position.Battle1 ? 
+        MonsterBattlePositions2 battlePosition = context.Target.PlayerType == Player.Type.Human ? 
             BattleAnimSequences.Instance.PlayerBattlePosition : BattleAnimSequences.Instance.OpponentBattlePosition;
         
         // The locator depends on orientation: portrait when the screen is taller than it is wide.

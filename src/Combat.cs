@@ -28,7 +28,7 @@ public class Combat : MonoBehaviour
 	/// </summary>
 	public bool PrepareAttack(Player player, Monster target)
 	{
-		if (player.PlayerType == Player.Type.Player)
+		if (player.PlayerType == Player.Type.Human)
 		{
 			m_attacker = m_battle.PlayerMonster;
 			m_adverseries = m_battle.OpponentMonsters;

@@ -33,7 +33,7 @@ public class OverKillChargeEffect : MonoBehaviour
 	/// <summary>
 	/// Remembered from the last OverKillCharge so that Commit charges the same side.
 	/// </summary>
-	Player.Type m_player = Player.Type.Local;
+	Player.Type m_player = Player.Type.Human;
 
 	/// <summary>
 	/// One slot per element, indexed by Element.Type, so the five entries match Fire through Dark.
@@ -50,7 +50,7 @@ public class OverKillChargeEffect : MonoBehaviour
 		m_player = player;
 		Battle battle = SceneSingleton<Battle>.Instance;
 		List<Monster> monsters;
-		if(m_player == Player.Type.Local)
+		if(m_player == Player.Type.Human)
 		{
 			monsters = battle.OpponentMonsters;
 		}
@@ -114,7 +114,7 @@ public class OverKillChargeEffect : MonoBehaviour
 
 		Battle battle = SceneSingleton<Battle>.Instance;
 		List<Monster> monsters;
-		if(m_player == Player.Type.Local)
+		if(m_player == Player.Type.Human)
 		{
 			monsters = battle.OpponentMonsters;
 		}

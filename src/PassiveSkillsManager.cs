@@ -248,7 +248,7 @@ public class PassiveSkillsManager : MonoBehaviour
 	{
 		switch (player.PlayerType)
 		{
-			case Player.Type.Player:
+			case Player.Type.Human:
 			{
 				CheckActivatedMonsterTrigger(m_battle.PlayerMonster, m_battle.PlayerMonsters);
 			}
@@ -267,7 +267,7 @@ public class PassiveSkillsManager : MonoBehaviour
 	{
 		switch (player.PlayerType)
 		{
-			case Player.Type.Player:
+			case Player.Type.Human:
 				{
 					CheckStartOfTurnAndHealth(m_battle.PlayerMonsters);
 				}
@@ -323,7 +323,7 @@ public class PassiveSkillsManager : MonoBehaviour
 
 		// After a taunt, every untaunted living monster on the target's team counts as protected,
 		// including the caster if on that team.
-		if (target.PlayerType == Player.Type.Player)
+		if (target.PlayerType == Player.Type.Human)
 		{
 			CheckOnProtectedByTaunt(m_battle.PlayerMonsters);
 		}
@@ -412,8 +412,8 @@ public class PassiveSkillsManager : MonoBehaviour
 		{
 			BattleFlow flow              = m_battle.GetComponent<BattleFlow>();
 			// Waiter goes to PlayerOne for player-side monsters, otherwise PlayerTwo.
-			Player player              = skill.CastingMonster.PlayerType == Player.Type.Player ? m_battle.PlayerOne : m_battle.PlayerTwo;
-			PassiveSkillWaiter waiter = player.PassiveSkills.TriggerPassiveSkill(skill);
+			Player player              = skill.CastingMonster.PlayerType == Player.Type.Human ? m_battle.PlayerOne : m_battle.PlayerTwo;
+			System.Collections.IEnumerator waiter = player.PassiveSkills.TriggerPassiveSkill(skill);
 
 			if (queueFirst)
 			{

@@ -16,7 +16,7 @@ public class PlayerPassiveSkills : MonoBehaviour
 		foreach (Skills.SkillBehaviour behaviour in skill.SkillBehaviours)
 		{
 			// Plays the charge animation on each caster before the effects.
-			AnimationPlayer animation = behaviour.CasterTargetted.GetComponentInChildren<AnimationPlayer>();
+			AnimationPlayer animation = behaviour.CastingMonster.GetComponentInChildren<AnimationPlayer>();
 
 			animation.Play(false, null, Constants.ChargeAnimName);
 		}

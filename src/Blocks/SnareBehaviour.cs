@@ -30,7 +30,7 @@ namespace Blocks {
 		/// </summary>
 		public override bool Pop(bool fromPowerGem) {
 			if (!fromPowerGem && m_boardSkill != null) {
-				m_boardSkill.Cast(casted: true);
+				m_boardSkill.Cast(ignorePassiveSkills: true);
 			}
 
 			ReparentIcon();

@@ -236,7 +236,7 @@ namespace Skills
             return Cast(true);
         }
 
-        public bool Cast(bool turnCast)
+        public bool Cast(bool turnCast = false)
         {
             Log.Debug("Cast...");
 
@@ -258,7 +258,7 @@ namespace Skills
         /// Unlike the parameterless Cast, this does not call CastEnded, so CastsCount is unchanged
         /// and no deactivation occurs.
         /// </summary>
-        public bool Cast(Monster target, bool turnCast)
+        public bool Cast(Monster target, bool turnCast = false)
         {
             if (CanCast(turnCast))
             {

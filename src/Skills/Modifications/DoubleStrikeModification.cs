@@ -51,7 +51,7 @@ namespace Skills.Modifications
         /// </summary>
         void OnPlayerCombatPhaseStarted(Player player)
         {
-            var target = player.PlayerType == Player.Type.Player1 ? Battle.Instance.PlayerMonster : Battle.Instance.OpponentMonster;
+            var target = player.PlayerType == Player.Type.Human ? Battle.Instance.PlayerMonster : Battle.Instance.OpponentMonster;
             m_attackHasStarted = m_target == target;
         }
 

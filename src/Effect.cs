@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public abstract class Effect : MonoBehaviour
+{
+	public abstract void Start();
+
+	public abstract void Stop();
+}
