@@ -1,0 +1,4 @@
+public static class Constants
+{
+	public const string ChargeAnimName = "Charge";
+}
