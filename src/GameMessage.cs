@@ -89,10 +89,10 @@ public class GameMessage : IComparable<GameMessage>
 
 public static class GameMessageConstants
 {
-    public const string VaultPayoutMessage = "vault_payout";
-    public const string UpsellAnnouncementID = "upsell";
-    public static readonly string[] AppAnnouncementWhiteList = { "announcement", "app_announcement" };
-    public static readonly string[] CustomerSupportWhiteList = { "customer_support", "support" };
+    public const int VaultPayoutMessage = 3;
+    public const int UpsellAnnouncementID = 4;
+    public static readonly int[] AppAnnouncementWhiteList = { 0 };
+    public static readonly int[] CustomerSupportWhiteList = { 1 };
 
     public const string Title = "title";
     public const string Description = "description";

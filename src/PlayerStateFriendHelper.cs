@@ -5,6 +5,7 @@ using MelriLor.FenbeLio.Services;
 using MelriLor.Social;
 
 using Definitions;
+using MM.Online;
 using MM.Online.Models;
 
 public class FriendMonster

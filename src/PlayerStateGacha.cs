@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 
+using MelriLor.Core;
 using MelriLor.FenbeLio;
 using MM.Online;
 

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using MelriLor.Core;
 using MelriLor.FenbeLio;
 using UnityEngine;
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using MelriLor.Core;
 using MelriLor.FenbeLio;
 
 /// <summary>

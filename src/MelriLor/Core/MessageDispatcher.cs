@@ -7,24 +7,10 @@ namespace MelriLor.Core
 	/// Hands the entries of a server response to the handlers registered for their keys: a dictionary entry
 	/// to a message handler, any value to an object handler.
 	/// </summary>
-	public class MessageDispatcher
+	public class MessageDispatcher : Singleton<MessageDispatcher>
 	{
-		static MessageDispatcher s_instance;
-
 		readonly Dictionary<string, List<Action<IDictionary<string, object>>>> m_messageHandlers = new Dictionary<string, List<Action<IDictionary<string, object>>>>();
 		readonly Dictionary<string, List<Action<object>>> m_objectHandlers = new Dictionary<string, List<Action<object>>>();
-
-		public static MessageDispatcher Instance
-		{
-			get
-			{
-				if (s_instance == null)
-				{
-					s_instance = new MessageDispatcher();
-				}
-				return s_instance;
-			}
-		}
 
 		public void AddMessageHandler(string key, Action<IDictionary<string, object>> handler)
 		{
