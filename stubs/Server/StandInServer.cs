@@ -11,7 +11,7 @@ using System.Threading.Tasks;
 
 namespace StandIn.Server
 {
-	public class StandInServer
+	public partial class StandInServer
 	{
 		public class User
 		{
@@ -325,6 +325,12 @@ namespace StandIn.Server
 			if (!user.LoggedInToGame)
 			{
 				throw new Failure(401, 1004, "Not logged in");
+			}
+
+			object answer = this.AnswerEvents(user, path, args) ?? this.AnswerAlliance(user, path, args);
+			if (answer != null)
+			{
+				return answer;
 			}
 
 			switch (path)
