@@ -142,6 +142,7 @@ namespace StandIn.Server
 				lock (this.m_lock)
 				{
 					this.Calls.Add(path);
+					this.m_method = context.Request.HttpMethod;
 					int fail;
 					if (this.m_failNext.TryGetValue(path, out fail) && fail > 0)
 					{
@@ -345,6 +346,12 @@ namespace StandIn.Server
 						}
 					}
 					return states;
+				case "map/node/start":
+				case "map/node/end":
+				case "3/map/city/start":
+				case "map/city/go":
+				case "map/node/cleanup/start":
+				case "3/map/node/cleanup/finish": return this.AnswerMap(user, path, args);
 				case "battle/begin": return this.BattleBegin(user, args);
 				case "battle/submit": return this.BattleSubmit(user, args);
 				case "alliance": return args.ContainsKey("name") ? this.AllianceCreate(user, args) : this.AllianceOf(user);
@@ -357,6 +364,16 @@ namespace StandIn.Server
 					left.Members.Remove(user.Id);
 					user.AllianceId = 0;
 					return new Dictionary<string, object>() { { "alliance", null } };
+			}
+
+			if (this.AnswerShop(path, user, args, out object shop))
+			{
+				return shop;
+			}
+
+			if (this.AnswerMonsters(path, user, args, out object monsters))
+			{
+				return monsters;
 			}
 
 			throw new Failure(404, 1003, "Unknown path /mm/" + path);
@@ -376,10 +393,7 @@ namespace StandIn.Server
 
 		private Dictionary<string, object> Map(User user)
 		{
-			return new Dictionary<string, object>()
-			{
-				{ "nodes", user.MapStars.Select(p => (object)new Dictionary<string, object>() { { "n", p.Key }, { "s", p.Value }, { "c", true } }).ToList() }
-			};
+			return this.MapMessage(user);
 		}
 
 		/// <summary>
@@ -388,7 +402,7 @@ namespace StandIn.Server
 		private object BattleBegin(User user, Dictionary<string, object> args)
 		{
 			long node = Long(args, "node");
-			if (node > 0 && !user.MapStars.ContainsKey(node - 1))
+			if (node > 1 && !user.MapStars.ContainsKey(node - 1))
 			{
 				throw new Failure(400, 10115, "Map node not unlocked");
 			}
