@@ -7,6 +7,7 @@ using MM.Online;
 using MelriLor.FenbeLio.Services;
 using System.Collections.Generic;
 using MelriLor.FenbeLio;
+using UserModel = MelriLor.FenbeLio.User;
 
 
 /// <summary>

@@ -54,6 +54,12 @@ namespace UnityEngine
 			get { return System.Text.Encoding.UTF8.GetString(bytes); }
 		}
 
+		// A blank placeholder of the picture: images are not decoded here.
+		public Texture2D texture
+		{
+			get { return isDone && error == null ? new Texture2D(1, 1) : null; }
+		}
+
 		public AssetBundle assetBundle
 		{
 			get
