@@ -3,17 +3,6 @@ using UnityEngine;
 
 public partial class BattleAnimSequences
 {
-	private class MonsterLocator
-	{
-		public Monster Monster;
-
-		public AnimTweenTarget SlotLocator;
-
-		public MonsterBattlePositions2.ActionPositions ActionPositions;
-
-		public TweenTarget ActiveState;
-	}
-
 	/// <summary>
 	/// The human's active monster and the camera move in for the finishing blow, the callout and the
 	/// slashes on the target play, then everything returns to its place.

@@ -190,15 +190,6 @@ namespace StandIn.Server
 			return (long)Math.Ceiling(Math.Max(1.0, secondsLeft / 60.0) * rule.SkipPerMinute);
 		}
 
-		private static void Spend(User user, string currency, long amount)
-		{
-			if (user.Wallet[currency] < amount)
-			{
-				throw new Failure(400, 10010, "Not enough " + currency);
-			}
-			user.Wallet[currency] -= amount;
-		}
-
 		private static void SpendPotion(Armoury armoury, string potion)
 		{
 			if (armoury.Potions[potion] <= 0)
