@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using MM.Online;
 using MM.Online.Models;
 using Xunit;
 
