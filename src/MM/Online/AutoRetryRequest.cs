@@ -14,7 +14,8 @@ namespace MM.Online
 
     /// <summary>
     /// Makes a call again until it succeeds. Unless silent, each failure asks the player first whether to retry
-    /// (or, when allowed, to give up); a silent retry waits a little longer each time.
+    /// (or, when allowed, to give up); a silent retry waits a little longer each time. Given the errors it handles,
+    /// any other error ends it.
     /// </summary>
     public class AutoRetryRequestHandler<T>
     {
@@ -31,7 +32,7 @@ namespace MM.Online
 
         public int Attempts { get; private set; }
 
-        public IEnumerator Execute(bool allowQuit, bool allowBusy, string buttonLine, bool silent = false, Action onRetry = null, Action onQuit = null)
+        public IEnumerator Execute(bool allowQuit = false, bool allowBusy = false, string buttonLine = null, bool silent = false, Action onRetry = null, Error[] handledErrors = null)
         {
             float delay = 0.5f;
             while (true)
@@ -50,7 +51,7 @@ namespace MM.Online
                     RequestBlockerScreen.Instance.Hide();
                 }
 
-                if (this.Request.IsSuccessful)
+                if (this.Request.IsSuccessful || (handledErrors != null && Array.IndexOf(handledErrors, this.Request.Request.Status.MMServerError) < 0))
                 {
                     yield break;
                 }
@@ -66,11 +67,6 @@ namespace MM.Online
                     yield return SceneSingleton<ErrorPopup>.Instance.ShowAndWait(context);
                     if (allowQuit && context.Result == ErrorContext.Response.No)
                     {
-                        if (onQuit != null)
-                        {
-                            onQuit();
-                        }
-
                         yield break;
                     }
                 }

@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using MelriLor.FenbeLio;
 using MM.Online.Models;
+using MelriLor.Core;
 
 namespace MM.Online
 {

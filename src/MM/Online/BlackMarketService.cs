@@ -3,6 +3,7 @@ using MelriLor;
 using MelriLor.FenbeLio.Services;
 using System;
 using MelriLor.FenbeLio;
+using MelriLor.Core;
 
 namespace MM.Online
 {

@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using MelriLor.FenbeLio;
 using MM.Online;
 using MM.Online.Models;
+using MelriLor.Core;
 
 namespace MM.Online
 {

@@ -5,6 +5,7 @@ using System;
 
 using MM.Online.Models;
 using MelriLor.FenbeLio;
+using MelriLor.Core;
 
 namespace MM.Online 
 {

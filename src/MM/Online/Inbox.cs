@@ -36,7 +36,7 @@ namespace MM.Online
 
 	public class RefreshInboxMessages : ServiceRequest
 	{
-		public List<Message> FenbeLioMessages
+		public List<MelriLor.FenbeLio.Message> FenbeLioMessages
 		{
 			get;
 			private set;

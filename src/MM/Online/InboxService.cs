@@ -4,6 +4,7 @@ using System;
 
 using MM.Online.Models;
 using MelriLor.FenbeLio.Services;
+using MelriLor.Core;
 
 namespace MM.Online 
 {

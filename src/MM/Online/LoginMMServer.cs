@@ -53,7 +53,7 @@ namespace MM.Online
             this.m_dispatchCondition = dispatchCondition;
         }
 
-        public ServerPlayer Player { get; private set; }
+        public PlayerState Player { get; private set; }
 
         protected override IEnumerator ProcessRequest()
         {
@@ -63,7 +63,7 @@ namespace MM.Online
             if (playerService.IsloggedIn)
             {
                 this.Status = new RequestStatus(Error.None, null);
-                this.Player = playerService.Player;
+                this.Player = playerService.PlayerState;
                 this.IsSuccessful = true;
                 yield break;
             }
@@ -94,7 +94,7 @@ namespace MM.Online
             playerState.Login(fenbeLioLogin.User.FenbeLioID);
             MessageDispatcher.Instance.OnMessageReceived(login.Request);
 
-            this.Player = playerService.Player;
+            this.Player = playerService.PlayerState;
             this.IsSuccessful = true;
             PlayerService.PlayerLoggedIn(playerState);
         }

@@ -6,6 +6,7 @@ using System;
 using MM.Online.Models;
 using MelriLor.FenbeLio;
 using MelriLor.FenbeLio.Services;
+using MelriLor.Core;
 
 namespace MM.Online 
 {
@@ -27,7 +28,8 @@ namespace MM.Online
 				Active,
 				Complete,
 				Collect,
-				Invalid
+				Invalid,
+				Unknown
 			}
 
 			public struct StatusData

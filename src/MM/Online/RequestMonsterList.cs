@@ -32,14 +32,14 @@ namespace MM.Online
             }
 
             PlayerService ps = OnlineServiceManager.Instance.GetService<PlayerService>();
-            AsyncMMOperation<List<ServerMonster>> request = ps.RequestPlayerMonsters();
+            AsyncMMOperation<bool> request = ps.RequestPlayerMonsters();
             yield return request.Wait();
 
-            if (request.Data != null)
+            if (request.Data)
             {
                 // Replaces the list reference, so callers holding the old list do not see the
                 // update.
-                m_monsterList = request.Data;
+                m_monsterList = new List<ServerMonster>(ps.Player.Monsters);
                 IsSuccessful = true;
             }
         }

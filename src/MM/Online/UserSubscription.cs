@@ -1,6 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using MelriLor.FenbeLio;
+using MelriLor.Core;
 
 namespace MM.Online
 {

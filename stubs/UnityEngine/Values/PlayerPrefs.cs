@@ -95,10 +95,26 @@ namespace UnityEngine
 
 		public static string GetString(string key)
 		{
+			return GetString(key, "");
+		}
+
+		public static string GetString(string key, string defaultValue)
+		{
 			lock (s_lock)
 			{
 				string value;
-				return Data.Strings.TryGetValue(key, out value) ? value : "";
+				return Data.Strings.TryGetValue(key, out value) ? value : defaultValue;
+			}
+		}
+
+		public static void Save()
+		{
+			lock (s_lock)
+			{
+				if (s_store != null)
+				{
+					Write();
+				}
 			}
 		}
 

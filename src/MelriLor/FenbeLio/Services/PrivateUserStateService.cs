@@ -61,7 +61,7 @@ namespace MelriLor.FenbeLio.Services
 		/// <summary>
 		/// Sends the local state to the backend. With takeServerState the backend's copy replaces the local one instead.
 		/// </summary>
-		public AsyncFenbeLioOperation<bool> Synchronise(SynchroniseFinished onFinished, bool takeServerState)
+		public AsyncFenbeLioOperation<bool> Synchronise(SynchroniseFinished onFinished = null, bool takeServerState = false)
 		{
 			Request request = new Request(this.GetServiceURL("sync"), this.m_userService.CurrentUser);
 			AsyncFenbeLioOperation<bool> op = new AsyncFenbeLioOperation<bool>(request);
