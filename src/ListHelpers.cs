@@ -18,4 +18,14 @@ public static class ListHelpers
 			list[j] = item;
 		}
 	}
+
+	/// <summary>
+	/// Takes out every item that matches and returns them, in their order.
+	/// </summary>
+	public static List<T> RemoveIf<T>(this List<T> list, System.Predicate<T> match)
+	{
+		List<T> removed = list.FindAll(match);
+		list.RemoveAll(match);
+		return removed;
+	}
 }
