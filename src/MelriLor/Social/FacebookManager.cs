@@ -6,15 +6,6 @@ using MelriLor.FenbeLio.Services;
 namespace MelriLor.Social
 {
 	/// <summary>
-	/// A Facebook friend who also plays: ID is the Facebook user id.
-	/// </summary>
-	public class FacebookFriend
-	{
-		public string ID;
-		public string Name;
-	}
-
-	/// <summary>
 	/// Keeps the player's Facebook friends: the backend friends that are linked to Facebook, refreshed
 	/// whenever the backend sends the friend list.
 	/// </summary>

@@ -1,0 +1,96 @@
+using System.Collections.Generic;
+using MelriLor.UI;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// Rich text: the tag parser's rules and what SmartText makes of a text. Localization, LocalizationSet and
+/// LocalizeText are not in the build yet (LocalizationSet's string tables live in Definitions/GameManifest.cs,
+/// which waits for the definitions and resources), so translated text is not driven here.
+/// </summary>
+[Collection("Engine")]
+public class LocalizationTests
+{
+	static List<SmartTextParser.Tag> Parse(string text)
+	{
+		var tags = new List<SmartTextParser.Tag>();
+		SmartTextParser.Parse(text, tags);
+		return tags;
+	}
+
+	[Fact]
+	public void ParserFindsNestedAndSelfClosingTags()
+	{
+		List<SmartTextParser.Tag> tags = Parse("a<b>b<i>c</i></b><img=gold/>");
+		Assert.Equal(5, tags.Count);
+		Assert.Equal(SmartTextParser.TagType.Bold, tags[0].Type);
+		Assert.Equal(SmartTextParser.TagMode.Opening, tags[0].Mode);
+		Assert.Equal(1, tags[0].TagStart);
+		Assert.Equal(4, tags[0].ContentStart);
+		Assert.Equal(SmartTextParser.TagMode.Closing, tags[2].Mode);
+		Assert.Equal(SmartTextParser.TagType.Image, tags[4].Type);
+		Assert.Equal(SmartTextParser.TagMode.SelfClosing, tags[4].Mode);
+		Assert.Equal("gold", SmartTextParser.GetAttributeValue("a<b>b<i>c</i></b><img=gold/>", tags[4].AttributeStart));
+	}
+
+	[Fact]
+	public void ParserDropsEveryTagWhenNestingIsWrongAndIgnoresUnknownTags()
+	{
+		Assert.Empty(Parse("<b><i>x</b></i>"));
+		Assert.Empty(Parse("<b>x"));
+		Assert.Empty(Parse("<bold>x</bold>"));
+		Assert.Empty(Parse("<img=gold>"));
+		Assert.Single(Parse("<lt/>"));
+	}
+
+	[Fact]
+	public void SmartTextLaysOutStyledCharactersAndImages()
+	{
+		Engine.Reset();
+		SmartText text = new GameObject("Text").AddComponent<SmartText>();
+		text.color = Color.white;
+		text.text = "<img=damage/> <c=#FF0000><b>12</b></c> <s=2>x</s><lt/>";
+
+		SmartTextGenerator generator = text.cachedSmartTextGenerator;
+		Assert.Equal(" 12 x<", generator.Text);
+		Assert.Equal(7, generator.CharacterCount);
+		Assert.Equal("damage", generator.Glyphs[0].Image);
+		Assert.True(generator.Glyphs[2].Bold);
+		Assert.Equal(new Color(1f, 0f, 0f, 1f), generator.Glyphs[2].Color);
+		Assert.False(generator.Glyphs[4].Bold);
+		Assert.Equal(Color.white, generator.Glyphs[4].Color);
+		Assert.Equal(2f, generator.Glyphs[5].Scale);
+
+		text.text = "<b>unclosed";
+		Assert.Equal("<b>unclosed", text.cachedSmartTextGenerator.Text);
+	}
+
+	[Fact]
+	public void FadeRevealsCharactersInOrder()
+	{
+		Engine.Reset();
+		GameObject go = new GameObject("Text");
+		SmartText text = go.AddComponent<SmartText>();
+		SmartTextFadeFX fade = go.AddComponent<SmartTextFadeFX>();
+		text.text = "abcdef";
+		Engine.RunFrames(1);
+
+		Assert.Equal(9f, fade.FullyVisibleOffset);
+		fade.FadeOffset = 3f;
+		fade.Refresh();
+		List<SmartTextGenerator.Glyph> glyphs = text.cachedSmartTextGenerator.Glyphs;
+		Assert.Equal(1f, glyphs[0].Color.a);
+		Assert.Equal(0f, glyphs[3].Color.a);
+		Assert.True(glyphs[1].Color.a > glyphs[2].Color.a);
+	}
+
+	[Fact]
+	public void LocalizeSmartTextExtensionsShowTheTextAsGivenWithoutALocalizer()
+	{
+		Engine.Reset();
+		SmartText text = new GameObject("Text").AddComponent<SmartText>();
+		text.SetText("<b>HELLO</b>", 5);
+		Assert.Equal("<b>HELLO</b>", text.GetText());
+		Assert.Equal("HELLO", text.cachedSmartTextGenerator.Text);
+	}
+}
