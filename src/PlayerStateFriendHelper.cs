@@ -5,6 +5,7 @@ using MelriLor.FenbeLio.Services;
 using MelriLor.Social;
 
 using Definitions;
+using MM.Online;
 using MM.Online.Models;
 
 public class FriendMonster
@@ -113,7 +114,7 @@ public class PlayerStateFriendHelper
 		m_hasFriends = true;
 	}
 	
-	public void OnServerMercenaryHelper( ServerMonster mercenaryMonster )
+	public void OnServerMercenaryHelper( MM.Online.ServerMonster mercenaryMonster )
 	{
 		MonsterDefinition previous = CurrentMercenaryMonster;
 

@@ -328,6 +328,12 @@ namespace StandIn.Server
 				throw new Failure(401, 1004, "Not logged in");
 			}
 
+			object answer = this.AnswerEvents(user, path, args) ?? this.AnswerAlliance(user, path, args);
+			if (answer != null)
+			{
+				return answer;
+			}
+
 			switch (path)
 			{
 				case "messaging/user_inbox_reward_state":
