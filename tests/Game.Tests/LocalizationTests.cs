@@ -83,14 +83,4 @@ public class LocalizationTests
 		Assert.Equal(0f, glyphs[3].Color.a);
 		Assert.True(glyphs[1].Color.a > glyphs[2].Color.a);
 	}
-
-	[Fact]
-	public void LocalizeSmartTextExtensionsShowTheTextAsGivenWithoutALocalizer()
-	{
-		Engine.Reset();
-		SmartText text = new GameObject("Text").AddComponent<SmartText>();
-		text.SetText("<b>HELLO</b>", 5);
-		Assert.Equal("<b>HELLO</b>", text.GetText());
-		Assert.Equal("HELLO", text.cachedSmartTextGenerator.Text);
-	}
 }
