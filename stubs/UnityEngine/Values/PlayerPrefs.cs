@@ -95,11 +95,21 @@ namespace UnityEngine
 
 		public static string GetString(string key)
 		{
+			return GetString(key, "");
+		}
+
+		public static string GetString(string key, string defaultValue)
+		{
 			lock (s_lock)
 			{
 				string value;
-				return Data.Strings.TryGetValue(key, out value) ? value : "";
+				return Data.Strings.TryGetValue(key, out value) ? value : defaultValue;
 			}
+		}
+
+		// Every Set is written at once, so there is nothing left to save.
+		public static void Save()
+		{
 		}
 
 		public static void SetString(string key, string value)
