@@ -1,4 +1,5 @@
 using MM.Online;
+using MM.Online.Models;
 using MM.Online.Requests;
 using MelriLor.Core;
 using System;

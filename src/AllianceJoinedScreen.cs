@@ -1,4 +1,5 @@
 using MelriLor.Core;
+using Alliance = MM.Online.Alliance;
 using UnityEngine;
 using UnityEngine.UI;
 

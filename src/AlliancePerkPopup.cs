@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using MelriLor.Core;
+using Alliance = MM.Online.Alliance;
 
 /// <summary>
 /// Perk popup pagination manager.

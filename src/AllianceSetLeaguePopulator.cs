@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using MelriLor.Core;
+using Alliance = MM.Online.Alliance;
 
 /// <summary>
 /// Shows the alliance leagues a page at a time and tracks which entry is selected; Init must run

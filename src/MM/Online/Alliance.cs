@@ -21,12 +21,13 @@ namespace MM.Online {
         public long League { get; private set; }        // Deprecated - Team Battles
         public long Lvl { get; private set; }           // Deprecated - Team Battles
         public FactionType FactionType { get;private set; }
-        public long Level { get { return Lvl; } }
-        public long Exp { get; private set; }
+        public int Level { get { return (int)Lvl; } }
+        public int Exp { get; private set; }
         public long MaxLevel { get; private set; }
         public bool AtMaxLevel { get { return MaxLevel > 0 && Lvl >= MaxLevel; } }
         public long MemberCount { get; private set; }
         public int MemberJoinLevelCap { get; private set; }
+        public MM.Online.Models.AllianceLevelUnlocks LevelUnlocks { get; private set; }
         public string ChannelName { get { return "alliance_" + Id; } }
         public string ChannelHidden { get { return "alliance_" + Id + "_hidden"; } }
 
@@ -41,11 +42,12 @@ namespace MM.Online {
             InviteOn = serverAlliance.InviteOn;
             League = serverAlliance.League;
             Lvl = serverAlliance.Level;
-            Exp = serverAlliance.Exp;
+            Exp = (int)serverAlliance.Exp;
             MaxLevel = serverAlliance.MaxLevel;
             FactionType = serverAlliance.FactionType;
             MemberCount = serverAlliance.MemberCount;
             MemberJoinLevelCap = serverAlliance.MemberJoinLevelCap;
+            LevelUnlocks = serverAlliance.AllianceLevelUnlocks;
         }
 
         public void UpdateMemberCount(int memberCount)

@@ -1,3 +1,5 @@
+global using MessageDispatcher = MelriLor.Core.MessageDispatcher;
+
 using System;
 using System.Collections.Generic;
 
