@@ -11,6 +11,13 @@ using MelriLor.FenbeLio;
 /// </summary>
 public class PlayerStateAlliance
 {
+	public class AllianceLeaderboards
+	{
+		public List<ServerAllianceRank> CurrentRankings = new List<ServerAllianceRank>();
+		public List<ServerAllianceRank> PreviousRankings = new List<ServerAllianceRank>();
+		public ServerAllianceRank AlliancePrevious;
+	}
+
 	private PlayerState m_state;
 
 	public int MasterLevelRequired { get; set; }
@@ -42,6 +49,8 @@ public class PlayerStateAlliance
 	public AllianceLevelingState AllianceLeveling { get; private set; }
 	public AllianceAttackCosts AllianceInitiateCosts { get; private set; }
 	public AllianceXPLeaderboard AllianceXPLeaderboard { get; private set; }
+	public AllianceLeaderboards Leaderboards { get; private set; }
+	public RaidShield RaidShield { get; private set; }
 
 	public AllianceMember.Role PlayerRole { get; private set; }
 	public int AllianceRank { get; set; }
@@ -64,6 +73,8 @@ public class PlayerStateAlliance
 		m_state = state;
 		// Default master level needed to use alliances; callers may overwrite it.
 		MasterLevelRequired = 11;
+		Leaderboards = new AllianceLeaderboards();
+		RaidShield = new RaidShield();
 	}
 	
 	/// <summary>
@@ -226,6 +237,16 @@ public class PlayerStateAlliance
 		{ AllianceXPLeaderboard = state; }
 	}
 	
+	public void OnLeaderboards( AllianceService.AllianceLeaderboardResult result )
+	{
+		Leaderboards = new AllianceLeaderboards() { CurrentRankings = result.Current, PreviousRankings = result.Previous, AlliancePrevious = result.AlliancePrevious };
+	}
+
+	public void OnRaidShield( RaidShield shield )
+	{
+		RaidShield = shield;
+	}
+
 	/// <summary>
 	/// Handles the case of an incomming server player role
 	/// </summary>

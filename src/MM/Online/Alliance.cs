@@ -92,6 +92,7 @@ namespace MM.Online {
 
         public Role MemberRole;
         public DefenceTeam Lineup;
+        public ServerMonster Henchman;
 
         public long UserId;
         public string Alias;
@@ -134,6 +135,7 @@ namespace MM.Online {
         public void SyncFrom(AllianceMember member) {
             MemberRole = member.MemberRole;
             Lineup = member.Lineup ?? Lineup;
+            Henchman = member.Henchman ?? Henchman;
             Alias = member.Alias;
             MasterLevel = member.MasterLevel;
             VIP = member.VIP;
@@ -172,6 +174,9 @@ namespace MM.Online {
             member.Alias = alias;
             dataTree.TryGetTypedValue("master_level", out member.MasterLevel);
             dataTree.TryGetTypedValue("vip", out member.VIP);
+            IDictionary<string, object> henchman;
+            if (dataTree.TryGetTypedValue("henchman", out henchman))
+                member.Henchman = ServerMonster.CreateFromDataTree(henchman);
             member.MemberRole = new Role() {
                 Name = membername,
                 Permission = permissionMask

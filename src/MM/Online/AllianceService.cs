@@ -89,6 +89,7 @@ namespace MM.Online
 			dispatcher.AddMessageHandler( "alliance_lab" , data => Alliance.OnServerLab( AllianceLab.CreateFromDataTree( data ) ) );
 			dispatcher.AddMessageHandler( "alliance_attack_costs" , data => Alliance.OnInitiateCosts( AllianceAttackCosts.CreateFromDataTree( data ) ) );
 			dispatcher.AddMessageHandler( "raid_costs" , data => Alliance.OnRaidCostsReceived( RaidCostVariables.CreateFromDataTree( data ) ) );
+			dispatcher.AddMessageHandler( "raid_shield" , data => Alliance.OnRaidShield( RaidShield.CreateFromDataTree( data ) ) );
 			dispatcher.AddMessageHandler( "raid" , OnRaidReceived );
 		}
 
