@@ -1,4 +1,5 @@
 using MelriLor.Core;
+using MM.Online;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -8,6 +8,7 @@ using MM.Online.Models;
 using MM.Online.Requests;
 using MelriLor;
 using MelriLor.Core;
+using MelriLor.FenbeLio;
 using MelriLor.FenbeLio.Services;
 
 /// <summary>

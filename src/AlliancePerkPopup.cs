@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using MelriLor.Core;
+using MM.Online;
 
 /// <summary>
 /// Perk popup pagination manager.

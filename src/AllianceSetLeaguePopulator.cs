@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using MelriLor.Core;
+using MM.Online;
 
 /// <summary>
 /// Shows the alliance leagues a page at a time and tracks which entry is selected; Init must run
@@ -173,7 +174,7 @@ public class AllianceSetLeaguePopulator : MonoBehaviour
     {
         if (m_selectedLeague == entry)
         {
-            m_selectedLeague.ToggleButton();            
+            m_selectedLeague.ToggleButton.Invoke();            
         }
     }
 
@@ -189,7 +190,7 @@ public class AllianceSetLeaguePopulator : MonoBehaviour
         if (previousEntry != entry)
         {
             // Throws when nothing was selected before, because previousEntry is then null.
-            previousEntry.ToggleButton();                    
+            previousEntry.ToggleButton.Invoke();                    
         }        
     }
 }

@@ -19,7 +19,7 @@ public class ChatMonsterMessage : ChatMessage {
     /// <summary>
     /// With no definition the monster fields stay at their defaults (null id, zero tier and level).
     /// </summary>
-    public ChatMonsterMessage(string userName, MonsterDefinition monsterDefinition = null) : base(userName) {
+    public ChatMonsterMessage(string userName, MonsterDefinition monsterDefinition = null) : base(0, userName, null, 0) {
         if(monsterDefinition != null) {
             MonsterId = monsterDefinition.MonsterIdentifier;
             MonsterTier = monsterDefinition.Type.Tier;

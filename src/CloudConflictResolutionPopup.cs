@@ -92,7 +92,7 @@ public class CloudConflictResolutionPopup : SceneSingleton<CloudConflictResoluti
 	private IEnumerator ChooseProfileConfirmation(Action onProfileConfirmed)
 	{
 		var body = Localization.Instance.Translate("CLOUD_CONFLICT_CONFIRM_BODY");
-		var context = new ErrorContext(body, "YES", "BACK", type1: ButtonType.Normal, type2: ButtonType.Normal, header: "ARE_YOU_SURE");
+		var context = new ErrorContext(body, "YES", "BACK", yesType: ButtonType.Normal, noType: ButtonType.Normal, titleKey: "ARE_YOU_SURE");
 		yield return SceneSingleton<ErrorPopup>.Instance.ShowAndWait(context);
 
 		var result = context.Result;

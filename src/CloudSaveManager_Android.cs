@@ -468,7 +468,7 @@ public class CloudSaveManager_Android : CloudSaveManager
                 Log(string.Format("SavedGame.SetData {0}", s));
                 if (!string.IsNullOrEmpty(s))
                 {
-                    Profile = new Profile(s);
+                    Profile = new Profile(s, null);
                 }
             }
         }

@@ -66,7 +66,7 @@ public class ErrorContext
         // Check order: a FenbeLio error first, then known server errors above UnknownError other
         // than HTTPUnhandled, then UnknownError as a composed message, and everything else as an
         // "error - HTTP code" string.
-        if( status.FenbeLioError != MM.Online.Error.None )
+        if( status.FenbeLioError != MelriLor.FenbeLio.Error.None )
         {
             Error = new ErrorInfo( status.FenbeLioError.ToString(), status.Description, true );
         }

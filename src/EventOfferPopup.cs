@@ -240,12 +240,12 @@ public class EventOfferPopup : Window, IShowable<EventOfferContext>
 
         string timeOutDescription = Singleton<Localization>.Instance.Translate("OFFER_ENDED");
         ErrorContext context = new ErrorContext(
-            description: timeOutDescription,
-            confirmText: "OK",
-            negativeButtonText: null,
-            confirmButtonTypes: ButtonType.CTP,
-            negativeButtonTypes: ButtonType.Normal,
-            titleIdentifier: "SORRY");
+            overrideString: timeOutDescription,
+            yes: "OK",
+            no: null,
+            yesType: ButtonType.CTP,
+            noType: ButtonType.Normal,
+            titleKey: "SORRY");
 
 
         yield return SceneSingleton<ErrorPopup>.Instance.ShowAndWait(context);

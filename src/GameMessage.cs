@@ -30,6 +30,7 @@ public class GameMessage : IComparable<GameMessage>
 
         int persistent;
         PersistentUntilExpiry = Helpers.TryGetTypedValue(message.Data, GameMessageConstants.Persistent, out persistent) && persistent != 0;
+        HideMessage = Helpers.TryGetTypedValue(message.Data, GameMessageConstants.Hide, out persistent) && persistent != 0;
     }
 
     public Inbox.GameMessageType MessageType { get; private set; }
@@ -42,6 +43,7 @@ public class GameMessage : IComparable<GameMessage>
     public RewardDefinition Reward { get; private set; }
     public bool RewardClaimed { get; set; }
     public bool PersistentUntilExpiry { get; private set; }
+    public bool HideMessage { get; private set; }
     public bool IsRead { get; private set; }
     public bool IsDeleted { get; private set; }
 
@@ -100,6 +102,7 @@ public static class GameMessageConstants
     public const string URL = "url";
     public const string Reward = "reward";
     public const string Persistent = "persistent";
+    public const string Hide = "hide";
 
     public const string MasterLevelLock = "master_level_lock";
     public const string Bundle = "bundle";

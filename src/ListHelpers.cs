@@ -18,4 +18,14 @@ public static class ListHelpers
 			list[j] = item;
 		}
 	}
+
+	/// <summary>
+	/// Removes the items that match and returns them.
+	/// </summary>
+	public static List<T> RemoveIf<T>(this List<T> list, System.Predicate<T> match)
+	{
+		List<T> removed = list.FindAll(match);
+		list.RemoveAll(match);
+		return removed;
+	}
 }

@@ -11,6 +11,50 @@ using MelriLor.FenbeLio;
 /// </summary>
 public class PlayerStateAlliance
 {
+	public class AllianceLeaderboards
+	{
+		public List<ServerAllianceRank> CurrentRankings = new List<ServerAllianceRank>();
+		public List<ServerAllianceRank> PreviousRankings = new List<ServerAllianceRank>();
+		public ServerAllianceRank AlliancePrevious;
+	}
+
+	public class ShieldMember
+	{
+		public long MemberFenbelioId;
+		public string MemberAlias;
+		public bool MemberIsVIP;
+	}
+
+	/// <summary>
+	/// The alliance's raid shield: when it ends, how long a bought one lasts and, if a member bought it, who.
+	/// </summary>
+	public class RaidShieldState
+	{
+		public System.DateTime ShieldPurfiyEndDate;
+		public long ShieldLengthHour;
+		public ShieldMember ShieldPurchaseMember;
+
+		public bool ShieldActive { get { return ShieldPurfiyEndDate > MM.Online.Services.TimeService.ComputedCurrentServerTime; } }
+		public bool IsPurchasedByMember { get { return ShieldPurchaseMember != null; } }
+
+		public static RaidShieldState CreateFromDataTree( IDictionary<string, object> data )
+		{
+			long ends, hours;
+			IDictionary<string, object> member;
+			RaidShieldState shield = new RaidShieldState();
+			shield.ShieldPurfiyEndDate = data.TryGetTypedValue( "ends", out ends ) ? ends.EpochTimeToUTCTime() : System.DateTime.MinValue;
+			shield.ShieldLengthHour = data.TryGetTypedValue( "hours", out hours ) ? hours : 0;
+			if( data.TryGetTypedValue( "member", out member ) )
+			{
+				shield.ShieldPurchaseMember = new ShieldMember();
+				member.TryGetTypedValue( "user_id", out shield.ShieldPurchaseMember.MemberFenbelioId );
+				member.TryGetTypedValue( "alias", out shield.ShieldPurchaseMember.MemberAlias );
+				member.TryGetTypedValue( "vip", out shield.ShieldPurchaseMember.MemberIsVIP );
+			}
+			return shield;
+		}
+	}
+
 	private PlayerState m_state;
 
 	public int MasterLevelRequired { get; set; }
@@ -42,6 +86,8 @@ public class PlayerStateAlliance
 	public AllianceLevelingState AllianceLeveling { get; private set; }
 	public AllianceAttackCosts AllianceInitiateCosts { get; private set; }
 	public AllianceXPLeaderboard AllianceXPLeaderboard { get; private set; }
+	public AllianceLeaderboards Leaderboards { get; private set; }
+	public RaidShieldState RaidShield { get; private set; }
 
 	public AllianceMember.Role PlayerRole { get; private set; }
 	public int AllianceRank { get; set; }
@@ -64,6 +110,8 @@ public class PlayerStateAlliance
 		m_state = state;
 		// Default master level needed to use alliances; callers may overwrite it.
 		MasterLevelRequired = 11;
+		Leaderboards = new AllianceLeaderboards();
+		RaidShield = new RaidShieldState();
 	}
 	
 	/// <summary>
@@ -226,6 +274,16 @@ public class PlayerStateAlliance
 		{ AllianceXPLeaderboard = state; }
 	}
 	
+	public void OnLeaderboardsReceived( List<ServerAllianceRank> current, List<ServerAllianceRank> previous, ServerAllianceRank alliancePrevious )
+	{
+		Leaderboards = new AllianceLeaderboards() { CurrentRankings = current, PreviousRankings = previous, AlliancePrevious = alliancePrevious };
+	}
+
+	public void OnRaidShieldReceived( RaidShieldState shield )
+	{
+		RaidShield = shield;
+	}
+
 	/// <summary>
 	/// Handles the case of an incomming server player role
 	/// </summary>

@@ -96,7 +96,7 @@ public class RaidMonsterSelectContext : MonoBehaviour {
     for( int i = 0; i < PlayerMonsters.Count; i++ ) {
       detailsContext.Monsters.Add(
         new UIMonsterDetailsData( PlayerMonsters[ i ],
-          true, false, true ) );
+          true, false, true, true ) );
     }
 
     Window window = WindowManager.Show<UMonsterDetailsContext>( "MonsterDetails", detailsContext );

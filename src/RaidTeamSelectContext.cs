@@ -92,7 +92,7 @@ public class RaidTeamSelectContext : MonoBehaviour
 			}
 		}
 
-		m_monsterSelect.SetMonsters(monsters, preSelectDefenders: true);
+		m_monsterSelect.SetMonsters(monsters, true);
 		m_monsterSelect.SetSelectedMonsters(raidMonsters);
 		m_monsterSelect.PopulateAll();
 	}

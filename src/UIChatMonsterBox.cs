@@ -23,7 +23,7 @@ public class UIChatMonsterBox : MonoBehaviour {
         UMonsterDetailsContext context = new UMonsterDetailsContext();
         context.Selected = portrait.Monster;
         context.Monsters = new List<UIMonsterDetailsData>() {
-            new UIMonsterDetailsData(portrait.Monster, false, false, false)
+            new UIMonsterDetailsData(portrait.Monster, false, false, false, false)
         };
         WindowManager.Show("MonsterDetails", context);
     }

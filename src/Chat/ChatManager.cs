@@ -115,7 +115,7 @@ public class ChatManager : Singleton<ChatManager>, IChatClientListener
 
         UserService userService = CoreObjectManager.ServiceManager.GetService<UserService>();
         m_userId = userService.CurrentUser.FenbeLioID;
-        m_userAlias = userService.CurrentUser.Alias;
+        m_userAlias = userService.CurrentUser.Name;
         m_userRole = m_playerService.PlayerState.Alliance.PlayerRole.Name;
         Connect();
     }

@@ -21,12 +21,13 @@ namespace MM.Online {
         public long League { get; private set; }        // Deprecated - Team Battles
         public long Lvl { get; private set; }           // Deprecated - Team Battles
         public FactionType FactionType { get;private set; }
-        public long Level { get { return Lvl; } }
-        public long Exp { get; private set; }
+        public int Level { get { return (int)Lvl; } }
+        public int Exp { get; private set; }
         public long MaxLevel { get; private set; }
         public bool AtMaxLevel { get { return MaxLevel > 0 && Lvl >= MaxLevel; } }
         public long MemberCount { get; private set; }
         public int MemberJoinLevelCap { get; private set; }
+        public MM.Online.Models.AllianceLevelUnlocks LevelUnlocks { get; private set; }
         public string ChannelName { get { return "alliance_" + Id; } }
         public string ChannelHidden { get { return "alliance_" + Id + "_hidden"; } }
 
@@ -41,11 +42,12 @@ namespace MM.Online {
             InviteOn = serverAlliance.InviteOn;
             League = serverAlliance.League;
             Lvl = serverAlliance.Level;
-            Exp = serverAlliance.Exp;
+            Exp = (int)serverAlliance.Exp;
             MaxLevel = serverAlliance.MaxLevel;
             FactionType = serverAlliance.FactionType;
             MemberCount = serverAlliance.MemberCount;
             MemberJoinLevelCap = serverAlliance.MemberJoinLevelCap;
+            LevelUnlocks = serverAlliance.AllianceLevelUnlocks;
         }
 
         public void UpdateMemberCount(int memberCount)
@@ -95,6 +97,7 @@ namespace MM.Online {
         public string Alias;
         public long MasterLevel;
         public bool VIP;
+        public ServerMonster Henchman;
 
         public enum RoleType {
             Member,
@@ -135,6 +138,7 @@ namespace MM.Online {
             Alias = member.Alias;
             MasterLevel = member.MasterLevel;
             VIP = member.VIP;
+            Henchman = member.Henchman ?? Henchman;
         }
 
         public override bool Equals(object obj) {
@@ -170,6 +174,8 @@ namespace MM.Online {
             member.Alias = alias;
             dataTree.TryGetTypedValue("master_level", out member.MasterLevel);
             dataTree.TryGetTypedValue("vip", out member.VIP);
+            Dictionary<string, object> henchman;
+            member.Henchman = dataTree.TryGetTypedValue("helper", out henchman) ? ServerMonster.CreateFromDataTree(henchman) : null;
             member.MemberRole = new Role() {
                 Name = membername,
                 Permission = permissionMask

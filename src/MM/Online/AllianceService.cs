@@ -90,6 +90,7 @@ namespace MM.Online
 			dispatcher.AddMessageHandler( "alliance_attack_costs" , data => Alliance.OnInitiateCosts( AllianceAttackCosts.CreateFromDataTree( data ) ) );
 			dispatcher.AddMessageHandler( "raid_costs" , data => Alliance.OnRaidCostsReceived( RaidCostVariables.CreateFromDataTree( data ) ) );
 			dispatcher.AddMessageHandler( "raid" , OnRaidReceived );
+			dispatcher.AddMessageHandler( "raid_shield" , data => Alliance.OnRaidShieldReceived( PlayerStateAlliance.RaidShieldState.CreateFromDataTree( data ) ) );
 		}
 
 		private PlayerStateAlliance Alliance

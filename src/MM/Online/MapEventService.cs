@@ -27,7 +27,8 @@ namespace MM.Online
 				Active,
 				Complete,
 				Collect,
-				Invalid
+				Invalid,
+				Unknown
 			}
 
 			public struct StatusData

@@ -74,6 +74,7 @@ namespace MM.Online.Requests
                 }
 
                 AlliancePrevious = request.Data.AlliancePrevious;
+                Singleton<PlayerState>.Instance.Alliance.OnLeaderboardsReceived(CurrentLeaderboard, PreviousLeaderboard, AlliancePrevious);
             }
         }
     }
