@@ -99,7 +99,7 @@ public class BattleCommunicationScreen : MonoBehaviour
     {
         m_text.gameObject.SetActive(true);
         // Entry and exit directions depend on whether m_player is human.
-        m_animator.SetTrigger(m_player.PlayerType == PlayerType.Human ? "EnterLeft" : "EnterRight");
+        m_animator.SetTrigger(m_player.PlayerType == Player.Type.Human ? "EnterLeft" : "EnterRight");
         while (m_messages.Count > 0)
         {
             MessageColor message = m_messages[0];
@@ -110,7 +110,7 @@ public class BattleCommunicationScreen : MonoBehaviour
             yield return new WaitForSeconds(m_waitTime);
         }
 
-        m_animator.SetTrigger(m_player.PlayerType == PlayerType.Human ? "PlayerExit" : "OpponentExit");
+        m_animator.SetTrigger(m_player.PlayerType == Player.Type.Human ? "PlayerExit" : "OpponentExit");
         m_running = null;
     }
 }

@@ -71,7 +71,7 @@ public class BiggestClusterSeeker : MonoBehaviour
 	
 	private void OnBoardGemInputUpdated(BoardInput.State state, Gem gem)
 	{
-		if(state == BoardInput.State.Selected)
+		if(state == BoardInput.State.GemSelected)
 		{
 			resetSeeker();
 		}

@@ -137,7 +137,7 @@ public class MonsterAttackEffect : MonoBehaviour
 		m_value.SetRange(0, (int)damage);
 		m_showCritical = wasCritical;
 		// Picks the player or enemy variant based on the target's side.
-		m_animator.SetTrigger(destination.OpponentPlayer == OwnerType.Player ? s_playerSwitch : s_enemySwitch);
+		m_animator.SetTrigger(destination.OpponentPlayer == Player.Type.Human ? s_playerSwitch : s_enemySwitch);
 
 		float elementMultiplier = source.Element.Multiplier(destination.Element);
 

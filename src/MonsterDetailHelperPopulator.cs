@@ -7,6 +7,7 @@ using MelriLor.Core;
 using MM.Online;
 
 using ServiceRequest = MM.Online.ServiceRequest;
+using Requests = MM.Online.Requests;
 
 /// <summary>
 /// Button that sets the shown monster as the player's friend helper on the server.

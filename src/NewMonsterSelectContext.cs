@@ -394,7 +394,7 @@ public class NewMonsterSelectContext : MonoBehaviour
     /// <summary>
     /// Only stores the lists; they take effect on the next PopulateAll, for example from OnEnable.
     /// </summary>
-    public void SetMonsters(List<MonsterDefinition> monsters, bool sort)
+    public void SetMonsters(List<MonsterDefinition> monsters, bool sort = false)
     {
         m_monsters = monsters;
         m_sortMonsters = sort;

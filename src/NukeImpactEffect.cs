@@ -24,7 +24,7 @@ public class NukeImpactEffect : SkillEffect
 		effect.transform.position = target.transform.position;
 		
 		// Flipped for local player targets so the impact faces the side it came from.
-		if (target.PlayerType == PlayerType.Local)
+		if (target.PlayerType == Player.Type.Human)
 		{
 			effect.transform.Rotate(0.0f, 0.0f, 180.0f);
 		}

@@ -36,7 +36,7 @@ public class PlayerPassiveSkills : MonoBehaviour
 			m_skills.Add(skill);
 		}
 
-		skill.SkillsTrigger.ResetIterations();
+		skill.ResetIterations();
 	}
 
 	public IEnumerator TurnEnded()

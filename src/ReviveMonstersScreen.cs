@@ -119,7 +119,7 @@ public class ReviveMonstersScreen : Popup, IPopupOpener
 
     private IEnumerator PurchaseRevive()
     {
-        ReviveAndRetryRequest revive = MM.Online.Battle.BattleRevive();
+        ReviveAndRetryRequest revive = MM.Online.Battle.BattleRevive((int)SceneSingleton<Battle>.Instance.PlayerMonster.Health.MaxHealth);
         // Waits for the server reply; the popup closes and OnReviveSuccess reports the result
         // whether or not the purchase succeeded.
         yield return revive;

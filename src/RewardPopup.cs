@@ -75,7 +75,7 @@ public class RewardPopup : Popup<RewardContext> {
             var total = totals[i];
             var populator = Instantiate(m_rewardPrefab);
             var sprite = GameManifest.Instance.Rewards.GetCurrencyByIdentifier(total.Type);
-            populator.Populate(total.Type, sprite, total.Amount, m_context.Source);
+            populator.Populate(new RewardsManifest.Reward { Currency = total.Type, SpriteResource = sprite, Value = total.Amount, Name = GameManifest.Instance.Rewards.GetCurrencyName(total.Type) }, m_context.Source);
             populator.transform.SetParent(m_rewardsContainer.transform, false);
             m_rewardItems.Add(populator);
         }
@@ -89,7 +89,7 @@ public class RewardPopup : Popup<RewardContext> {
         if (m_rewardItems != null) {
             for (int i = 0; i < m_rewardItems.Count; i++) {
                 var item = m_rewardItems[i];
-                item.PlayGainedRewardAnim();
+                item.Claimed = true;
             }
         }
         Close();

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Text;
 
 /// <summary>
 /// Time spans as text for timers.
@@ -28,5 +29,10 @@ public static class TimeFormatExtensions
 			parts.Add(abbreviated ? "0s" : "0 seconds");
 		}
 		return string.Join(" ", parts);
+	}
+
+	public static void ToReadableString(this TimeSpan span, ref StringBuilder sb, bool abbreviated)
+	{
+		sb.Append(span.ToReadableString(abbreviated));
 	}
 }

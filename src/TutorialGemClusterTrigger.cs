@@ -55,7 +55,7 @@ public class TutorialGemClusterTrigger : MonoBehaviour
         SceneSingleton<TutorialView>.Instance.IndicatorText.text = Singleton<Localization>.Instance.Translate(m_stepGemCluster.IndicatorText);
       }
 
-      if (state == BoardInput.State.Drag)
+      if (state == BoardInput.State.GemPressed)
       {
         if (m_coroutine != null)
         {

@@ -31,7 +31,7 @@ public class TutorialSelectAttackerTrigger : MonoBehaviour
 
     void OnPlayerPickPhase(Player player)
     {
-        if (player.PlayerType == PlayerType.Human && NUF.SecondBattle())
+        if (player.PlayerType == Player.Type.Human && NUF.SecondBattle())
         {
             if (!m_kidTutSelected)
             {

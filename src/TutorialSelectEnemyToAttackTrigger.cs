@@ -33,7 +33,7 @@ public class TutorialSelectEnemyToAttackTrigger : MonoBehaviour
 		{
 			// executeOnce is false so the step is shown again on every attack start, not just the
 			// first.
-			TutorialManager.ExecuteStep(m_enemyCardsContainer, m_secondBattle, executeOnce: false);
+			TutorialManager.ExecuteStep(m_enemyCardsContainer, m_secondBattle);
 		}
 	}
 

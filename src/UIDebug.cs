@@ -196,7 +196,7 @@ public class UIDebug : Window
             MonsterDefinition def = MonsterFactory.CreateMonsterDefinition(
                 descr.Identifier,
                 tierSource,
-                boost: 0,
+                shards: 0,
                 level: level
             );
 
@@ -262,7 +262,7 @@ public class UIDebug : Window
             MonsterDefinition def = MonsterFactory.CreateMonsterDefinition(
                  m.Identifier,
                  m.Tier,
-                 boost: 0,
+                 shards: 0,
                  level: m.Level
              );
 
@@ -305,7 +305,7 @@ public class UIDebug : Window
         MonsterDefinition definition = MonsterFactory.CreateMonsterDefinition(
                 portrait.Monster.MonsterIdentifier,
                 portrait.Monster.Type.Tier,
-                boost: 0,
+                shards: 0,
                 level: portrait.Monster.Subtype.Level
                 );
 

@@ -282,7 +282,7 @@ public class UpsellManager : SceneSingleton<UpsellManager>
                     offerContext.AssetBundle = assetBundle;
                     offerContext.Graphics = upsellManifest.OfferGraphics;
                     offerContext.OfferProduct = m_product;
-                    offerContext.ExpireTime = Helpers.EpochTimeToUTCTime(m_fenbeLioMessage.ExpiryTime);
+                    offerContext.ExpireTime = m_fenbeLioMessage.ExpiryTime;
                     offerContext.OfferShownCount = ++m_upsellShownCounter; //only if it appeared
 
                     State offerState = Singleton<WindowFlow>.Instance.Trigger("EventOffer", offerContext);
@@ -324,7 +324,7 @@ public class UpsellManager : SceneSingleton<UpsellManager>
         
         // Saved even when nothing was shown, so the counter advances across sessions.
         PrivateUserState.SetUserStateData(UpsellCounterKey, lastUpsellObj);
-        PrivateUserState.Synchronise();
+        PrivateUserState.Synchronise(null, false);
 
         m_showingUpsell = false;
     }
@@ -349,7 +349,7 @@ public class UpsellManager : SceneSingleton<UpsellManager>
 
         var upsellManifest = requestUpsell.asset as UpsellManifest;
 
-        DateTime expires = Helpers.EpochTimeToUTCTime(m_fenbeLioMessage.ExpiryTime);
+        DateTime expires = m_fenbeLioMessage.ExpiryTime;
         button.Init(upsellManifest.OfferButtonIcon, expires, ShowUpsell);
         button.gameObject.SetActive(true);
 
@@ -360,7 +360,7 @@ public class UpsellManager : SceneSingleton<UpsellManager>
     //-----------------------------------------------------
     IEnumerator TriggerEventAtOfferEnd()
     {
-        DateTime expires = Helpers.EpochTimeToUTCTime(m_fenbeLioMessage.ExpiryTime);
+        DateTime expires = m_fenbeLioMessage.ExpiryTime;
         TimeSpan timeSpan = expires - MM.Online.Services.TimeService.ComputedCurrentServerTime;
 
         // A negative span from an already passed expiry makes the wait end immediately.

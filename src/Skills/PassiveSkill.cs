@@ -139,6 +139,13 @@ namespace Skills
 
 		// ----------------------------------------------------------------------------
 
+		public void ResetIterations()
+		{
+			m_cooldownCount = 0;
+		}
+
+		// ----------------------------------------------------------------------------
+
 		public void OnTurnPassed()
 		{
 			// Counts turns only while on cooldown; with TurnCooldown 3, AlreadyCast clears on the

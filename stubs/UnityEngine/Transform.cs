@@ -247,6 +247,29 @@ namespace UnityEngine
 
 		public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
 
+		public enum Axis
+		{
+			Horizontal,
+			Vertical
+		}
+
+		// The anchors stretch the rect by their spread times the parent's size; sizeDelta holds the rest.
+		public void SetSizeWithCurrentAnchors(Axis axis, float size)
+		{
+			RectTransform parentRect = parent as RectTransform;
+			Vector2 parentSize = parentRect != null ? parentRect.rect.size : Vector2.zero;
+			Vector2 delta = sizeDelta;
+			if (axis == Axis.Horizontal)
+			{
+				delta.x = size - (anchorMax.x - anchorMin.x) * parentSize.x;
+			}
+			else
+			{
+				delta.y = size - (anchorMax.y - anchorMin.y) * parentSize.y;
+			}
+			sizeDelta = delta;
+		}
+
 		internal void CopyRectFrom(RectTransform other)
 		{
 			if (other == null)

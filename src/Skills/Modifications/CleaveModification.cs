@@ -39,7 +39,7 @@ namespace Skills.Modifications
 		{
 			Monster monster;
 			
-			if (player.PlayerType == PlayerType.Local)
+			if (player.PlayerType == Player.Type.Human)
 			{
 				monster = SceneSingleton<Battle>.Instance.PlayerMonster;
 			}

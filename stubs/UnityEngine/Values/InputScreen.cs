@@ -40,11 +40,12 @@ namespace UnityEngine
 		}
 	}
 
-	// A portrait phone screen of 1080 x 1920 pixels.
+	// A portrait phone screen of 1080 x 1920 pixels at 480 dots per inch.
 	public static class Screen
 	{
 		public static int width { get { return 1080; } }
 		public static int height { get { return 1920; } }
+		public static float dpi { get { return 480f; } }
 		public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
 	}
 
