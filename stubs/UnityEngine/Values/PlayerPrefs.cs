@@ -107,15 +107,9 @@ namespace UnityEngine
 			}
 		}
 
+		// Every Set is written at once, so there is nothing left to save.
 		public static void Save()
 		{
-			lock (s_lock)
-			{
-				if (s_store != null)
-				{
-					Write();
-				}
-			}
 		}
 
 		public static void SetString(string key, string value)
