@@ -168,7 +168,7 @@ public class FramePlayerState : MelriLor.Core.SceneSingleton<FramePlayerState>
 
         if (userService != null && userService.CurrentUser != null)
         {
-            m_playerAlias = userService.CurrentUser.Alias;
+            m_playerAlias = userService.CurrentUser.Name;
             bool subscriptionActive = m_state.Subscription.SubscriptionActive;
             // Subscribers get the vip image tag after their alias; this is also why a subscription
             // refresh re-runs this method.

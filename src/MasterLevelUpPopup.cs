@@ -39,7 +39,7 @@ public class MasterLevelUpPopup : Popup<MasterLevelUpContext>
 
         var userService = CoreObjectManager.ServiceManager.GetService<UserService>();
         var user = userService.CurrentUser;
-        m_masterName.text = user.Alias;
+        m_masterName.text = user.Name;
 
         Tracking.MasterLevelUp(context.LevelUnlocked);
 

@@ -32,7 +32,7 @@ public class UIFirstTimeOfferPopulator : Window, IShowable
 		UserService userService = CoreObjectManager.ServiceManager.GetService<UserService>();
 		if (userService != null && userService.CurrentUser != null)
 		{
-			playerName = userService.CurrentUser.Alias;
+			playerName = userService.CurrentUser.Name;
 		}
 
 		if(m_UpsellText != null)

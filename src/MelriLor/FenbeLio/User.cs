@@ -23,7 +23,6 @@ namespace MelriLor.FenbeLio
 
 		public long FenbeLioID { get; set; }
 		public string Name { get; set; }
-		public string Alias { get { return Name; } }
 		public string SessionToken { get; set; }
 		public bool IsAuthenticated { get { return this.SessionToken != null; } }
 		public bool IsAnonymous { get { return this.PrimaryAuthService.Type == AuthType.Guid; } }
