@@ -89,7 +89,9 @@ namespace MM.Online
 			dispatcher.AddMessageHandler( "alliance_lab" , data => Alliance.OnServerLab( AllianceLab.CreateFromDataTree( data ) ) );
 			dispatcher.AddMessageHandler( "alliance_attack_costs" , data => Alliance.OnInitiateCosts( AllianceAttackCosts.CreateFromDataTree( data ) ) );
 			dispatcher.AddMessageHandler( "raid_costs" , data => Alliance.OnRaidCostsReceived( RaidCostVariables.CreateFromDataTree( data ) ) );
+			dispatcher.AddMessageHandler( "raid_shield" , data => Alliance.OnRaidShield( RaidShield.CreateFromDataTree( data ) ) );
 			dispatcher.AddMessageHandler( "raid" , OnRaidReceived );
+			dispatcher.AddMessageHandler( "raid_shield" , data => Alliance.OnRaidShieldReceived( PlayerStateAlliance.RaidShieldState.CreateFromDataTree( data ) ) );
 		}
 
 		private PlayerStateAlliance Alliance
