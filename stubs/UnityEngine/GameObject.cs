@@ -174,15 +174,20 @@ namespace UnityEngine
 			return (T)AddComponent(typeof(T));
 		}
 
+		// Types whose required components are being added, so two that require each other add each once.
+		readonly List<Type> m_requiring = new List<Type>();
+
 		public Component AddComponent(Type componentType)
 		{
+			m_requiring.Add(componentType);
 			foreach (RequireComponent req in componentType.GetCustomAttributes(typeof(RequireComponent), true))
 			{
-				if (req.m_Type0 != null && GetComponent(req.m_Type0) == null)
+				if (req.m_Type0 != null && GetComponent(req.m_Type0) == null && !m_requiring.Contains(req.m_Type0))
 				{
 					AddComponent(req.m_Type0);
 				}
 			}
+			m_requiring.Remove(componentType);
 			if (typeof(Transform).IsAssignableFrom(componentType))
 			{
 				return m_transform;

@@ -1,0 +1,211 @@
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+[Collection("Engine")]
+public class BattleTests
+{
+	static Element MakeElement(Element.Type type, Element.Type beats)
+	{
+		return new Element
+		{
+			Identifier = type,
+			ElementMultipliers = new List<Element.ElementMultiplier>
+			{
+				new Element.ElementMultiplier { Type = beats, Multiplier = 1.5f },
+			},
+		};
+	}
+
+	[Fact]
+	public void HealthClampsChangesAndAsksBeforeDying()
+	{
+		Engine.Reset();
+		Health health = new GameObject("monster").AddComponent<Health>();
+		health.Construct(30, 100);
+		int died = 0;
+		health.Died += h => died++;
+
+		health.Heal(90.9f);
+		Assert.Equal(100, health.CurrentHealth);
+
+		health.AboutToDie = (h, damage) => false;
+		health.Damage(250f);
+		Assert.Equal(100, health.CurrentHealth);
+		Assert.Equal(0, died);
+
+		health.AboutToDie = (h, damage) => true;
+		health.Damage(9.9f);
+		Assert.Equal(91, health.CurrentHealth);
+		health.Damage(500f);
+		Assert.True(health.Dead);
+		Assert.Equal(1, died);
+	}
+
+	[Fact]
+	public void ElementMultiplierIsListedOrNeutral()
+	{
+		Element fire = MakeElement(Element.Type.Fire, Element.Type.Earth);
+		Element earth = MakeElement(Element.Type.Earth, Element.Type.Water);
+
+		Assert.Equal(1.5f, fire.Multiplier(earth));
+		Assert.True(fire.Beats(earth));
+		Assert.Equal(1.0f, earth.Multiplier(fire));
+		Assert.False(earth.Beats(fire));
+	}
+
+	[Fact]
+	public void SpeedUpGuardSpeedsUpOnTapAndPutsTheTimeScaleBack()
+	{
+		Engine.Reset();
+		Time.timeScale = 1f;
+		Button hitArea = new GameObject("skip").AddComponent<Button>();
+		hitArea.gameObject.SetActive(false);
+
+		using (SpeedUpSkipGuard guard = new SpeedUpSkipGuard(hitArea, 2f))
+		{
+			Assert.True(hitArea.gameObject.activeSelf);
+			hitArea.onClick.Invoke();
+			Assert.Equal(2f, Time.timeScale);
+		}
+
+		Assert.Equal(1f, Time.timeScale);
+		Assert.False(hitArea.gameObject.activeSelf);
+		Assert.Null(SpeedUpSkipGuard.Create(null));
+	}
+
+	[Fact]
+	public void RumbleShakesTheMonsterAndReturnsItToRest()
+	{
+		Engine.Reset();
+		MonsterRumbler rumbler = new GameObject("monster").AddComponent<MonsterRumbler>();
+		rumbler.transform.localPosition = new Vector3(1, 2, 0);
+
+		rumbler.DoStrongRumble(0.1f);
+		Engine.RunFrames(2);
+		Assert.NotEqual(new Vector3(1, 2, 0), rumbler.transform.localPosition);
+
+		Engine.RunFrames(30);
+		Assert.Equal(new Vector3(1, 2, 0), rumbler.transform.localPosition);
+	}
+
+	[Fact]
+	public void GameObjectEffectRemovesItselfOnStop()
+	{
+		Engine.Reset();
+		GameObjectEffect effect = new GameObject("effect").AddComponent<GameObjectEffect>();
+		Effect asEffect = effect;
+
+		asEffect.Start();
+		Assert.True(effect != null);
+		asEffect.Stop();
+		Engine.RunFrames(1);
+		Assert.True(effect == null);
+	}
+
+	static Monster MakeMonster(Element element, float damage, float armour, float critical, int health = 100)
+	{
+		Monster monster = new GameObject("monster").AddComponent<Monster>();
+		monster.Definition = new Definitions.MonsterDefinition(
+			new Definitions.MonsterDescription { Identifier = "M", Element = element },
+			new Definitions.MonsterType { DamageMultiplier = 1f, ArmourDamageInverseMultiplier = 1f, CriticalChanceMultiplier = 1f, HealthMultiplier = 1f },
+			new Definitions.MonsterSubtype { Damage = damage, Armour = armour, Critical = critical, Health = health },
+			null);
+		monster.Element = element;
+		monster.Health = monster.gameObject.AddComponent<Health>();
+		monster.Health.Construct(health, health);
+		monster.Stats = new MonsterStats(monster);
+		monster.ActivatedSkills = new MonsterActivatedSkills(monster);
+		return monster;
+	}
+
+	static Gem PlaceGem(Gem[,] grid, Element element, int column, int row)
+	{
+		Gem gem = new GameObject("gem").AddComponent<Gem>();
+		gem.Element = element;
+		gem.Column = column;
+		gem.Row = row;
+		gem.Block = ScriptableObject.CreateInstance<Block>();
+		grid[column, row] = gem;
+		return gem;
+	}
+
+	[Fact]
+	public void AMatchTakesEveryTouchingGemOfItsElementDiagonalsIncluded()
+	{
+		Engine.Reset();
+		new GameObject("factory").AddComponent<GemFactory>();
+		Board board = new GameObject("board").AddComponent<Board>();
+		Gem[,] grid = new Gem[4, 3];
+		typeof(Board).GetField("m_gems", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(board, grid);
+		Element fire = MakeElement(Element.Type.Fire, Element.Type.Earth);
+		Element water = MakeElement(Element.Type.Water, Element.Type.Fire);
+
+		// F F W W
+		// W F W F
+		// W W F W   (row 0 at the bottom)
+		Gem start = PlaceGem(grid, fire, 0, 2);
+		PlaceGem(grid, fire, 1, 2);
+		PlaceGem(grid, fire, 1, 1);
+		PlaceGem(grid, fire, 2, 0);
+		PlaceGem(grid, fire, 3, 1).Block.MatchingAllowed = false;
+		foreach (var (c, r) in new[] { (2, 2), (3, 2), (0, 1), (2, 1), (0, 0), (1, 0), (3, 0) })
+		{
+			PlaceGem(grid, water, c, r);
+		}
+
+		List<Gem> matches = new List<Gem> { start };
+		board.FindMatches(start, matches);
+
+		Assert.Equal(4, matches.Count);
+		Assert.Contains(grid[2, 0], matches);
+		Assert.DoesNotContain(grid[3, 1], matches);
+	}
+
+	[Fact]
+	public void TheBiggestAffordablePowerGemComesFromTheMatchCount()
+	{
+		Engine.Reset();
+		Monster monster = MakeMonster(MakeElement(Element.Type.Earth, Element.Type.Water), 10f, 0f, 0f);
+		monster.BoardSkills = new MonsterBoardSkills();
+		monster.BoardSkills.Add(new Skills.MonsterBoardSkill().Construct(monster, "CROSS", 7));
+		monster.BoardSkills.Add(new Skills.MonsterBoardSkill().Construct(monster, "SMALL_CROSS", 4));
+		monster.BoardSkills.Sort();
+
+		Assert.Null(monster.BoardSkills.GetPowerGem(3));
+		Assert.Equal("SMALL_CROSS", monster.BoardSkills.GetPowerGem(4).Identifier);
+		Assert.Equal("SMALL_CROSS", monster.BoardSkills.GetPowerGem(6).Identifier);
+		Assert.Equal("CROSS", monster.BoardSkills.GetPowerGem(12).Identifier);
+		Assert.Equal(Element.Type.Earth, monster.BoardSkills.GetPowerGem(12).ElementType);
+		Assert.Null(new GameObject("factory").AddComponent<GemFactory>().CreatePowerGemFromMatch(9, 0, 0, null));
+	}
+
+	[Fact]
+	public void TheOpponentAttacksWithItsBestMatchupAndHitsTheWeakestTarget()
+	{
+		Engine.Reset();
+		Element fire = MakeElement(Element.Type.Fire, Element.Type.Earth);
+		Element earth = MakeElement(Element.Type.Earth, Element.Type.Water);
+		Element water = MakeElement(Element.Type.Water, Element.Type.Fire);
+		AI.Definition elementMinded = new AI.Definition { Damage = 1f, Good = 5f, Bad = -5f };
+		AI.Definition finisher = new AI.Definition { Health = -10f, Armour = -1f };
+
+		Monster strongWater = MakeMonster(water, 30f, 0f, 0f);
+		Monster weakFire = MakeMonster(fire, 10f, 0f, 0f);
+		strongWater.DefinitionBestAttacker = elementMinded;
+		weakFire.DefinitionBestAttacker = elementMinded;
+		weakFire.DefinitionBestTarget = finisher;
+		Monster earthDefender = MakeMonster(earth, 10f, 5f, 0f);
+		Monster woundedEarth = MakeMonster(earth, 10f, 5f, 0f);
+		woundedEarth.Health.Damage(80f);
+		List<Monster> defenders = new List<Monster> { earthDefender, woundedEarth };
+
+		Assert.Equal(AI.Element.Good, MonsterAI.Matchup(weakFire, earthDefender));
+		Assert.Equal(AI.Element.Neutral, MonsterAI.Matchup(strongWater, earthDefender));
+		Assert.Same(weakFire, MonsterAI.GetBestAttacker(new List<Monster> { strongWater, weakFire }, defenders));
+		Assert.Same(woundedEarth, MonsterAI.GetBestTarget(weakFire, defenders));
+		Assert.Equal(0f, MonsterAI.Weigh(null, weakFire, defenders, AI.Element.Good));
+	}
+}
