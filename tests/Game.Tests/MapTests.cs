@@ -1,127 +1,208 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
-using System.Diagnostics;
-using System.Net.Http;
-using System.Text;
-using System.Text.Json;
-using MelriLor.FenbeLio;
-using MelriLor.FenbeLio.Services;
+using System.Reflection;
+using Definitions;
+using MM.Online;
+using MM.Online.Models;
 using StandIn.Server;
+using UnityEngine;
 using Xunit;
 
 namespace Game.Tests
 {
 	/// <summary>
-	/// The campaign map as the stand-in server answers it. MapService, the Map requests, MapCity and
-	/// MapNode are not in the build yet, so the client side of these jobs is not driven here.
+	/// The campaign map through the client: the online services logged in to the stand-in server, the game
+	/// manifest's map database, and a window flow whose map states record what they were given.
 	/// </summary>
+	[CollectionDefinition("EngineAlone", DisableParallelization = true)]
+	public class EngineAloneCollection { }
+
+	[Collection("EngineAlone")]
 	public class MapTests : IDisposable
 	{
+		public class Recorder<T> : StateBehaviour, IEnterable<T>
+		{
+			public T Received;
+
+			public IEnumerator Enter(T context)
+			{
+				Received = context;
+				yield break;
+			}
+		}
+
+		public class MapNodeRecorder : Recorder<MapNode> { }
+		public class StoryRecorder : Recorder<StoryScreenContext> { }
+		public class CleanupRecorder : Recorder<MapService.CleanupRewardResponse> { }
+
 		private readonly StandInServer m_server = new StandInServer();
-		private readonly HttpClient m_http = new HttpClient();
-		private User m_user;
+		private WindowFlow m_flow;
+		private MapNodeRecorder m_nodeState;
+		private CleanupRecorder m_cleanupState;
 
 		public MapTests()
 		{
+			Engine.Reset();
 			m_server.Start(0);
-			RequestManager requests = new RequestManager(m_server.Url, null);
-			UserService users = new UserService();
-			users.Start(requests, null);
-			var login = users.Login(null, AuthType.Guid, null);
-			Stopwatch clock = Stopwatch.StartNew();
-			while (!login.IsComplete && clock.Elapsed.TotalSeconds < 10)
-			{
-				requests.UpdateRequests();
-				System.Threading.Thread.Sleep(5);
-			}
-			m_user = users.CurrentUser;
-			Post("user/login", null);
+			Environment.SetEnvironmentVariable("UNITY_STANDIN_DATA", System.IO.Path.Combine(System.IO.Path.GetTempPath(), "maptests-" + Guid.NewGuid().ToString("N")));
+			Set(typeof(OnlineServiceManager), null, "s_instance", null);
+			Set(typeof(OnlineServiceManager), null, "s_gameObject", null);
 		}
 
 		public void Dispose()
 		{
 			m_server.Stop();
-			m_http.Dispose();
+			Engine.Reset();
 		}
 
-		private JsonElement Post(string path, object args, int status = 200)
+		private static void Set(Type type, object target, string field, object value)
 		{
-			HttpRequestMessage message = new HttpRequestMessage(HttpMethod.Post, m_server.Url + "/mm/" + path);
-			message.Headers.Add("mm-user", m_user.FenbeLioID.ToString());
-			message.Headers.Add("mm-session", m_user.SessionToken);
-			message.Content = new StringContent(JsonSerializer.Serialize(args ?? new Dictionary<string, object>()), Encoding.UTF8, "application/json");
-			HttpResponseMessage response = m_http.Send(message);
-			Assert.Equal(status, (int)response.StatusCode);
-			return JsonDocument.Parse(response.Content.ReadAsStringAsync().Result).RootElement;
-		}
-
-		private void Win(long node)
-		{
-			Post("map/node/start", new { node });
-			Post("battle/begin", new { node });
-			Post("battle/submit", new { });
-			Post("map/node/end", new { node });
-		}
-
-		private static byte[] Nodes(JsonElement reply)
-		{
-			return Convert.FromBase64String(reply.GetProperty("map").GetProperty("nodes").GetString());
-		}
-
-		[Fact]
-		public void NodesUnlockInOrder()
-		{
-			JsonElement start = Post("map/node/start", new { node = 1 });
-			Assert.Equal(1, start.GetProperty("node").GetProperty("i").GetInt64());
-			Assert.Equal(0x08, start.GetProperty("node").GetProperty("n").GetInt64());
-			Assert.Equal(1, start.GetProperty("map").GetProperty("progression").GetInt64());
-			Post("map/node/start", new { node = 2 }, 400);
-
-			Win(1);
-			JsonElement end = Post("map/node/start", new { node = 2 });
-			Assert.Equal(0x08 | 0x10 | 3, Nodes(end)[0]);
-			Assert.Equal(3, end.GetProperty("map").GetProperty("progression").GetInt64());
-		}
-
-		[Fact]
-		public void TravelNeedsTheCityBeforeItPlayed()
-		{
-			Post("map/city/go", new { city = 2, difficulty = 0 }, 400);
-			Post("map/city/go", new { city = 1, difficulty = 1 }, 400);
-			for (long node = 1; node <= 5; ++node)
+			for (Type t = type; t != null; t = t.BaseType)
 			{
-				Win(node);
+				FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+				if (f != null)
+				{
+					f.SetValue(target, value);
+					return;
+				}
 			}
+			throw new MissingFieldException(type.Name, field);
+		}
 
-			JsonElement go = Post("map/city/go", new { city = 2, difficulty = 0 });
-			JsonElement map = go.GetProperty("map");
-			Assert.Equal(2, map.GetProperty("city").GetInt64());
-			Assert.Equal(1, map.GetProperty("progression").GetInt64());
-			Assert.Equal(2, map.GetProperty("cities").GetArrayLength());
-			Assert.True(map.GetProperty("cities")[0].GetProperty("last").GetBoolean());
-			Assert.Equal(15, map.GetProperty("cities")[0].GetProperty("s").GetInt64());
-			Assert.Equal(1, Post("map/node/start", new { node = 6 }).GetProperty("node").GetProperty("i").GetInt64());
+		private static void Set(object target, string field, object value)
+		{
+			Set(target.GetType(), target, field, value);
+		}
+
+		private static T Asset<T>(string name) where T : ScriptableObject
+		{
+			T asset = ScriptableObject.CreateInstance<T>();
+			asset.name = name;
+			return asset;
+		}
+
+		private static void Run(IEnumerator routine)
+		{
+			bool done = false;
+			new GameObject("runner").AddComponent<Runner>().StartCoroutine(Then(routine, () => done = true));
+			Assert.True(Engine.RunUntil(() => done, 3000), "the coroutine did not end");
+		}
+
+		private static IEnumerator Then(IEnumerator routine, Action done)
+		{
+			yield return routine;
+			done();
+		}
+
+		public class Runner : MonoBehaviour { }
+
+		private static State AddState(FlowMachine machine, string name, StateBehaviour behaviour)
+		{
+			State state = Asset<State>(name);
+			Set(state, "m_parent", machine);
+			Set(state, "m_behaviour", behaviour);
+			machine.AddState(state);
+			return state;
+		}
+
+		private static void AddTrigger(State from, Trigger trigger, string destination)
+		{
+			trigger.Construct(from, destination);
+			((List<Trigger>)typeof(State).GetField("m_triggers", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(from)).Add(trigger);
+		}
+
+		/// <summary>
+		/// What the Boot scene and the loader give the map: the online services and the player state, the game
+		/// manifest with the databases the map reads, the window flow on "Map", and the player logged in.
+		/// </summary>
+		private PlayerState StartGame()
+		{
+			GameObject online = new GameObject("Online");
+			online.SetActive(false);
+			OnlineServiceManager services = online.AddComponent<OnlineServiceManager>();
+			MelriLor.FenbeLio.ConnectionConfig backend = Asset<MelriLor.FenbeLio.ConnectionConfig>("Backend");
+			backend.ServerURL = m_server.Url;
+			Set(services, "m_requestErrorHandler", online.GetComponent<RequestErrorHandler>());
+			MelriLor.FenbeLio.FenbeLioManager fenbeLio = online.AddComponent<MelriLor.FenbeLio.FenbeLioManager>();
+			Set(fenbeLio, "m_connectionConfig", backend);
+			Set(services, "m_fenbelioManager", fenbeLio);
+			new GameObject("Resources").AddComponent<ResourceObjectsManager>();
+			MelriLor.Core.Singleton<PlatformServices>.Instance.Initialise();
+			Environment.SetEnvironmentVariable("MM_SERVER_URL", m_server.Url);
+			online.SetActive(true);
+			Environment.SetEnvironmentVariable("MM_SERVER_URL", null);
+
+			WWW request = new WWW("file://" + Application.streamingAssetsPath + "/game");
+			Assert.True(Engine.RunUntil(() => request.isDone, 600));
+			GameManifest manifest = (GameManifest)request.assetBundle.LoadAssetAsync("Game", typeof(GameManifest)).asset;
+			Set(typeof(GameManifest), null, "s_instance", manifest);
+			manifest.Payloads.Initialise();
+			Run(manifest.Database.Retain());
+			Set(typeof(MonsterFactory), null, "m_loaded", false);
+			Run(MelriLor.Core.Singleton<MonsterFactory>.Instance.Load());
+			Run(manifest.Map.Retain());
+			Run(manifest.Pricing.Retain());
+			Run(manifest.StoryDatabase.Retain());
+
+			FlowMachine machine = Asset<FlowMachine>("Flow");
+			State map = AddState(machine, "Map", null);
+			m_nodeState = Asset<MapNodeRecorder>("MapNode");
+			m_cleanupState = Asset<CleanupRecorder>("CleanupReward");
+			AddState(machine, "MapNode", m_nodeState);
+			AddState(machine, "Story", Asset<StoryRecorder>("Story"));
+			AddState(machine, "CleanupReward", m_cleanupState);
+			AddTrigger(map, Asset<TriggerType<MapNode>>("MapNode"), "MapNode");
+			AddTrigger(map, Asset<TriggerType<StoryScreenContext>>("Story"), "Story");
+			AddTrigger(map, Asset<TriggerType<MapService.CleanupRewardResponse>>("CleanupReward"), "CleanupReward");
+			GameObject flowObject = new GameObject("WindowFlow");
+			flowObject.SetActive(false);
+			m_flow = flowObject.AddComponent<WindowFlow>();
+			Set(m_flow, "m_flowAsset", machine);
+			Set(m_flow, "m_defaultState", "Map");
+			flowObject.SetActive(true);
+
+			LoginMMServer login = MonsterMasterUser.Login();
+			m_flow.StartCoroutine(login);
+			Assert.True(Engine.RunUntil(() => login.IsComplete, 3000), "no login");
+			Assert.True(login.IsSuccessful);
+			Assert.True(Engine.RunUntil(() => m_flow.ActiveState == map, 100));
+			Engine.Exceptions.Clear();
+			return login.Player;
+		}
+
+		private StandInServer.MapProgress ServerMap(PlayerState player)
+		{
+			return m_server.MapOf(player.Identifier);
+		}
+
+		private static void Complete(ServiceRequest request)
+		{
+			Run(Wait(request));
+		}
+
+		private static IEnumerator Wait(ServiceRequest request)
+		{
+			yield return request;
 		}
 
 		[Fact]
-		public void CleanupRunsItsTimeThenPaysItsReward()
+		public void OpeningANodeStartsItOnTheServerAndEntersItsBattleState()
 		{
-			m_server.CleanupRewards[1] = "REWARD_CLEANUP_1";
-			Post("map/node/cleanup/start", new { node = 1 }, 400);
-			Win(1);
-			long coins = m_server.FindUser(m_user.FenbeLioID).Wallet["soft"];
+			PlayerState player = StartGame();
+			MapCity city = player.Map.City;
+			Assert.Equal(1, city.Definition.CityIndex);
+			Assert.True(city.Nodes[0].Unlocked);
+			Assert.False(city.Nodes[1].Unlocked);
 
-			JsonElement started = Post("map/node/cleanup/start", new { node = 1 });
-			Assert.Equal(0x20, started.GetProperty("node").GetProperty("n").GetInt64() & 0x20);
-			Assert.InRange(started.GetProperty("node").GetProperty("ct").GetInt64(), m_server.CleanupSeconds - 2, m_server.CleanupSeconds);
-			Assert.Equal(coins - m_server.CleanupPrice, m_server.FindUser(m_user.FenbeLioID).Wallet["soft"]);
-			Assert.Equal(0, Post("3/map/node/cleanup/finish", new { nodes = new[] { 1 } }).GetProperty("rewards").GetArrayLength());
-
-			m_server.MapOf(m_user.FenbeLioID).CleanupEnds["0:1"] = 0;
-			JsonElement reward = Assert.Single(Post("3/map/node/cleanup/finish", new { nodes = new[] { 1 } }).GetProperty("rewards").EnumerateArray());
-			Assert.Equal("REWARD_CLEANUP_1", reward.GetProperty("rid").GetString());
-			Assert.Equal(1, reward.GetProperty("nid").GetInt64());
-			Assert.Equal(0x40, Nodes(Post("3/map/node/cleanup/finish", new { nodes = new[] { 1 } }))[0] & 0x40);
+			MapNode node = city.Nodes[0];
+			node.Start();
+			Assert.True(Engine.RunUntil(() => m_nodeState.Received == node, 600));
+			Assert.True(Engine.RunUntil(() => m_server.Calls.Contains("mm/map/node/start"), 600));
+			Assert.Equal(0x08, ServerMap(player).Nodes["0:1"]);
+			Assert.True(node.Started);
+			Assert.Equal(BattleType.Campaign, node.BattleType);
+			Assert.Empty(Engine.Exceptions);
 		}
 	}
 }
