@@ -128,6 +128,13 @@ namespace Game.Tests
 			Set(fenbeLio, "m_connectionConfig", backend);
 			Set(services, "m_fenbelioManager", fenbeLio);
 			new GameObject("Resources").AddComponent<ResourceObjectsManager>();
+			GameObject blocker = new GameObject("RequestBlockerScreen");
+			blocker.SetActive(false);
+			RequestBlockerScreen blockerScreen = blocker.AddComponent<RequestBlockerScreen>();
+			Set(blockerScreen, "m_root", new GameObject("Root"));
+			Set(blockerScreen, "m_invisibleBlocker", new GameObject("Blocker"));
+			Set(blockerScreen, "m_spinnerGroup", new GameObject("Spinner").AddComponent<CanvasGroup>());
+			blocker.SetActive(true);
 			MelriLor.Core.Singleton<PlatformServices>.Instance.Initialise();
 			Environment.SetEnvironmentVariable("MM_SERVER_URL", m_server.Url);
 			online.SetActive(true);
@@ -203,6 +210,91 @@ namespace Game.Tests
 			Assert.True(node.Started);
 			Assert.Equal(BattleType.Campaign, node.BattleType);
 			Assert.Empty(Engine.Exceptions);
+		}
+
+		private void WinOnServer(PlayerState player, int first, int last)
+		{
+			for (int node = first; node <= last; ++node)
+			{
+				ServerMap(player).Nodes["0:" + node] = 0x08 | 0x10 | 3;
+			}
+		}
+
+		[Fact]
+		public void ACleanupRunsItsTimeThenItsRewardIsCollectedIntoTheRewardState()
+		{
+			PlayerState player = StartGame();
+			m_server.CleanupRewards[1] = "REWARD_CLEANUP_1";
+			WinOnServer(player, 1, 1);
+			MapNode node = player.Map.City.Nodes[0];
+
+			Complete(MM.Online.Requests.Map.NodeStartCleanup(node));
+			Assert.True(node.CleanupStarted);
+			Assert.True(node.Cleaning);
+			Assert.False(node.CleanupReady);
+			Assert.InRange((node.CleanupTime - DateTime.UtcNow).TotalSeconds, m_server.CleanupSeconds - 60, m_server.CleanupSeconds + 60);
+			Assert.Empty(player.Map.ReadyCleanups);
+			Assert.Equal(1000 - m_server.CleanupPrice, player.Wallet.SoftCurrency);
+
+			ServerMap(player).CleanupEnds["0:1"] = 0;
+			Complete(MM.Online.Requests.Map.NodeStart(player.Map.City.Nodes[1]));
+			Assert.True(node.CleanupReady);
+			player.Map.NodeFinishCleanup(player.Map.ReadyCleanups);
+			Assert.True(Engine.RunUntil(() => m_cleanupState.Received != null, 600));
+
+			MapService.CleanupNodeReward reward = Assert.Single(m_cleanupState.Received.NodeRewards);
+			Assert.Equal("REWARD_CLEANUP_1", reward.RewardId);
+			Assert.Equal(1, reward.NodeId);
+			Assert.True(node.CleanupFinished);
+			Assert.False(node.CleanupReady);
+			Assert.Equal(1000 + m_server.CleanupPrice, player.Wallet.SoftCurrency);
+			Assert.Empty(Engine.Exceptions);
+		}
+
+		[Fact]
+		public void TravellingToTheNextCityBringsItsMapOnceTheLastNodeIsPlayed()
+		{
+			PlayerState player = StartGame();
+			MapAreaDefinition first = MapDatabase.Instance.GetCity(1);
+			MapAreaDefinition second = new MapAreaDefinition() { CityIndex = 2, Identifier = "city_2", Zones = first.Zones };
+			MapDatabase.Instance.Init(new MapDifficultyDefinition() { Difficulty = MapDifficulty.Normal, Cities = new List<MapAreaDefinition>() { first, second } });
+
+			MM.Online.Requests.Map.MapCityGo refused = MM.Online.Requests.Map.GoToCity(2, MapDifficulty.Normal);
+			Complete(refused);
+			Assert.False(refused.IsSuccessful);
+			Assert.Equal(1, player.Map.City.Definition.CityIndex);
+
+			WinOnServer(player, 1, 5);
+			Complete(MM.Online.Requests.Map.GoToCity(2, MapDifficulty.Normal));
+			Assert.Same(second, player.Map.City.Definition);
+			Assert.Equal(2, ServerMap(player).City);
+			Assert.True(player.Map.City.Nodes[0].Unlocked);
+			PlayerCityMapProgress progress;
+			Assert.True(player.Map.GetProgressForCity(MapDifficulty.Normal, 1, out progress));
+			Assert.Equal(15, progress.Stars);
+			Assert.True(progress.LastNodePlayed);
+			Assert.Same(second, player.Map.HighestUnlockedCity(MapDifficulty.Normal));
+		}
+
+		[Fact]
+		public void NodesOpenInOrderAndOnlyThreeStarsOpenACleanup()
+		{
+			PlayerState player = StartGame();
+			MapCity city = player.Map.City;
+			Assert.Same(city.Nodes[0], city.CurrentNode);
+			Assert.False(city.Nodes[1].Unlocked);
+
+			WinOnServer(player, 1, 1);
+			ServerMap(player).Nodes["0:2"] = 0x08 | 0x10 | 2;
+			Complete(MM.Online.Requests.Map.NodeStart(city.Nodes[2]));
+			Assert.Same(city.Nodes[2], city.CurrentNode);
+			Assert.False(city.Nodes[3].Unlocked);
+			Assert.Equal(5, city.Stars);
+			Assert.True(city.Nodes[0].CanCleanup);
+			Assert.False(city.Nodes[1].CanCleanup);
+			Assert.Equal(4, city.Nodes[1].RewardsMask);
+			Assert.False(city.CanProceedToNextCity);
+			Assert.False(city.FullyComplete);
 		}
 	}
 }
