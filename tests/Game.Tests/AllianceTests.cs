@@ -36,6 +36,8 @@ namespace Game.Tests
 
 		public long Id { get { return Users.CurrentUser.FenbeLioID; } }
 
+		public MMRequestManager Requests { get { return m_requests; } }
+
 		public Request Call(string path, params object[] args)
 		{
 			Request request = new Request(path, Users.CurrentUser, Request.Type.POST);
@@ -48,7 +50,7 @@ namespace Game.Tests
 			return request;
 		}
 
-		private static void Wait(Func<bool> done, Action update)
+		public static void Wait(Func<bool> done, Action update)
 		{
 			Stopwatch clock = Stopwatch.StartNew();
 			while (!done())
@@ -198,6 +200,111 @@ namespace Game.Tests
 			Assert.True(leader.Call("/mm/battle/raid/buy_shield").IsSuccessful);
 			Assert.Equal(0L, m_server.FindUser(leader.Id).Wallet["premium"]);
 			Assert.Equal(MM.Online.Error.InsufficientCurrency, leader.Call("/mm/battle/raid/buy_shield").Status.MMServerError);
+		}
+	}
+
+	/// <summary>
+	/// The backend's service manager as the game sees it once logged in: it holds the player's UserService.
+	/// </summary>
+	public class LoggedInServices : IOnlineServiceManager
+	{
+		private readonly UserService m_users;
+
+		public LoggedInServices(UserService users)
+		{
+			m_users = users;
+		}
+
+		public T GetService<T>() where T : OnlineService
+		{
+			return m_users as T;
+		}
+
+		public void AddService<T>(T service) where T : OnlineService
+		{
+		}
+	}
+
+	[Collection("Engine")]
+	public class AllianceServiceTests : IDisposable
+	{
+		private readonly StandInServer m_server = new StandInServer();
+
+		public AllianceServiceTests()
+		{
+			UnityEngine.Engine.Reset();
+			m_server.Start(0);
+		}
+
+		public void Dispose()
+		{
+			m_server.Stop();
+			CoreObjectManager.ServiceManager = null;
+		}
+
+		[Fact]
+		public void CreateThroughTheServiceFillsThePlayersAllianceState()
+		{
+			GamePlayer leader = new GamePlayer(m_server);
+			CoreObjectManager.ServiceManager = new LoggedInServices(leader.Users);
+			AllianceService service = new AllianceService();
+			service.Start(leader.Requests, null);
+
+			AsyncMMOperation<ServerResponse> create = service.CreateAlliance("Wolves", FactionType.Red, "hi", true, true);
+			GamePlayer.Wait(() => create.IsComplete, leader.Requests.UpdateRequests);
+
+			Assert.True(create.Data.Success);
+			PlayerStateAlliance state = MelriLor.Core.Singleton<PlayerState>.Instance.Alliance;
+			Assert.True(state.IsAlliance);
+			Assert.True(state.IsLoggedIn);
+			Assert.Equal("Wolves", state.Alliance.Name);
+			Assert.Equal(FactionType.Red, state.Alliance.FactionType);
+			Assert.Equal("alliance_" + state.Alliance.Id, state.Alliance.ChannelName);
+			Assert.Equal(AllianceMember.RoleType.Leader, state.PlayerRole.GetRoleType());
+			Assert.Equal(service.CurrentAlliance.Id, state.Alliance.Id);
+		}
+	}
+
+	public class AllianceMemberRuleTests
+	{
+		private static AllianceMember Member(long id, string role, long mask, long level)
+		{
+			return AllianceMember.CreateFromDataTree(new Dictionary<string, object>() { { "name", role }, { "permission_mask", mask }, { "user_id", id }, { "alias", "p" + id }, { "master_level", level } });
+		}
+
+		[Fact]
+		public void MembersSortByRoleThenLevelThenId()
+		{
+			List<AllianceMember> members = new List<AllianceMember>()
+			{
+				Member(5, "Member", 0, 30), Member(4, "Member", 0, 40), Member(3, "Officer", 2, 10), Member(2, "Leader", 15, 1), Member(1, "Member", 0, 40),
+			};
+			members.Sort(AllianceMemberSorting.s_SortMembers);
+			Assert.Equal(new long[] { 2, 3, 1, 4, 5 }, members.ConvertAll(m => m.UserId));
+		}
+
+		[Fact]
+		public void PermissionsComeFromTheMaskAndActOnlyDownwards()
+		{
+			AllianceMember leader = Member(1, "Leader", 15, 1);
+			AllianceMember second = Member(2, "SecondInCommand", 15, 1);
+			AllianceMember officer = Member(3, "Officer", 2, 1);
+			AllianceMember member = Member(4, "Member", 0, 1);
+
+			Assert.True(officer.MemberRole.HasPermission("start_raid"));
+			Assert.False(officer.MemberRole.HasPermission("kick_member"));
+			Assert.False(member.MemberRole.HasPermission("edit_alliance"));
+
+			Assert.True(AllianceMemberEntry.CanPromote(leader, member));
+			Assert.True(AllianceMemberEntry.CanPromote(leader, officer));
+			Assert.False(AllianceMemberEntry.CanPromote(leader, second));
+			Assert.True(AllianceMemberEntry.CanDemote(leader, second));
+			Assert.False(AllianceMemberEntry.CanDemote(leader, member));
+			Assert.True(AllianceMemberEntry.CanKick(second, officer));
+			Assert.False(AllianceMemberEntry.CanKick(second, leader));
+			Assert.False(AllianceMemberEntry.CanKick(officer, member));
+			Assert.False(AllianceMemberEntry.CanKick(leader, leader));
+			Assert.Equal(AllianceMember.RoleType.Member, Member(6, "Stranger", 0, 1).GetRoleType());
 		}
 	}
 }
