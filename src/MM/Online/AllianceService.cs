@@ -91,7 +91,6 @@ namespace MM.Online
 			dispatcher.AddMessageHandler( "raid_costs" , data => Alliance.OnRaidCostsReceived( RaidCostVariables.CreateFromDataTree( data ) ) );
 			dispatcher.AddMessageHandler( "raid_shield" , data => Alliance.OnRaidShield( RaidShield.CreateFromDataTree( data ) ) );
 			dispatcher.AddMessageHandler( "raid" , OnRaidReceived );
-			dispatcher.AddMessageHandler( "raid_shield" , data => Alliance.OnRaidShieldReceived( PlayerStateAlliance.RaidShieldState.CreateFromDataTree( data ) ) );
 		}
 
 		private PlayerStateAlliance Alliance
