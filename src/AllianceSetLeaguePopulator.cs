@@ -174,7 +174,7 @@ public class AllianceSetLeaguePopulator : MonoBehaviour
     {
         if (m_selectedLeague == entry)
         {
-            m_selectedLeague.ToggleButton();            
+            m_selectedLeague.ToggleButton.Invoke();            
         }
     }
 
@@ -190,7 +190,7 @@ public class AllianceSetLeaguePopulator : MonoBehaviour
         if (previousEntry != entry)
         {
             // Throws when nothing was selected before, because previousEntry is then null.
-            previousEntry.ToggleButton();                    
+            previousEntry.ToggleButton.Invoke();                    
         }        
     }
 }

@@ -23,7 +23,7 @@ namespace MM.Online.Requests {
             }
 
             PlayerService playerService = OnlineServiceManager.Instance.GetService<PlayerService>();
-            AsyncMMOperation<bool> request = playerService.SyncHelperFriends();
+            AsyncMMOperation<bool> request = playerService.SyncAllHelpers();
             yield return request.Wait();
 
             if (request.IsSuccessful) {
