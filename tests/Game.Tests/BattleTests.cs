@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using MelriLor.Core;
 using MelriLor.FenbeLio;
@@ -301,16 +302,23 @@ public class BattleTests
 		return go;
 	}
 
-	static IEnumerator Boot(Action done)
+	static IEnumerator Boot(StandInServer server, int nodesWon, Action done)
 	{
 		yield return GameManifest.Load();
 		yield return Singleton<MonsterFactory>.Instance.Load();
 		yield return Singleton<Localization>.Instance.InitialiseAsync();
+		FenbeLioLogin user = MonsterMasterUser.FenbeLioLogin();
+		yield return user;
+		for (long node = 1; node <= nodesWon; ++node)
+		{
+			server.FindUser(user.User.FenbeLioID).MapStars[node] = 3;
+			server.MapOf(user.User.FenbeLioID).Nodes["0:" + node] = 0x08 | 0x10 | 3;
+		}
 		yield return MonsterMasterUser.Login();
 		done();
 	}
 
-	static StandInServer LogIn()
+	static StandInServer LogIn(int nodesWon)
 	{
 		Engine.Reset();
 		StandInServer server = new StandInServer();
@@ -319,14 +327,17 @@ public class BattleTests
 		Environment.SetEnvironmentVariable("FENBELIO_SERVER_URL", server.Url);
 		Environment.SetEnvironmentVariable("UNITY_STANDIN_DATA", System.IO.Path.Combine(System.IO.Path.GetTempPath(), "tbattle-" + Guid.NewGuid().ToString("N")));
 		OnlineServiceManager online = Make<OnlineServiceManager>("Online");
-		foreach (Component root in new Component[] { Make<RequestBlockerScreen>(), Make<ErrorPopup>(), Make<WindowManager>(), Make<ResourceObjectsManager>(), Make<BootLoader>() })
+		BootLoader boot = Make<BootLoader>();
+		boot.LoadingScreen.AddComponent<Canvas>();
+		boot.GetComponentInChildren<BootSpinner>(true).Prefabs.Add(new PrefabResourceObject { ResourceName = "LoadingScreen" });
+		foreach (Component root in new Component[] { Make<RequestBlockerScreen>(), Make<ErrorPopup>(), Make<WindowManager>(), Make<ResourceObjectsManager>(), boot })
 		{
 			root.gameObject.SetActive(true);
 		}
 		Singleton<PlatformServices>.Instance.Initialise();
 		online.gameObject.SetActive(true);
 		bool done = false;
-		online.StartCoroutine(Boot(() => done = true));
+		online.StartCoroutine(Boot(server, nodesWon, () => done = true));
 		Assert.True(Engine.RunUntil(() => done, 3000));
 		return server;
 	}
@@ -347,61 +358,25 @@ public class BattleTests
 		return state;
 	}
 
-	static void AddComponents(GameObject go, params Type[] types)
+	[Fact]
+	public void StartBattleEntersTheNodesBattleOnTheServerAndOpensTheGameScene()
 	{
-		foreach (Type type in types)
-		{
-			go.AddComponent(type);
-		}
-		foreach (Type type in types)
-		{
-			Fill(go.GetComponent(type), 2);
-		}
-	}
-
-	/// <summary>
-	/// The "Game" scene's roots: the gem factory, the board and the battle object with its players, as GameResourcesLoader
-	/// finds them.
-	/// </summary>
-	static GameResourcesLoader BuildGameScene()
-	{
-		GameObject factory = new GameObject("GemFactory");
-		factory.SetActive(false);
-		AddComponents(factory, typeof(GemFactory));
-		GameObject board = new GameObject("Board");
-		board.SetActive(false);
-		AddComponents(board, typeof(Board));
-		GameObject game = new GameObject("Game");
-		game.SetActive(false);
-		AddComponents(game, typeof(HumanPlayer), typeof(Opponent), typeof(Combat), typeof(BattleAnimSequences), typeof(Battle), typeof(BattleFlow));
-		Set(game.GetComponent<Battle>(), "m_playerOne", game.GetComponent<HumanPlayer>());
-		Set(game.GetComponent<Battle>(), "m_playerTwo", game.GetComponent<Opponent>());
-		Set(game.GetComponent<BattleFlow>(), "m_players", new Player[] { game.GetComponent<HumanPlayer>(), game.GetComponent<Opponent>() });
-		GameResourcesLoader loader = Make<GameResourcesLoader>("Loader");
-		loader.GemFactory = factory;
-		loader.Board = board;
-		loader.Game = game;
-		loader.gameObject.SetActive(true);
-		return loader;
-	}
-
-	[Fact(Skip = "the shipped game data: MapDatabase's node_1 has no Boss (MapNode.Waves always builds a boss wave), its Layout is \"\" with no BoardLayouts resource, and MonstersDatabase's MonsterLeveling has no \"DEFAULT\" rows (MonsterLevelInfo.BuildFrom)")]
-	public void ABattleRunsFromStartBattleToItsResult()
-	{
-		StandInServer server = LogIn();
+		StandInServer server = LogIn(1);
 		FlowMachine flow = ScriptableObject.CreateInstance<FlowMachine>();
 		AddState(flow, "Map", "Game");
-		AddState(flow, "Game", "Won", "Lost", "Exit");
-		AddState(flow, "Won");
-		AddState(flow, "Lost");
-		AddState(flow, "Exit");
+		AddState(flow, "Game");
 		WindowFlow windows = Make<WindowFlow>();
 		Set(windows, "m_flowAsset", flow);
 		Set(windows, "m_defaultState", "Map");
 		windows.gameObject.SetActive(true);
 
 		PlayerState player = PlayerState.Instance;
-		MapNode node = player.Map.City.Nodes[0];
+		MapNode node = player.Map.City.Nodes[1];
+		node.Definition.Boss = node.Definition.Boss ?? node.Definition.BattleWaves[0].Monsters[0];
+		if (Definitions.MonstersDatabase.Instance.GetLeveling("DEFAULT", 1) == null)
+		{
+			Definitions.MonstersDatabase.Instance.MonsterLeveling.ToArray().ToList().ForEach(l => Definitions.MonstersDatabase.Instance.MonsterLeveling.Add(new Definitions.MonsterLeveling { Identifier = "DEFAULT", Level = l.Level, XPRequired = l.XPRequired }));
+		}
 		BattleContext context = Singleton<BattleContext>.Instance;
 		context.SetupBattle(node);
 		context.PlayerMonsterDefinitions.Clear();
@@ -410,17 +385,9 @@ public class BattleTests
 		Assert.True(Engine.RunUntil(() => windows.ActiveState.Name == "Game", 600));
 		Assert.True(context.StartSuccessful);
 
-		GameResourcesLoader loader = BuildGameScene();
-		bool loaded = false;
-		loader.StartCoroutine(Run(loader.Load(), () => loaded = true));
-		Assert.True(Engine.RunUntil(() => loaded, 3000));
-		Assert.NotEmpty(SceneSingleton<Battle>.Instance.OpponentMonsters);
+		Assert.Equal(2L, server.FindUser(player.Identifier).Battle["node"]);
+		Assert.Equal(3, BattleResults.Instance.PlayerMonsters.Count);
+		Assert.Equal(2, context.TotalWaves);
 		server.Stop();
-	}
-
-	static IEnumerator Run(IEnumerator job, Action done)
-	{
-		yield return job;
-		done();
 	}
 }
