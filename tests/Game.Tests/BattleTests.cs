@@ -390,4 +390,39 @@ public class BattleTests
 		Assert.Equal(2, context.TotalWaves);
 		server.Stop();
 	}
+
+	static MonsterAttack.CalculateDamageDelegate Attacker(Monster monster)
+	{
+		MonsterAttack attack = monster.GetComponent<MonsterAttack>() ?? monster.gameObject.AddComponent<MonsterAttack>();
+		Set(attack, "m_monster", monster);
+		monster.Attacker = attack;
+		return (MonsterAttack.CalculateDamageDelegate)Delegate.CreateDelegate(typeof(MonsterAttack.CalculateDamageDelegate), attack, "CalculateDamage");
+	}
+
+	[Fact]
+	public void DamageIsAttackLessArmourPlusGemsTimesElementCritCleaveEvadeAndDoubleStrike()
+	{
+		StandInServer server = LogIn(5);
+		Element fire = MakeElement(Element.Type.Fire, Element.Type.Earth);
+		Element earth = MakeElement(Element.Type.Earth, Element.Type.Water);
+		Monster attacker = MakeMonster(fire, 30f, 0f, 1f);
+		MonsterAttack.CalculateDamageDelegate damage = Attacker(attacker);
+		Monster target = MakeMonster(earth, 10f, 10f, 0f);
+		Monster armoured = MakeMonster(earth, 10f, 50f, 0f);
+
+		Assert.Equal(36f, damage(target, 4, false, 1f));
+		Assert.Equal(6f, damage(armoured, 4, false, 1f));
+		Assert.Equal(72f, damage(target, 4, true, 1f));
+		Assert.Equal(18f, damage(target, 4, false, 0.5f));
+		target.CombatBehaviours.Evading = 0.25f;
+		Assert.Equal(27f, damage(target, 4, false, 1f));
+		attacker.CombatBehaviours.DoubleStrike = 2f;
+		Assert.Equal(54f, damage(target, 4, false, 1f));
+
+		attacker.Attacker.Charge(4);
+		attacker.Attacker.CalculateCrit();
+		Assert.True(attacker.Attacker.Critical);
+		Assert.Equal(108f, attacker.Attacker.GetFinalAttackDamage(target));
+		server.Stop();
+	}
 }
