@@ -22,37 +22,7 @@ namespace MelriLor.Core
 
 		public static object Deserialise(string json)
 		{
-			using (JsonDocument document = JsonDocument.Parse(json))
-			{
-				return Read(document.RootElement);
-			}
-		}
-
-		static object Read(JsonElement element)
-		{
-			switch (element.ValueKind)
-			{
-				case JsonValueKind.Object:
-					var dictionary = new Dictionary<string, object>();
-					foreach (JsonProperty property in element.EnumerateObject())
-					{
-						dictionary[property.Name] = Read(property.Value);
-					}
-					return dictionary;
-				case JsonValueKind.Array:
-					return element.EnumerateArray().Select(Read).ToList();
-				case JsonValueKind.String:
-					return element.GetString();
-				case JsonValueKind.Number:
-					long integer;
-					return element.TryGetInt64(out integer) ? (object)integer : element.GetDouble();
-				case JsonValueKind.True:
-					return true;
-				case JsonValueKind.False:
-					return false;
-				default:
-					return null;
-			}
+			return MiniJSON.Json.Deserialize(json);
 		}
 
 		static void Write(StringBuilder builder, object value, bool pretty, bool sortKeys, int depth)

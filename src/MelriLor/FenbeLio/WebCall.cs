@@ -68,59 +68,12 @@ namespace MelriLor.FenbeLio
 		/// </summary>
 		public static object ParseJson(string text)
 		{
-			if (string.IsNullOrEmpty(text))
-			{
-				return null;
-			}
-
-			try
-			{
-				using (JsonDocument document = JsonDocument.Parse(text))
-				{
-					return ToTree(document.RootElement);
-				}
-			}
-			catch (JsonException)
-			{
-				return null;
-			}
+			return string.IsNullOrEmpty(text) ? null : MiniJSON.Json.Deserialize(text);
 		}
 
 		public static string ToJson(object tree)
 		{
-			return JsonSerializer.Serialize(tree);
-		}
-
-		private static object ToTree(JsonElement element)
-		{
-			switch (element.ValueKind)
-			{
-				case JsonValueKind.Object:
-					Dictionary<string, object> dict = new Dictionary<string, object>();
-					foreach (JsonProperty property in element.EnumerateObject())
-					{
-						dict[property.Name] = ToTree(property.Value);
-					}
-					return dict;
-				case JsonValueKind.Array:
-					List<object> list = new List<object>();
-					foreach (JsonElement item in element.EnumerateArray())
-					{
-						list.Add(ToTree(item));
-					}
-					return list;
-				case JsonValueKind.String:
-					return element.GetString();
-				case JsonValueKind.Number:
-					long whole;
-					return element.TryGetInt64(out whole) ? (object)whole : element.GetDouble();
-				case JsonValueKind.True:
-					return true;
-				case JsonValueKind.False:
-					return false;
-				default:
-					return null;
-			}
+			return MiniJSON.Json.Serialize(tree);
 		}
 	}
 }
