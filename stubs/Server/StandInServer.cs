@@ -280,6 +280,10 @@ namespace StandIn.Server
 				user = new User() { Id = ++this.m_nextId, AuthType = type, AuthId = id, Token = token };
 				user.Name = "Player" + user.Id;
 				this.Users.Add(user);
+				foreach (string starter in new[] { "DJINN_DAMAGE_FIRE_WARRIOR", "gacha_monster_01", "gacha_monster_02" })
+				{
+					this.AddMonster(user.Id, starter, 1, 0, 100);
+				}
 			}
 			else if (user.Token != token)
 			{
@@ -386,7 +390,7 @@ namespace StandIn.Server
 				{ "master", new Dictionary<string, object>() { { "level", user.Level }, { "exp", user.Exp } } },
 				{ "wallet", new Dictionary<string, object>(user.Wallet.ToDictionary(p => p.Key, p => (object)p.Value)) },
 				{ "monsters", new Dictionary<string, object>() { { "list", user.Monsters } } },
-				{ "inventory", new Dictionary<string, object>() { { "potions", new Dictionary<string, object>() { { "h", 0 }, { "xp", 0 }, { "s", 0 } } } } },
+				{ "inventory", new Dictionary<string, object>() { { "potions", new Dictionary<string, object>() { { "h", 0 }, { "xp", 0 }, { "s", 0 } } }, { "helper", user.Monsters.Count > 0 ? user.Monsters[0] : null } } },
 				{ "map", this.Map(user) },
 			};
 		}
