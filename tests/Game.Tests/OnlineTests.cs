@@ -223,9 +223,11 @@ namespace Game.Tests
 			boot.gameObject.AddComponent<ResourceObjectsManager>();
 			bool loaded = false;
 			Run(Finish(global::GameManifest.Load(), () => loaded = true), () => loaded);
+			loaded = false;
+			Run(Finish(Singleton<MonsterFactory>.Instance.Load(), () => loaded = true), () => loaded);
 		}
 
-		[Fact(Skip = "the stand-in's login reply has no inventory helper monster (a new user owns none), which PlayerStateInventory reads")]
+		[Fact]
 		public void LoginReachesThePlayerState()
 		{
 			LoadGameData();
