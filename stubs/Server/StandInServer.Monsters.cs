@@ -25,6 +25,7 @@ namespace StandIn.Server
 		}
 
 		public const long MaxTier = 7;
+		public const string StarterMonster = "DJINN_DAMAGE_FIRE_WARRIOR";
 		public const long ArtefactSellPrice = 50;
 
 		public Evolution EvolutionRule { get; } = new Evolution();
@@ -219,12 +220,24 @@ namespace StandIn.Server
 			return artefact;
 		}
 
+		/// <summary>
+		/// Potions and the friend helper, the player's first monster; a new player is given the starter monster so there is one.
+		/// </summary>
+		private Dictionary<string, object> Inventory(User user)
+		{
+			if (user.Monsters.Count == 0)
+			{
+				this.AddMonster(user.Id, StarterMonster, 1, 0, 100);
+			}
+			return new Dictionary<string, object>() { { "potions", this.ArmouryOf(user.Id).Potions.ToDictionary(p => p.Key, p => (object)p.Value) }, { "helper", user.Monsters[0] } };
+		}
+
 		private Dictionary<string, object> MonstersReply(User user, Armoury armoury)
 		{
 			return new Dictionary<string, object>()
 			{
 				{ "monsters", new Dictionary<string, object>() { { "list", user.Monsters } } },
-				{ "inventory", new Dictionary<string, object>() { { "potions", armoury.Potions.ToDictionary(p => p.Key, p => (object)p.Value) } } },
+				{ "inventory", this.Inventory(user) },
 				{ "wallet", new Dictionary<string, object>(user.Wallet.ToDictionary(p => p.Key, p => (object)p.Value)) },
 				{ "artefacts", armoury.Artefacts.Cast<object>().ToList() },
 			};

@@ -386,7 +386,7 @@ namespace StandIn.Server
 				{ "master", new Dictionary<string, object>() { { "level", user.Level }, { "exp", user.Exp } } },
 				{ "wallet", new Dictionary<string, object>(user.Wallet.ToDictionary(p => p.Key, p => (object)p.Value)) },
 				{ "monsters", new Dictionary<string, object>() { { "list", user.Monsters } } },
-				{ "inventory", new Dictionary<string, object>() { { "potions", new Dictionary<string, object>() { { "h", 0 }, { "xp", 0 }, { "s", 0 } } } } },
+				{ "inventory", this.Inventory(user) },
 				{ "map", this.Map(user) },
 			};
 		}

@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using MelriLor.FenbeLio;
 using MelriLor.FenbeLio.Services;
 using StandIn.Server;
@@ -9,12 +8,11 @@ namespace Game.Tests
 {
 	public class OnlineTests : IDisposable
 	{
-		private readonly StandInServer m_server = new StandInServer();
+		private readonly StandInServer m_server = TestGame.StartServer(false);
 		private readonly RequestManager m_requests;
 
 		public OnlineTests()
 		{
-			m_server.Start(0);
 			m_requests = new RequestManager(m_server.Url, null);
 		}
 
@@ -25,13 +23,7 @@ namespace Game.Tests
 
 		private void RunUntil(Func<bool> done)
 		{
-			Stopwatch clock = Stopwatch.StartNew();
-			while (!done())
-			{
-				Assert.True(clock.Elapsed.TotalSeconds < 10, "no reply from the stand-in server");
-				m_requests.UpdateRequests();
-				System.Threading.Thread.Sleep(5);
-			}
+			TestGame.Pump(done, m_requests.UpdateRequests);
 		}
 
 		private UserService StartUserService()
