@@ -111,7 +111,9 @@ namespace StandIn.Server
 					artefact["m"] = attach ? holder["id"] : -1L;
 					holder["a"] = attach ? artefact["id"] : -1L;
 					holder["ad"] = attach ? artefact["i"] : "";
-					break;
+					reply = this.MonstersReply(user, armoury);
+					((Dictionary<string, object>)reply)["artefact"] = artefact;
+					return true;
 				case "artefacts/sell":
 					Dictionary<string, object> sold = ArtefactOf(armoury, Long(args, "artefact"));
 					if (Convert.ToInt64(sold["m"]) != -1)
@@ -121,7 +123,7 @@ namespace StandIn.Server
 					armoury.Artefacts.Remove(sold);
 					user.Wallet["soft"] += ArtefactSellPrice;
 					reply = this.MonstersReply(user, armoury);
-					((Dictionary<string, object>)reply)["sold"] = sold;
+					((Dictionary<string, object>)reply)["artefact_sold"] = sold;
 					return true;
 				default: return false;
 			}

@@ -387,6 +387,7 @@ namespace StandIn.Server
 				{ "wallet", new Dictionary<string, object>(user.Wallet.ToDictionary(p => p.Key, p => (object)p.Value)) },
 				{ "monsters", new Dictionary<string, object>() { { "list", user.Monsters } } },
 				{ "inventory", this.Inventory(user) },
+				{ "artefacts", this.ArmouryOf(user.Id).Artefacts.Cast<object>().ToList() },
 				{ "map", this.Map(user) },
 			};
 		}

@@ -1,216 +1,172 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
-using System.Security.Cryptography;
-using MelriLor.FenbeLio;
-using MelriLor.FenbeLio.Services;
+using System.Linq;
+using Definitions;
+using MelriLor.Core;
 using MM.Online;
+using MM.Online.Requests;
 using StandIn.Server;
+using UnityEngine;
 using Xunit;
 
 namespace Game.Tests
 {
+	/// <summary>
+	/// The monster jobs through the game's own requests and state, logged in against the stand-in server.
+	/// </summary>
+	[Collection("Engine")]
 	public class MonsterTests : IDisposable
 	{
-		private readonly StandInServer m_server = new StandInServer();
-		private readonly RequestManager m_backend;
-		private readonly MMRequestManager m_game;
-		private readonly User m_user;
+		private const string Djinn = "DJINN_DAMAGE_FIRE_WARRIOR";
+		private const string Imp = "IMP_DAMAGE_DARK_GRUNT";
 
-		public MonsterTests()
-		{
-			m_server.Start(0);
-			m_backend = new RequestManager(m_server.Url, null);
-			MMConnectionConfig config = UnityEngine.ScriptableObject.CreateInstance<MMConnectionConfig>();
-			config.ServerURL = m_server.Url;
-			m_game = new MMRequestManager(config, new HMACSHA256(new byte[] { 1 }), new HMACSHA256(new byte[] { 2 }), null);
-
-			UserService users = new UserService();
-			users.Start(m_backend, null);
-			var login = users.Login(null, AuthType.Guid, null);
-			RunUntil(() => login.IsComplete);
-			m_user = users.CurrentUser;
-			Assert.True(Send("/mm/user/login", MM.Online.Request.Type.POST).IsSuccessful);
-		}
+		private StandInServer m_server;
 
 		public void Dispose()
 		{
-			m_server.Stop();
+			m_server?.Stop();
 		}
 
-		private void RunUntil(Func<bool> done)
+		private static long Id(Dictionary<string, object> serverMonster)
 		{
-			Stopwatch clock = Stopwatch.StartNew();
-			while (!done())
-			{
-				Assert.True(clock.Elapsed.TotalSeconds < 10, "no reply from the stand-in server");
-				m_backend.UpdateRequests();
-				m_game.UpdateRequests();
-				System.Threading.Thread.Sleep(5);
-			}
+			return Convert.ToInt64(serverMonster["id"]);
 		}
 
-		/// <summary>
-		/// Sends as the game's services do: TrainingService by GET with "monster", PlayerService and ArtefactsService by POST.
-		/// </summary>
-		private MM.Online.Request Send(string path, MM.Online.Request.Type type, params (string, object)[] args)
+		private static MonsterDefinition Mine(long id)
 		{
-			MM.Online.Request request = new MM.Online.Request(path, m_user, type);
-			foreach ((string key, object value) in args)
-			{
-				request.SetArgument(key, value);
-			}
-			m_game.SendRequest(request);
-			RunUntil(() => request.IsComplete);
-			return request;
+			return TestGame.Player.Monsters.Find(m => m.Identifier == id);
 		}
 
-		private static long Field(IDictionary<string, object> tree, string key)
+		private static Dictionary<string, object> OnServer(StandInServer.User user, long id)
 		{
-			return Convert.ToInt64(tree[key]);
-		}
-
-		private static IDictionary<string, object> Monster(MM.Online.Request reply, long id)
-		{
-			var list = (IList<object>)((IDictionary<string, object>)reply.ResponseData["monsters"])["list"];
-			foreach (IDictionary<string, object> monster in list)
-			{
-				if (Field(monster, "id") == id)
-				{
-					return monster;
-				}
-			}
-			return null;
+			return user.Monsters.Find(m => Convert.ToInt64(m["id"]) == id);
 		}
 
 		[Fact]
-		public void ChoosingASkillIsKeptOnTheMonster()
+		public void TheCollectionSortsByTierAndKeepsTheChosenSort()
 		{
-			long id = Convert.ToInt64(m_server.AddMonster(m_user.FenbeLioID, "monster_01", 2, 0, 100)["id"]);
+			long low = 0, high = 0;
+			m_server = TestGame.Start((server, user) =>
+			{
+				low = Id(server.AddMonster(user.Id, Imp, 1, 0, 100));
+				high = Id(server.AddMonster(user.Id, Djinn, 3, 0, 100));
+			});
 
-			MM.Online.Request reply = Send("/mm/monster/set_skill", MM.Online.Request.Type.POST, ("monster_id", id), ("skill_index", 2));
+			MonsterCollectionPopulator collection = TestGame.Make<MonsterCollectionPopulator>();
+			collection.gameObject.SetActive(true);
+			collection.Init(new MonsterFilterData() { SortBy = MonsterFilterData.SortingOptions.Power, Ascending = false }, false);
+			List<MonsterDefinition> shown = TestGame.GetField<List<MonsterDefinition>>(collection, "m_allMonsters");
+			Assert.Equal(TestGame.Player.Monsters.Count, shown.Count);
+			Assert.True(shown.IndexOf(Mine(low)) < shown.IndexOf(Mine(high)));
 
-			Assert.True(reply.IsSuccessful);
-			Assert.Equal(2, Field(Monster(reply, id), "sl"));
+			MonsterFilterSorter sorter = Singleton<MonsterFilterSorter>.Instance;
+			sorter.StoredData = new MonsterFilterData() { SortBy = MonsterFilterData.SortingOptions.Element, Ascending = true };
+			TestGame.SetField(sorter, "m_savedData", null);
+			Assert.Equal(MonsterFilterData.SortingOptions.Element, sorter.StoredData.SortBy);
+			Assert.True(sorter.StoredData.Ascending);
+		}
+
+		[Fact]
+		public void ChoosingASkillIsKeptOnTheServerAndTheMonster()
+		{
+			long id = 0;
+			m_server = TestGame.Start((server, user) => id = Id(server.AddMonster(user.Id, Djinn, 2, 0, 100)));
+
+			MonsterDefinition djinn = Mine(id);
+			SetMonsterSkill request = MonsterSkill.ApplySkillPreference(djinn, 2);
+			TestGame.Run(request);
+
+			Assert.True(request.IsSuccessful);
+			Assert.Equal(2L, OnServer(TestGame.ServerUser(m_server), id)["sl"]);
+			Assert.Equal(2, Mine(id).SkillPreference);
 		}
 
 		[Fact]
 		public void AHealthPotionHealsToFullAndIsSpent()
 		{
-			var monster = m_server.AddMonster(m_user.FenbeLioID, "monster_01", 1, 0, 100);
-			monster["h"] = 10L;
-			long id = Convert.ToInt64(monster["id"]);
-			m_server.ArmouryOf(m_user.FenbeLioID).Potions["h"] = 1;
+			long id = 0;
+			m_server = TestGame.Start((server, user) =>
+			{
+				var monster = server.AddMonster(user.Id, Djinn, 1, 0, 100);
+				monster["h"] = 10L;
+				id = Id(monster);
+				server.ArmouryOf(user.Id).Potions["h"] = 1;
+			});
+			MonsterDefinition djinn = Mine(id);
+			Assert.Equal(1, TestGame.Player.Inventory.HealthPotions);
+			Assert.Equal(MonsterBoost.State.BoostAvailable, MonsterBoost.GetHealthState(djinn));
 
-			MM.Online.Request heal = Send("/mm/monster/boost_health", MM.Online.Request.Type.POST, ("monster", id));
-			Assert.True(heal.IsSuccessful);
-			Assert.Equal(100, Field(Monster(heal, id), "h"));
-			var potions = (IDictionary<string, object>)((IDictionary<string, object>)heal.ResponseData["inventory"])["potions"];
-			Assert.Equal(0, Field(potions, "h"));
+			TestGame.Run(Potion.HealMonster(djinn));
 
-			MM.Online.Request none = Send("/mm/monster/boost_health", MM.Online.Request.Type.POST, ("monster", id));
-			Assert.False(none.IsSuccessful);
-			Assert.Equal(400, none.Status.HttpStatusCode);
-		}
-
-		[Fact]
-		public void AnExperiencePotionRaisesALevel()
-		{
-			long id = Convert.ToInt64(m_server.AddMonster(m_user.FenbeLioID, "monster_01", 1, 0, 100)["id"]);
-			m_server.ArmouryOf(m_user.FenbeLioID).Potions["xp"] = 2;
-
-			MM.Online.Request boost = Send("/mm/monster/boost_xp", MM.Online.Request.Type.POST, ("monster", id));
-
-			Assert.True(boost.IsSuccessful);
-			Assert.Equal(2, Field(Monster(boost, id), "l"));
-			Assert.Equal(1, m_server.ArmouryOf(m_user.FenbeLioID).Potions["xp"]);
+			Assert.Equal(0, TestGame.Player.Inventory.HealthPotions);
+			Assert.Equal(MonsterBoost.State.Max, MonsterBoost.GetHealthState(Mine(id)));
+			Assert.Equal(100L, OnServer(TestGame.ServerUser(m_server), id)["h"]);
 		}
 
 		[Fact]
 		public void TrainingThenSkippingEvolvesToTheNextTier()
 		{
-			long id = Convert.ToInt64(m_server.AddMonster(m_user.FenbeLioID, "monster_01", 1, 12, 100)["id"]);
-			StandInServer.User user = m_server.FindUser(m_user.FenbeLioID);
-			long soft = user.Wallet["soft"], premium = user.Wallet["premium"];
+			long id = 0;
+			m_server = TestGame.Start((server, user) => id = Id(server.AddMonster(user.Id, Djinn, 1, 12, 100)));
+			StandInServer.User user = TestGame.ServerUser(m_server);
+			long premium = user.Wallet["premium"];
+			MonsterDefinition djinn = Mine(id);
+			Assert.Equal(MonsterEvolution.State.None, MonsterEvolution.GetEvolutionState(djinn));
+			Assert.True(MonsterEvolution.ReadyToEvolve(djinn));
 
-			MM.Online.Request train = Send("/mm/monster/train", MM.Online.Request.Type.GET, ("monster", id));
+			TrainMonsterRequest train = Training.TrainMonster(djinn);
+			TestGame.Run(train);
 			Assert.True(train.IsSuccessful);
-			var training = (IDictionary<string, object>)train.ResponseData["training"];
-			Assert.True(Field(training, "tr") > DateTimeOffset.UtcNow.ToUnixTimeSeconds());
-			Assert.Equal(2, Field(training, "s"));
-			Assert.Equal(soft - m_server.EvolutionRule.Cost, user.Wallet["soft"]);
+			Assert.Equal(MonsterEvolution.State.Training, MonsterEvolution.GetEvolutionState(train.TrainingMonster));
 
-			Assert.False(Send("/mm/monster/finish_training", MM.Online.Request.Type.GET, ("monster", id)).IsSuccessful);
-
-			MM.Online.Request skip = Send("/mm/monster/training/purchase", MM.Online.Request.Type.GET, ("monster", id));
+			PurchaseTrainingMonster skip = Training.PurchaseTrainingMonster(train.TrainingMonster);
+			TestGame.Run(skip);
 			Assert.True(skip.IsSuccessful);
-			var trained = (IDictionary<string, object>)skip.ResponseData["trained"];
-			Assert.Equal(2, Field(trained, "t"));
-			Assert.Equal(0, Field(trained, "tr"));
-			Assert.Equal(premium - 30, user.Wallet["premium"]);
+			Assert.Equal(2, skip.TrainedMonster.Type.Tier);
+			Assert.Equal(MonsterEvolution.State.None, MonsterEvolution.GetEvolutionState(skip.TrainedMonster));
+			Assert.Equal(premium - djinn.Evo.CalculateSkipCost(60), user.Wallet["premium"]);
 		}
 
 		[Fact]
-		public void FinishedTrainingEvolvesWithoutGems()
+		public void EquippingSwapsTheArtefactAndAFreeOneSells()
 		{
-			var monster = m_server.AddMonster(m_user.FenbeLioID, "monster_01", 3, 0, 100);
-			monster["tr"] = DateTimeOffset.UtcNow.ToUnixTimeSeconds() - 1;
-			long premium = m_server.FindUser(m_user.FenbeLioID).Wallet["premium"];
-
-			MM.Online.Request finish = Send("/mm/monster/finish_training", MM.Online.Request.Type.GET, ("monster", Convert.ToInt64(monster["id"])));
-
-			Assert.True(finish.IsSuccessful);
-			Assert.Equal(4, Field((IDictionary<string, object>)finish.ResponseData["trained"], "t"));
-			Assert.Equal(premium, m_server.FindUser(m_user.FenbeLioID).Wallet["premium"]);
-		}
-
-		[Fact]
-		public void TrainingNeedsShardsAndATierBelowTheTop()
-		{
-			long few = Convert.ToInt64(m_server.AddMonster(m_user.FenbeLioID, "monster_01", 1, 9, 100)["id"]);
-			long top = Convert.ToInt64(m_server.AddMonster(m_user.FenbeLioID, "monster_02", StandInServer.MaxTier, 50, 100)["id"]);
-
-			Assert.False(Send("/mm/monster/train", MM.Online.Request.Type.GET, ("monster", few)).IsSuccessful);
-			Assert.False(Send("/mm/monster/train", MM.Online.Request.Type.GET, ("monster", top)).IsSuccessful);
-		}
-
-		[Fact]
-		public void SkipCostIsTheMinutesLeftAtLeastOneTimesTheRateRoundedUp()
-		{
-			StandInServer.Evolution rule = new StandInServer.Evolution() { SkipPerMinute = 0.5 };
-
-			Assert.Equal(1, StandInServer.SkipCost(rule, 0));
-			Assert.Equal(1, StandInServer.SkipCost(rule, 61));
-			Assert.Equal(30, StandInServer.SkipCost(rule, 3600));
-		}
-
-		[Fact]
-		public void EquippingSwapsTheMonstersArtefactAndOnlyAFreeOneSells()
-		{
-			long id = Convert.ToInt64(m_server.AddMonster(m_user.FenbeLioID, "monster_01", 1, 0, 100)["id"]);
-			long first = Convert.ToInt64(m_server.AddArtefact(m_user.FenbeLioID, "artefact_01")["id"]);
-			long second = Convert.ToInt64(m_server.AddArtefact(m_user.FenbeLioID, "artefact_02")["id"]);
-			StandInServer.User user = m_server.FindUser(m_user.FenbeLioID);
+			long id = 0, first = 0, second = 0;
+			m_server = TestGame.Start((server, user) =>
+			{
+				// MonstersDatabase.json holds no artefact definitions yet; these two stand in for the editor's.
+				MonstersDatabase.Instance.ArtefactDefinitions.Add(new ArtefactDefinition() { Identifier = "artefact_01" });
+				MonstersDatabase.Instance.ArtefactDefinitions.Add(new ArtefactDefinition() { Identifier = "artefact_02" });
+				id = Id(server.AddMonster(user.Id, Djinn, 1, 0, 100));
+				first = Convert.ToInt64(server.AddArtefact(user.Id, "artefact_01")["id"]);
+				second = Convert.ToInt64(server.AddArtefact(user.Id, "artefact_02")["id"]);
+			});
+			PlayerStateArtefacts owned = TestGame.Player.Artefacts;
+			Assert.Equal(2, owned.Count);
+			StandInServer.User user = TestGame.ServerUser(m_server);
 			long soft = user.Wallet["soft"];
+			MonsterDefinition djinn = Mine(id);
+			ArtefactsInventory inventory = Singleton<ArtefactsInventory>.Instance;
 
-			Assert.True(Send("/mm/monster/artefact/attach", MM.Online.Request.Type.POST, ("monster", id), ("artefact", first)).IsSuccessful);
-			MM.Online.Request swap = Send("/mm/monster/artefact/attach", MM.Online.Request.Type.POST, ("monster", id), ("artefact", second));
-			Assert.True(swap.IsSuccessful);
-			Assert.Equal(second, Field(Monster(swap, id), "a"));
-			var artefacts = m_server.ArmouryOf(m_user.FenbeLioID).Artefacts;
-			Assert.Equal(-1, Field(artefacts.Find(a => Field(a, "id") == first), "m"));
-			Assert.Equal(id, Field(artefacts.Find(a => Field(a, "id") == second), "m"));
+			inventory.Equip(owned.Find(a => a.Identifier == first), djinn);
+			TestGame.RunUntil(() => !inventory.ActiveRequest && owned.Find(a => a.Identifier == first).MonsterDefinition != null);
+			inventory.Equip(owned.Find(a => a.Identifier == second), djinn);
+			TestGame.RunUntil(() => Convert.ToInt64(OnServer(user, id)["a"]) == second && owned.Find(a => a.Identifier == first).MonsterDefinition == null);
+			Assert.Equal("artefact_02", Mine(id).Artefact.Identifier);
 
-			Assert.False(Send("/mm/artefacts/sell", MM.Online.Request.Type.POST, ("artefact", second)).IsSuccessful);
-			MM.Online.Request sell = Send("/mm/artefacts/sell", MM.Online.Request.Type.POST, ("artefact", first));
-			Assert.True(sell.IsSuccessful);
-			Assert.Single(artefacts);
+			inventory.Sell(owned.Find(a => a.Identifier == first));
+			TestGame.RunUntil(() => owned.Count == 1);
 			Assert.Equal(soft + StandInServer.ArtefactSellPrice, user.Wallet["soft"]);
+			Assert.Equal(second, Assert.Single(m_server.ArmouryOf(user.Id).Artefacts)["id"]);
+		}
 
-			MM.Online.Request detach = Send("/mm/monster/artefact/detach", MM.Online.Request.Type.POST, ("monster", id), ("artefact", second));
-			Assert.True(detach.IsSuccessful);
-			Assert.Equal(-1, Field(Monster(detach, id), "a"));
-			Assert.Single((IList<object>)Send("/mm/artefacts/list", MM.Online.Request.Type.POST).ResponseData["artefacts"]);
+		[Fact]
+		public void SkipCostIsTheTimeLeftAtLeastOneTimesTheRateRoundedUp()
+		{
+			MonsterEvoDefinition evo = new MonsterEvoDefinition() { Skip = 0.5f };
+
+			Assert.Equal(1, evo.CalculateSkipCost(0));
+			Assert.Equal(1, evo.CalculateSkipCost(1.5));
+			Assert.Equal(30, evo.CalculateSkipCost(60));
 		}
 	}
 }

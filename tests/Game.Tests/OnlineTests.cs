@@ -8,7 +8,7 @@ namespace Game.Tests
 {
 	public class OnlineTests : IDisposable
 	{
-		private readonly StandInServer m_server = TestGame.StartServer(false);
+		private readonly StandInServer m_server = TestGame.StartServer();
 		private readonly RequestManager m_requests;
 
 		public OnlineTests()

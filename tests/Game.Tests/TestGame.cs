@@ -15,22 +15,17 @@ namespace Game.Tests
 {
 	/// <summary>
 	/// The shared set-up: a stand-in server, the game's online objects as the Boot scene holds them, and a player logged in
-	/// through the real path. Tests that use the engine or the server settings belong in [Collection("Engine")].
+	/// through the real path. Tests that use it or the engine belong in [Collection("Engine")].
 	/// </summary>
 	internal static class TestGame
 	{
 		/// <summary>
-		/// Starts a stand-in server on a free port; with pointGameAtIt, the game's settings send both clients to it.
+		/// Starts a stand-in server on a free port.
 		/// </summary>
-		internal static StandInServer StartServer(bool pointGameAtIt = true)
+		internal static StandInServer StartServer()
 		{
 			StandInServer server = new StandInServer();
 			server.Start(0);
-			if (pointGameAtIt)
-			{
-				Environment.SetEnvironmentVariable(MMRequestManager.c_serverUrlSetting, server.Url);
-				Environment.SetEnvironmentVariable(ConnectionConfig.c_serverUrlSetting, server.Url);
-			}
 			return server;
 		}
 
@@ -159,9 +154,11 @@ namespace Game.Tests
 
 		/// <summary>
 		/// The Boot scene's online object: FenbeLioManager, RequestErrorHandler and OnlineServiceManager with their
-		/// serialized fields joined; runs frames until the services are ready.
+		/// serialized fields joined, both connection configs pointing at the server; runs frames until the services
+		/// are ready. The configs are used rather than the MM_SERVER_URL/FENBELIO_SERVER_URL settings: those are the
+		/// whole process's and would send tests running beside these to this server.
 		/// </summary>
-		internal static OnlineServiceManager StartOnline()
+		internal static OnlineServiceManager StartOnline(StandInServer server)
 		{
 			GameObject go = new GameObject("OnlineServiceManager");
 			go.SetActive(false);
@@ -170,20 +167,28 @@ namespace Game.Tests
 			OnlineServiceManager online = go.AddComponent<OnlineServiceManager>();
 			SetField(online, "m_fenbelioManager", fenbeLio);
 			SetField(online, "m_requestErrorHandler", errors);
-			SetField(online, "m_monsterMastersConnConfig", ScriptableObject.CreateInstance<MMConnectionConfig>());
+			ConnectionConfig backend = ScriptableObject.CreateInstance<ConnectionConfig>();
+			backend.ServerURL = server.Url;
+			SetField(fenbeLio, "m_connectionConfig", backend);
+			ConfigManager.Instance.GetConfig<MMConnectionConfig>().ServerURL = server.Url;
 			go.SetActive(true);
 			RunUntil(() => online.Ready);
 			return online;
 		}
 
 		/// <summary>
-		/// What BootLoader does before the player can play, without its screens: Engine.Reset, a new server the game
-		/// points at (a fresh data folder, so no stored user), a placeholder BootLoader, PlatformServices, the online
+		/// What BootLoader does before the player can play, without its screens: Engine.Reset, a new server (a fresh data folder, so no stored user), a placeholder BootLoader, PlatformServices, the online
 		/// objects, the game manifest, the monster factory, localization, then the player logged in through
-		/// LoginMMServer until PlayerState holds them.
+		/// LoginMMServer until PlayerState holds them. setUp, if given, runs on the server's new user between the backend
+		/// login and the game login, so the game login brings what it adds.
 		/// </summary>
-		internal static StandInServer Start()
+		internal static StandInServer Start(Action<StandInServer, StandInServer.User> setUp = null)
 		{
+			if (GameManifest.Instance != null)
+			{
+				GameManifest.Reset();
+			}
+			Field(typeof(MonsterFactory), "m_loaded").SetValue(null, false);
 			Engine.Reset();
 			StandInServer server = StartServer();
 			Environment.SetEnvironmentVariable("UNITY_STANDIN_DATA", Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N")));
@@ -192,21 +197,27 @@ namespace Game.Tests
 			Make<RequestBlockerScreen>().gameObject.SetActive(true);
 			Make<ResourceObjectsManager>().gameObject.SetActive(true);
 			Singleton<PlatformServices>.Instance.Initialise();
-			StartOnline();
+			StartOnline(server);
 			LoginMMServer login = MonsterMasterUser.Login();
 			bool done = false;
-			Singleton<PlayerState>.Instance.StartCoroutine(Boot(login, () => done = true));
+			Singleton<PlayerState>.Instance.StartCoroutine(Boot(server, setUp, login, () => done = true));
 			RunUntil(() => done);
 			Assert.True(login.IsSuccessful, "login failed");
 			Assert.Same(Singleton<PlayerState>.Instance, login.Player);
 			return server;
 		}
 
-		private static IEnumerator Boot(LoginMMServer login, Action done)
+		private static IEnumerator Boot(StandInServer server, Action<StandInServer, StandInServer.User> setUp, LoginMMServer login, Action done)
 		{
 			yield return GameManifest.Load();
 			yield return Singleton<MonsterFactory>.Instance.Load();
 			yield return Singleton<Localization>.Instance.InitialiseAsync();
+			FenbeLioLogin backend = MonsterMasterUser.FenbeLioLogin();
+			yield return backend;
+			if (setUp != null && backend.IsSuccessful)
+			{
+				setUp(server, server.FindUser(backend.User.FenbeLioID));
+			}
 			yield return login;
 			done();
 		}
@@ -218,7 +229,23 @@ namespace Game.Tests
 
 		internal static StandInServer.User ServerUser(StandInServer server)
 		{
-			return server.Users.Find(u => u.LoggedInToGame) ?? server.Users[0];
+			return server.Users.Find(u => u.LoggedInToGame);
+		}
+
+		/// <summary>
+		/// Runs one of the game's requests (or any coroutine) on the player's object until it ends.
+		/// </summary>
+		internal static void Run(IEnumerator routine)
+		{
+			bool done = false;
+			Player.StartCoroutine(Wrap(routine, () => done = true));
+			RunUntil(() => done);
+		}
+
+		private static IEnumerator Wrap(IEnumerator routine, Action done)
+		{
+			yield return routine;
+			done();
 		}
 	}
 }

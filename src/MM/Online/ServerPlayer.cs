@@ -26,6 +26,9 @@ namespace MM.Online
 
             Singleton<MessageDispatcher>.Instance.AddMessageHandler("master", this.OnMasterReceived);
             Singleton<MessageDispatcher>.Instance.AddMessageHandler("monsters", this.OnMonstersReceived);
+            Singleton<MessageDispatcher>.Instance.AddMessageObjectHandler("artefacts", this.OnArtefactsReceived);
+            Singleton<MessageDispatcher>.Instance.AddMessageHandler("artefact", data => state.Artefacts.OnServerArtefactEquipped(ServerArtefact.CreateFromDataTree(data)));
+            Singleton<MessageDispatcher>.Instance.AddMessageHandler("artefact_sold", data => state.Artefacts.OnServerArtefactSold(ServerArtefact.CreateFromDataTree(data)));
         }
 
         public long MasterLevel { get; private set; }
@@ -75,6 +78,28 @@ namespace MM.Online
                 }
 
                 this.m_state.Monsters.OnServerMonsters(this.Monsters);
+            }
+        }
+
+        /// <summary>
+        /// The artefacts a reply brings (the owned list, or the ones just won), added to or updated in the player's.
+        /// </summary>
+        private void OnArtefactsReceived(object data)
+        {
+            IList<object> list = data as IList<object>;
+            if (list != null)
+            {
+                List<ServerArtefact> artefacts = new List<ServerArtefact>();
+                foreach (object item in list)
+                {
+                    ServerArtefact artefact = ServerArtefact.CreateFromDataTree(item as IDictionary<string, object>);
+                    if (artefact != null)
+                    {
+                        artefacts.Add(artefact);
+                    }
+                }
+
+                this.m_state.Artefacts.OnServerArtefacts(artefacts);
             }
         }
     }
