@@ -25,6 +25,7 @@ namespace StandIn.Server
 		}
 
 		public const long MaxTier = 7;
+		public const string StarterMonster = "DJINN_DAMAGE_FIRE_WARRIOR";
 		public const long ArtefactSellPrice = 50;
 
 		public Evolution EvolutionRule { get; } = new Evolution();
@@ -110,7 +111,9 @@ namespace StandIn.Server
 					artefact["m"] = attach ? holder["id"] : -1L;
 					holder["a"] = attach ? artefact["id"] : -1L;
 					holder["ad"] = attach ? artefact["i"] : "";
-					break;
+					reply = this.MonstersReply(user, armoury);
+					((Dictionary<string, object>)reply)["artefact"] = artefact;
+					return true;
 				case "artefacts/sell":
 					Dictionary<string, object> sold = ArtefactOf(armoury, Long(args, "artefact"));
 					if (Convert.ToInt64(sold["m"]) != -1)
@@ -120,7 +123,7 @@ namespace StandIn.Server
 					armoury.Artefacts.Remove(sold);
 					user.Wallet["soft"] += ArtefactSellPrice;
 					reply = this.MonstersReply(user, armoury);
-					((Dictionary<string, object>)reply)["sold"] = sold;
+					((Dictionary<string, object>)reply)["artefact_sold"] = sold;
 					return true;
 				default: return false;
 			}
@@ -219,12 +222,24 @@ namespace StandIn.Server
 			return artefact;
 		}
 
+		/// <summary>
+		/// Potions and the friend helper, the player's first monster; a new player is given the starter monster so there is one.
+		/// </summary>
+		private Dictionary<string, object> Inventory(User user)
+		{
+			if (user.Monsters.Count == 0)
+			{
+				this.AddMonster(user.Id, StarterMonster, 1, 0, 100);
+			}
+			return new Dictionary<string, object>() { { "potions", this.ArmouryOf(user.Id).Potions.ToDictionary(p => p.Key, p => (object)p.Value) }, { "helper", user.Monsters[0] } };
+		}
+
 		private Dictionary<string, object> MonstersReply(User user, Armoury armoury)
 		{
 			return new Dictionary<string, object>()
 			{
 				{ "monsters", new Dictionary<string, object>() { { "list", user.Monsters } } },
-				{ "inventory", new Dictionary<string, object>() { { "potions", armoury.Potions.ToDictionary(p => p.Key, p => (object)p.Value) } } },
+				{ "inventory", this.Inventory(user) },
 				{ "wallet", new Dictionary<string, object>(user.Wallet.ToDictionary(p => p.Key, p => (object)p.Value)) },
 				{ "artefacts", armoury.Artefacts.Cast<object>().ToList() },
 			};
