@@ -62,6 +62,7 @@ namespace Game.Tests
 		}
 	}
 
+	[Collection("Engine")]
 	public class AllianceTests : IDisposable
 	{
 		private readonly StandInServer m_server = new StandInServer();
@@ -95,39 +96,6 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void CreateMakesTheCreatorLeaderAndTheNameIsTaken()
-		{
-			GamePlayer leader = Leader();
-			ServerAlliance alliance = ServerAlliance.CreateFromDataTree(Tree(leader.Call("/mm/alliance"), "alliance"));
-			Assert.Equal("Wolves", alliance.Name);
-			Assert.Equal(FactionType.Blue, alliance.FactionType);
-			Assert.Equal(1, alliance.MemberCount);
-			Assert.Equal("Leader", Tree(leader.Call("/mm/alliance"), "alliance_role")["name"]);
-
-			Request again = new GamePlayer(m_server).Call("/mm/alliance", "name", "wolves", "ft", 0, "description", "", "invite", true, "free", true);
-			Assert.Equal(MM.Online.Error.AllianceNameInUse, again.Status.MMServerError);
-		}
-
-		[Fact]
-		public void JoinSearchAndLeave()
-		{
-			GamePlayer leader = Leader();
-			GamePlayer player = new GamePlayer(m_server);
-			Assert.Equal(MM.Online.Error.UserNotInAlliance, player.Call("/mm/alliance/members").Status.MMServerError);
-
-			List<object> found = (List<object>)player.Call("/mm/alliance/search", "keyword", "wol").ResponseData["r"];
-			ServerAlliance result = ServerAlliance.CreateFromDataTree((IDictionary<string, object>)Assert.Single(found));
-			Assert.Equal(2, Members(player.Call("/mm/alliance/join", "alliance_id", result.Id)).Count);
-
-			Assert.True(player.Call("/mm/alliance/leave").IsSuccessful);
-			Assert.Null(player.Call("/mm/alliance").ResponseData["alliance"]);
-			Assert.Single(Members(leader.Call("/mm/alliance/members")));
-
-			Assert.True(player.Call("/mm/alliance/join/random").IsSuccessful);
-			Assert.Equal(MM.Online.Error.UserAlreadyInAlliance, player.Call("/mm/alliance/join/random").Status.MMServerError);
-		}
-
-		[Fact]
 		public void RandomJoinWithNoAllianceOffersNone()
 		{
 			Assert.Equal(MM.Online.Error.AllianceNoneFound, new GamePlayer(m_server).Call("/mm/alliance/join/random").Status.MMServerError);
@@ -154,34 +122,6 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void BuyingXPRaisesTheAllianceAndTheFreeContributionWaitsADay()
-		{
-			GamePlayer leader = Leader();
-			AllianceLevelingState costs = AllianceLevelingState.CreateFromDataTree(Tree(leader.Call("/mm/alliance/xp_costs"), "alliance_leveling"));
-			Assert.Equal(1000, costs.Costs.SoftCurrencyCost);
-
-			Request bought = leader.Call("/mm/alliance/buy_xp", "currency", "sf", "expected_cost", costs.Costs.SoftCurrencyCost.Value);
-			Assert.Equal(100, ServerAlliance.CreateFromDataTree(Tree(bought, "alliance")).Exp);
-			Assert.Equal(0L, Tree(bought, "wallet")["soft"]);
-			Assert.True(AllianceLevelingState.CreateFromDataTree(Tree(bought, "alliance_leveling")).Costs.ResetDateTime > DateTime.UtcNow.AddHours(23));
-
-			Assert.Equal(MM.Online.Error.AllianceLevelingPurchaseUnavailable, leader.Call("/mm/alliance/buy_xp", "currency", "sf", "expected_cost", 1000).Status.MMServerError);
-			Assert.Equal(MM.Online.Error.AllianceLevelingPurchaseMismatch, leader.Call("/mm/alliance/buy_xp", "currency", "pc", "expected_cost", 1).Status.MMServerError);
-
-			AllianceXPLeaderboard board = AllianceXPLeaderboard.ConstructFromDataTree(Tree(leader.Call("/mm/alliance/xp_contributions"), "alliance_xp_contributions"));
-			Assert.Equal(100, Assert.Single(board.Contributions).Exp);
-		}
-
-		[Fact]
-		public void DefenceCrewIsKeptPerMember()
-		{
-			GamePlayer leader = Leader();
-			m_server.FindUser(leader.Id).Monsters.Add(new Dictionary<string, object>() { { "id", 7L }, { "t", "m1" } });
-			IDictionary<string, object> crews = Tree(leader.Call("/mm/alliance/defense/edit", "monsters", new List<long>() { 7, 8 }), "alliance_defense");
-			Assert.Single((List<object>)crews[leader.Id.ToString()]);
-		}
-
-		[Fact]
 		public void LeaderboardRanksAlliancesByExperience()
 		{
 			GamePlayer first = Leader("A");
@@ -204,64 +144,187 @@ namespace Game.Tests
 	}
 
 	/// <summary>
-	/// The backend's service manager as the game sees it once logged in: it holds the player's UserService.
+	/// The game logged in through the real boot path; the alliance jobs through AllianceService and ChatManager.
 	/// </summary>
-	public class LoggedInServices : IOnlineServiceManager
-	{
-		private readonly UserService m_users;
-
-		public LoggedInServices(UserService users)
-		{
-			m_users = users;
-		}
-
-		public T GetService<T>() where T : OnlineService
-		{
-			return m_users as T;
-		}
-
-		public void AddService<T>(T service) where T : OnlineService
-		{
-		}
-	}
-
 	[Collection("Engine")]
-	public class AllianceServiceTests : IDisposable
+	public class AllianceGameTests : IDisposable
 	{
-		private readonly StandInServer m_server = new StandInServer();
+		private readonly StandInServer m_server;
+		private readonly AllianceService m_service;
 
-		public AllianceServiceTests()
+		public AllianceGameTests()
 		{
-			UnityEngine.Engine.Reset();
-			m_server.Start(0);
+			m_server = TestGame.Start();
+			m_service = OnlineServiceManager.Instance.GetService<AllianceService>();
 		}
 
 		public void Dispose()
 		{
 			m_server.Stop();
-			CoreObjectManager.ServiceManager = null;
+		}
+
+		private static PlayerStateAlliance State
+		{
+			get { return TestGame.Player.Alliance; }
+		}
+
+		private static T Done<T>(AsyncMMOperation<T> op)
+		{
+			TestGame.RunUntil(() => op.IsComplete);
+			return op.Data;
+		}
+
+		private long Me
+		{
+			get { return TestGame.ServerUser(m_server).Id; }
+		}
+
+		private static T Run<T>(T request) where T : ServiceRequest
+		{
+			TestGame.Run(request);
+			return request;
+		}
+
+		private void Create()
+		{
+			Assert.True(Run(MM.Online.Requests.AllianceRequest.CreateNewAlliance("Wolves", FactionType.Red, "hi", true, true)).IsSuccessful);
 		}
 
 		[Fact]
-		public void CreateThroughTheServiceFillsThePlayersAllianceState()
+		public void CreateFillsThePlayersAllianceState()
+		{
+			Create();
+			Assert.True(State.IsAlliance);
+			Assert.True(State.IsLoggedIn);
+			Assert.Equal("Wolves", State.Alliance.Name);
+			Assert.Equal(FactionType.Red, State.Alliance.FactionType);
+			Assert.Equal(AllianceMember.RoleType.Leader, State.PlayerRole.GetRoleType());
+			Assert.Equal(Me, Assert.Single(m_server.Alliances).Members[0]);
+			Assert.False(Run(MM.Online.Requests.AllianceRequest.CreateNewAlliance("Bears", FactionType.Blue, "", true, true)).IsSuccessful);
+			Assert.Single(m_server.Alliances);
+		}
+
+		[Fact]
+		public void ChatMessageReachesTheOtherMember()
+		{
+			Create();
+			GamePlayer other = new GamePlayer(m_server);
+			Assert.True(other.Call("/mm/alliance/join", "alliance_id", State.Alliance.Id).IsSuccessful);
+			ChatManager chat = ChatManager.Instance;
+			TestGame.RunUntil(() => chat.ConnectionState == ChatManager.State.Connected);
+
+			ChatListener listener = new ChatListener();
+			ExitGames.Client.Photon.Chat.ChatClient client = new ExitGames.Client.Photon.Chat.ChatClient(listener);
+			client.Connect("app", "1.0", new ExitGames.Client.Photon.Chat.AuthenticationValues(other.Id.ToString()));
+			client.Service();
+			client.Subscribe(new[] { State.Alliance.ChannelName }, 0);
+			client.AddFriends(new[] { Me.ToString() });
+			client.Service();
+
+			chat.SendTextMessage("hello");
+			client.Service();
+			Dictionary<string, object> received = Assert.Single(listener.Messages);
+			Assert.Equal("hello", received[ChatTextMessage.KeyMessage]);
+			Assert.Equal("Leader", received[ChatTextMessage.KeyAllianceRank]);
+
+			ChatTextMessage reply = new ChatTextMessage(other.Id, "Other", "Member", TestGame.Player.Inventory.HelperMonster.MonsterIdentifier, 1, "hi back");
+			client.PublishMessage(State.Alliance.ChannelName, reply.GetJson());
+			TestGame.RunUntil(() => chat.AllMessages.Count == 2);
+			ChatTextMessage mine = (ChatTextMessage)chat.AllMessages[0];
+			ChatTextMessage theirs = (ChatTextMessage)chat.AllMessages[1];
+			Assert.Equal("hello", mine.Message);
+			Assert.True(mine.IsMine);
+			Assert.Equal("hi back", theirs.Message);
+			Assert.False(theirs.IsMine);
+			Assert.Contains(Me.ToString(), listener.Online);
+			client.Disconnect();
+		}
+
+		[Fact]
+		public void FindJoinAndLeave()
 		{
 			GamePlayer leader = new GamePlayer(m_server);
-			CoreObjectManager.ServiceManager = new LoggedInServices(leader.Users);
-			AllianceService service = new AllianceService();
-			service.Start(leader.Requests, null);
+			Assert.True(leader.Call("/mm/alliance", "name", "Wolves", "ft", 1, "description", "hi", "invite", true, "free", true).IsSuccessful);
+			ServerAlliance wolves = Assert.Single(Run(MM.Online.Requests.AllianceRequest.SearchAllianceByKeyword("wol")).Alliances);
 
-			AsyncMMOperation<ServerResponse> create = service.CreateAlliance("Wolves", FactionType.Red, "hi", true, true);
-			GamePlayer.Wait(() => create.IsComplete, leader.Requests.UpdateRequests);
+			Assert.True(Run(MM.Online.Requests.AllianceRequest.ApplyToJoin(wolves.Id)).IsSuccessful);
+			Assert.True(State.IsLoggedIn);
+			Assert.Equal("Wolves", State.Alliance.Name);
+			Assert.Equal(2, State.AllianceMembers.Count);
+			Assert.Equal(AllianceMember.RoleType.Member, State.PlayerRole.GetRoleType());
 
-			Assert.True(create.Data.Success);
-			PlayerStateAlliance state = MelriLor.Core.Singleton<PlayerState>.Instance.Alliance;
-			Assert.True(state.IsAlliance);
-			Assert.True(state.IsLoggedIn);
-			Assert.Equal("Wolves", state.Alliance.Name);
-			Assert.Equal(FactionType.Red, state.Alliance.FactionType);
-			Assert.Equal("alliance_" + state.Alliance.Id, state.Alliance.ChannelName);
-			Assert.Equal(AllianceMember.RoleType.Leader, state.PlayerRole.GetRoleType());
-			Assert.Equal(service.CurrentAlliance.Id, state.Alliance.Id);
+			bool left = false;
+			State.AllianceLeave += () => left = true;
+			Assert.True(Run(MM.Online.Requests.AllianceRequest.LeaveAlliance()).IsSuccessful);
+			Assert.True(left);
+			Assert.False(State.IsAlliance);
+			Assert.Null(State.Alliance);
+			Assert.Single(m_server.Alliances.Find(a => a.Id == wolves.Id).Members);
+		}
+
+		[Fact]
+		public void LeaderPromotesAMember()
+		{
+			Create();
+			GamePlayer player = new GamePlayer(m_server);
+			player.Call("/mm/alliance/join/random");
+
+			Assert.True(Run(MM.Online.Requests.AllianceRequest.PromoteMember(player.Id)).IsSuccessful);
+			Assert.Equal(AllianceMember.RoleType.Officer, State.GetMemberWithID(player.Id).GetRoleType());
+			Assert.Equal(MM.Online.Error.AlliancePermissionFail, Run(MM.Online.Requests.AllianceRequest.DemoteMember(Me)).Status.MMServerError);
+		}
+
+		[Fact]
+		public void BuyingXPRaisesTheAllianceAndTakesTheCurrency()
+		{
+			Create();
+			Assert.True(Run(MM.Online.Requests.AllianceRequest.FetchXPLevelingCosts()).IsSuccessful);
+			int cost = State.AllianceLeveling.Costs.SoftCurrencyCost.Value;
+			long soft = TestGame.Player.Wallet.SoftCurrency;
+
+			Assert.True(Run(MM.Online.Requests.AllianceRequest.BuyAllianceXP(Definitions.CurrencyType.Soft, cost)).IsSuccessful);
+			Assert.Equal(100, State.Alliance.Exp);
+			Assert.Equal(soft - cost, TestGame.Player.Wallet.SoftCurrency);
+			Assert.True(State.AllianceLeveling.Costs.ResetDateTime > DateTime.UtcNow.AddHours(23));
+
+			Assert.Equal(MM.Online.Error.AllianceLevelingPurchaseUnavailable, Run(MM.Online.Requests.AllianceRequest.BuyAllianceXP(Definitions.CurrencyType.Soft, cost)).Status.MMServerError);
+			Assert.True(Run(MM.Online.Requests.AllianceRequest.AllianceXPLeaderboardFetch()).IsSuccessful);
+			Assert.Equal(100, Assert.Single(State.AllianceXPLeaderboard.Contributions).Exp);
+		}
+
+		[Fact]
+		public void DefenceCrewIsSetFromThePlayersMonsters()
+		{
+			Create();
+			List<Definitions.MonsterDefinition> crew = TestGame.Player.Monsters.GetRange(0, 2);
+			Assert.True(Run(MM.Online.Requests.AllianceRequest.ConfirmDefenseSelection(crew)).IsSuccessful);
+			Assert.True(Run(MM.Online.Requests.AllianceRequest.RetrieveRaidDefenceTeams()).IsSuccessful);
+			Assert.Equal(crew.ConvertAll(m => m.ToServerMonster().Id), State.GetMemberWithID(Me).Lineup.Monsters.ConvertAll(m => m.Id));
+		}
+
+		private class ChatListener : ExitGames.Client.Photon.Chat.IChatClientListener
+		{
+			public readonly List<Dictionary<string, object>> Messages = new List<Dictionary<string, object>>();
+			public readonly List<string> Online = new List<string>();
+
+			public void DebugReturn(ExitGames.Client.Photon.DebugLevel level, string message) { }
+			public void OnDisconnected() { }
+			public void OnConnected() { }
+			public void OnChatStateChange(ExitGames.Client.Photon.Chat.ChatState state) { }
+			public void OnGetMessages(string channelName, string[] senders, object[] messages)
+			{
+				foreach (object message in messages)
+				{
+					Messages.Add((Dictionary<string, object>)message);
+				}
+			}
+			public void OnPrivateMessage(string sender, object message, string channelName) { }
+			public void OnSubscribed(string[] channels, bool[] results) { }
+			public void OnUnsubscribed(string[] channels) { }
+			public void OnStatusUpdate(string user, int status, bool gotMessage, object message)
+			{
+				Online.Add(user);
+			}
 		}
 	}
 

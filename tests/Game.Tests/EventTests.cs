@@ -8,6 +8,7 @@ using Xunit;
 
 namespace Game.Tests
 {
+	[Collection("Engine")]
 	public class EventTests : IDisposable
 	{
 		private readonly StandInServer m_server = new StandInServer();
@@ -65,19 +66,6 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void InboxRewardIsClaimedOnce()
-		{
-			GamePlayer player = new GamePlayer(m_server);
-			m_server.FindUser(player.Id).Messages.Add(new Dictionary<string, object>() { { "guid", "g1" }, { "data", new Dictionary<string, object>() { { "soft", 25L } } } });
-
-			Assert.False((bool)player.Call("/mm/messaging/user_inbox_reward_state", "guids", new List<string>() { "g1" }).ResponseData["g1"]);
-			Assert.True(player.Call("/mm/messaging/claim_user_inbox_reward", "guid", "g1").IsSuccessful);
-			Assert.Equal(1025L, m_server.FindUser(player.Id).Wallet["soft"]);
-			Assert.True((bool)player.Call("/mm/messaging/user_inbox_reward_state", "guids", new List<string>() { "g1" }).ResponseData["g1"]);
-			Assert.Equal(MM.Online.Error.EventRewardAlreadyClaimed, player.Call("/mm/messaging/claim_user_inbox_reward", "guid", "g1").Status.MMServerError);
-		}
-
-		[Fact]
 		public void WeeklyPayoutIsPaidOnce()
 		{
 			GamePlayer player = new GamePlayer(m_server);
@@ -104,6 +92,84 @@ namespace Game.Tests
 			notifications.CancelAllNotifications();
 			Assert.Empty(platform.Scheduled);
 			Assert.Equal(0, platform.BadgeNumber);
+		}
+	}
+
+	/// <summary>
+	/// The inbox, events and reminders through the game's requests, logged in through the real boot path.
+	/// </summary>
+	[Collection("Engine")]
+	public class InboxGameTests : IDisposable
+	{
+		private StandInServer m_server;
+
+		public void Dispose()
+		{
+			m_server.Stop();
+		}
+
+		private static Dictionary<string, object> Message(string guid, int type, string recipient, long expires, Dictionary<string, object> data)
+		{
+			return new Dictionary<string, object>() { { "guid", guid }, { "type", type }, { "recipient", recipient }, { "expires", expires }, { "data", data } };
+		}
+
+		[Fact]
+		public void RemindersScheduledOnPauseAndCancelledOnResume()
+		{
+			m_server = TestGame.Start();
+			MMNotificationsManager notifications = MMNotificationsManager.Instance;
+			StandaloneLocalNotificationsPlatform platform = (StandaloneLocalNotificationsPlatform)LocalNotifications.Instance.Platform;
+			LocalNotifications.Instance.CancelAllNotifications();
+
+			UnityEngine.Engine.SendApplicationPause(true);
+			Assert.Equal(new[] { 20000, 20001 }, platform.Scheduled.ConvertAll(n => n.ID).FindAll(id => id >= 20000));
+			LocalNotification threeDays = platform.Scheduled.Find(n => n.ID == 20000);
+			Assert.InRange((threeDays.ScheduledTime - DateTime.Now).TotalDays, 2.99, 3.01);
+			Assert.Equal(1, threeDays.BadgeNumber);
+
+			UnityEngine.Engine.SendApplicationPause(false);
+			TestGame.RunUntil(() => platform.Scheduled.Count == 0);
+			Assert.Equal(0, platform.BadgeNumber);
+		}
+
+		[Fact]
+		public void MessagesFetchedOneReadAndItsRewardClaimed()
+		{
+			long soon = DateTimeOffset.UtcNow.ToUnixTimeSeconds() + 600;
+			m_server = TestGame.Start((server, user) =>
+			{
+				user.Messages.Add(Message("gift", 1, "user", soon + 600, new Dictionary<string, object>() { { "title", "A gift" }, { "reward", "inbox_gift" }, { "soft", 25L } }));
+				user.Messages.Add(Message("news", 0, "game", soon, new Dictionary<string, object>() { { "title", "News" } }));
+				user.Messages.Add(Message("odd", 7, "user", soon, new Dictionary<string, object>()));
+			});
+			Definitions.MonstersDatabase.Instance.Rewards.Add(new Definitions.RewardDefinition() { RewardIdentifier = "inbox_gift", SoftCurrency = 25 });
+			new UnityEngine.GameObject("UpsellManager").AddComponent<UpsellManager>();
+			PlayerStateInbox inbox = TestGame.Player.Inbox;
+
+			TestGame.Run(MM.Online.Inbox.RefreshFenbeLioMessages());
+			Assert.Equal(new[] { "news", "gift" }, inbox.Messages.ConvertAll(m => m.GUID));
+			Assert.Equal(2, inbox.GetUnreadMessages());
+			GameMessage gift = inbox.Messages[1];
+			Assert.Equal(Inbox.GameMessageType.CustomerSupport, gift.MessageType);
+			Assert.Equal("A gift", gift.Title);
+			Assert.False(gift.RewardClaimed);
+
+			gift.FlagMessageAsRead();
+			Assert.Equal(1, inbox.GetUnreadMessages());
+			long soft = TestGame.Player.Wallet.SoftCurrency;
+			ClaimInboxRewardRequest claim = MM.Online.Inbox.ClaimInboxReward("gift");
+			TestGame.Run(claim);
+			Assert.True(claim.IsSuccessful);
+			Assert.Equal(soft + 25, TestGame.Player.Wallet.SoftCurrency);
+
+			TestGame.Run(MM.Online.Inbox.RefreshFenbeLioMessages());
+			gift = inbox.Messages.Find(m => m.GUID == "gift");
+			Assert.True(gift.IsRead);
+			Assert.True(gift.RewardClaimed);
+			Assert.Equal(1, inbox.GetUnreadMessages());
+			ClaimInboxRewardRequest again = MM.Online.Inbox.ClaimInboxReward("gift");
+			TestGame.Run(again);
+			Assert.False(again.IsSuccessful);
 		}
 	}
 }

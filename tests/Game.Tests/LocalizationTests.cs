@@ -1,12 +1,11 @@
 using System.Collections.Generic;
+using Game.Tests;
 using MelriLor.UI;
 using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Rich text: the tag parser's rules and what SmartText makes of a text. Localization, LocalizationSet and
-/// LocalizeText are not in the build yet (LocalizationSet's string tables live in Definitions/GameManifest.cs,
-/// which waits for the definitions and resources), so translated text is not driven here.
+/// Translated text through LocalizeText and LocalizeSmartText over the shipped tables, and the rich-text rules.
 /// </summary>
 [Collection("Engine")]
 public class LocalizationTests
@@ -16,6 +15,62 @@ public class LocalizationTests
 		var tags = new List<SmartTextParser.Tag>();
 		SmartTextParser.Parse(text, tags);
 		return tags;
+	}
+
+	[Fact]
+	public void LabelsShowTheirKeysTranslatedWithParameters()
+	{
+		StandIn.Server.StandInServer server = TestGame.Start();
+		try
+		{
+			GameObject label = new GameObject("Label");
+			UnityEngine.UI.Text text = label.AddComponent<UnityEngine.UI.Text>();
+			text.text = "OK";
+			label.AddComponent<LocalizeText>();
+			Engine.RunFrames(1);
+			Assert.Equal("OK", text.text);
+			text.SetText("FENBELIO_ID", 42);
+			Assert.Equal("ID: 42", text.text);
+			Assert.Equal("FENBELIO_ID", text.GetText());
+			text.SetText("MAP_DIFFICULTY", "Hard");
+			Assert.Equal("Hard", text.text);
+
+			GameObject rich = new GameObject("Rich");
+			SmartText smart = rich.AddComponent<SmartText>();
+			rich.AddComponent<LocalizeSmartText>().Key = "NODE_1";
+			Engine.RunFrames(1);
+			Assert.Equal("Gate", smart.cachedSmartTextGenerator.Text);
+			smart.SetText("FENBELIO_ID", "<b>7</b>");
+			Assert.Equal("ID: 7", smart.cachedSmartTextGenerator.Text);
+			Assert.True(smart.cachedSmartTextGenerator.Glyphs[4].Bold);
+		}
+		finally
+		{
+			server.Stop();
+		}
+	}
+
+	[Fact]
+	public void LookupTakesTheGameTableThenTheBaseOneAndMarksMissingKeys()
+	{
+		StandIn.Server.StandInServer server = TestGame.Start();
+		try
+		{
+			Localization localization = Localization.Instance;
+			Assert.Equal("english", localization.CurrentLanguage);
+			Assert.Equal("Gate", localization.Translate("NODE_1"));
+			Assert.Equal("Retry", localization.Translate("RESUBMIT"));
+			Assert.Equal("#NO_SUCH_KEY", localization.Translate("NO_SUCH_KEY"));
+			Assert.Equal("#NO_SUCH_KEY", localization.TranslateWithParameter("NO_SUCH_KEY", 1));
+			string result;
+			Assert.False(localization.TryTranslate("NO_SUCH_KEY", out result));
+			Assert.Null(result);
+			Assert.Equal("ID: {0}", localization.Translate("FENBELIO_ID"));
+		}
+		finally
+		{
+			server.Stop();
+		}
 	}
 
 	[Fact]

@@ -2,12 +2,11 @@ using System.Reflection;
 using MelriLor.Core.Storage;
 using UnityEngine;
 using UnityEngine.Audio;
+using Game.Tests;
 using Xunit;
 
 /// <summary>
-/// Settings that the player changes and that must be there after a restart. SettingsPopup, PauseMenuScreen,
-/// CloudSaveManager and FacebookConnectAuth are not in the build yet (Localization, PlayerState and the
-/// MM request layer they stand on are still out), so they are not driven here.
+/// Settings that the player changes and that must be there after a restart, and the cloud save without sign-in.
 /// </summary>
 [Collection("Engine")]
 public class SettingsTests
@@ -59,6 +58,31 @@ public class SettingsTests
 		Assert.Equal(-20f, db, 3);
 		Assert.True(mixer.GetFloat("MusicVolume", out db));
 		Assert.Equal(-80f, db);
+	}
+
+	[Fact]
+	public void CloudSaveWaitsForASignInThatNeverComes()
+	{
+		StandIn.Server.StandInServer server = TestGame.Start();
+		try
+		{
+			PlatformServices platform = MelriLor.Core.Singleton<PlatformServices>.Instance;
+			CloudSaveManager cloud = platform.CloudSaveManager;
+			bool? signedIn = null;
+			platform.Authenticate(success => signedIn = success);
+			TestGame.RunUntil(() => signedIn.HasValue);
+			Engine.RunFrames(5);
+
+			Assert.False(signedIn.Value);
+			Assert.Equal(CloudSaveManager.State.WaitingForAuth, cloud.CurrentState);
+			Assert.False(cloud.HasConflict);
+			Assert.Null(cloud.ServerProfile);
+			Assert.True(MM.Online.OnlineServiceManager.Instance.GetService<MM.Online.PlayerService>().IsloggedIn);
+		}
+		finally
+		{
+			server.Stop();
+		}
 	}
 
 	[Fact]
