@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using MelriLor.Core;
-using MelriLor.FenbeLio;
+using Game.Tests;
 using MM.Online;
 using StandIn.Server;
 using UnityEngine;
@@ -216,129 +216,20 @@ public class BattleTests
 		Assert.Equal(0f, MonsterAI.Weigh(null, weakFire, defenders, AI.Element.Good));
 	}
 
-	static FieldInfo Field(Type type, string name)
-	{
-		for (Type t = type; t != null; t = t.BaseType)
-		{
-			FieldInfo f = t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-			if (f != null)
-			{
-				return f;
-			}
-		}
-		throw new MissingFieldException(type.Name, name);
-	}
-
-	static void Set(object target, string field, object value)
-	{
-		Field(target.GetType(), field).SetValue(target, value);
-	}
-
-	/// <summary>
-	/// A scene's object: the component with every empty serialized reference given a blank placeholder.
-	/// </summary>
-	static T Make<T>(string name = null, int depth = 2) where T : Component
-	{
-		GameObject go = new GameObject(name ?? typeof(T).Name);
-		go.SetActive(false);
-		T component = go.AddComponent<T>();
-		Fill(component, depth);
-		return component;
-	}
-
-	static void Fill(Component component, int depth)
-	{
-		for (Type t = component.GetType(); t != typeof(MonoBehaviour) && t != null; t = t.BaseType)
-		{
-			foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-			{
-				if ((!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) || f.GetValue(component) != null)
-				{
-					continue;
-				}
-				Type type = f.FieldType;
-				if (type == typeof(GameObject))
-				{
-					f.SetValue(component, Child(component, f.Name, null, depth));
-				}
-				else if (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && depth > 0)
-				{
-					f.SetValue(component, component.GetComponent(type) ?? Child(component, f.Name, type, depth).GetComponent(type));
-				}
-				else if (type.IsArray && typeof(Component).IsAssignableFrom(type.GetElementType()) && depth > 0)
-				{
-					Array array = Array.CreateInstance(type.GetElementType(), 1);
-					array.SetValue(Child(component, f.Name, type.GetElementType(), depth).GetComponent(type.GetElementType()), 0);
-					f.SetValue(component, array);
-				}
-				else if (type.IsArray)
-				{
-					f.SetValue(component, Array.CreateInstance(type.GetElementType(), 0));
-				}
-				else if (typeof(IList).IsAssignableFrom(type) && !type.IsAbstract)
-				{
-					f.SetValue(component, Activator.CreateInstance(type));
-				}
-				else if (typeof(ScriptableObject).IsAssignableFrom(type) && !type.IsAbstract)
-				{
-					f.SetValue(component, ScriptableObject.CreateInstance(type));
-				}
-			}
-		}
-	}
-
-	static GameObject Child(Component owner, string name, Type component, int depth)
-	{
-		GameObject go = new GameObject(name);
-		go.transform.SetParent(owner.transform, false);
-		if (component != null)
-		{
-			Component added = go.AddComponent(component);
-			if (depth > 1)
-			{
-				Fill(added, depth - 1);
-			}
-		}
-		return go;
-	}
-
-	static IEnumerator Boot(StandInServer server, int nodesWon, Action done)
-	{
-		yield return GameManifest.Load();
-		yield return Singleton<MonsterFactory>.Instance.Load();
-		yield return Singleton<Localization>.Instance.InitialiseAsync();
-		FenbeLioLogin user = MonsterMasterUser.FenbeLioLogin();
-		yield return user;
-		for (long node = 1; node <= nodesWon; ++node)
-		{
-			server.FindUser(user.User.FenbeLioID).MapStars[node] = 3;
-			server.MapOf(user.User.FenbeLioID).Nodes["0:" + node] = 0x08 | 0x10 | 3;
-		}
-		yield return MonsterMasterUser.Login();
-		done();
-	}
-
 	static StandInServer LogIn(int nodesWon)
 	{
-		Engine.Reset();
-		StandInServer server = new StandInServer();
-		server.Start(0);
-		Environment.SetEnvironmentVariable("MM_SERVER_URL", server.Url);
-		Environment.SetEnvironmentVariable("FENBELIO_SERVER_URL", server.Url);
-		Environment.SetEnvironmentVariable("UNITY_STANDIN_DATA", System.IO.Path.Combine(System.IO.Path.GetTempPath(), "tbattle-" + Guid.NewGuid().ToString("N")));
-		OnlineServiceManager online = Make<OnlineServiceManager>("Online");
-		BootLoader boot = Make<BootLoader>();
+		StandInServer server = TestGame.Start((s, user) =>
+		{
+			for (long node = 1; node <= nodesWon; ++node)
+			{
+				user.MapStars[node] = 3;
+				s.MapOf(user.Id).Nodes["0:" + node] = 0x08 | 0x10 | 3;
+			}
+		});
+		TestGame.Make<WindowManager>().gameObject.SetActive(true);
+		BootLoader boot = SceneSingleton<BootLoader>.Instance;
 		boot.LoadingScreen.AddComponent<Canvas>();
 		boot.GetComponentInChildren<BootSpinner>(true).Prefabs.Add(new PrefabResourceObject { ResourceName = "LoadingScreen" });
-		foreach (Component root in new Component[] { Make<RequestBlockerScreen>(), Make<ErrorPopup>(), Make<WindowManager>(), Make<ResourceObjectsManager>(), boot })
-		{
-			root.gameObject.SetActive(true);
-		}
-		Singleton<PlatformServices>.Instance.Initialise();
-		online.gameObject.SetActive(true);
-		bool done = false;
-		online.StartCoroutine(Boot(server, nodesWon, () => done = true));
-		Assert.True(Engine.RunUntil(() => done, 3000));
 		return server;
 	}
 
@@ -346,14 +237,14 @@ public class BattleTests
 	{
 		State state = ScriptableObject.CreateInstance<State>();
 		state.name = name;
-		Set(state, "m_parent", flow);
+		TestGame.SetField(state, "m_parent", flow);
 		flow.AddState(state);
 		foreach (string to in next)
 		{
 			Trigger trigger = ScriptableObject.CreateInstance<Trigger>();
 			trigger.name = to;
 			trigger.Construct(state, to);
-			((System.Collections.Generic.List<Trigger>)Field(typeof(State), "m_triggers").GetValue(state)).Add(trigger);
+			TestGame.GetField<List<Trigger>>(state, "m_triggers").Add(trigger);
 		}
 		return state;
 	}
@@ -365,9 +256,9 @@ public class BattleTests
 		FlowMachine flow = ScriptableObject.CreateInstance<FlowMachine>();
 		AddState(flow, "Map", "Game");
 		AddState(flow, "Game");
-		WindowFlow windows = Make<WindowFlow>();
-		Set(windows, "m_flowAsset", flow);
-		Set(windows, "m_defaultState", "Map");
+		WindowFlow windows = TestGame.Make<WindowFlow>();
+		TestGame.SetField(windows, "m_flowAsset", flow);
+		TestGame.SetField(windows, "m_defaultState", "Map");
 		windows.gameObject.SetActive(true);
 
 		PlayerState player = PlayerState.Instance;
@@ -380,13 +271,13 @@ public class BattleTests
 		BattleContext context = Singleton<BattleContext>.Instance;
 		context.SetupBattle(node);
 		context.PlayerMonsterDefinitions.Clear();
-		context.PlayerMonsterDefinitions.AddRange(player.Monsters.GetRange(0, Math.Min(3, player.Monsters.Count)));
+		context.PlayerMonsterDefinitions.AddRange(player.Monsters);
 		context.StartBattle();
 		Assert.True(Engine.RunUntil(() => windows.ActiveState.Name == "Game", 600));
 		Assert.True(context.StartSuccessful);
 
-		Assert.Equal(2L, server.FindUser(player.Identifier).Battle["node"]);
-		Assert.Equal(3, BattleResults.Instance.PlayerMonsters.Count);
+		Assert.Equal(2L, TestGame.ServerUser(server).Battle["node"]);
+		Assert.Equal(player.Monsters.Count, BattleResults.Instance.PlayerMonsters.Count);
 		Assert.Equal(2, context.TotalWaves);
 		server.Stop();
 	}
@@ -394,7 +285,7 @@ public class BattleTests
 	static MonsterAttack.CalculateDamageDelegate Attacker(Monster monster)
 	{
 		MonsterAttack attack = monster.GetComponent<MonsterAttack>() ?? monster.gameObject.AddComponent<MonsterAttack>();
-		Set(attack, "m_monster", monster);
+		TestGame.SetField(attack, "m_monster", monster);
 		monster.Attacker = attack;
 		return (MonsterAttack.CalculateDamageDelegate)Delegate.CreateDelegate(typeof(MonsterAttack.CalculateDamageDelegate), attack, "CalculateDamage");
 	}
