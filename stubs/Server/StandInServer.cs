@@ -280,6 +280,10 @@ namespace StandIn.Server
 				user = new User() { Id = ++this.m_nextId, AuthType = type, AuthId = id, Token = token };
 				user.Name = "Player" + user.Id;
 				this.Users.Add(user);
+				foreach (string starter in new[] { "DJINN_DAMAGE_FIRE_WARRIOR", "gacha_monster_01", "gacha_monster_02" })
+				{
+					this.AddMonster(user.Id, starter, 1, 0, 100);
+				}
 			}
 			else if (user.Token != token)
 			{
