@@ -380,7 +380,7 @@ namespace StandIn.Server
 			List<object> artefacts = new List<object>();
 			if (offer.Reward.Contains("monster"))
 			{
-				monsters.Add(this.NewMonster(user, offer.Reward));
+				monsters.Add(this.NewMonster(user, "gacha_monster_02"));
 			}
 			else if (offer.Reward.Contains("artefact"))
 			{

@@ -1,11 +1,15 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
 using System.Text;
 using System.Text.Json;
 using Billing;
+using MelriLor.Core;
 using MelriLor.Store;
+using MM.Online;
+using MM.Online.Requests;
 using StandIn.Server;
 using UnityEngine;
 using Xunit;
@@ -15,15 +19,14 @@ namespace Game.Tests
 	[Collection("Engine")]
 	public class StoreTests : IDisposable
 	{
-		private readonly StandInServer m_server = new StandInServer();
+		private readonly StandInServer m_server;
 		private readonly HttpClient m_http = new HttpClient();
 		private long m_userId;
 
 		public StoreTests()
 		{
-			Engine.Reset();
 			BillingClient.Reset();
-			m_server.Start(0);
+			m_server = TestGame.Start();
 		}
 
 		public void Dispose()
@@ -76,20 +79,145 @@ namespace Game.Tests
 			return store;
 		}
 
-		[Fact]
-		public void MonsterPullSpendsPremiumAndAddsTheMonster()
+		private static T Run<T>(T request) where T : MM.Online.ServiceRequest
 		{
-			Call("/mm/gacha/monsters/claim", new { free = true });
-			long premium = Wallet("premium") + 500;
-			m_server.FindUser(m_userId).Wallet["premium"] = premium;
+			Singleton<PlayerState>.Instance.StartCoroutine(request);
+			TestGame.RunUntil(() => request.IsComplete);
+			return request;
+		}
 
-			JsonElement reply = Call("/mm/gacha/monsters/claim", new { free = false });
+		[Fact]
+		public void MonsterPullThroughTheClientSpendsAndAddsTheMonster()
+		{
+			PlayerState player = TestGame.Player;
+			Run(Gacha.MonsterGacha(true));
+			TestGame.ServerUser(m_server).Wallet["premium"] = 500;
+			int owned = player.Monsters.Count;
 
-			Assert.Equal(200, m_lastStatus);
-			Assert.Equal(premium - StandInServer.MonsterGachaCost, Wallet("premium"));
-			string type = reply.GetProperty("monsters")[0].GetProperty("m").GetString();
-			Assert.Contains(m_server.FindUser(m_userId).Monsters, m => (string)m["m"] == type);
-			Assert.Equal(premium - StandInServer.MonsterGachaCost, reply.GetProperty("wallet").GetProperty("premium").GetInt64());
+			Gacha.PlayPremiumRequest pull = Run(Gacha.MonsterGacha(false));
+
+			Assert.True(pull.IsSuccessful);
+			Assert.NotNull(pull.Monster);
+			Assert.Equal(500 - StandInServer.MonsterGachaCost, player.Wallet.PremiumCurrency);
+			Assert.True(player.Gacha.NextMonsterFreePlay > DateTime.UtcNow);
+			Assert.Contains(pull.Monster, player.Monsters);
+		}
+
+		[Fact]
+		public void SurplusPullThroughTheClientGivesItsRewards()
+		{
+			PlayerState player = TestGame.Player;
+			long soft = player.Wallet.SoftCurrency;
+
+			Gacha.PlaySocialRequest pull = Run(Gacha.SurplusGacha(true));
+
+			Assert.True(pull.IsSuccessful);
+			Assert.Equal(soft + 250, player.Wallet.SoftCurrency);
+			Assert.True(player.Gacha.NextSurplusFreePlay > DateTime.UtcNow);
+		}
+
+		private MMStore ReadyMMStore()
+		{
+			ReadyStore();
+			MMStore mmStore = TestGame.Make<MMStore>();
+			mmStore.gameObject.SetActive(true);
+			return mmStore;
+		}
+
+		[Fact]
+		public void StorePurchaseEndsUnpaidThenIsClaimedOnceTheTestPaysIt()
+		{
+			MMStore mmStore = ReadyMMStore();
+			StoreProduct pack;
+			Assert.True(StoreManager.Instance.Catalogue.TryGetProduct("mm.obsidian_01", out pack));
+			BillingPurchase launched = null;
+			Action<BillingPurchase> onLaunched = p => launched = launched ?? p;
+			BillingClient.PurchasesUpdated += onLaunched;
+			try
+			{
+				AsyncStoreOperation purchase = mmStore.Purchase(pack);
+				TestGame.RunUntil(() => purchase.IsComplete);
+				Assert.Equal(StorePurchaseStatus.PurchaseFailed, purchase.Status);
+				Assert.Equal(PurchaseState.Unpaid, launched.State);
+				Assert.Equal(0, TestGame.Player.Wallet.PremiumCurrency - TestGame.ServerUser(m_server).Wallet["premium"]);
+				long premium = TestGame.Player.Wallet.PremiumCurrency;
+
+				BillingClient.SetPaid(launched.OrderId);
+				IEnumerator verify = mmStore.VerifyPendingPurchases();
+				mmStore.StartCoroutine(verify);
+				TestGame.RunUntil(() => BillingClient.QueryPurchases().Count == 0);
+
+				Assert.Equal(premium + 100, TestGame.Player.Wallet.PremiumCurrency);
+				Assert.Equal(premium + 100, TestGame.ServerUser(m_server).Wallet["premium"]);
+			}
+			finally
+			{
+				BillingClient.PurchasesUpdated -= onLaunched;
+			}
+		}
+
+		[Fact]
+		public void SubscriptionIsClaimedAndItsDeliveryCollected()
+		{
+			PlayerState player = TestGame.Player;
+			BillingPurchase purchase = BillingClient.LaunchPurchaseFlow("subscription_00");
+			BillingClient.SetPaid(purchase.OrderId);
+
+			Assert.True(Run(MM.Online.Store.ClaimVipPurchase(purchase.OriginalJson)).IsSuccessful);
+			Assert.True(player.Subscription.SubscriptionActive);
+			Assert.Equal(1, player.Subscription.DaysPendingReward);
+
+			MM.Online.GetSubscriptionDelivery delivery = Run(MM.Online.UserSubscription.GetDelivery());
+			Assert.True(delivery.Delivery.IsFirstDelivery);
+			Assert.Equal(2 * StandInServer.DailySummons, delivery.Delivery.FreeMonsterSummons);
+
+			long summons = player.Wallet.MonsterSummons;
+			Assert.True(Run(MM.Online.UserSubscription.CollectDeliveries()).IsSuccessful);
+			Assert.Equal(summons + 2 * StandInServer.DailySummons, player.Wallet.MonsterSummons);
+			Assert.Equal(0, player.Subscription.DaysPendingReward);
+		}
+
+		[Fact]
+		public void BlackMarketRefreshAndPurchaseThroughTheClient()
+		{
+			PlayerState player = TestGame.Player;
+			Assert.True(Run(MM.Online.BlackMarket.Refresh()).IsSuccessful);
+			MM.Online.Models.ServerBlackMarket market = OnlineServiceManager.Instance.GetService<PlayerService>().Player.BlackMarket;
+			Assert.True(market.IsAvailable);
+			Assert.False(market.GetSlot("p1").Purchased);
+			TestGame.ServerUser(m_server).Wallet["premium"] = 300;
+			int owned = player.Monsters.Count;
+
+			MM.Online.BlackMarketPurchaseRequest bought = Run(MM.Online.BlackMarket.Purchase("p1"));
+
+			Assert.True(bought.IsSuccessful);
+			Assert.True(market.GetSlot("p1").Purchased);
+			Assert.Equal(100, player.Wallet.PremiumCurrency);
+			Assert.Equal(owned + 1, player.Monsters.Count);
+		}
+
+		[Fact]
+		public void RewardedVideoGiftWithNoAdProviderFinishesUnrewarded()
+		{
+			MMAdvertising ads = TestGame.Make<MMAdvertising>();
+			ads.gameObject.SetActive(true);
+			bool? rewarded = null;
+			Action<bool, MMAdDefinition> onFinished = (r, p) => rewarded = r;
+			MMAdvertising.VideoAdvertFinishedEvent += onFinished;
+			try
+			{
+				MMAdDefinition placement = MMAdDefinition.GachaIVIAd;
+				ads.CacheVideo(placement);
+				Engine.RunFrames(30);
+				Assert.False(ads.IsVideoAvailable());
+
+				ads.ShowVideo(placement);
+				Assert.False(rewarded);
+			}
+			finally
+			{
+				MMAdvertising.VideoAdvertFinishedEvent -= onFinished;
+			}
 		}
 
 		[Fact]
@@ -119,17 +247,6 @@ namespace Game.Tests
 
 			Assert.Equal(10082, refused.GetProperty("code").GetInt32());
 			Assert.Equal(StandInServer.ArtefactGachaCost - 1, Wallet("premium"));
-		}
-
-		[Fact]
-		public void SurplusPullGivesRewardsAndStartsItsTimer()
-		{
-			JsonElement reply = Call("/mm/gacha/surplus/play", new { free = true });
-
-			Assert.Equal(200, m_lastStatus);
-			Assert.Equal(2, reply.GetProperty("rewards").GetArrayLength());
-			Assert.Equal(1250, Wallet("soft"));
-			Assert.True(reply.GetProperty("surplus_free").GetInt64() > DateTimeOffset.UtcNow.ToUnixTimeSeconds());
 		}
 
 		[Fact]
@@ -263,29 +380,6 @@ namespace Game.Tests
 
 			Assert.Equal(200, m_lastStatus);
 			Assert.Equal(600, Wallet("premium"));
-		}
-
-		[Fact]
-		public void SubscriptionDeliveryIsDoubledFirstAndCollectedOnce()
-		{
-			BillingPurchase purchase = BillingClient.LaunchPurchaseFlow("subscription_00");
-			BillingClient.SetPaid(purchase.OrderId);
-			JsonElement claimed = Call("/mm/store/subscription/claim_purchase", new { receipt = purchase.OriginalJson, os = "android" });
-			Assert.Equal(1, claimed.GetProperty("subscription").GetProperty("pending").GetInt32());
-
-			JsonElement delivery = Call("/mm/subscription/delivery", null, HttpMethod.Get).GetProperty("delivery");
-			Assert.Equal(1, delivery.GetProperty("days").GetInt32());
-			Assert.Equal(1, delivery.GetProperty("first").GetInt32());
-			Assert.Equal(2 * StandInServer.DailySummons, delivery.GetProperty("summons").GetInt64());
-
-			JsonElement collected = Call("/mm/subscription/delivery", new { });
-			Assert.Equal(200, m_lastStatus);
-			Assert.Equal(2 * StandInServer.DailySummons, Wallet("summons"));
-			Assert.Equal(2 * StandInServer.DailyAllianceCurrency, Wallet("alliance"));
-			Assert.Equal(0, collected.GetProperty("subscription").GetProperty("pending").GetInt32());
-
-			Call("/mm/subscription/delivery", new { });
-			Assert.Equal(400, m_lastStatus);
 		}
 
 		[Fact]

@@ -26,6 +26,7 @@ namespace MM.Online
 
             Singleton<MessageDispatcher>.Instance.AddMessageHandler("master", this.OnMasterReceived);
             Singleton<MessageDispatcher>.Instance.AddMessageHandler("monsters", this.OnMonstersReceived);
+            Singleton<MessageDispatcher>.Instance.AddMessageObjectHandler("monsters", this.OnMonstersWon);
             Singleton<MessageDispatcher>.Instance.AddMessageObjectHandler("artefacts", this.OnArtefactsReceived);
             Singleton<MessageDispatcher>.Instance.AddMessageHandler("artefact", data => state.Artefacts.OnServerArtefactEquipped(ServerArtefact.CreateFromDataTree(data)));
             Singleton<MessageDispatcher>.Instance.AddMessageHandler("artefact_sold", data => state.Artefacts.OnServerArtefactSold(ServerArtefact.CreateFromDataTree(data)));
@@ -78,6 +79,27 @@ namespace MM.Online
                 }
 
                 this.m_state.Monsters.OnServerMonsters(this.Monsters);
+            }
+        }
+
+        /// <summary>
+        /// The monsters a reply lists (drawn, bought, granted) are added to or updated in the player's.
+        /// </summary>
+        private void OnMonstersWon(object data)
+        {
+            IList<object> list = data as IList<object>;
+            if (list != null)
+            {
+                foreach (object item in list)
+                {
+                    ServerMonster monster = ServerMonster.CreateFromDataTree(item as IDictionary<string, object>);
+                    if (monster != null)
+                    {
+                        this.Monsters.RemoveAll(m => m.Id == monster.Id);
+                        this.Monsters.Add(monster);
+                        this.m_state.Monsters.OnServerMonsterSummoned(monster);
+                    }
+                }
             }
         }
 
