@@ -1,6 +1,5 @@
 using System;
 using System.Diagnostics;
-using System.Reflection;
 using MelriLor.Core;
 using MelriLor.FenbeLio;
 using MelriLor.FenbeLio.Services;
@@ -143,8 +142,7 @@ namespace Game.Tests
 	}
 
 	/// <summary>
-	/// Engine tests share the engine's statics, and the login test sets the process-wide server setting that
-	/// every MMRequestManager reads: they run on their own.
+	/// Engine tests share the engine's statics: they run on their own.
 	/// </summary>
 	[CollectionDefinition("Engine", DisableParallelization = true)]
 	public class EngineCollection
@@ -157,44 +155,22 @@ namespace Game.Tests
 	[Collection("Engine")]
 	public class OnlineServiceManagerTests : IDisposable
 	{
-		private readonly StandInServer m_server = new StandInServer();
+		private StandInServer m_server;
 		private OnlineServiceManager m_manager;
 
 		public OnlineServiceManagerTests()
 		{
 			Engine.Reset();
-			m_server.Start(0);
-			Environment.SetEnvironmentVariable(MMRequestManager.c_serverUrlSetting, m_server.Url);
-			Environment.SetEnvironmentVariable(ConnectionConfig.c_serverUrlSetting, m_server.Url);
+			m_server = TestGame.StartServer();
 			OnlineServiceManager.DeleteStoredUser();
-			Singleton<PlatformServices>.Instance.Initialise();
-
-			GameObject online = new GameObject("Online");
-			online.SetActive(false);
-			FenbeLioManager fenbeLio = online.AddComponent<FenbeLioManager>();
-			RequestErrorHandler errors = online.AddComponent<RequestErrorHandler>();
-			m_manager = online.AddComponent<OnlineServiceManager>();
-			MMConnectionConfig config = ScriptableObject.CreateInstance<MMConnectionConfig>();
-			config.PSecretBytes = new ConnectionConfig.SpecialByteArray() { Bytes = new byte[] { 1, 2, 3, 4 } };
-			config.GSecretBytes = new ConnectionConfig.SpecialByteArray() { Bytes = new byte[] { 5, 6, 7, 8 } };
-			SetField(errors, "m_fenbelioManager", fenbeLio);
-			SetField(m_manager, "m_fenbelioManager", fenbeLio);
-			SetField(m_manager, "m_requestErrorHandler", errors);
-			SetField(m_manager, "m_monsterMastersConnConfig", config);
-			online.SetActive(true);
+			TestGame.StartPlatform();
+			m_manager = TestGame.StartOnline(m_server);
 		}
 
 		public void Dispose()
 		{
 			Engine.Reset();
 			m_server.Stop();
-			Environment.SetEnvironmentVariable(MMRequestManager.c_serverUrlSetting, null);
-			Environment.SetEnvironmentVariable(ConnectionConfig.c_serverUrlSetting, null);
-		}
-
-		private static void SetField(object target, string name, object value)
-		{
-			target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
 		}
 
 		private void Run(System.Collections.IEnumerator job, Func<bool> done)
@@ -212,26 +188,13 @@ namespace Game.Tests
 			return login;
 		}
 
-		/// <summary>
-		/// The boot loads the game data before it logs in: the login's messages need the monsters database.
-		/// </summary>
-		private void LoadGameData()
-		{
-			BootLoader boot = new GameObject("Boot").AddComponent<BootLoader>();
-			boot.enabled = false;
-			SetField(boot, "m_loadingDetails", new UnityEngine.UI.Text[0]);
-			boot.gameObject.AddComponent<ResourceObjectsManager>();
-			bool loaded = false;
-			Run(Finish(global::GameManifest.Load(), () => loaded = true), () => loaded);
-		}
-
-		[Fact(Skip = "the stand-in's login reply has no inventory helper monster (a new user owns none), which PlayerStateInventory reads")]
+		[Fact]
 		public void LoginReachesThePlayerState()
 		{
-			LoadGameData();
-			LoginMMServer login = LogIn();
+			m_server.Stop();
+			m_server = TestGame.Start();
+			m_manager = OnlineServiceManager.Instance;
 
-			Assert.True(login.IsSuccessful);
 			PlayerService players = m_manager.GetService<PlayerService>();
 			Assert.True(players.IsloggedIn);
 			StandInServer.User user = m_server.FindUser(players.CurrentUser.FenbeLioID);
@@ -239,7 +202,6 @@ namespace Game.Tests
 			Assert.Equal(m_server.Url, m_manager.MMRequestManager.ServerURL);
 
 			PlayerState state = Singleton<PlayerState>.Instance;
-			Assert.Same(state, login.Player);
 			Assert.Equal(user.Id, state.Identifier);
 			Assert.Equal(user.Wallet["soft"], state.Wallet.SoftCurrency);
 			Assert.Equal(user.Wallet["premium"], state.Wallet.PremiumCurrency);

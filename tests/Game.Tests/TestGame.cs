@@ -177,6 +177,17 @@ namespace Game.Tests
 		}
 
 		/// <summary>
+		/// The Boot scene's objects the loads and the login reach (placeholders for their art) and PlatformServices.
+		/// </summary>
+		internal static void StartPlatform()
+		{
+			Make<BootLoader>().gameObject.SetActive(true);
+			Make<RequestBlockerScreen>().gameObject.SetActive(true);
+			Make<ResourceObjectsManager>().gameObject.SetActive(true);
+			Singleton<PlatformServices>.Instance.Initialise();
+		}
+
+		/// <summary>
 		/// What BootLoader does before the player can play, without its screens: Engine.Reset, a new server (a fresh data folder, so no stored user), a placeholder BootLoader, PlatformServices, the online
 		/// objects, the game manifest, the monster factory, localization, then the player logged in through
 		/// LoginMMServer until PlayerState holds them. setUp, if given, runs on the server's new user between the backend
@@ -193,10 +204,7 @@ namespace Game.Tests
 			StandInServer server = StartServer();
 			Environment.SetEnvironmentVariable("UNITY_STANDIN_DATA", Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N")));
 			OnlineServiceManager.DeleteStoredUser();
-			Make<BootLoader>().gameObject.SetActive(true);
-			Make<RequestBlockerScreen>().gameObject.SetActive(true);
-			Make<ResourceObjectsManager>().gameObject.SetActive(true);
-			Singleton<PlatformServices>.Instance.Initialise();
+			StartPlatform();
 			StartOnline(server);
 			LoginMMServer login = MonsterMasterUser.Login();
 			bool done = false;
