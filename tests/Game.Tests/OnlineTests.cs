@@ -14,11 +14,12 @@ namespace Game.Tests
 {
 	public class OnlineTests : IDisposable
 	{
-		private readonly StandInServer m_server = TestGame.StartServer();
+		private readonly StandInServer m_server = new StandInServer();
 		private readonly RequestManager m_requests;
 
 		public OnlineTests()
 		{
+			m_server.Start(0);
 			m_requests = new RequestManager(m_server.Url, null);
 		}
 
@@ -29,7 +30,13 @@ namespace Game.Tests
 
 		private void RunUntil(Func<bool> done)
 		{
-			TestGame.Pump(done, m_requests.UpdateRequests);
+			Stopwatch clock = Stopwatch.StartNew();
+			while (!done())
+			{
+				Assert.True(clock.Elapsed.TotalSeconds < 10, "no reply from the stand-in server");
+				m_requests.UpdateRequests();
+				System.Threading.Thread.Sleep(5);
+			}
 		}
 
 		private UserService StartUserService()
