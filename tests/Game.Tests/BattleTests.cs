@@ -249,14 +249,20 @@ public class BattleTests
 		return state;
 	}
 
-	[Fact]
-	public void StartBattleEntersTheNodesBattleOnTheServerAndOpensTheGameScene()
+	/// <summary>
+	/// A player who has won node 1 starts node 2 from BattleContext.StartBattle, as MonsterSelectContext.Commit does,
+	/// and the flow reaches the Game state.
+	/// </summary>
+	static StandInServer StartNodeTwo(out WindowFlow windows)
 	{
 		StandInServer server = LogIn(1);
 		FlowMachine flow = ScriptableObject.CreateInstance<FlowMachine>();
 		AddState(flow, "Map", "Game");
-		AddState(flow, "Game");
-		WindowFlow windows = TestGame.Make<WindowFlow>();
+		AddState(flow, "Game", "Won", "Lost", "Exit");
+		AddState(flow, "Won");
+		AddState(flow, "Lost");
+		AddState(flow, "Exit");
+		windows = TestGame.Make<WindowFlow>();
 		TestGame.SetField(windows, "m_flowAsset", flow);
 		TestGame.SetField(windows, "m_defaultState", "Map");
 		windows.gameObject.SetActive(true);
@@ -273,12 +279,41 @@ public class BattleTests
 		context.PlayerMonsterDefinitions.Clear();
 		context.PlayerMonsterDefinitions.AddRange(player.Monsters);
 		context.StartBattle();
-		Assert.True(Engine.RunUntil(() => windows.ActiveState.Name == "Game", 600));
-		Assert.True(context.StartSuccessful);
+		WindowFlow flowOwner = windows;
+		Assert.True(Engine.RunUntil(() => flowOwner.ActiveState.Name == "Game", 600));
+		return server;
+	}
 
+	[Fact]
+	public void StartBattleEntersTheNodesBattleOnTheServerAndOpensTheGameScene()
+	{
+		StandInServer server = StartNodeTwo(out WindowFlow windows);
+		BattleContext context = Singleton<BattleContext>.Instance;
+
+		Assert.True(context.StartSuccessful);
 		Assert.Equal(2L, TestGame.ServerUser(server).Battle["node"]);
-		Assert.Equal(player.Monsters.Count, BattleResults.Instance.PlayerMonsters.Count);
+		Assert.Equal(PlayerState.Instance.Monsters.Count, BattleResults.Instance.PlayerMonsters.Count);
 		Assert.Equal(2, context.TotalWaves);
+		server.Stop();
+	}
+
+	[Fact]
+	public void ALostBattleSubmitsFinishesAndOpensTheLostWindow()
+	{
+		StandInServer server = StartNodeTwo(out WindowFlow windows);
+		GameObject game = new GameObject("Game");
+		game.SetActive(false);
+		Battle battle = game.AddComponent<Battle>();
+		game.SetActive(true);
+
+		battle.StartCoroutine(battle.WaveBattleOver(BattleVictoryType.Lost, null, 0));
+		Assert.True(Engine.RunUntil(() => windows.ActiveState.Name == "Lost", 600));
+		Assert.Equal(Player.Type.Opponent, Singleton<BattleContext>.Instance.Winner);
+		Assert.Equal(BattleVictoryType.Lost, BattleResults.Instance.VictoryType);
+		Assert.False(BattleResults.Instance.Aborted);
+		Assert.Null(TestGame.ServerUser(server).Battle);
+		Assert.False(TestGame.ServerUser(server).MapStars.ContainsKey(2));
+		Assert.Contains("mm/battle/complete_wave", server.Calls);
 		server.Stop();
 	}
 
