@@ -78,10 +78,15 @@ public static class NUF
 
 	/// <summary>
 	/// A node of the current city answers for itself; a node of another city was passed when its number
-	/// comes before the city's first node.
+	/// comes before the city's first node. A harder difficulty opens once the normal one is won, so every
+	/// gate has been passed there.
 	/// </summary>
 	static bool NodeReached(int number, bool finished)
 	{
+		if (PlayerState.Instance.Map.HighestDifficulty != MM.Online.Models.MapDifficulty.Normal)
+		{
+			return true;
+		}
 		List<MapNode> nodes = PlayerState.Instance.Map.City.Nodes;
 		for (int i = 0; i < nodes.Count; i++)
 		{

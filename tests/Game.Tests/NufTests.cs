@@ -1,0 +1,155 @@
+using System.Collections.Generic;
+using Definitions;
+using MelriLor.Core;
+using MM.Online.Models;
+using StandIn.Server;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	/// <summary>
+	/// The new-user-flow gates as their callers read them, with the map progress the login reply brings.
+	/// </summary>
+	[Collection("Engine")]
+	public class NufTests
+	{
+		static StandInServer LogIn(int nodesWon, long difficulty = 0)
+		{
+			return TestGame.Start((server, user) =>
+			{
+				StandInServer.MapProgress map = server.MapOf(user.Id);
+				map.Difficulty = map.HighestDifficulty = difficulty;
+				for (long node = 1; node <= nodesWon; ++node)
+				{
+					user.MapStars[node] = 3;
+					map.Nodes["0:" + node] = 0x08 | 0x10 | 3;
+				}
+			});
+		}
+
+		static State AddState(FlowMachine flow, string name, StateBehaviour behaviour, params string[] next)
+		{
+			State state = ScriptableObject.CreateInstance<State>();
+			state.name = name;
+			TestGame.SetField(state, "m_parent", flow);
+			TestGame.SetField(state, "m_behaviour", behaviour);
+			flow.AddState(state);
+			foreach (string to in next)
+			{
+				Trigger trigger = ScriptableObject.CreateInstance<Trigger>();
+				trigger.name = to;
+				trigger.Construct(state, to);
+				TestGame.GetField<List<Trigger>>(state, "m_triggers").Add(trigger);
+			}
+			return state;
+		}
+
+		/// <summary>
+		/// The Boot state with its decision, as the boot reaches it once loaded, and the two states it leads to.
+		/// </summary>
+		static WindowFlow Boot()
+		{
+			BootLoader boot = SceneSingleton<BootLoader>.Instance;
+			typeof(BootLoader).GetProperty("IsLoaded").SetValue(boot, true);
+			boot.LoadingScreen.AddComponent<Canvas>();
+			boot.GetComponentInChildren<BootSpinner>(true).Prefabs.Add(new PrefabResourceObject { ResourceName = "LoadingScreen" });
+			BootDecisionStateBehaviour decision = ScriptableObject.CreateInstance<BootDecisionStateBehaviour>();
+			decision.FirstTime = "Game";
+			decision.OtherTime = "Map";
+			FlowMachine flow = ScriptableObject.CreateInstance<FlowMachine>();
+			AddState(flow, "Boot", decision, "Map", "Game");
+			AddState(flow, "Map", null);
+			AddState(flow, "Game", null);
+			WindowFlow windows = TestGame.Make<WindowFlow>();
+			TestGame.SetField(windows, "m_flowAsset", flow);
+			TestGame.SetField(windows, "m_defaultState", "Boot");
+			windows.gameObject.SetActive(true);
+			return windows;
+		}
+
+		/// <summary>
+		/// The first battle's loading screen is the versus intro, a prefab of art the stand-in has no asset for: the
+		/// loading stops there, after the decision has started node 1 and set its battle up.
+		/// </summary>
+		[Fact]
+		public void ANewPlayerIsSentIntoTheFirstBattleOnNodeOne()
+		{
+			StandInServer server = LogIn(0);
+			Assert.True(NUF.FirstBattle() && NUF.ImmortalEnabled() && NUF.EasyModeBoard());
+			Assert.False(NUF.SecondBattle() || NUF.TurnCounterEnabled());
+			StandInServer.User user = TestGame.ServerUser(server);
+			StandInServer.MapProgress map = server.MapOf(user.Id);
+
+			SceneSingleton<BootLoader>.Instance.GetComponentInChildren<BootSpinner>(true).LoadingVsPrefab = new PrefabResourceObject { ResourceName = "LoadingVs" };
+			Boot();
+			Assert.True(Engine.RunUntil(() => map.Nodes.ContainsKey("0:1") && Engine.Exceptions.Count > 0, 600));
+
+			Assert.Equal(0x08, map.Nodes["0:1"]);
+			Assert.Same(PlayerState.Instance.Map.City.Nodes[0], BattleContext.Instance.BattleState);
+			Assert.Equal(PlayerState.Instance.Monsters, BattleContext.Instance.PlayerMonsterDefinitions);
+			Assert.All(Engine.Exceptions, e => Assert.Contains("BootSpinner.Show", e.StackTrace));
+			server.Stop();
+		}
+
+		[Fact]
+		public void OnceNodeOneIsWonTheBootGoesToTheMapAndTheSecondBattleIsNext()
+		{
+			StandInServer server = LogIn(1);
+			WindowFlow windows = Boot();
+			TestGame.RunUntil(() => windows.ActiveState != null && windows.ActiveState.Name == "Map");
+
+			Assert.Null(TestGame.ServerUser(server).Battle);
+			Assert.True(NUF.SecondBattle() && NUF.TurnCounterEnabled());
+			Assert.False(NUF.FirstBattle() || NUF.ImmortalEnabled() || NUF.ThirdBattle() || NUF.SkillChargeEnabled());
+			server.Stop();
+		}
+
+		/// <summary>
+		/// A harder difficulty opens only once every node of the normal one is won; its own nodes start unplayed.
+		/// </summary>
+		[Fact]
+		public void APlayerOnAHarderDifficultyIsPastEveryGate()
+		{
+			MapDatabase database = null;
+			StandInServer server = TestGame.Start((s, user) =>
+			{
+				database = MapDatabase.Instance;
+				TestGame.GetField<List<MapDifficultyDefinition>>(database, "m_difficulties").Add(new MapDifficultyDefinition { Difficulty = MapDifficulty.Hard, Cities = { database.GetCity(1) } });
+				StandInServer.MapProgress map = s.MapOf(user.Id);
+				map.Difficulty = map.HighestDifficulty = 1;
+			});
+			Assert.Equal(MapDifficulty.Hard, PlayerState.Instance.Map.CurrentDifficulty);
+			Assert.False(PlayerState.Instance.Map.City.Nodes[0].Finished);
+
+			WindowFlow windows = Boot();
+			TestGame.RunUntil(() => windows.ActiveState != null && windows.ActiveState.Name == "Map");
+			Assert.Null(TestGame.ServerUser(server).Battle);
+			Assert.False(NUF.FirstBattle() || NUF.EasyModeBoard() || NUF.ShowFreeGatcha());
+			Assert.True(NUF.PortalEnabled() && NUF.AllianceEnabled());
+			server.Stop();
+		}
+
+		/// <summary>
+		/// The element chart is taught in the third battle, the portal opens after the fifth: the monster select
+		/// popup and the failed-capture screen show them from then on.
+		/// </summary>
+		[Theory]
+		[InlineData(1, false, false)]
+		[InlineData(2, true, false)]
+		[InlineData(5, true, true)]
+		public void ScreensShowTheFeaturesOpenedByTheNodesWon(int nodesWon, bool chart, bool portal)
+		{
+			StandInServer server = LogIn(nodesWon);
+			SelectMonsterScreen select = TestGame.Make<SelectMonsterScreen>();
+			Assert.True(select.Open());
+			Assert.Equal(chart, TestGame.GetField<GameObject>(select, "m_chart").activeSelf);
+
+			CaptureMonsterFailed failed = TestGame.Make<CaptureMonsterFailed>();
+			failed.gameObject.SetActive(true);
+			Assert.Equal(portal, TestGame.GetField<GameObject>(failed, "m_portalButton").activeSelf);
+			Assert.Empty(Engine.Exceptions);
+			server.Stop();
+		}
+	}
+}
