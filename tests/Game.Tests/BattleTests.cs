@@ -351,4 +351,66 @@ public class BattleTests
 		Assert.Equal(108f, attacker.Attacker.GetFinalAttackDamage(target));
 		server.Stop();
 	}
+
+	static Monster Fighter(Battle battle, Player.Type side, Element element)
+	{
+		Monster monster = MakeMonster(element, 10f, 0f, 0f);
+		monster.gameObject.SetActive(false);
+		monster.Skills = monster.gameObject.AddComponent<MonsterSkills>();
+		TestGame.SetField(monster.Skills, "m_monster", monster);
+		battle.AddMonsters(side, new List<Monster> { monster });
+		return monster;
+	}
+
+	static Definitions.SkillBehaviourDefinition Behaviour(Definitions.SkillBehaviourDefinition definition)
+	{
+		definition.MaxHealthAffector = new Affector(null, 0f);
+		definition.CurrentHealthAffector = new Affector(null, 0f);
+		definition.DamageAffector = new Affector(null, 0f);
+		definition.CritAffector = new Affector(null, 0f);
+		definition.ArmourAffector = new Affector(null, 0f);
+		definition.SkillChargeAffector = new Affector(null, 0f);
+		return definition;
+	}
+
+	[Fact]
+	public void ATauntDrawsEveryAttackUntilTheTauntingMonsterIsHitAndSilenceHoldsItsTarget()
+	{
+		StandInServer server = LogIn(5);
+		Singleton<BattleContext>.Instance.SetupBattle(new DebugBattle("", new List<Definitions.MonsterDefinition>(), new List<Definitions.MonsterDefinition>()));
+		GameObject game = new GameObject("Game");
+		game.SetActive(false);
+		Battle battle = game.AddComponent<Battle>();
+		game.AddComponent<SkillBehaviourNotifier>();
+		game.SetActive(true);
+		Element earth = MakeElement(Element.Type.Earth, Element.Type.Water);
+		Monster attacker = Fighter(battle, Player.Type.Human, earth);
+		Monster first = Fighter(battle, Player.Type.Opponent, earth);
+		Monster guard = Fighter(battle, Player.Type.Opponent, earth);
+
+		Skills.SkillBehaviour taunt = ScriptableObject.CreateInstance<Skills.SkillBehaviour>().Construct(guard, Behaviour(new Definitions.SkillBehaviourDefinition { Taunt = true, Reversible = true, Category = SkillBehaviourCategory.Action, LastsForNumberOfTurns = -1 }));
+		taunt.Targets.Add(guard);
+		Assert.True(taunt.Activate());
+		Assert.True(taunt.Cast());
+		List<Monster> defenders = new List<Monster>();
+		battle.GetDefendingMonsters(Player.Type.Human, defenders);
+		Assert.Equal(new List<Monster> { guard }, defenders);
+
+		battle.MonsterAttackFinished(attacker, first, false);
+		Assert.True(guard.CombatBehaviours.Taunted);
+		battle.MonsterAttackFinished(attacker, guard, false);
+		Assert.False(guard.CombatBehaviours.Taunted);
+		defenders.Clear();
+		battle.GetDefendingMonsters(Player.Type.Human, defenders);
+		Assert.Equal(new List<Monster> { first, guard }, defenders);
+
+		Skills.SkillBehaviour silence = ScriptableObject.CreateInstance<Skills.SkillBehaviour>().Construct(first, Behaviour(new Definitions.SkillBehaviourDefinition { Silence = true, Reversible = true, Category = SkillBehaviourCategory.BuffNegative, LastsForNumberOfTurns = -1 }));
+		silence.Targets.Add(attacker);
+		silence.Activate();
+		silence.Cast();
+		Assert.True(attacker.CombatBehaviours.Silenced);
+		silence.RemoveModifications(true);
+		Assert.False(attacker.CombatBehaviours.Silenced);
+		server.Stop();
+	}
 }
