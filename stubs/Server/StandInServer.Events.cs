@@ -10,10 +10,21 @@ namespace StandIn.Server
 		public class MapEvent
 		{
 			public long Id;
+			public string Identifier = "daily_1";
+			public string Type = "daily";
 			public int Nodes = 3;
 			public long Ends;
 			public long Reward = 100;
 			public long OfferCost = 20;
+			public Dictionary<long, string> Rewards = new Dictionary<long, string>();
+
+			/// <summary>
+			/// The event's data as the event service and the map status carry it.
+			/// </summary>
+			public Dictionary<string, object> Data()
+			{
+				return new Dictionary<string, object>() { { "event_type", this.Type }, { "event_id", this.Identifier }, { "rewards", this.Rewards.Select(r => (object)new Dictionary<string, object>() { { "battles", r.Key }, { "reward", r.Value } }).ToList() } };
+			}
 		}
 
 		private class EventProgress
@@ -41,6 +52,20 @@ namespace StandIn.Server
 			}
 		}
 
+		/// <summary>
+		/// The events, as background messages in the user's inbox until a day after they end (the client asks the event service for the events they name).
+		/// </summary>
+		private IEnumerable<Dictionary<string, object>> EventMessages()
+		{
+			return this.MapEvents.Select(e => new Dictionary<string, object>() { { "guid", "event-" + e.Id }, { "type", 0L }, { "recipient", "user" }, { "event_id", e.Id }, { "expires", e.Ends + 86400 } });
+		}
+
+		private List<object> LimitedTimeEvents(Dictionary<string, object> args)
+		{
+			List<object> ids = args.TryGetValue("ids", out object list) && list is List<object> ? (List<object>)list : new List<object>();
+			return this.MapEvents.Where(e => ids.Any(id => Convert.ToInt64(id) == e.Id)).Select(e => (object)new Dictionary<string, object>() { { "id", e.Id }, { "hash", e.Identifier + e.Ends }, { "start", Now() - 60 }, { "end", e.Ends }, { "data", e.Data() } }).ToList();
+		}
+
 		private object AnswerEvents(User user, string path, Dictionary<string, object> args)
 		{
 			switch (path)
@@ -59,7 +84,7 @@ namespace StandIn.Server
 				case "messaging/events":
 					return new Dictionary<string, object>()
 					{
-						{ "user", this.MapEvents.Where(e => e.Ends > Now()).Select(e => (object)new Dictionary<string, object>() { { "event_id", e.Id }, { "type", 0L }, { "id", e.Id }, { "expires", e.Ends } }).ToList() },
+						{ "user", this.MapEvents.Where(e => e.Ends > Now()).Select(e => (object)new Dictionary<string, object>() { { "event_id", e.Id }, { "type", 0L }, { "id", e.Id }, { "expires", e.Ends }, { "data", e.Data() } }).ToList() },
 						{ "alliance", new List<object>() }, { "app", new List<object>() },
 					};
 				case "messaging/event_rewards":
@@ -83,13 +108,13 @@ namespace StandIn.Server
 			}
 
 			MapEvent mapEvent = this.MapEvents.Find(e => e.Id == Long(args, "event_id"));
-			if (mapEvent == null || mapEvent.Ends <= Now())
+			if (mapEvent == null || (mapEvent.Ends <= Now()) != (path == "map_events/collect"))
 			{
 				throw new Failure(400, 10050, "Event expired or invalid");
 			}
 
 			EventProgress progress = this.Progress(user, mapEvent);
-			int node = (int)Long(args, "node_id");
+			int node = (int)Long(args, "node_id") - 1;
 			switch (path)
 			{
 				case "map_events/enter_map":
@@ -106,12 +131,12 @@ namespace StandIn.Server
 					}
 					progress.Nodes[node] |= (byte)(path == "map_events/node_start" ? 0x08 : 0x10 | 0x03);
 					Dictionary<string, object> reply = this.EventMapReply(mapEvent, progress);
-					reply["node"] = new Dictionary<string, object>() { { "i", (long)node }, { "n", (long)progress.Nodes[node] } };
+					reply["node"] = new Dictionary<string, object>() { { "i", (long)node + 1 }, { "n", (long)progress.Nodes[node] } };
 					return reply;
 				case "map_events/collect":
-					if (progress.Collected || progress.Nodes.Any(n => (n & 0x10) == 0))
+					if (progress.Collected || progress.Nodes.All(n => (n & 0x10) == 0))
 					{
-						throw new Failure(400, progress.Collected ? 10052 : 10053, "Reward not available");
+						throw new Failure(400, progress.Collected ? 10052 : 10050, "Reward not available");
 					}
 					progress.Collected = true;
 					return this.Reward(user, mapEvent.Reward);
@@ -140,18 +165,18 @@ namespace StandIn.Server
 		}
 
 		/// <summary>
-		/// l locked (unknown or over), n new, a active, r reward to collect, c complete.
+		/// While the event runs: n new, a active, c complete (every node won); once over: r reward to collect (some node won), i invalid.
 		/// </summary>
 		private Dictionary<string, object> EventStatus(User user, MapEvent mapEvent)
 		{
-			if (mapEvent == null || mapEvent.Ends <= Now())
+			if (mapEvent == null)
 			{
-				return new Dictionary<string, object>() { { "st", "l" } };
+				return new Dictionary<string, object>() { { "st", "i" } };
 			}
 			EventProgress progress = this.Progress(user, mapEvent);
 			long won = progress.Nodes.Count(n => (n & 0x10) != 0);
-			string status = progress.Collected ? "c" : won == mapEvent.Nodes ? "r" : progress.Nodes.Any(n => n != 0) ? "a" : "n";
-			return new Dictionary<string, object>() { { "st", status }, { "bc", won }, { "o", !progress.OfferBought } };
+			string status = mapEvent.Ends <= Now() ? (won > 0 && !progress.Collected ? "r" : "i") : won == mapEvent.Nodes ? "c" : progress.Nodes.Any(n => n != 0) ? "a" : "n";
+			return new Dictionary<string, object>() { { "st", status }, { "bc", won }, { "o", !progress.OfferBought }, { "ed", mapEvent.Data() } };
 		}
 
 		private Dictionary<string, object> EventMapReply(MapEvent mapEvent, EventProgress progress)

@@ -244,7 +244,7 @@ namespace StandIn.Server
 
 			switch (path)
 			{
-				case "messaging/v1/inbox": return new Dictionary<string, object>() { { "messages", user.Messages } };
+				case "messaging/v1/inbox": return new Dictionary<string, object>() { { "messages", user.Messages.Concat(this.EventMessages()).ToList() } };
 				case "messaging/v1/read":
 					user.Messages.RemoveAll(m => (string)m["guid"] == Text(args, "guid"));
 					return new Dictionary<string, object>();
@@ -255,7 +255,7 @@ namespace StandIn.Server
 					}
 					return new Dictionary<string, object>() { { "data", user.PrivateState } };
 				case "event/v1/hashes/valid": return new Dictionary<string, object>() { { "changed_hashes", new List<object>() } };
-				case "event/v1/ids/get": return new Dictionary<string, object>() { { "events", new List<object>() } };
+				case "event/v1/ids/get": return new Dictionary<string, object>() { { "events", this.LimitedTimeEvents(args) } };
 			}
 
 			throw new Failure(404, 1000, "Unknown path " + path);

@@ -23,48 +23,6 @@ namespace Game.Tests
 			m_server.Stop();
 		}
 
-		private string Status(GamePlayer player, long eventId)
-		{
-			var status = (IDictionary<string, object>)player.Call("/mm/map_events/status", "event_ids", new List<long>() { eventId }).ResponseData[eventId.ToString()];
-			return (string)status["st"];
-		}
-
-		[Fact]
-		public void EventEnteredPlayedCollectedAndLeft()
-		{
-			m_server.MapEvents.Add(new StandInServer.MapEvent() { Id = 5, Nodes = 2, Ends = DateTimeOffset.UtcNow.ToUnixTimeSeconds() + 3600 });
-			GamePlayer player = new GamePlayer(m_server);
-			Assert.Equal("n", Status(player, 5));
-
-			Assert.Equal(MM.Online.Error.InvalidBattleState, player.Call("/mm/map_events/node_start", "event_id", 5, "node_id", 0).Status.MMServerError);
-			Request entered = player.Call("/mm/map_events/enter_map", "event_id", 5);
-			Assert.Equal(1L, ((IDictionary<string, object>)entered.ResponseData["event_map"])["progression"]);
-			Assert.Equal(MM.Online.Error.InvalidBattleState, player.Call("/mm/map_events/node_start", "event_id", 5, "node_id", 1).Status.MMServerError);
-
-			for (int node = 0; node < 2; node++)
-			{
-				Assert.True(player.Call("/mm/map_events/node_start", "event_id", 5, "node_id", node).IsSuccessful);
-				Request finished = player.Call("/mm/map_events/node_end", "event_id", 5, "node_id", node);
-				Assert.Equal((long)(0x08 | 0x10 | 0x03), ((IDictionary<string, object>)finished.ResponseData["node"])["n"]);
-			}
-			Assert.Equal("r", Status(player, 5));
-
-			Assert.True(player.Call("/mm/map_events/collect", "event_id", 5).IsSuccessful);
-			Assert.Equal(1100L, m_server.FindUser(player.Id).Wallet["soft"]);
-			Assert.Equal(MM.Online.Error.EventRewardAlreadyClaimed, player.Call("/mm/map_events/collect", "event_id", 5).Status.MMServerError);
-			Assert.Equal("c", Status(player, 5));
-			Assert.True(player.Call("/mm/map_events/exit_map", "event_id", 5).IsSuccessful);
-		}
-
-		[Fact]
-		public void ExpiredEventIsLockedAndRefused()
-		{
-			m_server.MapEvents.Add(new StandInServer.MapEvent() { Id = 6, Ends = DateTimeOffset.UtcNow.ToUnixTimeSeconds() - 1 });
-			GamePlayer player = new GamePlayer(m_server);
-			Assert.Equal("l", Status(player, 6));
-			Assert.Equal(MM.Online.Error.EventRewardExpiredOrInvalid, player.Call("/mm/map_events/enter_map", "event_id", 6).Status.MMServerError);
-		}
-
 		[Fact]
 		public void WeeklyPayoutIsPaidOnce()
 		{
@@ -111,6 +69,93 @@ namespace Game.Tests
 		private static Dictionary<string, object> Message(string guid, int type, string recipient, long expires, Dictionary<string, object> data)
 		{
 			return new Dictionary<string, object>() { { "guid", guid }, { "type", type }, { "recipient", recipient }, { "expires", expires }, { "data", data } };
+		}
+
+		[Fact]
+		public void DailyEventEnteredPlayedLeftAndItsRewardCollected()
+		{
+			StandInServer.MapEvent daily = new StandInServer.MapEvent() { Id = 5, Nodes = 2, Ends = DateTimeOffset.UtcNow.ToUnixTimeSeconds() + 3600, Rewards = { { 2, "daily_1_reward" } } };
+			m_server = TestGame.Start((server, user) => server.MapEvents.Add(daily));
+			Definitions.MonstersDatabase.Instance.Rewards.Add(new Definitions.RewardDefinition() { RewardIdentifier = "daily_1_reward", SoftCurrency = 100 });
+			new UnityEngine.GameObject("UpsellManager").AddComponent<UpsellManager>();
+			EventsService service = EventsService.Instance;
+			PlayerState player = TestGame.Player;
+			TestGame.Run(MM.Online.Inbox.RefreshFenbeLioMessages());
+			TestGame.Run(service.Load());
+			MapEvent mapEvent = Assert.Single(service.CurrentEvents);
+			Assert.Equal(5, mapEvent.EventID);
+			Assert.Equal(Definitions.EventDefinition.EventType.Daily, mapEvent.Definition.Type);
+			Assert.Equal(MapEventService.MapEventStatusResult.StatusType.New, mapEvent.StatusData.Status);
+			Assert.Same(mapEvent, service.GetCurrentEvent());
+
+			MapEvent entered = null;
+			service.EventEntered += e => entered = e;
+			TestGame.Run(service.OpenEvent(mapEvent, null));
+			service.EnterCurrentEvent();
+			TestGame.RunUntil(() => entered != null);
+			Assert.True(player.IsInEventMap);
+			Assert.Equal("event_daily_1", player.EventMap.City.Definition.Identifier);
+			List<MapNode> nodes = player.EventMap.City.Nodes;
+			Assert.True(nodes[0].Unlocked);
+			Assert.False(nodes[1].Unlocked);
+
+			player.EventMap.NodeStarted(nodes[0]);
+			TestGame.RunUntil(() => nodes[0].Started);
+			player.EventMap.NodeFinished(nodes[0]);
+			TestGame.RunUntil(() => nodes[0].Finished);
+			Assert.True(nodes[1].Unlocked);
+			player.EventMap.NodeStarted(nodes[1]);
+			player.EventMap.NodeFinished(nodes[1]);
+			TestGame.RunUntil(() => nodes[1].Finished);
+
+			bool completed = false;
+			service.QualifiedForReward += (battles, reward, exit) => completed = battles == 2 && reward.RewardIdentifier == "daily_1_reward" && exit;
+			service.UpdateEventStatus();
+			TestGame.RunUntil(() => completed);
+			Assert.Equal(MapEventService.MapEventStatusResult.StatusType.Complete, mapEvent.StatusData.Status);
+
+			MapEvent exited = null;
+			service.EventExited += e => exited = e;
+			service.ExitCurrentEvent();
+			TestGame.RunUntil(() => exited == mapEvent);
+			Assert.Null(service.Selected);
+			Assert.False(player.IsInEventMap);
+
+			daily.Ends = DateTimeOffset.UtcNow.ToUnixTimeSeconds() - 1;
+			TestGame.Run(service.Load());
+			mapEvent = Assert.Single(service.CurrentEvents);
+			Assert.Equal(MapEventService.MapEventStatusResult.StatusType.Collect, mapEvent.StatusData.Status);
+			Assert.Equal("daily_1_reward", mapEvent.GetBestQualifiedReward().RewardIdentifier);
+			long soft = player.Wallet.SoftCurrency;
+			MapEventCollectReward collect = Events.CollectReward(5);
+			TestGame.Run(collect);
+			Assert.True(collect.IsSuccessful);
+			Assert.Equal(soft + 100, player.Wallet.SoftCurrency);
+
+			TestGame.Run(service.Load());
+			Assert.Empty(service.CurrentEvents);
+			collect = Events.CollectReward(5);
+			TestGame.Run(collect);
+			Assert.Equal(MM.Online.Error.EventRewardAlreadyClaimed, collect.Status.MMServerError);
+		}
+
+		[Fact]
+		public void EventOfferBoughtOnceForGameCurrency()
+		{
+			m_server = TestGame.Start((server, user) => server.MapEvents.Add(new StandInServer.MapEvent() { Id = 7, Ends = DateTimeOffset.UtcNow.ToUnixTimeSeconds() + 3600 }));
+			PlayerState player = TestGame.Player;
+			long premium = player.Wallet.PremiumCurrency;
+			long soft = player.Wallet.SoftCurrency;
+			MapEventPurchaseOffer offer = Events.PurchaseOffer(7);
+			TestGame.Run(offer);
+			Assert.True(offer.IsSuccessful);
+			Assert.Equal(premium - 20, player.Wallet.PremiumCurrency);
+			Assert.Equal(soft + 100, player.Wallet.SoftCurrency);
+
+			offer = Events.PurchaseOffer(7);
+			TestGame.Run(offer);
+			Assert.False(offer.IsSuccessful);
+			Assert.Equal(premium - 20, player.Wallet.PremiumCurrency);
 		}
 
 		[Fact]
