@@ -16,6 +16,8 @@ namespace StandIn.Server
 		public const long SurplusFreeSeconds = 4 * 3600;
 		public const long DailySummons = 1;
 		public const long DailyAllianceCurrency = 50;
+		public const long TimelineOfferActions = 5;
+		public const long TimelineOfferDailyShows = 2;
 
 		public class Shop
 		{
@@ -33,6 +35,8 @@ namespace StandIn.Server
 			public Dictionary<string, Dictionary<string, object>> BlackMarket = new Dictionary<string, Dictionary<string, object>>();
 			public long BlackMarketExpires;
 			public long RefreshLeft = 3;
+			public long OfferActions;
+			public long OfferShows;
 		}
 
 		/// <summary>
@@ -89,7 +93,9 @@ namespace StandIn.Server
 				case "store/subscription/claim_purchase": reply = this.ClaimVipPurchase(user, shop, Text(args, "receipt")); return true;
 				case "subscription/delivery": reply = this.m_method == "GET" ? this.PeekDelivery(shop) : this.CollectDelivery(user, shop); return true;
 				case "store/tlo_view":
-					reply = new Dictionary<string, object>() { { "offer", new Dictionary<string, object>() { { "product_id", "first_time_offer" }, { "reward_data", new Dictionary<string, object>() { { "premium_currency", 500L }, { "alliance_currency", 200L } } }, { "expire", Now() + 24 * 3600 } } } };
+					shop.OfferShows++;
+					shop.OfferActions = 0;
+					reply = new Dictionary<string, object>() { { "timeline_offers", this.TimelineOffers(user) }, { "offer", new Dictionary<string, object>() { { "product_id", "first_time_offer" }, { "reward_data", new Dictionary<string, object>() { { "premium_currency", 500L }, { "alliance_currency", 200L } } }, { "expire", Now() + 24 * 3600 } } } };
 					return true;
 				case "black_market/refresh": reply = this.RefreshBlackMarket(user, shop); return true;
 				case "black_market/purchase": reply = this.PurchaseBlackMarket(user, shop, Text(args, "slot_id")); return true;
@@ -97,6 +103,15 @@ namespace StandIn.Server
 
 			reply = null;
 			return false;
+		}
+
+		/// <summary>
+		/// The counters that decide when the client asks for a timeline offer: battles since the last one and today's shows.
+		/// </summary>
+		private Dictionary<string, object> TimelineOffers(User user)
+		{
+			Shop shop = this.ShopOf(user.Id);
+			return new Dictionary<string, object>() { { "actions", shop.OfferActions }, { "required_actions", TimelineOfferActions }, { "shows", shop.OfferShows }, { "max_daily_shows", TimelineOfferDailyShows } };
 		}
 
 		private Dictionary<string, object> WalletReply(User user)

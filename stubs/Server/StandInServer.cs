@@ -393,6 +393,7 @@ namespace StandIn.Server
 				{ "inventory", this.Inventory(user) },
 				{ "artefacts", this.ArmouryOf(user.Id).Artefacts.Cast<object>().ToList() },
 				{ "map", this.Map(user) },
+				{ "timeline_offers", this.TimelineOffers(user) },
 			};
 		}
 
@@ -437,6 +438,7 @@ namespace StandIn.Server
 				user.Level++;
 			}
 			user.Wallet["soft"] += 50;
+			this.ShopOf(user.Id).OfferActions++;
 
 			List<object> monsters = new List<object>();
 			if (args.TryGetValue("player_monsters", out object sent) && sent is List<object>)

@@ -19,7 +19,7 @@ namespace Game.Tests
 	[Collection("Engine")]
 	public class StoreTests : IDisposable
 	{
-		private readonly StandInServer m_server;
+		private StandInServer m_server;
 		private readonly HttpClient m_http = new HttpClient();
 		private long m_userId;
 
@@ -382,29 +382,129 @@ namespace Game.Tests
 			Assert.Equal(600, Wallet("premium"));
 		}
 
-		[Fact]
-		public void TimelineOfferIsShownAndAcceptedThroughTheStore()
+		public class OfferScreen : StateBehaviour, IEnterable<EventOfferContext>
 		{
-			StoreManager store = ReadyStore();
-			JsonElement offer = Call("/mm/store/tlo_view", new { predicted_spend = 0 }).GetProperty("offer");
-			string productName = offer.GetProperty("product_id").GetString();
-			StoreProduct product = store.Catalogue.Products.Find(p => p.Name == productName);
-			Assert.NotNull(product);
+			public EventOfferContext Shown;
 
-			Transaction paid = null;
-			Action<Transaction> onPaid = t => paid = t;
-			StoreManager.PurchaseSucceeded += onPaid;
+			public IEnumerator Enter(EventOfferContext context)
+			{
+				Shown = context;
+				yield break;
+			}
+		}
+
+		private static State AddState<T>(FlowMachine machine, string name, StateBehaviour behaviour) where T : State
+		{
+			T state = ScriptableObject.CreateInstance<T>();
+			state.name = name;
+			TestGame.SetField(state, "m_parent", machine);
+			TestGame.SetField(state, "m_behaviour", behaviour);
+			machine.AddState(state);
+			return state;
+		}
+
+		/// <summary>
+		/// A WindowFlow entered at a blank "Map" with one trigger to the given screen's state, as the game's flow asset would hold them.
+		/// </summary>
+		private static WindowFlow StartFlow<TContext, TState>(string screen, StateBehaviour behaviour, out State screenState) where TState : State
+		{
+			FlowMachine machine = ScriptableObject.CreateInstance<FlowMachine>();
+			State map = AddState<State>(machine, "Map", ScriptableObject.CreateInstance<OfferScreen>());
+			screenState = AddState<TState>(machine, screen, behaviour);
+			Trigger trigger = ScriptableObject.CreateInstance<TriggerType<TContext>>();
+			trigger.name = screen;
+			trigger.Construct(map, screen);
+			TestGame.GetField<List<Trigger>>(map, "m_triggers").Add(trigger);
+			WindowFlow flow = TestGame.Make<WindowFlow>();
+			TestGame.SetField(flow, "m_flowAsset", machine);
+			TestGame.SetField(flow, "m_defaultState", "Map");
+			flow.gameObject.SetActive(true);
+			TestGame.RunUntil(() => flow.ActiveState == map);
+			return flow;
+		}
+
+		[Fact]
+		public void TimelineOfferIsShownOnceDueAndAcceptedThroughTheStore()
+		{
+			m_server.Stop();
+			m_server = TestGame.Start((server, user) => server.ShopOf(user.Id).OfferActions = StandInServer.TimelineOfferActions);
+			MMStore mmStore = ReadyMMStore();
+			OfferScreen screen = ScriptableObject.CreateInstance<OfferScreen>();
+			State offerState;
+			WindowFlow flow = StartFlow<EventOfferContext, SubState>("EventOffer", screen, out offerState);
+			TOManager offers = TestGame.Make<TOManager>();
+			offers.gameObject.SetActive(true);
+			CampaignAllianceButtons.WindowEnabled = true;
+			BillingPurchase launched = null;
+			Action<BillingPurchase> onLaunched = p => launched = launched ?? p;
+			BillingClient.PurchasesUpdated += onLaunched;
 			try
 			{
-				BillingClient.SetPaid(BillingClient.LaunchPurchaseFlow(product.PurchaseInformation.PlatformIdentifier).OrderId);
-				Call("/mm/store/claim_purchase", new { receipt = paid.Receipt, os = "android" });
-				Assert.Equal(550, Wallet("premium"));
-				Assert.Equal(200, Wallet("alliance"));
+				Assert.True(offers.ShowOffer());
+				TestGame.RunUntil(() => flow.ActiveState == offerState);
+				Assert.Equal("first_time_offer", screen.Shown.OfferProduct.ProductName);
+				Assert.Equal(500, screen.Shown.OfferProduct.PremiumCurrency);
+				Assert.Equal(1, TestGame.Player.Store.TimelineOffers.CurrentShowCount);
+				Assert.False(offers.HasOfferToShow);
+
+				AsyncStoreOperation purchase = screen.Shown.OfferProduct.Purchase(false);
+				TestGame.RunUntil(() => purchase.IsComplete);
+				Assert.Equal(StorePurchaseStatus.PurchaseFailed, purchase.Status);
+				Assert.Equal(50, TestGame.ServerUser(m_server).Wallet["premium"]);
+
+				BillingClient.SetPaid(launched.OrderId);
+				mmStore.StartCoroutine(mmStore.VerifyPendingPurchases());
+				TestGame.RunUntil(() => BillingClient.QueryPurchases().Count == 0);
+				Assert.Equal(550, TestGame.ServerUser(m_server).Wallet["premium"]);
+				Assert.Equal(200, TestGame.ServerUser(m_server).Wallet["alliance"]);
+				Assert.Equal(550, TestGame.Player.Wallet.PremiumCurrency);
 			}
 			finally
 			{
-				StoreManager.PurchaseSucceeded -= onPaid;
+				BillingClient.PurchasesUpdated -= onLaunched;
+				CampaignAllianceButtons.WindowEnabled = false;
 			}
+		}
+
+		[Fact]
+		public void StoreScreenListsTheCataloguePacksBehindTheShadowDeal()
+		{
+			ReadyStore();
+			TestGame.Make<WindowManager>().gameObject.SetActive(true);
+			StoreScreen window = null;
+			CurrencyIAPManager manager = null;
+			Engine.SceneContent["Store"] = scene =>
+			{
+				window = TestGame.Make<StoreScreen>();
+				manager = TestGame.Make<CurrencyIAPManager>();
+				List<UIStoreProduct> slots = new List<UIStoreProduct>() { TestGame.Make<UIStoreProduct>(), TestGame.Make<UIStoreProduct>(), TestGame.Make<UIStoreProduct>() };
+				slots.ForEach(slot => slot.transform.SetParent(manager.transform, false));
+				TestGame.SetField(manager, "m_basicCurrencyProducts", slots);
+				foreach (UberButton button in manager.GetComponentsInChildren<UberButton>(true))
+				{
+					button.gameObject.AddComponent<Animator>();
+				}
+				window.gameObject.SetActive(true);
+				manager.gameObject.SetActive(true);
+			};
+			StoreStateBehaviour store = ScriptableObject.CreateInstance<StoreStateBehaviour>();
+			TestGame.SetField(store, "m_sceneName", "Store");
+			State storeState;
+			WindowFlow flow = StartFlow<StoreScreenContext, State>("Store", store, out storeState);
+
+			flow.Trigger("Store", new StoreScreenContext(TrackingPreviousScreen.PreviousActionEnum.OutOfResource));
+			TestGame.RunUntil(() => flow.ActiveState == storeState && StoreScreen.IsOpen);
+
+			List<UIStoreProduct> packs = TestGame.GetField<List<UIStoreProduct>>(manager, "m_basicCurrencyProducts");
+			Assert.Equal(new[] { "mm.obsidian_02", "mm.obsidian_03", "mm.obsidian_04" }, packs.Select(p => p.ProductId));
+			Assert.All(packs, p => Assert.True(p.gameObject.activeSelf));
+			UIShadowDealProduct deal = TestGame.GetField<UIShadowDealProduct>(manager, "m_shadowDealProduct");
+			Assert.Equal("mm.obsidian_01", deal.ProductId);
+			Assert.True(manager.ShadowDealAvailable);
+			Assert.True(deal.PrioritiseButton);
+			Assert.Equal("mm.obsidian_01", TestGame.Player.Store.CurrentShadowDeal);
+			window.Hide();
+			Assert.False(StoreScreen.IsOpen);
 		}
 
 		[Fact]
