@@ -374,7 +374,7 @@ public class BattleTests
 	}
 
 	[Fact]
-	public void ATauntDrawsEveryAttackUntilTheTauntingMonsterIsHitAndSilenceHoldsItsTarget()
+	public void TauntSilenceAndTrapChangeWhoCanBeAttackedAndWhoAttacks()
 	{
 		StandInServer server = LogIn(5);
 		Singleton<BattleContext>.Instance.SetupBattle(new DebugBattle("", new List<Definitions.MonsterDefinition>(), new List<Definitions.MonsterDefinition>()));
@@ -411,6 +411,18 @@ public class BattleTests
 		Assert.True(attacker.CombatBehaviours.Silenced);
 		silence.RemoveModifications(true);
 		Assert.False(attacker.CombatBehaviours.Silenced);
+
+		Skills.SkillBehaviour trap = ScriptableObject.CreateInstance<Skills.SkillBehaviour>().Construct(attacker, Behaviour(new Definitions.SkillBehaviourDefinition { Trap = true, Reversible = true, Category = SkillBehaviourCategory.BuffNegative, LastsForNumberOfTurns = -1 }));
+		trap.Targets.Add(first);
+		trap.Activate();
+		trap.Cast();
+		List<Monster> attackers = new List<Monster>();
+		battle.GetAttackingMonsters(Player.Type.Opponent, attackers);
+		Assert.Equal(new List<Monster> { guard }, attackers);
+		trap.RemoveModifications(true);
+		attackers.Clear();
+		battle.GetAttackingMonsters(Player.Type.Opponent, attackers);
+		Assert.Equal(new List<Monster> { first, guard }, attackers);
 		server.Stop();
 	}
 }
