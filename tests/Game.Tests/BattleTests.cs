@@ -425,4 +425,30 @@ public class BattleTests
 		Assert.Equal(new List<Monster> { first, guard }, attackers);
 		server.Stop();
 	}
+
+	[Fact]
+	public void OnlyGemsOfTheMonstersElementChargeItsSkillUntilItIsCharged()
+	{
+		StandInServer server = LogIn(5);
+		Element fire = MakeElement(Element.Type.Fire, Element.Type.Earth);
+		Element water = MakeElement(Element.Type.Water, Element.Type.Fire);
+		Monster monster = MakeMonster(fire, 10f, 0f, 0f);
+		monster.ActivatedSkills.SelectedSkill = ScriptableObject.CreateInstance<Skills.ActivatedSkill>().Construct(monster, new Definitions.ActivatedSkillDefinition { Behaviour = new List<Definitions.SkillBehaviourDefinition>() }, 5);
+		int charged = 0;
+		monster.ActivatedSkills.SelectedSkill.SkillCharged += s => charged++;
+		Gem[,] grid = new Gem[5, 1];
+		List<Gem> match = new List<Gem> { PlaceGem(grid, fire, 0, 0), PlaceGem(grid, water, 1, 0), PlaceGem(grid, fire, 2, 0), PlaceGem(grid, water, 3, 0), PlaceGem(grid, fire, 4, 0) };
+
+		monster.ActivatedSkills.Charge(match);
+		Assert.Equal(3, monster.ActivatedSkills.SelectedSkill.CurrentCharge);
+		Assert.False(monster.ActivatedSkills.SelectedSkill.Charged);
+		monster.ActivatedSkills.Charge(new List<Gem> { grid[1, 0], grid[3, 0] });
+		Assert.Equal(3, monster.ActivatedSkills.SelectedSkill.CurrentCharge);
+		monster.ActivatedSkills.Charge(match);
+		Assert.True(monster.ActivatedSkills.SelectedSkill.Charged);
+		Assert.Equal(1, charged);
+		monster.ActivatedSkills.SelectedSkill.Discharge(2);
+		Assert.False(monster.ActivatedSkills.SelectedSkill.Charged);
+		server.Stop();
+	}
 }
