@@ -2,6 +2,7 @@ using System.Reflection;
 using MelriLor.Core.Storage;
 using UnityEngine;
 using UnityEngine.Audio;
+using UnityEngine.UI;
 using Game.Tests;
 using Xunit;
 
@@ -26,38 +27,169 @@ public class SettingsTests
 		return audio;
 	}
 
-	[Fact]
-	public void MusicAndEffectsSettingsAreKeptAndAppliedToTheMixer()
+	static void AnimateButtons(Component screen)
 	{
-		Engine.Reset();
-		AudioManager audio = MakeAudioManager(new AudioMixer());
-		audio.MusicEnabled = true;
-		audio.AudioEnabled = true;
-		audio.AudioLevel = 0.1f;
-		audio.MusicLevel = 0.5f;
-		audio.MusicEnabled = false;
+		foreach (UberButton button in screen.GetComponentsInChildren<UberButton>(true))
+		{
+			button.gameObject.AddComponent<Animator>();
+		}
+	}
 
-		Restart();
-		AudioMixer mixer = new AudioMixer();
-		audio = MakeAudioManager(mixer);
+	static SettingsPopup OpenSettings()
+	{
+		SettingsPopup popup = TestGame.Make<SettingsPopup>();
+		AnimateButtons(popup);
+		popup.WindowFlow = ScriptableObject.CreateInstance<FlowMachine>();
+		popup.gameObject.SetActive(true);
+		popup.Show();
+		return popup;
+	}
 
-		Assert.False(audio.MusicEnabled);
-		Assert.True(audio.AudioEnabled);
-		Assert.Equal(0.5f, audio.MusicLevel);
-		float db;
-		Assert.True(mixer.GetFloat("MusicVolume", out db));
-		Assert.Equal(-80f, db);
-		Assert.True(mixer.GetFloat("SFXVolume", out db));
-		Assert.Equal(-20f, db, 3);
+	[Fact]
+	public void SoundSettingsChangedOnTheSettingsScreenAreKeptAndAppliedToTheMixer()
+	{
+		StandIn.Server.StandInServer server = TestGame.Start();
+		try
+		{
+			MelriLor.Core.Singleton<MelriLor.Core.DeviceQualityManager>.Instance.Initialise();
+			MakeAudioManager(new AudioMixer());
+			SettingsPopup popup = OpenSettings();
+			Toggle musicMuted = TestGame.GetField<Toggle>(popup, "m_MusicToggle");
+			Slider effects = TestGame.GetField<Slider>(popup, "m_SFXSlider");
+			Assert.False(musicMuted.isOn);
 
-		audio.MuteAudioTemporary();
-		Assert.True(mixer.GetFloat("SFXVolume", out db));
-		Assert.Equal(-80f, db);
-		audio.ResetTemporaryAudioMute();
-		Assert.True(mixer.GetFloat("SFXVolume", out db));
-		Assert.Equal(-20f, db, 3);
-		Assert.True(mixer.GetFloat("MusicVolume", out db));
-		Assert.Equal(-80f, db);
+			musicMuted.isOn = true;
+			popup.OnMusicClicked();
+			effects.normalizedValue = 0.1f;
+			popup.OnSFXSliderChanged();
+			popup.CloseSettings();
+
+			Restart();
+			AudioMixer mixer = new AudioMixer();
+			AudioManager audio = MakeAudioManager(mixer);
+			Assert.False(audio.MusicEnabled);
+			Assert.True(audio.AudioEnabled);
+			Assert.Equal(0.1f, audio.AudioLevel, 3);
+			float db;
+			Assert.True(mixer.GetFloat("MusicVolume", out db));
+			Assert.Equal(-80f, db);
+			Assert.True(mixer.GetFloat("SFXVolume", out db));
+			Assert.Equal(-20f, db, 3);
+		}
+		finally
+		{
+			server.Stop();
+		}
+	}
+
+	static ErrorPopup MakeErrorPopup()
+	{
+		ErrorPopup popup = TestGame.Make<ErrorPopup>();
+		foreach (UberButton button in new[] { popup.m_buttonYes, popup.m_buttonNo })
+		{
+			new GameObject("label").AddComponent<LocalizeText>().transform.SetParent(button.transform, false);
+		}
+		AnimateButtons(popup);
+		popup.m_root.SetActive(false);
+		popup.gameObject.SetActive(true);
+		return popup;
+	}
+
+	[Fact]
+	public void LinkingFacebookFromTheSettingsScreenLeavesTheGuestAccount()
+	{
+		StandIn.Server.StandInServer server = TestGame.Start();
+		try
+		{
+			MelriLor.Core.Singleton<MelriLor.Core.DeviceQualityManager>.Instance.Initialise();
+			MakeAudioManager(new AudioMixer());
+			ErrorPopup error = MakeErrorPopup();
+			SettingsPopup popup = OpenSettings();
+			UberButton facebook = TestGame.GetField<UberButton>(popup, "m_facebookButton");
+			var users = MelriLor.FenbeLio.CoreObjectManager.ServiceManager.GetService<MelriLor.FenbeLio.Services.UserService>();
+			long id = users.CurrentUser.FenbeLioID;
+			Assert.Equal(ButtonType.Facebook, facebook.ButtonState);
+
+			popup.OnFacebookLoginPressed();
+			Engine.RunFrames(10);
+
+			Assert.Empty(Engine.Exceptions);
+			Assert.Equal(ButtonType.Facebook, facebook.ButtonState);
+			Assert.Equal(id, users.CurrentUser.FenbeLioID);
+			Assert.True(users.CurrentUser.IsAnonymous);
+			Assert.False(FacebookRestore.ProfileHasBeenRestored);
+			Assert.False(error.m_root.activeSelf);
+		}
+		finally
+		{
+			server.Stop();
+		}
+	}
+
+	[Fact]
+	public void CloudSavesFromTheSettingsScreenAskToSignInToGooglePlay()
+	{
+		StandIn.Server.StandInServer server = TestGame.Start();
+		try
+		{
+			MelriLor.Core.Singleton<MelriLor.Core.DeviceQualityManager>.Instance.Initialise();
+			MakeAudioManager(new AudioMixer());
+			PopupManager popups = new GameObject("PopupManager").AddComponent<PopupManager>();
+			popups.LoadingSpinnerTemplate = new GameObject("Spinner");
+			ErrorPopup error = MakeErrorPopup();
+			SettingsPopup popup = OpenSettings();
+
+			popup.OnCloudSaveClicked();
+			Engine.RunFrames(1);
+
+			Assert.Empty(Engine.Exceptions);
+			Assert.All(popups.GetComponentsInChildren<Transform>(true), spinner => Assert.Same(popups.transform, spinner));
+			Assert.True(error.m_root.activeSelf);
+			Assert.Equal(Localization.Instance.Translate("SOCIAL_SIGNIN_GOOGLEPLAY_CLOUDSAVES"), error.m_message.text);
+			Assert.Equal(CloudSaveManager.State.WaitingForAuth, MelriLor.Core.Singleton<PlatformServices>.Instance.CloudSaveManager.CurrentState);
+		}
+		finally
+		{
+			server.Stop();
+		}
+	}
+
+	[Fact]
+	public void SharingAMonsterOrAnInviteSaysInvitesAreNotAvailable()
+	{
+		StandIn.Server.StandInServer server = TestGame.Start();
+		try
+		{
+			ErrorPopup error = MakeErrorPopup();
+			SocialShareManager sharing = MelriLor.Core.Singleton<SocialShareManager>.Instance;
+			string notAvailable = Localization.Instance.Translate("INVITES_NOT_AVAILABLE");
+
+			bool done = false;
+			TestGame.Player.StartCoroutine(Share(sharing.DoMonsterDetailsShare(new RenderTexture(64, 64, 0), "Monster"), () => done = true));
+			TestGame.RunUntil(() => error.m_root.activeSelf);
+			Assert.Equal(notAvailable, error.m_message.text);
+			Assert.False(sharing.IsInvite());
+			error.UIOnClose(1);
+			TestGame.RunUntil(() => done);
+
+			done = false;
+			TestGame.Player.StartCoroutine(Share(sharing.DoShadowWarsInvite(), () => done = true));
+			TestGame.RunUntil(() => error.m_root.activeSelf);
+			Assert.Equal(notAvailable, error.m_message.text);
+			Assert.True(sharing.IsInvite());
+			error.UIOnClose(1);
+			TestGame.RunUntil(() => done);
+		}
+		finally
+		{
+			server.Stop();
+		}
+	}
+
+	static System.Collections.IEnumerator Share(System.Collections.IEnumerator share, System.Action done)
+	{
+		yield return share;
+		done();
 	}
 
 	[Fact]

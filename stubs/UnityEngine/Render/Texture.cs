@@ -83,6 +83,12 @@ namespace UnityEngine
 		{
 		}
 
+		public RenderTexture(int width, int height, int depth)
+		{
+			this.width = width;
+			this.height = height;
+		}
+
 		public static RenderTexture active { get; set; }
 	}
 
