@@ -43,13 +43,13 @@ namespace StandIn.Server
 						throw new Failure(400, 10008, "No alliance found");
 					}
 					return this.JoinAlliance(user, open);
-				case "battle/raid/buy_shield":
-					this.Member(user, alliance);
-					this.Pay(user, "premium", 50);
-					m_shieldEnds[alliance.Id] = Now() + c_shieldHours * 3600;
-					return this.AllianceReply(user, false);
 			}
 
+			if (path.StartsWith("battle/raid/"))
+			{
+				this.Member(user, alliance);
+				return this.AnswerRaid(user, alliance, path.Substring("battle/raid/".Length), args);
+			}
 			if (!path.StartsWith("alliance/"))
 			{
 				return null;
@@ -249,7 +249,11 @@ namespace StandIn.Server
 			{
 				{ "alliance", this.AllianceTree(alliance) },
 				{ "alliance_role", new Dictionary<string, object>() { { "name", role["name"] }, { "permission_mask", role["permission_mask"] } } },
-				{ "raid_shield", new Dictionary<string, object>() { { "ends", m_shieldEnds.TryGetValue(alliance.Id, out long ends) && ends > Now() ? ends : 0L }, { "hours", c_shieldHours } } },
+				{ "raid_shield", this.ShieldTree(alliance) },
+				{ "alliance_lab", this.Keys(alliance).Select((k, i) => new { k, i }).ToDictionary(p => s_factions[p.i], p => (object)p.k) },
+				{ "alliance_attack_costs", s_factions.ToDictionary(f => f, f => (object)c_keyCost) },
+				{ "raid_costs", new Dictionary<string, object>() { { "rfk_ratio", 0.5 } } },
+				{ "raid", this.RaidTree(user, alliance) },
 			};
 			if (withMembers)
 			{
@@ -281,6 +285,289 @@ namespace StandIn.Server
 			{
 				{ "rank", (long)rank }, { "alliance_id", alliance.Id }, { "alliance_name", alliance.Name }, { "alliance_level", 1 + this.AllianceExp(alliance) / c_levelExp }, { "score", this.AllianceExp(alliance) }, { "faction_type", alliance.Faction }, { "league", 1L },
 			};
+		}
+
+		private static readonly string[] s_factions = { "red", "blue", "green", "dark", "light" };
+		private const long c_keyCost = 1, c_raidSeconds = 3600, c_battleSeconds = 300;
+		private const int c_pickTeam = 1, c_pickOpponent = 2, c_ended = 4;
+
+		private class Raid
+		{
+			public string Id;
+			public Alliance Attacker, Defender;
+			public long Ends;
+			public List<long> Defenders = new List<long>();
+			public Dictionary<long, int> Phase = new Dictionary<long, int>();
+			public Dictionary<long, long> Battling = new Dictionary<long, long>(), DefeatedBy = new Dictionary<long, long>(), Kills = new Dictionary<long, long>(), Wins = new Dictionary<long, long>(), Stolen = new Dictionary<long, long>();
+			public Dictionary<long, List<object>> Killers = new Dictionary<long, List<object>>();
+			public List<long> Fallen = new List<long>();
+		}
+
+		private readonly Dictionary<long, Raid> m_raids = new Dictionary<long, Raid>();
+		private readonly Dictionary<long, Raid> m_raidedBy = new Dictionary<long, Raid>();
+		private readonly Dictionary<long, long[]> m_keys = new Dictionary<long, long[]>();
+		private readonly Dictionary<long, long> m_stash = new Dictionary<long, long>();
+		private readonly Dictionary<long, long> m_shieldBuyer = new Dictionary<long, long>();
+
+		private object AnswerRaid(User user, Alliance alliance, string path, Dictionary<string, object> args)
+		{
+			Raid raid = m_raids.TryGetValue(alliance.Id, out Raid running) ? running : null;
+			if (path == "buy_shield")
+			{
+				this.Pay(user, "premium", 50);
+				m_shieldEnds[alliance.Id] = Now() + c_shieldHours * 3600;
+				m_shieldBuyer[alliance.Id] = user.Id;
+				Dictionary<string, object> shielded = this.AllianceReply(user, false);
+				shielded["wallet"] = new Dictionary<string, object>(user.Wallet.ToDictionary(p => p.Key, p => (object)p.Value));
+				return shielded;
+			}
+			if (path == "report/defense")
+			{
+				return m_raidedBy.TryGetValue(alliance.Id, out Raid on) ? this.DefenseReport(on, user.Id) : new Dictionary<string, object>();
+			}
+			if (path == "find" || path == "start")
+			{
+				if (!this.Allowed(user.Id, 2))
+				{
+					throw new Failure(400, 10009, "Not allowed");
+				}
+				if (raid != null && Running(raid))
+				{
+					throw new Failure(400, 10011, "Already attacking");
+				}
+			}
+			else if (raid == null || !raid.Phase.ContainsKey(user.Id))
+			{
+				throw new Failure(400, 10154, "Raid expired or invalid");
+			}
+
+			Dictionary<string, object> reply = new Dictionary<string, object>();
+			switch (path)
+			{
+				case "find":
+					long faction = Long(args, "ft");
+					Alliance defender = this.Alliances.Find(a => a.Faction == faction && a != alliance && !this.UnderAttack(a) && !(m_shieldEnds.TryGetValue(a.Id, out long ends) && ends > Now()));
+					if (defender == null)
+					{
+						throw new Failure(400, 10163, "No alliances found");
+					}
+					long[] keys = this.Keys(alliance);
+					if (keys[faction] < c_keyCost)
+					{
+						throw new Failure(400, 10006, "Insufficient currency");
+					}
+					keys[faction] -= c_keyCost;
+					reply = this.AllianceReply(user, false);
+					reply["defender"] = this.AllianceTree(defender);
+					reply["a"] = this.Stash(defender);
+					return reply;
+				case "start":
+					Alliance target = this.Alliances.Find(a => a.Id == Long(args, "opponent_id"));
+					if (target == null || this.UnderAttack(target))
+					{
+						throw new Failure(400, 10010, "Alliance already under attack");
+					}
+					raid = new Raid() { Id = "raid-" + (++this.m_nextId), Attacker = alliance, Defender = target, Ends = Now() + c_raidSeconds };
+					raid.Defenders.AddRange(target.Members.Where(id => m_defense.TryGetValue(id, out List<object> crew) && crew.Count > 0));
+					if (raid.Defenders.Count == 0)
+					{
+						reply["report"] = this.AttackReport(raid, user.Id);
+						return reply;
+					}
+					m_raids[alliance.Id] = raid;
+					m_raidedBy[target.Id] = raid;
+					alliance.Members.ForEach(id => raid.Phase[id] = c_pickTeam);
+					break;
+				case "team_select":
+					if (raid.Phase.TryGetValue(user.Id, out int phase) && phase != c_pickTeam)
+					{
+						throw new Failure(400, 10150, "Team already set");
+					}
+					raid.Phase[user.Id] = c_pickOpponent;
+					break;
+				case "opponent_find":
+					reply["o"] = raid.Defenders.Select(id => (object)new Dictionary<string, object>()
+					{
+						{ "id", id }, { "m", m_defense[id] }, { "l", this.FindUser(id).Level }, { "a", this.FindUser(id).Name }, { "bt", raid.Battling.TryGetValue(id, out long by) ? by : 0L },
+						{ "d", raid.DefeatedBy.ContainsKey(id) ? 1L : 0L }, { "db", raid.DefeatedBy.TryGetValue(id, out long winner) ? this.FindUser(winner).Name : null }, { "sc", false }, { "vip", false },
+					}).ToList();
+					return reply;
+				case "opponent_select":
+					long opponent = Long(args, "opponent_id");
+					if (raid.DefeatedBy.ContainsKey(opponent))
+					{
+						throw new Failure(400, 10161, "Opponent already defeated");
+					}
+					if (raid.Battling.TryGetValue(opponent, out long other) && other != user.Id)
+					{
+						throw new Failure(400, 10162, "Opponent under attack");
+					}
+					raid.Battling[opponent] = user.Id;
+					reply["et"] = Now() + c_battleSeconds;
+					return reply;
+				case "submit":
+					this.SubmitRaid(user, raid, args, reply);
+					break;
+				case "team_withdraw":
+					raid.Phase[user.Id] = c_ended;
+					reply["exp"] = new Dictionary<string, object>() { { "user", 0L }, { "monsters", new List<object>() } };
+					break;
+				case "report/end_report":
+					reply = this.AttackReport(raid, user.Id);
+					raid.Phase.Remove(user.Id);
+					if (raid.Phase.Count == 0)
+					{
+						m_raids.Remove(alliance.Id);
+					}
+					break;
+				default:
+					throw new Failure(404, 1003, "Unknown path /mm/battle/raid/" + path);
+			}
+			reply["raid"] = this.RaidTree(user, alliance);
+			return reply;
+		}
+
+		/// <summary>
+		/// The defender the user fights falls when every one of its monsters is sent back with no health; the attacker then takes the
+		/// defender's share of its alliance's stash. The raid ends when every defender has fallen.
+		/// </summary>
+		private void SubmitRaid(User user, Raid raid, Dictionary<string, object> args, Dictionary<string, object> reply)
+		{
+			long defender = raid.Battling.FirstOrDefault(b => b.Value == user.Id).Key;
+			if (defender == 0)
+			{
+				throw new Failure(400, 10154, "Raid expired or invalid");
+			}
+			raid.Battling.Remove(defender);
+			List<Dictionary<string, object>> mine = Pairs(args, "player_monsters"), theirs = Pairs(args, "opponent_monsters");
+			bool won = theirs.All(m => Long(m, "h") <= 0) && !(args.TryGetValue("out_of_time", out object late) && late is bool && (bool)late);
+			long killed = mine.Count(m => Long(m, "h") <= 0), stolen = 0;
+			raid.Kills[defender] = (raid.Kills.TryGetValue(defender, out long kills) ? kills : 0) + killed;
+			if (won)
+			{
+				stolen = this.Stash(raid.Defender) / (raid.Defenders.Count - raid.DefeatedBy.Count);
+				m_stash[raid.Defender.Id] = this.Stash(raid.Defender) - stolen;
+				m_stash[raid.Attacker.Id] = this.Stash(raid.Attacker) + stolen;
+				raid.Stolen[user.Id] = (raid.Stolen.TryGetValue(user.Id, out long taken) ? taken : 0) + stolen;
+				raid.DefeatedBy[defender] = user.Id;
+				raid.Fallen.Add(defender);
+				raid.Killers[defender] = mine.Select(m => (object)user.Monsters.Find(o => Convert.ToInt64(o["id"]) == Long(m, "id"))).Where(m => m != null).ToList();
+				user.Wallet["soft"] += 100;
+			}
+			else
+			{
+				raid.Wins[defender] = (raid.Wins.TryGetValue(defender, out long wins) ? wins : 0) + 1;
+			}
+			if (raid.DefeatedBy.Count == raid.Defenders.Count)
+			{
+				raid.Phase.Keys.ToList().ForEach(id => raid.Phase[id] = c_ended);
+			}
+			reply["win"] = won ? 1L : theirs.All(m => Long(m, "h") <= 0) || killed < mine.Count ? 3L : 2L;
+			reply["stolen"] = stolen;
+			reply["contributed"] = stolen;
+			reply["soft"] = won ? 100L : 0L;
+			reply["exp"] = new Dictionary<string, object>() { { "user", 0L }, { "monsters", mine.Select(m => (object)new Dictionary<string, object>() { { "id", Long(m, "id") }, { "l", 0L }, { "xp", 0L } }).ToList() } };
+			reply["wallet"] = new Dictionary<string, object>(user.Wallet.ToDictionary(p => p.Key, p => (object)p.Value));
+		}
+
+		private static List<Dictionary<string, object>> Pairs(Dictionary<string, object> args, string key)
+		{
+			return args.TryGetValue(key, out object list) && list is List<object> ? ((List<object>)list).OfType<Dictionary<string, object>>().ToList() : new List<Dictionary<string, object>>();
+		}
+
+		/// <summary>
+		/// The latest raid on each alliance stays for its defence report; the alliance is under attack until it ends.
+		/// </summary>
+		private bool UnderAttack(Alliance alliance)
+		{
+			return m_raidedBy.TryGetValue(alliance.Id, out Raid raid) && Running(raid);
+		}
+
+		private static bool Running(Raid raid)
+		{
+			return raid.DefeatedBy.Count < raid.Defenders.Count && raid.Ends > Now();
+		}
+
+		private long[] Keys(Alliance alliance)
+		{
+			if (!m_keys.ContainsKey(alliance.Id))
+			{
+				m_keys[alliance.Id] = new long[] { 3, 3, 3, 3, 3 };
+			}
+			return m_keys[alliance.Id];
+		}
+
+		private long Stash(Alliance alliance)
+		{
+			return m_stash.TryGetValue(alliance.Id, out long stash) ? stash : 1000;
+		}
+
+		private Dictionary<string, object> ShieldTree(Alliance alliance)
+		{
+			Dictionary<string, object> shield = new Dictionary<string, object>() { { "end", m_shieldEnds.TryGetValue(alliance.Id, out long ends) && ends > Now() ? ends : 0L }, { "length_hours", c_shieldHours } };
+			if (m_shieldBuyer.TryGetValue(alliance.Id, out long buyer) && (long)shield["end"] > 0)
+			{
+				shield["member"] = new Dictionary<string, object>() { { "user_id", buyer }, { "alias", this.FindUser(buyer).Name }, { "vip", false } };
+			}
+			return shield;
+		}
+
+		/// <summary>
+		/// The raid state the alliance message carries: the event (stash, attacker), the raid the alliance is fighting and the user's part in it.
+		/// </summary>
+		private Dictionary<string, object> RaidTree(User user, Alliance alliance)
+		{
+			Dictionary<string, object> eventTree = new Dictionary<string, object>() { { "m", this.Stash(alliance) }, { "lg", 1L }, { "ac", 0L } };
+			if (this.UnderAttack(alliance))
+			{
+				Raid on = m_raidedBy[alliance.Id];
+				eventTree["attacker"] = new Dictionary<string, object>() { { "n", on.Attacker.Name }, { "ft", on.Attacker.Faction }, { "et", on.Ends } };
+			}
+			Dictionary<string, object> tree = new Dictionary<string, object>() { { "event", eventTree } };
+			if (m_raids.TryGetValue(alliance.Id, out Raid raid) && raid.Phase.TryGetValue(user.Id, out int phase))
+			{
+				tree["battle"] = new Dictionary<string, object>()
+				{
+					{ "uid", raid.Id }, { "aid", raid.Defender.Id }, { "et", raid.Ends }, { "bl", (double)c_battleSeconds }, { "a", raid.Defender.Name }, { "ft", raid.Defender.Faction }, { "dc", (long)(raid.Defenders.Count - raid.DefeatedBy.Count) },
+				};
+				tree["user"] = new Dictionary<string, object>() { { "p", (long)phase } };
+				if (phase == c_ended)
+				{
+					((Dictionary<string, object>)tree["user"])["attack_report"] = this.AttackReport(raid, user.Id);
+				}
+			}
+			return tree;
+		}
+
+		private Dictionary<string, object> AttackReport(Raid raid, long userId)
+		{
+			KeyValuePair<long, long> top = raid.Stolen.OrderByDescending(s => s.Value).FirstOrDefault();
+			return new Dictionary<string, object>()
+			{
+				{ "enemy_name", raid.Defender.Name }, { "enemy_faction", raid.Defender.Faction }, { "enemy_level", 1 + this.AllianceExp(raid.Defender) / c_levelExp }, { "league", 1L },
+				{ "defeated", (long)raid.DefeatedBy.Count }, { "enemies", (long)raid.Defenders.Count }, { "stolen", raid.Stolen.Values.Sum() }, { "contribution", raid.Stolen.TryGetValue(userId, out long mine) ? mine : 0L },
+				{ "top_name", top.Key != 0 ? this.FindUser(top.Key).Name : null }, { "top_contribution", top.Value },
+			};
+		}
+
+		private Dictionary<string, object> DefenseReport(Raid raid, long userId)
+		{
+			long killer = raid.Kills.OrderByDescending(k => k.Value).FirstOrDefault().Key;
+			Dictionary<string, object> report = new Dictionary<string, object>()
+			{
+				{ "raid_id", raid.Id }, { "enemy_name", raid.Attacker.Name }, { "enemy_faction", raid.Attacker.Faction }, { "enemy_level", 1 + this.AllianceExp(raid.Attacker) / c_levelExp },
+				{ "stolen", raid.Stolen.Values.Sum() }, { "surviving", (long)(raid.Defenders.Count - raid.DefeatedBy.Count) }, { "defenders", (long)raid.Defenders.Count },
+				{ "first_to_fall", raid.Fallen.Count > 0 ? this.FindUser(raid.Fallen[0]).Name : null }, { "top_killer", killer != 0 ? this.FindUser(killer).Name : null },
+			};
+			if (raid.Defenders.Contains(userId))
+			{
+				report["team"] = new Dictionary<string, object>()
+				{
+					{ "defeated", raid.DefeatedBy.ContainsKey(userId) ? 1L : 0L }, { "kills", raid.Kills.TryGetValue(userId, out long kills) ? kills : 0L }, { "wins", raid.Wins.TryGetValue(userId, out long wins) ? wins : 0L },
+					{ "killed_by", raid.DefeatedBy.TryGetValue(userId, out long by) ? this.FindUser(by).Name : null }, { "killed_by_monsters", raid.Killers.TryGetValue(userId, out List<object> monsters) ? monsters : new List<object>() },
+				};
+			}
+			return report;
 		}
 	}
 }

@@ -302,6 +302,104 @@ namespace Game.Tests
 			Assert.Equal(crew.ConvertAll(m => m.ToServerMonster().Id), State.GetMemberWithID(Me).Lineup.Monsters.ConvertAll(m => m.Id));
 		}
 
+		private GamePlayer Rival(string name, FactionType faction)
+		{
+			GamePlayer rival = new GamePlayer(m_server);
+			Assert.True(rival.Call("/mm/alliance", "name", name, "ft", (int)faction, "description", "", "invite", true, "free", true).IsSuccessful);
+			Assert.True(rival.Call("/mm/alliance/defense/edit", "monsters", new List<object>() { m_server.FindUser(rival.Id).Monsters[0]["id"] }).IsSuccessful);
+			return rival;
+		}
+
+		[Fact]
+		public void RaidFromFindToSubmit()
+		{
+			Create();
+			GamePlayer bear = Rival("Bears", FactionType.Blue);
+			Assert.True(RaidBadges.CanOpenRaid());
+
+			FindAllianceBattle find = Run(new FindAllianceBattle(FactionType.Blue));
+			Assert.True(find.IsSuccessful);
+			Assert.Equal("Bears", find.DefenderAlliance.Name);
+			Assert.Equal(1000, find.RawArc);
+			Assert.Equal(2, State.Lab.FactionKeysBlue);
+
+			RaidAttackStart start = Run(new RaidAttackStart(find.DefenderAlliance.Id));
+			Assert.True(start.IsSuccessful);
+			Assert.True(State.InBattle);
+			Assert.Equal("Bears", State.RaidBattleContext.OpponentName);
+			Assert.True(RaidBadges.HasToJoinRaid());
+			Assert.False(RaidBadges.CanOpenRaid());
+
+			List<Definitions.MonsterDefinition> team = TestGame.Player.Monsters.GetRange(0, 2);
+			Assert.True(Run(Raid.CommitTeamSelection(OnlineHelper.ToServerMonsterList(team))).IsSuccessful);
+			Assert.Equal(RaidBattlePhase.PickOpponent, State.RaidUserAttackContext.Phase);
+			RaidOpponent opponent = Assert.Single(Run(new RaidFindOpponent()).Opponents);
+			Assert.Equal(bear.Id, opponent.Id);
+			Assert.Equal(Convert.ToInt64(m_server.FindUser(bear.Id).Monsters[0]["id"]), Assert.Single(opponent.Monsters).Id);
+			Assert.True(Run(Raid.AttackOpponentStartBattle(opponent.Id)).BattleEndTime > DateTime.UtcNow);
+
+			opponent.Monsters.ForEach(m => m.Health = 0);
+			SubmitRaidBattle submit = Run(Raid.SubmitRaidBattle(OnlineHelper.ToServerMonsterList(team), opponent.Monsters, false));
+			Assert.Equal(ServerRaidBattleResult.WinState.Won, submit.Result.WinResult);
+			Assert.Equal(1000, submit.Result.MaterialStolen);
+			Assert.Equal(team, submit.MonstersExperience.ConvertAll(e => e.Monster));
+			Assert.Equal(2000, State.RaidEventContext.Material);
+			Assert.Equal(0, State.RaidBattleContext.OpponentsRemaining);
+			Assert.Equal(RaidBattlePhase.Ended, State.RaidUserAttackContext.Phase);
+			Assert.Equal(1000, State.RaidUserAttackContext.AttackReport.StashStolen);
+
+			ClaimAttackReportRequest claim = Run(Raid.ClaimAttackReport());
+			Assert.Equal(1, claim.Report.EnemiesDefeated);
+			Assert.Equal(m_server.FindUser(Me).Name, claim.Report.TopPlayerName);
+			Assert.False(State.InBattle);
+		}
+
+		[Fact]
+		public void DefenceReportAndShield()
+		{
+			Create();
+			Assert.True(Run(MM.Online.Requests.AllianceRequest.ConfirmDefenseSelection(TestGame.Player.Monsters.GetRange(0, 1))).IsSuccessful);
+			GamePlayer bear = Rival("Bears", FactionType.Blue);
+			long wolves = State.Alliance.Id;
+			Assert.True(bear.Call("/mm/battle/raid/find", "ft", (int)FactionType.Red).IsSuccessful);
+			Assert.True(bear.Call("/mm/battle/raid/start", "opponent_id", wolves).IsSuccessful);
+			Assert.True(Run(MM.Online.Requests.AllianceRequest.GetUserAlliance()).IsSuccessful);
+			Assert.True(State.IsUnderAttack);
+			Assert.Equal("Bears", State.RaidEventContext.Attacker.AttackerName);
+
+			bear.Call("/mm/battle/raid/team_select", "team", new List<object>());
+			bear.Call("/mm/battle/raid/opponent_select", "opponent_id", Me);
+			object monster = m_server.FindUser(bear.Id).Monsters[0]["id"];
+			Assert.True(bear.Call("/mm/battle/raid/submit", "player_monsters", new List<object>() { new Dictionary<string, object>() { { "id", monster }, { "h", 50 } } },
+				"opponent_monsters", new List<object>() { new Dictionary<string, object>() { { "id", 1 }, { "h", 0 } } }, "out_of_time", false).IsSuccessful);
+
+			AllianceRaidDefenseReport report = Run(Raid.FetchLatestDefenseReport()).Report;
+			Assert.Equal("Bears", report.EnemyName);
+			Assert.Equal(1000, report.StashStolen);
+			Assert.Equal(0, report.SurvivingMembers);
+			Assert.True(report.RaidTeamReport.Defeated);
+			Assert.Equal(m_server.FindUser(bear.Id).Name, report.RaidTeamReport.KilledBy);
+			Assert.Equal(Convert.ToInt64(monster), Assert.Single(report.RaidTeamReport.KilledByMonsters).Id);
+
+			Assert.True(Run(Raid.BuyRaidShield()).IsSuccessful);
+			Assert.True(State.RaidShield.ShieldActive);
+			Assert.Equal(Me, State.RaidShield.ShieldPurchaseMember.MemberFenbelioId);
+			Assert.Equal(0, TestGame.Player.Wallet.PremiumCurrency);
+			Assert.Equal(MM.Online.Error.RaidNoAlliancesFound, bear.Call("/mm/battle/raid/find", "ft", (int)FactionType.Red).Status.MMServerError);
+		}
+
+		[Fact]
+		public void WeeklyPayoutIsClaimed()
+		{
+			Create();
+			m_server.SetPayout(Me, 300);
+			long soft = TestGame.Player.Wallet.SoftCurrency;
+			ClaimEventRewardRequest claim = Run(MM.Online.Inbox.ClaimAllianceEventRewards());
+			Assert.True(claim.RewardAvailable);
+			Assert.Equal(300, claim.PayoutSummary.UserCut);
+			Assert.Equal(soft + 300, TestGame.Player.Wallet.SoftCurrency);
+		}
+
 		private class ChatListener : ExitGames.Client.Photon.Chat.IChatClientListener
 		{
 			public readonly List<Dictionary<string, object>> Messages = new List<Dictionary<string, object>>();

@@ -20,7 +20,7 @@ namespace MM.Online
 
         public bool IsSuccessful
         {
-            get { return this.IsComplete && this.Request != null && this.Request.IsSuccessful; }
+            get { return this.IsComplete && (this.Request != null ? this.Request.IsSuccessful : this.Data is ServerResponse && ((ServerResponse)(object)this.Data).Success); }
         }
 
         public void Complete(T data)
