@@ -244,7 +244,7 @@ namespace StandIn.Server
 
 			switch (path)
 			{
-				case "messaging/v1/inbox": return new Dictionary<string, object>() { { "messages", user.Messages } };
+				case "messaging/v1/inbox": return new Dictionary<string, object>() { { "messages", user.Messages.Concat(this.EventMessages()).ToList() } };
 				case "messaging/v1/read":
 					user.Messages.RemoveAll(m => (string)m["guid"] == Text(args, "guid"));
 					return new Dictionary<string, object>();
@@ -255,7 +255,7 @@ namespace StandIn.Server
 					}
 					return new Dictionary<string, object>() { { "data", user.PrivateState } };
 				case "event/v1/hashes/valid": return new Dictionary<string, object>() { { "changed_hashes", new List<object>() } };
-				case "event/v1/ids/get": return new Dictionary<string, object>() { { "events", new List<object>() } };
+				case "event/v1/ids/get": return new Dictionary<string, object>() { { "events", this.LimitedTimeEvents(args) } };
 			}
 
 			throw new Failure(404, 1000, "Unknown path " + path);
@@ -332,7 +332,7 @@ namespace StandIn.Server
 				throw new Failure(401, 1004, "Not logged in");
 			}
 
-			object answer = this.AnswerEvents(user, path, args) ?? this.AnswerAlliance(user, path, args);
+			object answer = this.AnswerEvents(user, path, args) ?? this.AnswerAlliance(user, path, args) ?? this.AnswerBattle(user, path, args);
 			if (answer != null)
 			{
 				return answer;
@@ -390,8 +390,10 @@ namespace StandIn.Server
 				{ "master", new Dictionary<string, object>() { { "level", user.Level }, { "exp", user.Exp } } },
 				{ "wallet", new Dictionary<string, object>(user.Wallet.ToDictionary(p => p.Key, p => (object)p.Value)) },
 				{ "monsters", new Dictionary<string, object>() { { "list", user.Monsters } } },
-				{ "inventory", new Dictionary<string, object>() { { "potions", new Dictionary<string, object>() { { "h", 0 }, { "xp", 0 }, { "s", 0 } } }, { "helper", user.Monsters.Count > 0 ? user.Monsters[0] : null } } },
+				{ "inventory", this.Inventory(user) },
+				{ "artefacts", this.ArmouryOf(user.Id).Artefacts.Cast<object>().ToList() },
 				{ "map", this.Map(user) },
+				{ "timeline_offers", this.TimelineOffers(user) },
 			};
 		}
 
@@ -436,6 +438,7 @@ namespace StandIn.Server
 				user.Level++;
 			}
 			user.Wallet["soft"] += 50;
+			this.ShopOf(user.Id).OfferActions++;
 
 			List<object> monsters = new List<object>();
 			if (args.TryGetValue("player_monsters", out object sent) && sent is List<object>)

@@ -1,5 +1,12 @@
+using System;
+using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
+using MelriLor.Core;
+using Game.Tests;
+using MM.Online;
+using StandIn.Server;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -207,5 +214,241 @@ public class BattleTests
 		Assert.Same(weakFire, MonsterAI.GetBestAttacker(new List<Monster> { strongWater, weakFire }, defenders));
 		Assert.Same(woundedEarth, MonsterAI.GetBestTarget(weakFire, defenders));
 		Assert.Equal(0f, MonsterAI.Weigh(null, weakFire, defenders, AI.Element.Good));
+	}
+
+	static StandInServer LogIn(int nodesWon)
+	{
+		StandInServer server = TestGame.Start((s, user) =>
+		{
+			for (long node = 1; node <= nodesWon; ++node)
+			{
+				user.MapStars[node] = 3;
+				s.MapOf(user.Id).Nodes["0:" + node] = 0x08 | 0x10 | 3;
+			}
+		});
+		TestGame.Make<WindowManager>().gameObject.SetActive(true);
+		BootLoader boot = SceneSingleton<BootLoader>.Instance;
+		boot.LoadingScreen.AddComponent<Canvas>();
+		boot.GetComponentInChildren<BootSpinner>(true).Prefabs.Add(new PrefabResourceObject { ResourceName = "LoadingScreen" });
+		return server;
+	}
+
+	static State AddState(FlowMachine flow, string name, params string[] next)
+	{
+		State state = ScriptableObject.CreateInstance<State>();
+		state.name = name;
+		TestGame.SetField(state, "m_parent", flow);
+		flow.AddState(state);
+		foreach (string to in next)
+		{
+			Trigger trigger = ScriptableObject.CreateInstance<Trigger>();
+			trigger.name = to;
+			trigger.Construct(state, to);
+			TestGame.GetField<List<Trigger>>(state, "m_triggers").Add(trigger);
+		}
+		return state;
+	}
+
+	/// <summary>
+	/// A player who has won node 1 starts node 2 from BattleContext.StartBattle, as MonsterSelectContext.Commit does,
+	/// and the flow reaches the Game state.
+	/// </summary>
+	static StandInServer StartNodeTwo(out WindowFlow windows)
+	{
+		StandInServer server = LogIn(1);
+		FlowMachine flow = ScriptableObject.CreateInstance<FlowMachine>();
+		AddState(flow, "Map", "Game");
+		AddState(flow, "Game", "Won", "Lost", "Exit");
+		AddState(flow, "Won");
+		AddState(flow, "Lost");
+		AddState(flow, "Exit");
+		windows = TestGame.Make<WindowFlow>();
+		TestGame.SetField(windows, "m_flowAsset", flow);
+		TestGame.SetField(windows, "m_defaultState", "Map");
+		windows.gameObject.SetActive(true);
+
+		PlayerState player = PlayerState.Instance;
+		MapNode node = player.Map.City.Nodes[1];
+		node.Definition.Boss = node.Definition.Boss ?? node.Definition.BattleWaves[0].Monsters[0];
+		if (Definitions.MonstersDatabase.Instance.GetLeveling("DEFAULT", 1) == null)
+		{
+			Definitions.MonstersDatabase.Instance.MonsterLeveling.ToArray().ToList().ForEach(l => Definitions.MonstersDatabase.Instance.MonsterLeveling.Add(new Definitions.MonsterLeveling { Identifier = "DEFAULT", Level = l.Level, XPRequired = l.XPRequired }));
+		}
+		BattleContext context = Singleton<BattleContext>.Instance;
+		context.SetupBattle(node);
+		context.PlayerMonsterDefinitions.Clear();
+		context.PlayerMonsterDefinitions.AddRange(player.Monsters);
+		context.StartBattle();
+		WindowFlow flowOwner = windows;
+		Assert.True(Engine.RunUntil(() => flowOwner.ActiveState.Name == "Game", 600));
+		return server;
+	}
+
+	[Fact]
+	public void StartBattleEntersTheNodesBattleOnTheServerAndOpensTheGameScene()
+	{
+		StandInServer server = StartNodeTwo(out WindowFlow windows);
+		BattleContext context = Singleton<BattleContext>.Instance;
+
+		Assert.True(context.StartSuccessful);
+		Assert.Equal(2L, TestGame.ServerUser(server).Battle["node"]);
+		Assert.Equal(PlayerState.Instance.Monsters.Count, BattleResults.Instance.PlayerMonsters.Count);
+		Assert.Equal(2, context.TotalWaves);
+		server.Stop();
+	}
+
+	[Fact]
+	public void ALostBattleSubmitsFinishesAndOpensTheLostWindow()
+	{
+		StandInServer server = StartNodeTwo(out WindowFlow windows);
+		GameObject game = new GameObject("Game");
+		game.SetActive(false);
+		Battle battle = game.AddComponent<Battle>();
+		game.SetActive(true);
+
+		battle.StartCoroutine(battle.WaveBattleOver(BattleVictoryType.Lost, null, 0));
+		Assert.True(Engine.RunUntil(() => windows.ActiveState.Name == "Lost", 600));
+		Assert.Equal(Player.Type.Opponent, Singleton<BattleContext>.Instance.Winner);
+		Assert.Equal(BattleVictoryType.Lost, BattleResults.Instance.VictoryType);
+		Assert.False(BattleResults.Instance.Aborted);
+		Assert.Null(TestGame.ServerUser(server).Battle);
+		Assert.False(TestGame.ServerUser(server).MapStars.ContainsKey(2));
+		Assert.Contains("mm/battle/complete_wave", server.Calls);
+		server.Stop();
+	}
+
+	static MonsterAttack.CalculateDamageDelegate Attacker(Monster monster)
+	{
+		MonsterAttack attack = monster.GetComponent<MonsterAttack>() ?? monster.gameObject.AddComponent<MonsterAttack>();
+		TestGame.SetField(attack, "m_monster", monster);
+		monster.Attacker = attack;
+		return (MonsterAttack.CalculateDamageDelegate)Delegate.CreateDelegate(typeof(MonsterAttack.CalculateDamageDelegate), attack, "CalculateDamage");
+	}
+
+	[Fact]
+	public void DamageIsAttackLessArmourPlusGemsTimesElementCritCleaveEvadeAndDoubleStrike()
+	{
+		StandInServer server = LogIn(5);
+		Element fire = MakeElement(Element.Type.Fire, Element.Type.Earth);
+		Element earth = MakeElement(Element.Type.Earth, Element.Type.Water);
+		Monster attacker = MakeMonster(fire, 30f, 0f, 1f);
+		MonsterAttack.CalculateDamageDelegate damage = Attacker(attacker);
+		Monster target = MakeMonster(earth, 10f, 10f, 0f);
+		Monster armoured = MakeMonster(earth, 10f, 50f, 0f);
+
+		Assert.Equal(36f, damage(target, 4, false, 1f));
+		Assert.Equal(6f, damage(armoured, 4, false, 1f));
+		Assert.Equal(72f, damage(target, 4, true, 1f));
+		Assert.Equal(18f, damage(target, 4, false, 0.5f));
+		target.CombatBehaviours.Evading = 0.25f;
+		Assert.Equal(27f, damage(target, 4, false, 1f));
+		attacker.CombatBehaviours.DoubleStrike = 2f;
+		Assert.Equal(54f, damage(target, 4, false, 1f));
+
+		attacker.Attacker.Charge(4);
+		attacker.Attacker.CalculateCrit();
+		Assert.True(attacker.Attacker.Critical);
+		Assert.Equal(108f, attacker.Attacker.GetFinalAttackDamage(target));
+		server.Stop();
+	}
+
+	static Monster Fighter(Battle battle, Player.Type side, Element element)
+	{
+		Monster monster = MakeMonster(element, 10f, 0f, 0f);
+		monster.gameObject.SetActive(false);
+		monster.Skills = monster.gameObject.AddComponent<MonsterSkills>();
+		TestGame.SetField(monster.Skills, "m_monster", monster);
+		battle.AddMonsters(side, new List<Monster> { monster });
+		return monster;
+	}
+
+	static Definitions.SkillBehaviourDefinition Behaviour(Definitions.SkillBehaviourDefinition definition)
+	{
+		definition.MaxHealthAffector = new Affector(null, 0f);
+		definition.CurrentHealthAffector = new Affector(null, 0f);
+		definition.DamageAffector = new Affector(null, 0f);
+		definition.CritAffector = new Affector(null, 0f);
+		definition.ArmourAffector = new Affector(null, 0f);
+		definition.SkillChargeAffector = new Affector(null, 0f);
+		return definition;
+	}
+
+	[Fact]
+	public void TauntSilenceAndTrapChangeWhoCanBeAttackedAndWhoAttacks()
+	{
+		StandInServer server = LogIn(5);
+		Singleton<BattleContext>.Instance.SetupBattle(new DebugBattle("", new List<Definitions.MonsterDefinition>(), new List<Definitions.MonsterDefinition>()));
+		GameObject game = new GameObject("Game");
+		game.SetActive(false);
+		Battle battle = game.AddComponent<Battle>();
+		game.AddComponent<SkillBehaviourNotifier>();
+		game.SetActive(true);
+		Element earth = MakeElement(Element.Type.Earth, Element.Type.Water);
+		Monster attacker = Fighter(battle, Player.Type.Human, earth);
+		Monster first = Fighter(battle, Player.Type.Opponent, earth);
+		Monster guard = Fighter(battle, Player.Type.Opponent, earth);
+
+		Skills.SkillBehaviour taunt = ScriptableObject.CreateInstance<Skills.SkillBehaviour>().Construct(guard, Behaviour(new Definitions.SkillBehaviourDefinition { Taunt = true, Reversible = true, Category = SkillBehaviourCategory.Action, LastsForNumberOfTurns = -1 }));
+		taunt.Targets.Add(guard);
+		Assert.True(taunt.Activate());
+		Assert.True(taunt.Cast());
+		List<Monster> defenders = new List<Monster>();
+		battle.GetDefendingMonsters(Player.Type.Human, defenders);
+		Assert.Equal(new List<Monster> { guard }, defenders);
+
+		battle.MonsterAttackFinished(attacker, first, false);
+		Assert.True(guard.CombatBehaviours.Taunted);
+		battle.MonsterAttackFinished(attacker, guard, false);
+		Assert.False(guard.CombatBehaviours.Taunted);
+		defenders.Clear();
+		battle.GetDefendingMonsters(Player.Type.Human, defenders);
+		Assert.Equal(new List<Monster> { first, guard }, defenders);
+
+		Skills.SkillBehaviour silence = ScriptableObject.CreateInstance<Skills.SkillBehaviour>().Construct(first, Behaviour(new Definitions.SkillBehaviourDefinition { Silence = true, Reversible = true, Category = SkillBehaviourCategory.BuffNegative, LastsForNumberOfTurns = -1 }));
+		silence.Targets.Add(attacker);
+		silence.Activate();
+		silence.Cast();
+		Assert.True(attacker.CombatBehaviours.Silenced);
+		silence.RemoveModifications(true);
+		Assert.False(attacker.CombatBehaviours.Silenced);
+
+		Skills.SkillBehaviour trap = ScriptableObject.CreateInstance<Skills.SkillBehaviour>().Construct(attacker, Behaviour(new Definitions.SkillBehaviourDefinition { Trap = true, Reversible = true, Category = SkillBehaviourCategory.BuffNegative, LastsForNumberOfTurns = -1 }));
+		trap.Targets.Add(first);
+		trap.Activate();
+		trap.Cast();
+		List<Monster> attackers = new List<Monster>();
+		battle.GetAttackingMonsters(Player.Type.Opponent, attackers);
+		Assert.Equal(new List<Monster> { guard }, attackers);
+		trap.RemoveModifications(true);
+		attackers.Clear();
+		battle.GetAttackingMonsters(Player.Type.Opponent, attackers);
+		Assert.Equal(new List<Monster> { first, guard }, attackers);
+		server.Stop();
+	}
+
+	[Fact]
+	public void OnlyGemsOfTheMonstersElementChargeItsSkillUntilItIsCharged()
+	{
+		StandInServer server = LogIn(5);
+		Element fire = MakeElement(Element.Type.Fire, Element.Type.Earth);
+		Element water = MakeElement(Element.Type.Water, Element.Type.Fire);
+		Monster monster = MakeMonster(fire, 10f, 0f, 0f);
+		monster.ActivatedSkills.SelectedSkill = ScriptableObject.CreateInstance<Skills.ActivatedSkill>().Construct(monster, new Definitions.ActivatedSkillDefinition { Behaviour = new List<Definitions.SkillBehaviourDefinition>() }, 5);
+		int charged = 0;
+		monster.ActivatedSkills.SelectedSkill.SkillCharged += s => charged++;
+		Gem[,] grid = new Gem[5, 1];
+		List<Gem> match = new List<Gem> { PlaceGem(grid, fire, 0, 0), PlaceGem(grid, water, 1, 0), PlaceGem(grid, fire, 2, 0), PlaceGem(grid, water, 3, 0), PlaceGem(grid, fire, 4, 0) };
+
+		monster.ActivatedSkills.Charge(match);
+		Assert.Equal(3, monster.ActivatedSkills.SelectedSkill.CurrentCharge);
+		Assert.False(monster.ActivatedSkills.SelectedSkill.Charged);
+		monster.ActivatedSkills.Charge(new List<Gem> { grid[1, 0], grid[3, 0] });
+		Assert.Equal(3, monster.ActivatedSkills.SelectedSkill.CurrentCharge);
+		monster.ActivatedSkills.Charge(match);
+		Assert.True(monster.ActivatedSkills.SelectedSkill.Charged);
+		Assert.Equal(1, charged);
+		monster.ActivatedSkills.SelectedSkill.Discharge(2);
+		Assert.False(monster.ActivatedSkills.SelectedSkill.Charged);
+		server.Stop();
 	}
 }

@@ -1,9 +1,14 @@
 using System;
 using System.Diagnostics;
+using MelriLor.Core;
 using MelriLor.FenbeLio;
 using MelriLor.FenbeLio.Services;
+using MM.Online;
 using StandIn.Server;
+using UnityEngine;
 using Xunit;
+using Error = MelriLor.FenbeLio.Error;
+using Request = MelriLor.FenbeLio.Request;
 
 namespace Game.Tests
 {
@@ -133,6 +138,127 @@ namespace Game.Tests
 			public void AddService<T>(T service) where T : OnlineService
 			{
 			}
+		}
+	}
+
+	/// <summary>
+	/// Engine tests share the engine's statics: they run on their own.
+	/// </summary>
+	[CollectionDefinition("Engine", DisableParallelization = true)]
+	public class EngineCollection
+	{
+	}
+
+	/// <summary>
+	/// The game's own path: the Online object's OnlineServiceManager, its MMRequestManager and the stand-in.
+	/// </summary>
+	[Collection("Engine")]
+	public class OnlineServiceManagerTests : IDisposable
+	{
+		private StandInServer m_server;
+		private OnlineServiceManager m_manager;
+
+		public OnlineServiceManagerTests()
+		{
+			Engine.Reset();
+			m_server = TestGame.StartServer();
+			OnlineServiceManager.DeleteStoredUser();
+			TestGame.StartPlatform();
+			m_manager = TestGame.StartOnline(m_server);
+		}
+
+		public void Dispose()
+		{
+			Engine.Reset();
+			m_server.Stop();
+		}
+
+		private void Run(System.Collections.IEnumerator job, Func<bool> done)
+		{
+			m_manager.StartCoroutine(job);
+			Stopwatch clock = Stopwatch.StartNew();
+			Assert.True(Engine.RunUntil(() => done() || clock.Elapsed.TotalSeconds > 10), "no reply from the stand-in server");
+			Assert.True(done(), "no reply from the stand-in server: " + string.Join(", ", m_server.Calls) + " / " + string.Join(" | ", Engine.Exceptions));
+		}
+
+		private LoginMMServer LogIn()
+		{
+			LoginMMServer login = MonsterMasterUser.Login();
+			Run(login, () => login.IsComplete);
+			return login;
+		}
+
+		[Fact]
+		public void LoginReachesThePlayerState()
+		{
+			m_server.Stop();
+			m_server = TestGame.Start();
+			m_manager = OnlineServiceManager.Instance;
+
+			PlayerService players = m_manager.GetService<PlayerService>();
+			Assert.True(players.IsloggedIn);
+			StandInServer.User user = m_server.FindUser(players.CurrentUser.FenbeLioID);
+			Assert.True(user.LoggedInToGame);
+			Assert.Equal(m_server.Url, m_manager.MMRequestManager.ServerURL);
+
+			PlayerState state = Singleton<PlayerState>.Instance;
+			Assert.Equal(user.Id, state.Identifier);
+			Assert.Equal(user.Wallet["soft"], state.Wallet.SoftCurrency);
+			Assert.Equal(user.Wallet["premium"], state.Wallet.PremiumCurrency);
+			Assert.Equal(user.Level, state.Levelling.MasterLevel);
+			Assert.Contains("mm/user/login", m_server.Calls);
+		}
+
+		[Fact]
+		public void FailedLoginKeepsTheServersStatus()
+		{
+			Assert.True(Engine.RunUntil(() => m_manager.Ready, 2000));
+			m_server.FailNext("mm/user/login", 1);
+
+			LoginMMServer login = LogIn();
+
+			Assert.False(login.IsSuccessful);
+			Assert.Null(login.Player);
+			Assert.Equal(503, login.Status.HttpStatusCode);
+			Assert.Equal(MM.Online.Error.UnknownError, login.Status.MMServerError);
+			Assert.False(m_manager.GetService<PlayerService>().IsloggedIn);
+		}
+
+		[Fact]
+		public void AutoRetryRequestRetriesUntilTheCallSucceeds()
+		{
+			Assert.True(Engine.RunUntil(() => m_manager.Ready, 2000));
+			m_server.FailNext("mm/time", 2);
+
+			AutoRetryRequestHandler<ServerResponse> retry = AutoRetryRequest.Create(() => Services.TimeService.Synchronise(true));
+			bool done = false;
+			Run(Finish(retry.Execute(false, false, null, true), () => done = true), () => done);
+
+			Assert.Equal(3, retry.Attempts);
+			Assert.True(retry.Request.IsSuccessful);
+			Assert.Equal(3, m_server.Calls.FindAll(c => c == "mm/time").Count);
+			Assert.True(Services.TimeService.SynchroniseSuccessfull);
+		}
+
+		[Fact]
+		public void AutoRetryRequestStopsAtAnErrorItDoesNotHandle()
+		{
+			Assert.True(Engine.RunUntil(() => m_manager.Ready, 2000));
+			m_server.FailNext("mm/time", 2);
+
+			AutoRetryRequestHandler<ServerResponse> retry = AutoRetryRequest.Create(() => Services.TimeService.Synchronise(true));
+			bool done = false;
+			Run(Finish(retry.Execute(false, false, null, true, null, new[] { MM.Online.Error.TimeOut }), () => done = true), () => done);
+
+			Assert.Equal(1, retry.Attempts);
+			Assert.False(retry.Request.IsSuccessful);
+			Assert.Equal(MM.Online.Error.UnknownError, retry.Request.Request.Status.MMServerError);
+		}
+
+		private static System.Collections.IEnumerator Finish(System.Collections.IEnumerator job, Action done)
+		{
+			yield return job;
+			done();
 		}
 	}
 }

@@ -1,11 +1,15 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
 using System.Text;
 using System.Text.Json;
 using Billing;
+using MelriLor.Core;
 using MelriLor.Store;
+using MM.Online;
+using MM.Online.Requests;
 using StandIn.Server;
 using UnityEngine;
 using Xunit;
@@ -15,15 +19,14 @@ namespace Game.Tests
 	[Collection("Engine")]
 	public class StoreTests : IDisposable
 	{
-		private readonly StandInServer m_server = new StandInServer();
+		private StandInServer m_server;
 		private readonly HttpClient m_http = new HttpClient();
 		private long m_userId;
 
 		public StoreTests()
 		{
-			Engine.Reset();
 			BillingClient.Reset();
-			m_server.Start(0);
+			m_server = TestGame.Start();
 		}
 
 		public void Dispose()
@@ -76,20 +79,145 @@ namespace Game.Tests
 			return store;
 		}
 
-		[Fact]
-		public void MonsterPullSpendsPremiumAndAddsTheMonster()
+		private static T Run<T>(T request) where T : MM.Online.ServiceRequest
 		{
-			Call("/mm/gacha/monsters/claim", new { free = true });
-			long premium = Wallet("premium") + 500;
-			m_server.FindUser(m_userId).Wallet["premium"] = premium;
+			Singleton<PlayerState>.Instance.StartCoroutine(request);
+			TestGame.RunUntil(() => request.IsComplete);
+			return request;
+		}
 
-			JsonElement reply = Call("/mm/gacha/monsters/claim", new { free = false });
+		[Fact]
+		public void MonsterPullThroughTheClientSpendsAndAddsTheMonster()
+		{
+			PlayerState player = TestGame.Player;
+			Run(Gacha.MonsterGacha(true));
+			TestGame.ServerUser(m_server).Wallet["premium"] = 500;
+			int owned = player.Monsters.Count;
 
-			Assert.Equal(200, m_lastStatus);
-			Assert.Equal(premium - StandInServer.MonsterGachaCost, Wallet("premium"));
-			string type = reply.GetProperty("monsters")[0].GetProperty("m").GetString();
-			Assert.Contains(m_server.FindUser(m_userId).Monsters, m => (string)m["m"] == type);
-			Assert.Equal(premium - StandInServer.MonsterGachaCost, reply.GetProperty("wallet").GetProperty("premium").GetInt64());
+			Gacha.PlayPremiumRequest pull = Run(Gacha.MonsterGacha(false));
+
+			Assert.True(pull.IsSuccessful);
+			Assert.NotNull(pull.Monster);
+			Assert.Equal(500 - StandInServer.MonsterGachaCost, player.Wallet.PremiumCurrency);
+			Assert.True(player.Gacha.NextMonsterFreePlay > DateTime.UtcNow);
+			Assert.Contains(pull.Monster, player.Monsters);
+		}
+
+		[Fact]
+		public void SurplusPullThroughTheClientGivesItsRewards()
+		{
+			PlayerState player = TestGame.Player;
+			long soft = player.Wallet.SoftCurrency;
+
+			Gacha.PlaySocialRequest pull = Run(Gacha.SurplusGacha(true));
+
+			Assert.True(pull.IsSuccessful);
+			Assert.Equal(soft + 250, player.Wallet.SoftCurrency);
+			Assert.True(player.Gacha.NextSurplusFreePlay > DateTime.UtcNow);
+		}
+
+		private MMStore ReadyMMStore()
+		{
+			ReadyStore();
+			MMStore mmStore = TestGame.Make<MMStore>();
+			mmStore.gameObject.SetActive(true);
+			return mmStore;
+		}
+
+		[Fact]
+		public void StorePurchaseEndsUnpaidThenIsClaimedOnceTheTestPaysIt()
+		{
+			MMStore mmStore = ReadyMMStore();
+			StoreProduct pack;
+			Assert.True(StoreManager.Instance.Catalogue.TryGetProduct("mm.obsidian_01", out pack));
+			BillingPurchase launched = null;
+			Action<BillingPurchase> onLaunched = p => launched = launched ?? p;
+			BillingClient.PurchasesUpdated += onLaunched;
+			try
+			{
+				AsyncStoreOperation purchase = mmStore.Purchase(pack);
+				TestGame.RunUntil(() => purchase.IsComplete);
+				Assert.Equal(StorePurchaseStatus.PurchaseFailed, purchase.Status);
+				Assert.Equal(PurchaseState.Unpaid, launched.State);
+				Assert.Equal(0, TestGame.Player.Wallet.PremiumCurrency - TestGame.ServerUser(m_server).Wallet["premium"]);
+				long premium = TestGame.Player.Wallet.PremiumCurrency;
+
+				BillingClient.SetPaid(launched.OrderId);
+				IEnumerator verify = mmStore.VerifyPendingPurchases();
+				mmStore.StartCoroutine(verify);
+				TestGame.RunUntil(() => BillingClient.QueryPurchases().Count == 0);
+
+				Assert.Equal(premium + 100, TestGame.Player.Wallet.PremiumCurrency);
+				Assert.Equal(premium + 100, TestGame.ServerUser(m_server).Wallet["premium"]);
+			}
+			finally
+			{
+				BillingClient.PurchasesUpdated -= onLaunched;
+			}
+		}
+
+		[Fact]
+		public void SubscriptionIsClaimedAndItsDeliveryCollected()
+		{
+			PlayerState player = TestGame.Player;
+			BillingPurchase purchase = BillingClient.LaunchPurchaseFlow("subscription_00");
+			BillingClient.SetPaid(purchase.OrderId);
+
+			Assert.True(Run(MM.Online.Store.ClaimVipPurchase(purchase.OriginalJson)).IsSuccessful);
+			Assert.True(player.Subscription.SubscriptionActive);
+			Assert.Equal(1, player.Subscription.DaysPendingReward);
+
+			MM.Online.GetSubscriptionDelivery delivery = Run(MM.Online.UserSubscription.GetDelivery());
+			Assert.True(delivery.Delivery.IsFirstDelivery);
+			Assert.Equal(2 * StandInServer.DailySummons, delivery.Delivery.FreeMonsterSummons);
+
+			long summons = player.Wallet.MonsterSummons;
+			Assert.True(Run(MM.Online.UserSubscription.CollectDeliveries()).IsSuccessful);
+			Assert.Equal(summons + 2 * StandInServer.DailySummons, player.Wallet.MonsterSummons);
+			Assert.Equal(0, player.Subscription.DaysPendingReward);
+		}
+
+		[Fact]
+		public void BlackMarketRefreshAndPurchaseThroughTheClient()
+		{
+			PlayerState player = TestGame.Player;
+			Assert.True(Run(MM.Online.BlackMarket.Refresh()).IsSuccessful);
+			MM.Online.Models.ServerBlackMarket market = OnlineServiceManager.Instance.GetService<PlayerService>().Player.BlackMarket;
+			Assert.True(market.IsAvailable);
+			Assert.False(market.GetSlot("p1").Purchased);
+			TestGame.ServerUser(m_server).Wallet["premium"] = 300;
+			int owned = player.Monsters.Count;
+
+			MM.Online.BlackMarketPurchaseRequest bought = Run(MM.Online.BlackMarket.Purchase("p1"));
+
+			Assert.True(bought.IsSuccessful);
+			Assert.True(market.GetSlot("p1").Purchased);
+			Assert.Equal(100, player.Wallet.PremiumCurrency);
+			Assert.Equal(owned + 1, player.Monsters.Count);
+		}
+
+		[Fact]
+		public void RewardedVideoGiftWithNoAdProviderFinishesUnrewarded()
+		{
+			MMAdvertising ads = TestGame.Make<MMAdvertising>();
+			ads.gameObject.SetActive(true);
+			bool? rewarded = null;
+			Action<bool, MMAdDefinition> onFinished = (r, p) => rewarded = r;
+			MMAdvertising.VideoAdvertFinishedEvent += onFinished;
+			try
+			{
+				MMAdDefinition placement = MMAdDefinition.GachaIVIAd;
+				ads.CacheVideo(placement);
+				Engine.RunFrames(30);
+				Assert.False(ads.IsVideoAvailable());
+
+				ads.ShowVideo(placement);
+				Assert.False(rewarded);
+			}
+			finally
+			{
+				MMAdvertising.VideoAdvertFinishedEvent -= onFinished;
+			}
 		}
 
 		[Fact]
@@ -119,17 +247,6 @@ namespace Game.Tests
 
 			Assert.Equal(10082, refused.GetProperty("code").GetInt32());
 			Assert.Equal(StandInServer.ArtefactGachaCost - 1, Wallet("premium"));
-		}
-
-		[Fact]
-		public void SurplusPullGivesRewardsAndStartsItsTimer()
-		{
-			JsonElement reply = Call("/mm/gacha/surplus/play", new { free = true });
-
-			Assert.Equal(200, m_lastStatus);
-			Assert.Equal(2, reply.GetProperty("rewards").GetArrayLength());
-			Assert.Equal(1250, Wallet("soft"));
-			Assert.True(reply.GetProperty("surplus_free").GetInt64() > DateTimeOffset.UtcNow.ToUnixTimeSeconds());
 		}
 
 		[Fact]
@@ -265,52 +382,129 @@ namespace Game.Tests
 			Assert.Equal(600, Wallet("premium"));
 		}
 
-		[Fact]
-		public void SubscriptionDeliveryIsDoubledFirstAndCollectedOnce()
+		public class OfferScreen : StateBehaviour, IEnterable<EventOfferContext>
 		{
-			BillingPurchase purchase = BillingClient.LaunchPurchaseFlow("subscription_00");
-			BillingClient.SetPaid(purchase.OrderId);
-			JsonElement claimed = Call("/mm/store/subscription/claim_purchase", new { receipt = purchase.OriginalJson, os = "android" });
-			Assert.Equal(1, claimed.GetProperty("subscription").GetProperty("pending").GetInt32());
+			public EventOfferContext Shown;
 
-			JsonElement delivery = Call("/mm/subscription/delivery", null, HttpMethod.Get).GetProperty("delivery");
-			Assert.Equal(1, delivery.GetProperty("days").GetInt32());
-			Assert.Equal(1, delivery.GetProperty("first").GetInt32());
-			Assert.Equal(2 * StandInServer.DailySummons, delivery.GetProperty("summons").GetInt64());
+			public IEnumerator Enter(EventOfferContext context)
+			{
+				Shown = context;
+				yield break;
+			}
+		}
 
-			JsonElement collected = Call("/mm/subscription/delivery", new { });
-			Assert.Equal(200, m_lastStatus);
-			Assert.Equal(2 * StandInServer.DailySummons, Wallet("summons"));
-			Assert.Equal(2 * StandInServer.DailyAllianceCurrency, Wallet("alliance"));
-			Assert.Equal(0, collected.GetProperty("subscription").GetProperty("pending").GetInt32());
+		private static State AddState<T>(FlowMachine machine, string name, StateBehaviour behaviour) where T : State
+		{
+			T state = ScriptableObject.CreateInstance<T>();
+			state.name = name;
+			TestGame.SetField(state, "m_parent", machine);
+			TestGame.SetField(state, "m_behaviour", behaviour);
+			machine.AddState(state);
+			return state;
+		}
 
-			Call("/mm/subscription/delivery", new { });
-			Assert.Equal(400, m_lastStatus);
+		/// <summary>
+		/// A WindowFlow entered at a blank "Map" with one trigger to the given screen's state, as the game's flow asset would hold them.
+		/// </summary>
+		private static WindowFlow StartFlow<TContext, TState>(string screen, StateBehaviour behaviour, out State screenState) where TState : State
+		{
+			FlowMachine machine = ScriptableObject.CreateInstance<FlowMachine>();
+			State map = AddState<State>(machine, "Map", ScriptableObject.CreateInstance<OfferScreen>());
+			screenState = AddState<TState>(machine, screen, behaviour);
+			Trigger trigger = ScriptableObject.CreateInstance<TriggerType<TContext>>();
+			trigger.name = screen;
+			trigger.Construct(map, screen);
+			TestGame.GetField<List<Trigger>>(map, "m_triggers").Add(trigger);
+			WindowFlow flow = TestGame.Make<WindowFlow>();
+			TestGame.SetField(flow, "m_flowAsset", machine);
+			TestGame.SetField(flow, "m_defaultState", "Map");
+			flow.gameObject.SetActive(true);
+			TestGame.RunUntil(() => flow.ActiveState == map);
+			return flow;
 		}
 
 		[Fact]
-		public void TimelineOfferIsShownAndAcceptedThroughTheStore()
+		public void TimelineOfferIsShownOnceDueAndAcceptedThroughTheStore()
 		{
-			StoreManager store = ReadyStore();
-			JsonElement offer = Call("/mm/store/tlo_view", new { predicted_spend = 0 }).GetProperty("offer");
-			string productName = offer.GetProperty("product_id").GetString();
-			StoreProduct product = store.Catalogue.Products.Find(p => p.Name == productName);
-			Assert.NotNull(product);
-
-			Transaction paid = null;
-			Action<Transaction> onPaid = t => paid = t;
-			StoreManager.PurchaseSucceeded += onPaid;
+			m_server.Stop();
+			m_server = TestGame.Start((server, user) => server.ShopOf(user.Id).OfferActions = StandInServer.TimelineOfferActions);
+			MMStore mmStore = ReadyMMStore();
+			OfferScreen screen = ScriptableObject.CreateInstance<OfferScreen>();
+			State offerState;
+			WindowFlow flow = StartFlow<EventOfferContext, SubState>("EventOffer", screen, out offerState);
+			TOManager offers = TestGame.Make<TOManager>();
+			offers.gameObject.SetActive(true);
+			CampaignAllianceButtons.WindowEnabled = true;
+			BillingPurchase launched = null;
+			Action<BillingPurchase> onLaunched = p => launched = launched ?? p;
+			BillingClient.PurchasesUpdated += onLaunched;
 			try
 			{
-				BillingClient.SetPaid(BillingClient.LaunchPurchaseFlow(product.PurchaseInformation.PlatformIdentifier).OrderId);
-				Call("/mm/store/claim_purchase", new { receipt = paid.Receipt, os = "android" });
-				Assert.Equal(550, Wallet("premium"));
-				Assert.Equal(200, Wallet("alliance"));
+				Assert.True(offers.ShowOffer());
+				TestGame.RunUntil(() => flow.ActiveState == offerState);
+				Assert.Equal("first_time_offer", screen.Shown.OfferProduct.ProductName);
+				Assert.Equal(500, screen.Shown.OfferProduct.PremiumCurrency);
+				Assert.Equal(1, TestGame.Player.Store.TimelineOffers.CurrentShowCount);
+				Assert.False(offers.HasOfferToShow);
+
+				AsyncStoreOperation purchase = screen.Shown.OfferProduct.Purchase(false);
+				TestGame.RunUntil(() => purchase.IsComplete);
+				Assert.Equal(StorePurchaseStatus.PurchaseFailed, purchase.Status);
+				Assert.Equal(50, TestGame.ServerUser(m_server).Wallet["premium"]);
+
+				BillingClient.SetPaid(launched.OrderId);
+				mmStore.StartCoroutine(mmStore.VerifyPendingPurchases());
+				TestGame.RunUntil(() => BillingClient.QueryPurchases().Count == 0);
+				Assert.Equal(550, TestGame.ServerUser(m_server).Wallet["premium"]);
+				Assert.Equal(200, TestGame.ServerUser(m_server).Wallet["alliance"]);
+				Assert.Equal(550, TestGame.Player.Wallet.PremiumCurrency);
 			}
 			finally
 			{
-				StoreManager.PurchaseSucceeded -= onPaid;
+				BillingClient.PurchasesUpdated -= onLaunched;
+				CampaignAllianceButtons.WindowEnabled = false;
 			}
+		}
+
+		[Fact]
+		public void StoreScreenListsTheCataloguePacksBehindTheShadowDeal()
+		{
+			ReadyStore();
+			TestGame.Make<WindowManager>().gameObject.SetActive(true);
+			StoreScreen window = null;
+			CurrencyIAPManager manager = null;
+			Engine.SceneContent["Store"] = scene =>
+			{
+				window = TestGame.Make<StoreScreen>();
+				manager = TestGame.Make<CurrencyIAPManager>();
+				List<UIStoreProduct> slots = new List<UIStoreProduct>() { TestGame.Make<UIStoreProduct>(), TestGame.Make<UIStoreProduct>(), TestGame.Make<UIStoreProduct>() };
+				slots.ForEach(slot => slot.transform.SetParent(manager.transform, false));
+				TestGame.SetField(manager, "m_basicCurrencyProducts", slots);
+				foreach (UberButton button in manager.GetComponentsInChildren<UberButton>(true))
+				{
+					button.gameObject.AddComponent<Animator>();
+				}
+				window.gameObject.SetActive(true);
+				manager.gameObject.SetActive(true);
+			};
+			StoreStateBehaviour store = ScriptableObject.CreateInstance<StoreStateBehaviour>();
+			TestGame.SetField(store, "m_sceneName", "Store");
+			State storeState;
+			WindowFlow flow = StartFlow<StoreScreenContext, State>("Store", store, out storeState);
+
+			flow.Trigger("Store", new StoreScreenContext(TrackingPreviousScreen.PreviousActionEnum.OutOfResource));
+			TestGame.RunUntil(() => flow.ActiveState == storeState && StoreScreen.IsOpen);
+
+			List<UIStoreProduct> packs = TestGame.GetField<List<UIStoreProduct>>(manager, "m_basicCurrencyProducts");
+			Assert.Equal(new[] { "mm.obsidian_02", "mm.obsidian_03", "mm.obsidian_04" }, packs.Select(p => p.ProductId));
+			Assert.All(packs, p => Assert.True(p.gameObject.activeSelf));
+			UIShadowDealProduct deal = TestGame.GetField<UIShadowDealProduct>(manager, "m_shadowDealProduct");
+			Assert.Equal("mm.obsidian_01", deal.ProductId);
+			Assert.True(manager.ShadowDealAvailable);
+			Assert.True(deal.PrioritiseButton);
+			Assert.Equal("mm.obsidian_01", TestGame.Player.Store.CurrentShadowDeal);
+			window.Hide();
+			Assert.False(StoreScreen.IsOpen);
 		}
 
 		[Fact]

@@ -26,6 +26,10 @@ namespace MM.Online
 
             Singleton<MessageDispatcher>.Instance.AddMessageHandler("master", this.OnMasterReceived);
             Singleton<MessageDispatcher>.Instance.AddMessageHandler("monsters", this.OnMonstersReceived);
+            Singleton<MessageDispatcher>.Instance.AddMessageObjectHandler("monsters", this.OnMonstersWon);
+            Singleton<MessageDispatcher>.Instance.AddMessageObjectHandler("artefacts", this.OnArtefactsReceived);
+            Singleton<MessageDispatcher>.Instance.AddMessageHandler("artefact", data => state.Artefacts.OnServerArtefactEquipped(ServerArtefact.CreateFromDataTree(data)));
+            Singleton<MessageDispatcher>.Instance.AddMessageHandler("artefact_sold", data => state.Artefacts.OnServerArtefactSold(ServerArtefact.CreateFromDataTree(data)));
         }
 
         public long MasterLevel { get; private set; }
@@ -75,6 +79,49 @@ namespace MM.Online
                 }
 
                 this.m_state.Monsters.OnServerMonsters(this.Monsters);
+            }
+        }
+
+        /// <summary>
+        /// The monsters a reply lists (drawn, bought, granted) are added to or updated in the player's.
+        /// </summary>
+        private void OnMonstersWon(object data)
+        {
+            IList<object> list = data as IList<object>;
+            if (list != null)
+            {
+                foreach (object item in list)
+                {
+                    ServerMonster monster = ServerMonster.CreateFromDataTree(item as IDictionary<string, object>);
+                    if (monster != null)
+                    {
+                        this.Monsters.RemoveAll(m => m.Id == monster.Id);
+                        this.Monsters.Add(monster);
+                        this.m_state.Monsters.OnServerMonsterSummoned(monster);
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// The artefacts a reply brings (the owned list, or the ones just won), added to or updated in the player's.
+        /// </summary>
+        private void OnArtefactsReceived(object data)
+        {
+            IList<object> list = data as IList<object>;
+            if (list != null)
+            {
+                List<ServerArtefact> artefacts = new List<ServerArtefact>();
+                foreach (object item in list)
+                {
+                    ServerArtefact artefact = ServerArtefact.CreateFromDataTree(item as IDictionary<string, object>);
+                    if (artefact != null)
+                    {
+                        artefacts.Add(artefact);
+                    }
+                }
+
+                this.m_state.Artefacts.OnServerArtefacts(artefacts);
             }
         }
     }
