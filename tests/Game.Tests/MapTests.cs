@@ -15,10 +15,7 @@ namespace Game.Tests
 	/// The campaign map through the client: the online services logged in to the stand-in server, the game
 	/// manifest's map database, and a window flow whose map states record what they were given.
 	/// </summary>
-	[CollectionDefinition("EngineAlone", DisableParallelization = true)]
-	public class EngineAloneCollection { }
-
-	[Collection("EngineAlone")]
+	[Collection("Engine")]
 	public class MapTests : IDisposable
 	{
 		public class Recorder<T> : StateBehaviour, IEnterable<T>
@@ -36,43 +33,15 @@ namespace Game.Tests
 		public class StoryRecorder : Recorder<StoryScreenContext> { }
 		public class CleanupRecorder : Recorder<MapService.CleanupRewardResponse> { }
 
-		private readonly StandInServer m_server = new StandInServer();
+		private StandInServer m_server;
 		private WindowFlow m_flow;
 		private MapNodeRecorder m_nodeState;
 		private CleanupRecorder m_cleanupState;
 
-		public MapTests()
-		{
-			Engine.Reset();
-			m_server.Start(0);
-			Environment.SetEnvironmentVariable("UNITY_STANDIN_DATA", System.IO.Path.Combine(System.IO.Path.GetTempPath(), "maptests-" + Guid.NewGuid().ToString("N")));
-			Set(typeof(OnlineServiceManager), null, "s_instance", null);
-			Set(typeof(OnlineServiceManager), null, "s_gameObject", null);
-		}
-
 		public void Dispose()
 		{
-			m_server.Stop();
+			m_server?.Stop();
 			Engine.Reset();
-		}
-
-		private static void Set(Type type, object target, string field, object value)
-		{
-			for (Type t = type; t != null; t = t.BaseType)
-			{
-				FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-				if (f != null)
-				{
-					f.SetValue(target, value);
-					return;
-				}
-			}
-			throw new MissingFieldException(type.Name, field);
-		}
-
-		private static void Set(object target, string field, object value)
-		{
-			Set(target.GetType(), target, field, value);
 		}
 
 		private static T Asset<T>(string name) where T : ScriptableObject
@@ -82,26 +51,11 @@ namespace Game.Tests
 			return asset;
 		}
 
-		private static void Run(IEnumerator routine)
-		{
-			bool done = false;
-			new GameObject("runner").AddComponent<Runner>().StartCoroutine(Then(routine, () => done = true));
-			Assert.True(Engine.RunUntil(() => done, 3000), "the coroutine did not end");
-		}
-
-		private static IEnumerator Then(IEnumerator routine, Action done)
-		{
-			yield return routine;
-			done();
-		}
-
-		public class Runner : MonoBehaviour { }
-
 		private static State AddState(FlowMachine machine, string name, StateBehaviour behaviour)
 		{
 			State state = Asset<State>(name);
-			Set(state, "m_parent", machine);
-			Set(state, "m_behaviour", behaviour);
+			TestGame.SetField(state, "m_parent", machine);
+			TestGame.SetField(state, "m_behaviour", behaviour);
 			machine.AddState(state);
 			return state;
 		}
@@ -118,40 +72,7 @@ namespace Game.Tests
 		/// </summary>
 		private PlayerState StartGame()
 		{
-			GameObject online = new GameObject("Online");
-			online.SetActive(false);
-			OnlineServiceManager services = online.AddComponent<OnlineServiceManager>();
-			MelriLor.FenbeLio.ConnectionConfig backend = Asset<MelriLor.FenbeLio.ConnectionConfig>("Backend");
-			backend.ServerURL = m_server.Url;
-			Set(services, "m_requestErrorHandler", online.GetComponent<RequestErrorHandler>());
-			MelriLor.FenbeLio.FenbeLioManager fenbeLio = online.AddComponent<MelriLor.FenbeLio.FenbeLioManager>();
-			Set(fenbeLio, "m_connectionConfig", backend);
-			Set(services, "m_fenbelioManager", fenbeLio);
-			new GameObject("Resources").AddComponent<ResourceObjectsManager>();
-			GameObject blocker = new GameObject("RequestBlockerScreen");
-			blocker.SetActive(false);
-			RequestBlockerScreen blockerScreen = blocker.AddComponent<RequestBlockerScreen>();
-			Set(blockerScreen, "m_root", new GameObject("Root"));
-			Set(blockerScreen, "m_invisibleBlocker", new GameObject("Blocker"));
-			Set(blockerScreen, "m_spinnerGroup", new GameObject("Spinner").AddComponent<CanvasGroup>());
-			blocker.SetActive(true);
-			MelriLor.Core.Singleton<PlatformServices>.Instance.Initialise();
-			Environment.SetEnvironmentVariable("MM_SERVER_URL", m_server.Url);
-			online.SetActive(true);
-			Environment.SetEnvironmentVariable("MM_SERVER_URL", null);
-
-			WWW request = new WWW("file://" + Application.streamingAssetsPath + "/game");
-			Assert.True(Engine.RunUntil(() => request.isDone, 600));
-			GameManifest manifest = (GameManifest)request.assetBundle.LoadAssetAsync("Game", typeof(GameManifest)).asset;
-			Set(typeof(GameManifest), null, "s_instance", manifest);
-			manifest.Payloads.Initialise();
-			Run(manifest.Database.Retain());
-			Set(typeof(MonsterFactory), null, "m_loaded", false);
-			Run(MelriLor.Core.Singleton<MonsterFactory>.Instance.Load());
-			Run(manifest.Map.Retain());
-			Run(manifest.Pricing.Retain());
-			Run(manifest.StoryDatabase.Retain());
-
+			m_server = TestGame.Start();
 			FlowMachine machine = Asset<FlowMachine>("Flow");
 			State map = AddState(machine, "Map", null);
 			m_nodeState = Asset<MapNodeRecorder>("MapNode");
@@ -165,17 +86,13 @@ namespace Game.Tests
 			GameObject flowObject = new GameObject("WindowFlow");
 			flowObject.SetActive(false);
 			m_flow = flowObject.AddComponent<WindowFlow>();
-			Set(m_flow, "m_flowAsset", machine);
-			Set(m_flow, "m_defaultState", "Map");
+			TestGame.SetField(m_flow, "m_flowAsset", machine);
+			TestGame.SetField(m_flow, "m_defaultState", "Map");
 			flowObject.SetActive(true);
 
-			LoginMMServer login = MonsterMasterUser.Login();
-			m_flow.StartCoroutine(login);
-			Assert.True(Engine.RunUntil(() => login.IsComplete, 3000), "no login");
-			Assert.True(login.IsSuccessful);
 			Assert.True(Engine.RunUntil(() => m_flow.ActiveState == map, 100));
 			Engine.Exceptions.Clear();
-			return login.Player;
+			return TestGame.Player;
 		}
 
 		private StandInServer.MapProgress ServerMap(PlayerState player)
@@ -185,7 +102,7 @@ namespace Game.Tests
 
 		private static void Complete(ServiceRequest request)
 		{
-			Run(Wait(request));
+			TestGame.Run(Wait(request));
 		}
 
 		private static IEnumerator Wait(ServiceRequest request)
