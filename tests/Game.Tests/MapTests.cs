@@ -44,14 +44,14 @@ namespace Game.Tests
 			Engine.Reset();
 		}
 
-		private static T Asset<T>(string name) where T : ScriptableObject
+		internal static T Asset<T>(string name) where T : ScriptableObject
 		{
 			T asset = ScriptableObject.CreateInstance<T>();
 			asset.name = name;
 			return asset;
 		}
 
-		private static State AddState(FlowMachine machine, string name, StateBehaviour behaviour)
+		internal static State AddState(FlowMachine machine, string name, StateBehaviour behaviour)
 		{
 			State state = Asset<State>(name);
 			TestGame.SetField(state, "m_parent", machine);
@@ -60,7 +60,7 @@ namespace Game.Tests
 			return state;
 		}
 
-		private static void AddTrigger(State from, Trigger trigger, string destination)
+		internal static void AddTrigger(State from, Trigger trigger, string destination)
 		{
 			trigger.Construct(from, destination);
 			((List<Trigger>)typeof(State).GetField("m_triggers", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(from)).Add(trigger);
@@ -212,6 +212,103 @@ namespace Game.Tests
 			Assert.Equal(4, city.Nodes[1].RewardsMask);
 			Assert.False(city.CanProceedToNextCity);
 			Assert.False(city.FullyComplete);
+		}
+	}
+
+	/// <summary>
+	/// The tutorial as the Boot scene starts it and the map scene holds it: the step on the first node's summary
+	/// lets only its enter button through until enter is pressed, which ends the step and goes on to the battle.
+	/// </summary>
+	[Collection("Engine")]
+	public class TutorialTests : IDisposable
+	{
+		private StandInServer m_server;
+
+		public void Dispose()
+		{
+			m_server?.Stop();
+			Engine.Reset();
+		}
+
+		private static bool PressReachesOverlay(TutorialView view)
+		{
+			List<UnityEngine.EventSystems.RaycastResult> hits = new List<UnityEngine.EventSystems.RaycastResult>();
+			view.Raycaster.Raycast(new UnityEngine.EventSystems.PointerEventData { position = Vector2.zero }, hits);
+			return hits.Count > 0;
+		}
+
+		[Fact]
+		public void TheFirstNodesStepLetsOnlyEnterThroughAndEnterEndsItAndStartsTheBattle()
+		{
+			m_server = TestGame.Start();
+			MelriLor.Core.Singleton<TutorialManager>.Instance.Init();
+			FlowMachine machine = MapTests.Asset<FlowMachine>("Flow");
+			State map = MapTests.AddState(machine, "Map", null);
+			State crew = MapTests.AddState(machine, "PlayerMonster", null);
+			MapTests.AddTrigger(map, MapTests.Asset<Trigger>("PlayerMonster"), "PlayerMonster");
+			GameObject flowObject = new GameObject("WindowFlow");
+			flowObject.SetActive(false);
+			WindowFlow flow = flowObject.AddComponent<WindowFlow>();
+			TestGame.SetField(flow, "m_flowAsset", machine);
+			TestGame.SetField(flow, "m_defaultState", "Map");
+			flowObject.SetActive(true);
+			TestGame.Make<WindowManager>().gameObject.SetActive(true);
+			TutorialView view = TestGame.Make<TutorialView>();
+			view.Darkenator.transform.SetParent(view.Raycaster.transform, false);
+			view.gameObject.SetActive(true);
+			TestGame.RunUntil(() => flow.ActiveState == map);
+
+			MapNodeSummaryPopup popup = TestGame.Make<MapNodeSummaryPopup>();
+			foreach (ElementalColouring colouring in popup.GetComponentsInChildren<ElementalColouring>(true))
+			{
+				TestGame.SetField(colouring, "m_elementalGameObjects", new ElementalColouring.GameObjectElementToggle
+				{
+					Red = new GameObject[0], Blue = new GameObject[0], Green = new GameObject[0], Yellow = new GameObject[0], Purple = new GameObject[0]
+				});
+			}
+			popup.WindowFlow = machine;
+			GameObject enter = TestGame.GetField<GameObject>(popup, "m_enterButton");
+			TutorialObject target = enter.AddComponent<TutorialObject>();
+			target.RectTransform = (RectTransform)enter.transform;
+			TutorialStep step = MapTests.Asset<TutorialStep>("NodeSummaryEnter");
+			step.DialogueKeys = new List<string> { "TUTORIAL_ENTER" };
+			GameObject tutorial = new GameObject("Tutorial");
+			tutorial.SetActive(false);
+			tutorial.transform.SetParent(popup.transform, false);
+			TutorialTriggerNodeSummaryEnter trigger = tutorial.AddComponent<TutorialTriggerNodeSummaryEnter>();
+			TestGame.SetField(trigger, "m_popup", popup);
+			TestGame.SetField(trigger, "m_step", step);
+			TestGame.SetField(trigger, "m_object", target);
+			tutorial.SetActive(true);
+			popup.gameObject.SetActive(true);
+
+			MapNode node = TestGame.Player.Map.City.Nodes[0];
+			node.BossMonster.Payload.TierGraphics.Add(new MonsterManifest.MonsterGraphics());
+			for (int star = 1; star <= 3; ++star)
+			{
+				node.Definition.StarRewardIdentifiers.Add("star_" + star);
+				MonstersDatabase.Instance.Rewards.Add(new RewardDefinition { RewardIdentifier = "star_" + star, SoftCurrency = 10 * star });
+			}
+			Assert.True(NUF.FirstBattle());
+			popup.Show(node);
+			Assert.True(view.Viewing);
+			Assert.True(MelriLor.Core.Singleton<BackButtonHandler>.Instance.ModalLock);
+			TestGame.RunUntil(() => !view.DelayPanel.activeSelf);
+			Assert.True(view.NextButton.activeSelf);
+			view.Click();
+			Assert.True(view.Raycaster.CanBlock);
+			enter.transform.position = new Vector3(1000f, 1000f, 0f);
+			Assert.True(PressReachesOverlay(view));
+			enter.transform.position = Vector3.zero;
+			Assert.False(PressReachesOverlay(view));
+			Assert.Same(map, flow.ActiveState);
+
+			popup.UIOnAcceptClicked();
+			Assert.False(view.Viewing);
+			Assert.True(step.Executed);
+			Assert.False(MelriLor.Core.Singleton<BackButtonHandler>.Instance.ModalLock);
+			Assert.Same(node, MelriLor.Core.Singleton<BattleContext>.Instance.BattleState);
+			TestGame.RunUntil(() => flow.ActiveState == crew);
 		}
 	}
 }
