@@ -310,5 +310,15 @@ namespace Game.Tests
 			Assert.Same(node, MelriLor.Core.Singleton<BattleContext>.Instance.BattleState);
 			TestGame.RunUntil(() => flow.ActiveState == crew);
 		}
+
+		[Fact]
+		public void TheEnteredNameIsKeptInThePrivateUserStateAndReachesTheServer()
+		{
+			m_server = TestGame.Start();
+			Assert.False(NameEntry.HasAliasBeenEntered());
+			TestGame.Run(NameEntry.UpdateAlias("Ember"));
+			Assert.True(NameEntry.HasAliasBeenEntered());
+			Assert.Equal("Ember", TestGame.ServerUser(m_server).PrivateState["alias"]);
+		}
 	}
 }
