@@ -11,19 +11,9 @@ namespace UnityEngine
 			get { return Path.Combine(AppContext.BaseDirectory, "StreamingAssets"); }
 		}
 
-		public static string dataPath
-		{
-			get { return AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar); }
-		}
-
 		public static string persistentDataPath
 		{
 			get { return Folder("persistent"); }
-		}
-
-		public static string temporaryCachePath
-		{
-			get { return Folder("cache"); }
 		}
 
 		static string Folder(string name)
@@ -38,17 +28,7 @@ namespace UnityEngine
 			get { return RuntimePlatform.Android; }
 		}
 
-		public static bool isEditor
-		{
-			get { return false; }
-		}
-
 		public static bool isMobilePlatform
-		{
-			get { return true; }
-		}
-
-		public static bool isPlaying
 		{
 			get { return true; }
 		}
@@ -57,30 +37,9 @@ namespace UnityEngine
 
 		public static string identifier { get; set; } = "com.standin.game";
 
-		public static string bundleIdentifier
-		{
-			get { return identifier; }
-		}
-
-		public static string unityVersion
-		{
-			get { return "2017.4.0f1"; }
-		}
-
 		public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
 
 		public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
-
-		public static int targetFrameRate { get; set; } = 60;
-
-		public static bool runInBackground { get; set; }
-
-		public static event Action<string, string, LogType> logMessageReceived;
-
-		internal static void RaiseLogMessage(string condition, string stackTrace, LogType type)
-		{
-			logMessageReceived?.Invoke(condition, stackTrace, type);
-		}
 
 		public static void OpenURL(string url)
 		{

@@ -52,7 +52,7 @@ namespace UnityEngine
 
 		public bool CompareTag(string tag)
 		{
-			return m_gameObject.CompareTag(tag);
+			return m_gameObject.tag == tag;
 		}
 
 		public T GetComponent<T>()
@@ -63,11 +63,6 @@ namespace UnityEngine
 		public Component GetComponent(Type type)
 		{
 			return m_gameObject.GetComponent(type);
-		}
-
-		public bool TryGetComponent<T>(out T component)
-		{
-			return m_gameObject.TryGetComponent(out component);
 		}
 
 		public T[] GetComponents<T>()
@@ -143,11 +138,6 @@ namespace UnityEngine
 		public void SendMessageUpwards(string methodName, SendMessageOptions options)
 		{
 			m_gameObject.SendMessageUpwards(methodName, null, options);
-		}
-
-		public void BroadcastMessage(string methodName, object parameter = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-		{
-			m_gameObject.BroadcastMessage(methodName, parameter, options);
 		}
 
 		internal override void DestroyNow()
@@ -263,17 +253,10 @@ namespace UnityEngine
 		List<Coroutine> m_coroutines = new List<Coroutine>();
 		List<Engine.Invocation> m_invocations = new List<Engine.Invocation>();
 
-		public bool useGUILayout { get; set; }
-
 		internal void ClearRuntimeState()
 		{
 			m_coroutines = new List<Coroutine>();
 			m_invocations = new List<Engine.Invocation>();
-		}
-
-		public static void print(object message)
-		{
-			Debug.Log(message);
 		}
 
 		// Coroutines -----------------------------------------------------------------------------
@@ -363,27 +346,6 @@ namespace UnityEngine
 		{
 			m_invocations.Add(new Engine.Invocation(this, methodName, Time.time + time, -1f));
 			Engine.Register(this);
-		}
-
-		public void InvokeRepeating(string methodName, float time, float repeatRate)
-		{
-			m_invocations.Add(new Engine.Invocation(this, methodName, Time.time + time, repeatRate));
-			Engine.Register(this);
-		}
-
-		public void CancelInvoke()
-		{
-			m_invocations.Clear();
-		}
-
-		public void CancelInvoke(string methodName)
-		{
-			m_invocations.RemoveAll(i => i.Method == methodName);
-		}
-
-		public bool IsInvoking()
-		{
-			return m_invocations.Count > 0;
 		}
 
 		public bool IsInvoking(string methodName)

@@ -287,38 +287,15 @@ namespace UnityEngine
 	public static class Time
 	{
 		static readonly Stopwatch s_clock = Stopwatch.StartNew();
-		static float s_levelLoadTime;
-
 		public static float time { get; private set; }
 
 		public static float deltaTime { get; private set; }
 
 		public static float unscaledTime { get; private set; }
 
-		public static float unscaledDeltaTime { get; private set; }
-
 		public static float timeScale { get; set; } = 1f;
 
 		public static int frameCount { get; private set; }
-
-		public static float fixedDeltaTime { get; set; } = 0.02f;
-
-		public static float maximumDeltaTime { get; set; } = 0.3333333f;
-
-		public static float smoothDeltaTime
-		{
-			get { return deltaTime; }
-		}
-
-		public static float fixedTime
-		{
-			get { return time; }
-		}
-
-		public static float timeSinceLevelLoad
-		{
-			get { return time - s_levelLoadTime; }
-		}
 
 		public static float realtimeSinceStartup
 		{
@@ -328,15 +305,9 @@ namespace UnityEngine
 		internal static void Advance(float frameTime)
 		{
 			frameCount++;
-			unscaledDeltaTime = frameTime;
 			unscaledTime += frameTime;
 			deltaTime = frameTime * timeScale;
 			time += deltaTime;
-		}
-
-		internal static void LevelLoaded()
-		{
-			s_levelLoadTime = time;
 		}
 
 		internal static void Reset()
@@ -344,9 +315,7 @@ namespace UnityEngine
 			time = 0f;
 			deltaTime = 0f;
 			unscaledTime = 0f;
-			unscaledDeltaTime = 0f;
 			timeScale = 1f;
-			s_levelLoadTime = 0f;
 		}
 	}
 }

@@ -83,11 +83,6 @@ namespace UnityEngine
 			}
 		}
 
-		public bool CompareTag(string other)
-		{
-			return tag == other;
-		}
-
 		public void SetActive(bool value)
 		{
 			if (m_activeSelf == value)
@@ -223,12 +218,6 @@ namespace UnityEngine
 		public Component GetComponent(string type)
 		{
 			return m_components.FirstOrDefault(c => c != null && c.GetType().Name == type);
-		}
-
-		public bool TryGetComponent<T>(out T component)
-		{
-			component = GetComponent<T>();
-			return component != null;
 		}
 
 		public T[] GetComponents<T>()
@@ -367,14 +356,6 @@ namespace UnityEngine
 			SendMessageUpwards(methodName, null, options);
 		}
 
-		public void BroadcastMessage(string methodName, object parameter = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-		{
-			foreach (GameObject go in SelfAndDescendants().ToList())
-			{
-				go.SendMessage(methodName, parameter, options);
-			}
-		}
-
 		// Find -----------------------------------------------------------------------------------
 
 		public static GameObject Find(string name)
@@ -387,21 +368,6 @@ namespace UnityEngine
 				return found == null ? null : found.gameObject;
 			}
 			return s_all.FirstOrDefault(g => g != null && g.activeInHierarchy && g.name == name);
-		}
-
-		public static GameObject FindWithTag(string tag)
-		{
-			return FindGameObjectWithTag(tag);
-		}
-
-		public static GameObject FindGameObjectWithTag(string tag)
-		{
-			return s_all.FirstOrDefault(g => g != null && g.activeInHierarchy && g.tag == tag);
-		}
-
-		public static GameObject[] FindGameObjectsWithTag(string tag)
-		{
-			return s_all.Where(g => g != null && g.activeInHierarchy && g.tag == tag).ToArray();
 		}
 
 		// Destroy --------------------------------------------------------------------------------

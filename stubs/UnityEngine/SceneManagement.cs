@@ -16,11 +16,6 @@ namespace UnityEngine.SceneManagement
 	{
 		internal int m_handle;
 
-		public int handle
-		{
-			get { return m_handle; }
-		}
-
 		public string name
 		{
 			get { return SceneManager.Info(this)?.Name; }
@@ -31,19 +26,9 @@ namespace UnityEngine.SceneManagement
 			get { return SceneManager.Info(this)?.BuildIndex ?? -1; }
 		}
 
-		public string path
-		{
-			get { return name; }
-		}
-
 		public bool isLoaded
 		{
 			get { return SceneManager.Info(this)?.Loaded ?? false; }
-		}
-
-		public int rootCount
-		{
-			get { return GetRootGameObjects().Length; }
 		}
 
 		public bool IsValid()
@@ -97,18 +82,9 @@ namespace UnityEngine.SceneManagement
 
 		public static event Action<Scene, LoadSceneMode> sceneLoaded;
 
-		public static event Action<Scene> sceneUnloaded;
-
-		public static event Action<Scene, Scene> activeSceneChanged;
-
 		internal static SceneInfo Info(Scene scene)
 		{
 			return s_scenes.FirstOrDefault(s => s.Handle == scene.m_handle);
-		}
-
-		public static int sceneCount
-		{
-			get { return s_scenes.Count(s => s.Loaded && s.Handle != s_dontDestroyOnLoad.m_handle); }
 		}
 
 		public static Scene GetActiveScene()
@@ -126,9 +102,7 @@ namespace UnityEngine.SceneManagement
 			{
 				return false;
 			}
-			Scene previous = s_active;
 			s_active = scene;
-			activeSceneChanged?.Invoke(previous, scene);
 			return true;
 		}
 
@@ -136,11 +110,6 @@ namespace UnityEngine.SceneManagement
 		{
 			SceneInfo info = s_scenes.LastOrDefault(s => s.Name == name && s.Loaded);
 			return new Scene { m_handle = info == null ? 0 : info.Handle };
-		}
-
-		public static Scene GetSceneAt(int index)
-		{
-			return new Scene { m_handle = s_scenes.Where(s => s.Loaded && s.Handle != s_dontDestroyOnLoad.m_handle).ElementAt(index).Handle };
 		}
 
 		public static void LoadScene(string sceneName)
@@ -180,21 +149,6 @@ namespace UnityEngine.SceneManagement
 		public static bool UnloadScene(Scene scene)
 		{
 			return Unload(scene);
-		}
-
-		public static AsyncOperation UnloadSceneAsync(string sceneName)
-		{
-			var op = new AsyncOperation();
-			Scene scene = GetSceneByName(sceneName);
-			s_pending.Add(new KeyValuePair<AsyncOperation, Action>(op, () => Unload(scene)));
-			return op;
-		}
-
-		public static AsyncOperation UnloadSceneAsync(Scene scene)
-		{
-			var op = new AsyncOperation();
-			s_pending.Add(new KeyValuePair<AsyncOperation, Action>(op, () => Unload(scene)));
-			return op;
 		}
 
 		internal static void ProcessPending()
@@ -251,7 +205,6 @@ namespace UnityEngine.SceneManagement
 				}
 			}
 			Scene scene = NewScene(sceneName);
-			Scene previous = s_active;
 			if (mode == LoadSceneMode.Single)
 			{
 				s_active = scene;
@@ -269,11 +222,9 @@ namespace UnityEngine.SceneManagement
 					s_active = mode == LoadSceneMode.Single ? scene : building;
 				}
 			}
-			Time.LevelLoaded();
 			if (mode == LoadSceneMode.Single)
 			{
-				activeSceneChanged?.Invoke(previous, scene);
-			}
+				}
 			sceneLoaded?.Invoke(scene, mode);
 		}
 
@@ -295,7 +246,6 @@ namespace UnityEngine.SceneManagement
 				SceneInfo next = s_scenes.FirstOrDefault(s => s.Loaded && s.Handle != s_dontDestroyOnLoad.m_handle);
 				s_active = next == null ? default(Scene) : new Scene { m_handle = next.Handle };
 			}
-			sceneUnloaded?.Invoke(scene);
 			return true;
 		}
 	}
