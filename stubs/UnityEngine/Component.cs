@@ -206,7 +206,7 @@ namespace UnityEngine
 
 		public bool isActiveAndEnabled
 		{
-			get { return m_enabled && gameObject != null && gameObject.activeInHierarchy; }
+			get { return m_enabled && gameObject != null && gameObject.activeInHierarchy && !gameObject.m_asset; }
 		}
 
 		internal override void OnCloned(GameObject owner)

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.GameObject (Unity engine): components, active state, tags, layers, scene membership.
+// Stand-in for UnityEngine.GameObject (Unity engine): components, active state, tags, layers, scene membership, prefab assets.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -12,6 +12,8 @@ namespace UnityEngine
 		internal readonly List<Component> m_components = new List<Component>();
 		internal bool m_activeSelf = true;
 		internal SceneManagement.Scene m_scene;
+		// A prefab asset: in no scene, never awake, not found by Find/FindObjectOfType; Instantiate clones it into the scene.
+		internal bool m_asset;
 		Transform m_transform;
 
 		public GameObject() : this("New Game Object")
@@ -38,6 +40,15 @@ namespace UnityEngine
 			m_components.Add(m_transform);
 			m_scene = SceneManagement.SceneManager.GetActiveScene();
 			s_all.Add(this);
+		}
+
+		internal static GameObject NewAsset(string name)
+		{
+			var go = new GameObject(name, true);
+			s_all.Remove(go);
+			go.m_scene = default(SceneManagement.Scene);
+			go.m_asset = true;
+			return go;
 		}
 
 		public Transform transform
@@ -124,7 +135,7 @@ namespace UnityEngine
 		/// <summary>Wakes every component of the active part of this tree (Awake, then OnEnable).</summary>
 		internal void ActivateTree()
 		{
-			if (!activeInHierarchy)
+			if (!activeInHierarchy || m_asset)
 			{
 				return;
 			}
@@ -195,7 +206,7 @@ namespace UnityEngine
 			var c = (Component)Activator.CreateInstance(componentType, true);
 			c.Attach(this);
 			m_components.Add(c);
-			if (activeInHierarchy && c is Behaviour b)
+			if (activeInHierarchy && !m_asset && c is Behaviour b)
 			{
 				b.Activate(awakeOnly: true);
 				b.Activate(awakeOnly: false);

@@ -100,7 +100,7 @@ namespace UnityEngine
 		}
 
 		// StandInJson makes ScriptableObjects and text; other engine assets (a manifest, a blank texture, sprite or
-		// material) are made here and given their fields the same way. Scene objects (prefabs) are not made.
+		// material) are made here and given their fields the same way; prefabs are made by StandInJson.
 		static Object Read(string json, Type type, string name)
 		{
 			using (JsonDocument doc = JsonDocument.Parse(json, new JsonDocumentOptions { CommentHandling = JsonCommentHandling.Skip, AllowTrailingCommas = true }))
