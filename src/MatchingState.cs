@@ -79,9 +79,9 @@ public class MatchingState : MonoBehaviour
 		}
 		if (a.Block is PowerGem)
 		{
-			return 1;
+			return (b.Block is PowerGem) ? 0 : 1;
 		}
-		return -1;
+		return (b.Block is PowerGem) ? -1 : 0;
 	}
 	private void Awake()
 	{

@@ -432,7 +432,7 @@ namespace UnityEngine
 			}
 			foreach (GameObject go in SelfAndDescendants().Reverse().ToList())
 			{
-				foreach (Component c in go.m_components.ToList())
+				foreach (Component c in go.m_components.Where(c => !c.m_destroyed).ToList())
 				{
 					(c as Behaviour)?.Destroyed();
 					c.m_destroyed = true;

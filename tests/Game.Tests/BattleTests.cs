@@ -253,12 +253,19 @@ public class BattleTests
 	/// A player who has won node 1 starts node 2 from BattleContext.StartBattle, as MonsterSelectContext.Commit does,
 	/// and the flow reaches the Game state.
 	/// </summary>
-	static StandInServer StartNodeTwo(out WindowFlow windows)
+	static StandInServer StartNodeTwo(out WindowFlow windows, Action<UnityEngine.SceneManagement.Scene> scene = null)
 	{
 		StandInServer server = LogIn(1);
 		FlowMachine flow = ScriptableObject.CreateInstance<FlowMachine>();
 		AddState(flow, "Map", "Game");
-		AddState(flow, "Game", "Won", "Lost", "Exit");
+		State game = AddState(flow, "Game", "Won", "Lost", "Exit");
+		if (scene != null)
+		{
+			SceneStateBehaviour loader = ScriptableObject.CreateInstance<SceneStateBehaviour>();
+			TestGame.SetField(loader, "m_sceneName", "Game");
+			Engine.SceneContent["Game"] = scene;
+			TestGame.SetField(game, "m_behaviour", loader);
+		}
 		AddState(flow, "Won");
 		AddState(flow, "Lost");
 		AddState(flow, "Exit");
@@ -285,19 +292,6 @@ public class BattleTests
 	}
 
 	[Fact]
-	public void StartBattleEntersTheNodesBattleOnTheServerAndOpensTheGameScene()
-	{
-		StandInServer server = StartNodeTwo(out WindowFlow windows);
-		BattleContext context = Singleton<BattleContext>.Instance;
-
-		Assert.True(context.StartSuccessful);
-		Assert.Equal(2L, TestGame.ServerUser(server).Battle["node"]);
-		Assert.Equal(PlayerState.Instance.Monsters.Count, BattleResults.Instance.PlayerMonsters.Count);
-		Assert.Equal(2, context.TotalWaves);
-		server.Stop();
-	}
-
-	[Fact]
 	public void ALostBattleSubmitsFinishesAndOpensTheLostWindow()
 	{
 		StandInServer server = StartNodeTwo(out WindowFlow windows);
@@ -314,6 +308,72 @@ public class BattleTests
 		Assert.Null(TestGame.ServerUser(server).Battle);
 		Assert.False(TestGame.ServerUser(server).MapStars.ContainsKey(2));
 		Assert.Contains("mm/battle/complete_wave", server.Calls);
+		server.Stop();
+	}
+
+	/// <summary>
+	/// A whole battle: StartBattle enters node 2 on the server, the Game scene (tests' Resources/Scenes/Game.json) loads
+	/// the monsters and the board, the player picks, matches gems through the board's touch events and attacks until
+	/// both waves fall (the opponent's turn in between), tapping through the skip area; the win is submitted.
+	/// </summary>
+	[Fact]
+	public void ABattleFromStartBattleIsWonOnTheBoardAndSubmitted()
+	{
+		Battle battle = null;
+		StandInServer server = StartNodeTwo(out WindowFlow windows, scene => battle = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Scenes/Game")).GetComponentInChildren<Battle>(true));
+		BattleContext context = Singleton<BattleContext>.Instance;
+		Assert.True(context.StartSuccessful);
+		Assert.Equal(2L, TestGame.ServerUser(server).Battle["node"]);
+		Assert.Equal(2, context.TotalWaves);
+		long soft = TestGame.ServerUser(server).Wallet["soft"];
+		TestGame.RunUntil(() => battle != null && battle.isActiveAndEnabled);
+		Assert.Equal(PlayerState.Instance.Monsters.Count, battle.PlayerMonsters.Count);
+
+		HumanPlayer human = battle.GetComponent<HumanPlayer>();
+		BattleFlow flow = battle.GetComponent<BattleFlow>();
+		Board board = battle.Board;
+		BoardEventSystem touch = board.GetComponentInChildren<BoardEventSystem>();
+		Button skip = battle.transform.Find("Anim/SkipHitArea").GetComponent<Button>();
+		List<Gem> cluster = new List<Gem>();
+		bool opponentsTurn = false;
+		Assert.True(Engine.RunUntil(() =>
+		{
+			if (skip.gameObject.activeInHierarchy)
+			{
+				skip.onClick.Invoke();
+			}
+			opponentsTurn |= flow.CurrentState == BattleFlow.State.CombatStart && battle.AttackerPlayer == Player.Type.Opponent;
+			if (windows.ActiveState.Name != "Game" || Engine.Exceptions.Count > 0 || battle.AttackerPlayer != Player.Type.Human)
+			{
+				return windows.ActiveState.Name != "Game" || Engine.Exceptions.Count > 0;
+			}
+			if (flow.CurrentState == BattleFlow.State.PickStart)
+			{
+				battle.PlayerMonsters.Where(m => m.Health.Alive).ToList().ForEach(m => m.MonstersCard.CardPressed?.Invoke(m.MonstersCard));
+			}
+			else if (flow.CurrentState == BattleFlow.State.BoardStart && human.RemainingTurnCount > 0 && !board.Locked && !board.Busy)
+			{
+				Gem gem = board.GetCurrentGems().FirstOrDefault(g => g != null && board.CheckMatch(g, cluster));
+				touch.OnPointerDown(gem);
+				touch.OnPointerUp(gem);
+			}
+			else if (flow.CurrentState == BattleFlow.State.BoardStart && human.RemainingTurnCount == 0)
+			{
+				battle.PlayerMonster.MonstersCard.AttackPressed?.Invoke(battle.PlayerMonster);
+			}
+			return false;
+		}, 20000));
+		Assert.Empty(Engine.Exceptions);
+
+		Assert.Equal("Won", windows.ActiveState.Name);
+		Assert.True(opponentsTurn);
+		Assert.Equal(Player.Type.Human, context.Winner);
+		Assert.Equal(BattleVictoryType.Won, BattleResults.Instance.VictoryType);
+		Assert.Contains("mm/battle/submit", server.Calls);
+		Assert.Null(TestGame.ServerUser(server).Battle);
+		Assert.Equal(3, TestGame.ServerUser(server).MapStars[2]);
+		Assert.Equal(soft + 50, TestGame.ServerUser(server).Wallet["soft"]);
+		Assert.Equal(soft + 50, PlayerState.Instance.Wallet.SoftCurrency);
 		server.Stop();
 	}
 

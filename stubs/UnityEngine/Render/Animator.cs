@@ -1,7 +1,9 @@
 // Stand-in for UnityEngine.Animator, AnimatorStateInfo, StateMachineBehaviour and Animation (Unity engine): keeps
 // parameters, plays nothing. With no controller to run, every state counts as finished: the current state is the
-// last one Play'd, else "End", at normalized time 1.
+// last one Play'd, else "End", at normalized time 1. The controller's behaviours are the asset's "m_behaviours": the
+// frame after the animator is enabled, triggered or played, it reaches its end state and enters them.
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -10,6 +12,8 @@ namespace UnityEngine
 		static readonly int s_endState = StringToHash("End");
 		Dictionary<int, object> m_parameters = new Dictionary<int, object>();
 		int m_state = s_endState;
+		StateMachineBehaviour[] m_behaviours = new StateMachineBehaviour[0];
+		bool m_ended;
 
 		public float speed { get; set; } = 1f;
 
@@ -17,6 +21,7 @@ namespace UnityEngine
 		{
 			base.OnCloned(owner);
 			m_parameters = new Dictionary<int, object>(m_parameters);
+			m_behaviours = m_behaviours.Select(b => Instantiate(b)).ToArray();
 		}
 
 		public static int StringToHash(string name)
@@ -92,6 +97,25 @@ namespace UnityEngine
 		public void SetTrigger(int id)
 		{
 			m_parameters[id] = true;
+			m_ended = false;
+		}
+
+		void OnEnable()
+		{
+			m_ended = false;
+		}
+
+		void Update()
+		{
+			if (m_ended)
+			{
+				return;
+			}
+			m_ended = true;
+			foreach (StateMachineBehaviour b in m_behaviours)
+			{
+				b.OnStateEnter(this, GetCurrentAnimatorStateInfo(0), 0);
+			}
 		}
 
 		public void ResetTrigger(string name)
@@ -112,6 +136,7 @@ namespace UnityEngine
 		public void Play(int stateNameHash, int layer = -1, float normalizedTime = float.NegativeInfinity)
 		{
 			m_state = stateNameHash;
+			m_ended = false;
 		}
 
 		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
@@ -126,7 +151,7 @@ namespace UnityEngine
 
 		public T GetBehaviour<T>() where T : StateMachineBehaviour
 		{
-			return null;
+			return m_behaviours.OfType<T>().FirstOrDefault();
 		}
 
 		public void Rebind()

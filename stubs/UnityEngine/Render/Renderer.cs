@@ -93,6 +93,11 @@ namespace UnityEngine
 
 	public sealed class SpriteRenderer : Renderer
 	{
+		public SpriteRenderer()
+		{
+			sharedMaterial = new Material() { name = "Sprites-Default" };
+		}
+
 		public Sprite sprite { get; set; }
 
 		public Color color { get; set; } = Color.white;

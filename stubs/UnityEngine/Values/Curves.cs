@@ -23,6 +23,10 @@ namespace UnityEngine
 	{
 		private Keyframe[] m_keys;
 
+		public AnimationCurve() : this(new Keyframe[0])
+		{
+		}
+
 		public AnimationCurve(params Keyframe[] keys)
 		{
 			this.keys = keys;
