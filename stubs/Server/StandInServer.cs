@@ -332,7 +332,7 @@ namespace StandIn.Server
 				throw new Failure(401, 1004, "Not logged in");
 			}
 
-			object answer = this.AnswerEvents(user, path, args) ?? this.AnswerAlliance(user, path, args) ?? this.AnswerBattle(user, path, args);
+			object answer = this.AnswerEvents(user, path, args) ?? this.AnswerAlliance(user, path, args) ?? this.AnswerBattle(user, path, args) ?? this.AnswerRevive(user, path, args);
 			if (answer != null)
 			{
 				return answer;

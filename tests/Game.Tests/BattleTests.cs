@@ -312,40 +312,37 @@ public class BattleTests
 	}
 
 	/// <summary>
-	/// A whole battle: StartBattle enters node 2 on the server, the Game scene (tests' Resources/Scenes/Game.json) loads
-	/// the monsters and the board, the player picks, matches gems through the board's touch events and attacks until
-	/// both waves fall (the opponent's turn in between), tapping through the skip area; the win is submitted.
+	/// StartBattle into node 2 with the Game scene (tests' Resources/Scenes/Game.json) loaded, until the battle runs.
 	/// </summary>
-	[Fact]
-	public void ABattleFromStartBattleIsWonOnTheBoardAndSubmitted()
+	static Battle OpenGameScene(out StandInServer server, out WindowFlow windows)
 	{
 		Battle battle = null;
-		StandInServer server = StartNodeTwo(out WindowFlow windows, scene => battle = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Scenes/Game")).GetComponentInChildren<Battle>(true));
-		BattleContext context = Singleton<BattleContext>.Instance;
-		Assert.True(context.StartSuccessful);
-		Assert.Equal(2L, TestGame.ServerUser(server).Battle["node"]);
-		Assert.Equal(2, context.TotalWaves);
-		long soft = TestGame.ServerUser(server).Wallet["soft"];
+		server = StartNodeTwo(out windows, scene => battle = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Scenes/Game")).GetComponentInChildren<Battle>(true));
 		TestGame.RunUntil(() => battle != null && battle.isActiveAndEnabled);
-		Assert.Equal(PlayerState.Instance.Monsters.Count, battle.PlayerMonsters.Count);
+		return battle;
+	}
 
+	/// <summary>
+	/// Plays the human's side: picks, matches gems through the board's touch events, attacks when out of turns and taps
+	/// through the skip area, until done() or the Game state is left.
+	/// </summary>
+	static bool Play(Battle battle, WindowFlow windows, Func<bool> done)
+	{
 		HumanPlayer human = battle.GetComponent<HumanPlayer>();
 		BattleFlow flow = battle.GetComponent<BattleFlow>();
 		Board board = battle.Board;
 		BoardEventSystem touch = board.GetComponentInChildren<BoardEventSystem>();
 		Button skip = battle.transform.Find("Anim/SkipHitArea").GetComponent<Button>();
 		List<Gem> cluster = new List<Gem>();
-		bool opponentsTurn = false;
-		Assert.True(Engine.RunUntil(() =>
+		return Engine.RunUntil(() =>
 		{
 			if (skip.gameObject.activeInHierarchy)
 			{
 				skip.onClick.Invoke();
 			}
-			opponentsTurn |= flow.CurrentState == BattleFlow.State.CombatStart && battle.AttackerPlayer == Player.Type.Opponent;
-			if (windows.ActiveState.Name != "Game" || Engine.Exceptions.Count > 0 || battle.AttackerPlayer != Player.Type.Human)
+			if (done() || windows.ActiveState.Name != "Game" || Engine.Exceptions.Count > 0 || battle.AttackerPlayer != Player.Type.Human)
 			{
-				return windows.ActiveState.Name != "Game" || Engine.Exceptions.Count > 0;
+				return done() || windows.ActiveState.Name != "Game" || Engine.Exceptions.Count > 0;
 			}
 			if (flow.CurrentState == BattleFlow.State.PickStart)
 			{
@@ -362,7 +359,31 @@ public class BattleTests
 				battle.PlayerMonster.MonstersCard.AttackPressed?.Invoke(battle.PlayerMonster);
 			}
 			return false;
-		}, 20000));
+		}, 20000);
+	}
+
+	/// <summary>
+	/// A whole battle: StartBattle enters node 2 on the server, the Game scene loads the monsters and the board, the
+	/// player plays until both waves fall (the opponent's turn in between); the win is submitted.
+	/// </summary>
+	[Fact]
+	public void ABattleFromStartBattleIsWonOnTheBoardAndSubmitted()
+	{
+		Battle battle = OpenGameScene(out StandInServer server, out WindowFlow windows);
+		BattleContext context = Singleton<BattleContext>.Instance;
+		Assert.True(context.StartSuccessful);
+		Assert.Equal(2L, TestGame.ServerUser(server).Battle["node"]);
+		Assert.Equal(2, context.TotalWaves);
+		long soft = TestGame.ServerUser(server).Wallet["soft"];
+		Assert.Equal(PlayerState.Instance.Monsters.Count, battle.PlayerMonsters.Count);
+
+		BattleFlow flow = battle.GetComponent<BattleFlow>();
+		bool opponentsTurn = false;
+		Assert.True(Play(battle, windows, () =>
+		{
+			opponentsTurn |= flow.CurrentState == BattleFlow.State.CombatStart && battle.AttackerPlayer == Player.Type.Opponent;
+			return false;
+		}));
 		Assert.Empty(Engine.Exceptions);
 
 		Assert.Equal("Won", windows.ActiveState.Name);
@@ -374,6 +395,55 @@ public class BattleTests
 		Assert.Equal(3, TestGame.ServerUser(server).MapStars[2]);
 		Assert.Equal(soft + 50, TestGame.ServerUser(server).Wallet["soft"]);
 		Assert.Equal(soft + 50, PlayerState.Instance.Wallet.SoftCurrency);
+		server.Stop();
+	}
+
+	/// <summary>
+	/// A monster falling in the board phase offers its revive; tapping it opens the revive popup, whose accept spends
+	/// the health potions on the server and brings the monster back at full health.
+	/// </summary>
+	[Fact]
+	public void AFallenMonsterIsRevivedForHealthPotionsMidBattle()
+	{
+		Battle battle = OpenGameScene(out StandInServer server, out WindowFlow windows);
+		server.ArmouryOf(TestGame.ServerUser(server).Id).Potions["h"] = 3;
+		if (PotionDatabase.Instance.GetDefinition("health") == null)
+		{
+			PotionDatabase.Instance.All.Add(new Definitions.PotionDefinition { Type = "health", Value = server.HealthPotionValue });
+		}
+		RevivePopup popup = TestGame.Make<RevivePopup>();
+		foreach (UberButton button in popup.GetComponentsInChildren<UberButton>(true))
+		{
+			button.gameObject.AddComponent<Animator>();
+		}
+		TestGame.SetField(popup.ElementalColouring, "m_elementalGameObjects", new ElementalColouring.GameObjectElementToggle
+		{
+			Red = new GameObject[0], Blue = new GameObject[0], Green = new GameObject[0], Yellow = new GameObject[0], Purple = new GameObject[0]
+		});
+		popup.gameObject.SetActive(true);
+
+		BattleFlow flow = battle.GetComponent<BattleFlow>();
+		Assert.True(Play(battle, windows, () => flow.CurrentState == BattleFlow.State.BoardStart && battle.AttackerPlayer == Player.Type.Human));
+		Monster fallen = battle.PlayerMonster;
+		TestGame.SetField(fallen.Populator, "m_reviveButtonPrefab", new GameObject("ReviveButton", typeof(Animator)));
+		TestGame.SetField(fallen.Populator, "m_reviveFXPrefab", new GameObject("ReviveFX"));
+		TestGame.SetField(fallen.Effects, "m_attackedEffect", TestGame.Make<MonsterAttackedDamageEffect>());
+		fallen.Health.Damage(fallen.Health.MaxHealth * 2);
+		Assert.True(fallen.Health.Dead);
+		Engine.RunUntil(() => false, 90);
+		fallen.MonstersCard.RevivePressed(fallen);
+		Assert.True(popup.Canvas.gameObject.activeSelf);
+		popup.UIAccept();
+		Assert.True(Engine.RunUntil(() => fallen.Health.Alive, 600));
+		Assert.Empty(Engine.Exceptions);
+
+		Assert.Equal((int)fallen.Health.MaxHealth, (int)fallen.Health.CurrentHealth);
+		Assert.Equal(RevivePopup.UserDecision.Accepted, popup.Decision);
+		Assert.False(popup.Canvas.gameObject.activeSelf);
+		long left = 3 - (long)Math.Ceiling((double)fallen.Health.MaxHealth / server.HealthPotionValue);
+		Assert.Equal(left, server.ArmouryOf(TestGame.ServerUser(server).Id).Potions["h"]);
+		Assert.Equal(left, (long)TestGame.Player.Inventory.HealthPotions);
+		Assert.Equal("Game", windows.ActiveState.Name);
 		server.Stop();
 	}
 
