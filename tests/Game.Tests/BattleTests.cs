@@ -503,16 +503,61 @@ public class BattleTests
 		return definition;
 	}
 
-	[Fact]
-	public void TauntSilenceAndTrapChangeWhoCanBeAttackedAndWhoAttacks()
+	static Battle SkillBattle()
 	{
-		StandInServer server = LogIn(5);
 		Singleton<BattleContext>.Instance.SetupBattle(new DebugBattle("", new List<Definitions.MonsterDefinition>(), new List<Definitions.MonsterDefinition>()));
 		GameObject game = new GameObject("Game");
 		game.SetActive(false);
 		Battle battle = game.AddComponent<Battle>();
 		game.AddComponent<SkillBehaviourNotifier>();
 		game.SetActive(true);
+		return battle;
+	}
+
+	[Fact]
+	public void LifeLinkDealsAHitToBothLinkedMonstersUntilRemoved()
+	{
+		StandInServer server = LogIn(5);
+		Battle battle = SkillBattle();
+		Element earth = MakeElement(Element.Type.Earth, Element.Type.Water);
+		Monster attacker = Fighter(battle, Player.Type.Human, earth);
+		Monster first = Fighter(battle, Player.Type.Opponent, earth);
+		Monster guard = Fighter(battle, Player.Type.Opponent, earth);
+		new GameObject("pool").AddComponent<ObjectPool>();
+		foreach (Monster monster in new[] { first, guard })
+		{
+			TestGame.SetField(monster, "m_overkill", monster.gameObject.AddComponent<MonsterOverKill>());
+			TestGame.SetField(monster.GetComponent<MonsterOverKill>(), "m_monster", monster);
+			monster.MonstersCard = new GameObject("card").AddComponent<MonsterCard>();
+			monster.Effects = TestGame.Make<MonsterCombatEffects>();
+			TestGame.SetField(monster.Effects, "m_monster", monster);
+			TestGame.SetField(monster.Effects, "m_attackedEffect", TestGame.Make<MonsterAttackedDamageEffect>());
+		}
+
+		Skills.SkillBehaviour link = ScriptableObject.CreateInstance<Skills.SkillBehaviour>().Construct(guard, Behaviour(new Definitions.SkillBehaviourDefinition { LifeLink = true, Reversible = true, Category = SkillBehaviourCategory.Action, LastsForNumberOfTurns = -1 }));
+		link.Targets.Add(first);
+		Assert.True(link.Activate());
+		Assert.True(link.Cast());
+		Assert.Same(first.CombatBehaviours.LifeLink, guard.CombatBehaviours.LifeLink);
+
+		battle.StartCoroutine(battle.AttackMonster(attacker, first, 30f, false, false));
+		Assert.Equal(70, (int)first.Health.CurrentHealth);
+		Assert.Equal(70, (int)guard.Health.CurrentHealth);
+
+		link.RemoveModifications(true);
+		Assert.Null(first.CombatBehaviours.LifeLink);
+		battle.StartCoroutine(battle.AttackMonster(attacker, first, 30f, false, false));
+		Assert.Equal(40, (int)first.Health.CurrentHealth);
+		Assert.Equal(70, (int)guard.Health.CurrentHealth);
+		Assert.Empty(Engine.Exceptions);
+		server.Stop();
+	}
+
+	[Fact]
+	public void TauntSilenceAndTrapChangeWhoCanBeAttackedAndWhoAttacks()
+	{
+		StandInServer server = LogIn(5);
+		Battle battle = SkillBattle();
 		Element earth = MakeElement(Element.Type.Earth, Element.Type.Water);
 		Monster attacker = Fighter(battle, Player.Type.Human, earth);
 		Monster first = Fighter(battle, Player.Type.Opponent, earth);
