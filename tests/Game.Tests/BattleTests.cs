@@ -407,10 +407,6 @@ public class BattleTests
 	{
 		Battle battle = OpenGameScene(out StandInServer server, out WindowFlow windows);
 		server.ArmouryOf(TestGame.ServerUser(server).Id).Potions["h"] = 3;
-		if (PotionDatabase.Instance.GetDefinition("health") == null)
-		{
-			PotionDatabase.Instance.All.Add(new Definitions.PotionDefinition { Type = "health", Value = server.HealthPotionValue });
-		}
 		RevivePopup popup = TestGame.Make<RevivePopup>();
 		foreach (UberButton button in popup.GetComponentsInChildren<UberButton>(true))
 		{
