@@ -6,7 +6,7 @@ using UnityEngine;
 /// <summary>
 /// A state of the window flow. Entering it makes it active in its machine and runs its behaviour's Enter,
 /// with the trigger's context when the behaviour takes one; exiting runs the behaviour's Exit and makes it
-/// inactive. The machine is the root of the parent chain.
+/// inactive. The machine is the root of the parent chain; its StateEntered tells of every state entered in it.
 /// </summary>
 public class State : ScriptableObject
 {
@@ -79,6 +79,10 @@ public class State : ScriptableObject
 		if (machine)
 		{
 			machine.StateEnter(this);
+			if (machine != this && machine.StateEntered != null)
+			{
+				machine.StateEntered(this);
+			}
 		}
 		if (StateEntered != null)
 		{

@@ -317,7 +317,7 @@ public class UIDebug : Window
             {
                 MonsterPortrait portraitCopy = CreatePortrait(null, definition, OnPlayerMonsterRemove, OnMonsterHeld);
                 m_playerSelectedPortraits.Add(portraitCopy);
-                m_playerMonsters.Add(portrait.Monster);
+                m_playerMonsters.Add(definition);
             }
         }
         else
@@ -326,7 +326,7 @@ public class UIDebug : Window
             {
                 MonsterPortrait portraitCopy = CreatePortrait(null, definition, OnOpponentMonsterRemove, OnMonsterHeld);
                 m_opponentSelectedPortraits.Add(portraitCopy);
-                m_opponentMonsters.Add(portrait.Monster);
+                m_opponentMonsters.Add(definition);
             }
         }
 

@@ -250,14 +250,12 @@ public class BattleTests
 	}
 
 	/// <summary>
-	/// A player who has won node 1 starts node 2 from BattleContext.StartBattle, as MonsterSelectContext.Commit does,
-	/// and the flow reaches the Game state.
+	/// The window flow from the first state into Game (its scene given by scene, if any) and on to its ends.
 	/// </summary>
-	static StandInServer StartNodeTwo(out WindowFlow windows, Action<UnityEngine.SceneManagement.Scene> scene = null)
+	static FlowMachine GameFlow(string first, Action<UnityEngine.SceneManagement.Scene> scene)
 	{
-		StandInServer server = LogIn(1);
 		FlowMachine flow = ScriptableObject.CreateInstance<FlowMachine>();
-		AddState(flow, "Map", "Game");
+		AddState(flow, first, "Game");
 		State game = AddState(flow, "Game", "Won", "Lost", "Exit");
 		if (scene != null)
 		{
@@ -269,10 +267,26 @@ public class BattleTests
 		AddState(flow, "Won");
 		AddState(flow, "Lost");
 		AddState(flow, "Exit");
-		windows = TestGame.Make<WindowFlow>();
+		return flow;
+	}
+
+	static WindowFlow StartFlow(FlowMachine flow, string first)
+	{
+		WindowFlow windows = TestGame.Make<WindowFlow>();
 		TestGame.SetField(windows, "m_flowAsset", flow);
-		TestGame.SetField(windows, "m_defaultState", "Map");
+		TestGame.SetField(windows, "m_defaultState", first);
 		windows.gameObject.SetActive(true);
+		return windows;
+	}
+
+	/// <summary>
+	/// A player who has won node 1 starts node 2 from BattleContext.StartBattle, as MonsterSelectContext.Commit does,
+	/// and the flow reaches the Game state.
+	/// </summary>
+	static StandInServer StartNodeTwo(out WindowFlow windows, Action<UnityEngine.SceneManagement.Scene> scene = null)
+	{
+		StandInServer server = LogIn(1);
+		windows = StartFlow(GameFlow("Map", scene), "Map");
 
 		PlayerState player = PlayerState.Instance;
 		MapNode node = player.Map.City.Nodes[1];
@@ -323,8 +337,8 @@ public class BattleTests
 	}
 
 	/// <summary>
-	/// Plays the human's side: picks, matches gems through the board's touch events, attacks when out of turns and taps
-	/// through the skip area, until done() or the Game state is left.
+	/// Plays the human's side: picks, matches gems through the board's touch events, attacks when out of turns, taps a
+	/// target when there are several and taps through the skip area, until done() or the Game state is left.
 	/// </summary>
 	static bool Play(Battle battle, WindowFlow windows, Func<bool> done)
 	{
@@ -357,6 +371,10 @@ public class BattleTests
 			else if (flow.CurrentState == BattleFlow.State.BoardStart && human.RemainingTurnCount == 0)
 			{
 				battle.PlayerMonster.MonstersCard.AttackPressed?.Invoke(battle.PlayerMonster);
+			}
+			else if (flow.CurrentState == BattleFlow.State.CombatStart)
+			{
+				battle.OpponentMonsters.Where(m => m.Health.Alive).ToList().ForEach(m => m.MonstersCard.CardPressed?.Invoke(m.MonstersCard));
 			}
 			return false;
 		}, 20000);
@@ -395,6 +413,71 @@ public class BattleTests
 		Assert.Equal(3, TestGame.ServerUser(server).MapStars[2]);
 		Assert.Equal(soft + 50, TestGame.ServerUser(server).Wallet["soft"]);
 		Assert.Equal(soft + 50, PlayerState.Instance.Wallet.SoftCurrency);
+		server.Stop();
+	}
+
+	/// <summary>
+	/// A button press inside a frame, as the event system makes it (so Destroy waits for the frame's end).
+	/// </summary>
+	static IEnumerator Press(Action press)
+	{
+		yield return null;
+		press();
+	}
+
+	/// <summary>
+	/// The debug screen: entering the Debug state shows UIDebug, which fills its grid from the monster data and its
+	/// layout list from BoardLayoutsDatabase; Add Random picks three monsters a side, a tap takes one of the player's off
+	/// again, and Play starts a DebugBattle of the rest on that layout, won on the board with no server call.
+	/// </summary>
+	[Fact]
+	public void ADebugBattleFromUIDebugIsWonOnTheBoard()
+	{
+		StandInServer server = LogIn(1);
+		Battle battle = null;
+		FlowMachine flow = GameFlow("Debug", scene => battle = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Scenes/Game")).GetComponentInChildren<Battle>(true));
+		TestGame.Make<CascadedResourceLoader>().gameObject.SetActive(true);
+		UIDebug debug = TestGame.Make<UIDebug>(depth: 3);
+		TestGame.SetField(debug, "m_name", "Debug");
+		debug.PrefabPortrait.gameObject.AddComponent<Animator>();
+		UITierStars stars = TestGame.Make<UITierStars>();
+		stars.transform.SetParent(debug.PrefabPortrait.transform, false);
+		stars.StarContainer = new StarContainer
+		{
+			InnerStars = Enumerable.Range(0, 7).Select(i => new GameObject("Star").AddComponent<Image>()).ToArray(),
+			OuterStars = Enumerable.Range(0, 7).Select(i => new GameObject("Outline").AddComponent<Image>()).ToArray(),
+		};
+		stars.gameObject.SetActive(true);
+		debug.WindowRoot.SetActive(false);
+		debug.WindowFlow = flow;
+		debug.PlayerSlots = Enumerable.Range(0, 4).Select(i => new GameObject("PlayerSlot")).ToList();
+		debug.OpponentSlots = Enumerable.Range(0, 3).Select(i => new GameObject("OpponentSlot")).ToList();
+		debug.RandomLayout = BoardLayoutsDatabase.Instance.All[0];
+		debug.TogglePlayer.onValueChanged.AddListener(debug.UITogglePlayer);
+		debug.gameObject.SetActive(true);
+		WindowFlow windows = StartFlow(flow, "Debug");
+		TestGame.RunUntil(() => debug.Showing && debug.DropdownLayouts.options.Count > 0);
+		Assert.Equal(new[] { "Select", "layout1" }, debug.DropdownLayouts.options.Select(o => o.text));
+		Assert.Equal(Singleton<MonsterFactory>.Instance.MonstersData.MonsterDescriptions.Count, debug.Grid.transform.childCount);
+
+		TestGame.Run(Press(debug.UIAddRandom));
+		MonsterPortrait picked = debug.PlayerSlots[0].GetComponentInChildren<MonsterPortrait>(true);
+		TestGame.Run(Press(picked.OnClicked));
+		Assert.DoesNotContain(picked.Monster, debug.m_playerMonsters);
+		Assert.Equal(2, debug.m_playerMonsters.Count);
+		Assert.Equal(3, debug.m_opponentMonsters.Select(m => m.MonsterIdentifier).Distinct().Count());
+		TestGame.Run(Press(debug.UIPlay));
+		TestGame.RunUntil(() => battle != null && battle.isActiveAndEnabled);
+		Assert.Equal(BattleType.Debug, Singleton<BattleContext>.Instance.BattleType);
+		Assert.Equal(debug.m_playerMonsters, battle.PlayerMonsters.Select(m => m.Definition));
+		Assert.All(battle.PlayerMonsters, m => Assert.Equal(Player.Type.Human, m.Definition.Player));
+		Assert.Equal("layout1", UIDebug.LastLayoutSelection);
+
+		Assert.True(Play(battle, windows, () => false));
+		Assert.Empty(Engine.Exceptions);
+		Assert.Equal("Won", windows.ActiveState.Name);
+		Assert.Equal(Player.Type.Human, Singleton<BattleContext>.Instance.Winner);
+		Assert.DoesNotContain(server.Calls, call => call.Contains("battle"));
 		server.Stop();
 	}
 
