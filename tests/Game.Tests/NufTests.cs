@@ -69,8 +69,8 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// The first battle's loading screen is the versus intro, a prefab of art the stand-in has no asset for: the
-		/// loading stops there, after the decision has started node 1 and set its battle up.
+		/// The decision starts node 1 behind the first battle's loading screen (the versus intro's blank placeholder) and
+		/// the flow enters Game.
 		/// </summary>
 		[Fact]
 		public void ANewPlayerIsSentIntoTheFirstBattleOnNodeOne()
@@ -82,13 +82,13 @@ namespace Game.Tests
 			StandInServer.MapProgress map = server.MapOf(user.Id);
 
 			SceneSingleton<BootLoader>.Instance.GetComponentInChildren<BootSpinner>(true).LoadingVsPrefab = new PrefabResourceObject { ResourceName = "LoadingVs" };
-			Boot();
-			Assert.True(Engine.RunUntil(() => map.Nodes.ContainsKey("0:1") && Engine.Exceptions.Count > 0, 600));
+			TestGame.Make<WindowManager>().gameObject.SetActive(true);
+			WindowFlow windows = Boot();
+			TestGame.RunUntil(() => windows.ActiveState != null && windows.ActiveState.Name == "Game");
 
 			Assert.Equal(0x08, map.Nodes["0:1"]);
 			Assert.Same(PlayerState.Instance.Map.City.Nodes[0], BattleContext.Instance.BattleState);
 			Assert.Equal(PlayerState.Instance.Monsters, BattleContext.Instance.PlayerMonsterDefinitions);
-			Assert.All(Engine.Exceptions, e => Assert.Contains("BootSpinner.Show", e.StackTrace));
 			server.Stop();
 		}
 
