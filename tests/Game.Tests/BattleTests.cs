@@ -233,30 +233,14 @@ public class BattleTests
 		return server;
 	}
 
-	static State AddState(FlowMachine flow, string name, params string[] next)
-	{
-		State state = ScriptableObject.CreateInstance<State>();
-		state.name = name;
-		TestGame.SetField(state, "m_parent", flow);
-		flow.AddState(state);
-		foreach (string to in next)
-		{
-			Trigger trigger = ScriptableObject.CreateInstance<Trigger>();
-			trigger.name = to;
-			trigger.Construct(state, to);
-			TestGame.GetField<List<Trigger>>(state, "m_triggers").Add(trigger);
-		}
-		return state;
-	}
-
 	/// <summary>
 	/// The window flow from the first state into Game (its scene given by scene, if any) and on to its ends.
 	/// </summary>
 	static FlowMachine GameFlow(string first, Action<UnityEngine.SceneManagement.Scene> scene)
 	{
 		FlowMachine flow = ScriptableObject.CreateInstance<FlowMachine>();
-		AddState(flow, first, "Game");
-		State game = AddState(flow, "Game", "Won", "Lost", "Exit");
+		TestGame.AddState(flow, first, null, "Game");
+		State game = TestGame.AddState(flow, "Game", null, "Won", "Lost", "Exit");
 		if (scene != null)
 		{
 			SceneStateBehaviour loader = ScriptableObject.CreateInstance<SceneStateBehaviour>();
@@ -264,19 +248,10 @@ public class BattleTests
 			Engine.SceneContent["Game"] = scene;
 			TestGame.SetField(game, "m_behaviour", loader);
 		}
-		AddState(flow, "Won");
-		AddState(flow, "Lost");
-		AddState(flow, "Exit");
+		TestGame.AddState(flow, "Won", null);
+		TestGame.AddState(flow, "Lost", null);
+		TestGame.AddState(flow, "Exit", null);
 		return flow;
-	}
-
-	static WindowFlow StartFlow(FlowMachine flow, string first)
-	{
-		WindowFlow windows = TestGame.Make<WindowFlow>();
-		TestGame.SetField(windows, "m_flowAsset", flow);
-		TestGame.SetField(windows, "m_defaultState", first);
-		windows.gameObject.SetActive(true);
-		return windows;
 	}
 
 	/// <summary>
@@ -286,7 +261,7 @@ public class BattleTests
 	static StandInServer StartNodeTwo(out WindowFlow windows, Action<UnityEngine.SceneManagement.Scene> scene = null)
 	{
 		StandInServer server = LogIn(1);
-		windows = StartFlow(GameFlow("Map", scene), "Map");
+		windows = TestGame.StartFlow(GameFlow("Map", scene), "Map");
 
 		PlayerState player = PlayerState.Instance;
 		MapNode node = player.Map.City.Nodes[1];
@@ -455,7 +430,7 @@ public class BattleTests
 		debug.RandomLayout = BoardLayoutsDatabase.Instance.All[0];
 		debug.TogglePlayer.onValueChanged.AddListener(debug.UITogglePlayer);
 		debug.gameObject.SetActive(true);
-		WindowFlow windows = StartFlow(flow, "Debug");
+		WindowFlow windows = TestGame.StartFlow(flow, "Debug");
 		TestGame.RunUntil(() => debug.Showing && debug.DropdownLayouts.options.Count > 0);
 		Assert.Equal(new[] { "Select", "layout1" }, debug.DropdownLayouts.options.Select(o => o.text));
 		Assert.Equal(Singleton<MonsterFactory>.Instance.MonstersData.MonsterDescriptions.Count, debug.Grid.transform.childCount);

@@ -1,7 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine;
+using Game.Tests;
 using Xunit;
 
 [Collection("Engine")]
@@ -35,65 +35,18 @@ public class FlowMachineTests
 		}
 	}
 
-	static T Make<T>(string name) where T : ScriptableObject
-	{
-		T asset = ScriptableObject.CreateInstance<T>();
-		asset.name = name;
-		return asset;
-	}
-
-	static void Set(object target, string field, object value)
-	{
-		for (System.Type t = target.GetType(); t != null; t = t.BaseType)
-		{
-			FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
-			if (f != null)
-			{
-				f.SetValue(target, value);
-				return;
-			}
-		}
-		throw new System.MissingFieldException(field);
-	}
-
-	static T AddState<T>(FlowMachine machine, string name, StateBehaviour behaviour, State parent = null) where T : State
-	{
-		T state = Make<T>(name);
-		Set(state, "m_parent", parent ?? machine);
-		Set(state, "m_behaviour", behaviour);
-		machine.AddState(state);
-		return state;
-	}
-
-	static void AddTrigger(State from, Trigger trigger, string destination)
-	{
-		trigger.Construct(from, destination);
-		((List<Trigger>)typeof(State).GetField("m_triggers", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(from)).Add(trigger);
-	}
-
-	static WindowFlow StartFlow(FlowMachine machine, string defaultState)
-	{
-		var go = new GameObject("WindowFlow");
-		go.SetActive(false);
-		WindowFlow flow = go.AddComponent<WindowFlow>();
-		Set(flow, "m_flowAsset", machine);
-		Set(flow, "m_defaultState", defaultState);
-		go.SetActive(true);
-		return flow;
-	}
-
 	[Fact]
 	public void EntersTheDefaultStateThenLeavesItOnATrigger()
 	{
 		Engine.Reset();
 		RecordingBehaviour.Steps.Clear();
-		FlowMachine machine = Make<FlowMachine>("Flow");
-		ParallelStateBehaviour boot = Make<ParallelStateBehaviour>("Boot").Construct(Make<RecordingBehaviour>("BootScene"), Make<RecordingBehaviour>("BootDecision"));
-		State bootState = AddState<State>(machine, "Boot", boot);
-		State mapState = AddState<State>(machine, "Map", Make<RecordingBehaviour>("MapScreen"));
-		AddTrigger(bootState, Make<Trigger>("Map"), "Map");
+		FlowMachine machine = TestGame.Asset<FlowMachine>("Flow");
+		ParallelStateBehaviour boot = TestGame.Asset<ParallelStateBehaviour>("Boot").Construct(TestGame.Asset<RecordingBehaviour>("BootScene"), TestGame.Asset<RecordingBehaviour>("BootDecision"));
+		State bootState = TestGame.AddState(machine, "Boot", boot);
+		State mapState = TestGame.AddState(machine, "Map", TestGame.Asset<RecordingBehaviour>("MapScreen"));
+		TestGame.AddTrigger(bootState, TestGame.Asset<Trigger>("Map"), "Map");
 
-		WindowFlow flow = StartFlow(machine, "Boot");
+		WindowFlow flow = TestGame.StartFlow(machine, "Boot");
 		Assert.True(Engine.RunUntil(() => RecordingBehaviour.Steps.Count == 2, 100));
 		Assert.Same(bootState, flow.ActiveState);
 		Assert.Equal(new[] { "enter BootScene", "enter BootDecision" }, RecordingBehaviour.Steps);
@@ -111,13 +64,13 @@ public class FlowMachineTests
 	{
 		Engine.Reset();
 		RecordingBehaviour.Steps.Clear();
-		FlowMachine machine = Make<FlowMachine>("Flow");
-		State mapState = AddState<State>(machine, "Map", Make<RecordingBehaviour>("MapScreen"));
-		ContextBehaviour details = Make<ContextBehaviour>("Details");
-		SubState detailsState = AddState<SubState>(machine, "MonsterDetails", details);
-		AddTrigger(mapState, Make<TriggerType<int>>("MonsterDetails"), "MonsterDetails");
+		FlowMachine machine = TestGame.Asset<FlowMachine>("Flow");
+		State mapState = TestGame.AddState(machine, "Map", TestGame.Asset<RecordingBehaviour>("MapScreen"));
+		ContextBehaviour details = TestGame.Asset<ContextBehaviour>("Details");
+		SubState detailsState = TestGame.AddState<SubState>(machine, "MonsterDetails", details);
+		TestGame.AddTrigger(mapState, TestGame.Asset<TriggerType<int>>("MonsterDetails"), "MonsterDetails");
 
-		WindowFlow flow = StartFlow(machine, "Map");
+		WindowFlow flow = TestGame.StartFlow(machine, "Map");
 		Assert.True(Engine.RunUntil(() => flow.ActiveState == mapState, 100));
 
 		Assert.Same(detailsState, flow.Trigger("MonsterDetails", 42));
@@ -132,13 +85,14 @@ public class FlowMachineTests
 	{
 		Engine.Reset();
 		RecordingBehaviour.Steps.Clear();
-		FlowMachine machine = Make<FlowMachine>("Flow");
-		State mapState = AddState<State>(machine, "Map", Make<RecordingBehaviour>("MapScreen"));
-		State hubState = AddState<State>(machine, "AllianceHub", Make<RecordingBehaviour>("Hub"));
-		State membersState = AddState<State>(machine, "AllianceMembers", Make<RecordingBehaviour>("Members"), hubState);
-		AddTrigger(mapState, Make<Trigger>("AllianceMembers"), "AllianceMembers");
+		FlowMachine machine = TestGame.Asset<FlowMachine>("Flow");
+		State mapState = TestGame.AddState(machine, "Map", TestGame.Asset<RecordingBehaviour>("MapScreen"));
+		State hubState = TestGame.AddState(machine, "AllianceHub", TestGame.Asset<RecordingBehaviour>("Hub"));
+		State membersState = TestGame.AddState(machine, "AllianceMembers", TestGame.Asset<RecordingBehaviour>("Members"));
+		TestGame.SetField(membersState, "m_parent", hubState);
+		TestGame.AddTrigger(mapState, TestGame.Asset<Trigger>("AllianceMembers"), "AllianceMembers");
 
-		WindowFlow flow = StartFlow(machine, "Map");
+		WindowFlow flow = TestGame.StartFlow(machine, "Map");
 		Assert.True(Engine.RunUntil(() => flow.ActiveState == mapState, 100));
 		flow.Trigger("AllianceMembers");
 		Assert.True(Engine.RunUntil(() => flow.ActiveState == membersState, 100));

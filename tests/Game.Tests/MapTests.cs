@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Reflection;
 using Definitions;
 using MM.Online;
 using MM.Online.Models;
@@ -44,28 +43,6 @@ namespace Game.Tests
 			Engine.Reset();
 		}
 
-		internal static T Asset<T>(string name) where T : ScriptableObject
-		{
-			T asset = ScriptableObject.CreateInstance<T>();
-			asset.name = name;
-			return asset;
-		}
-
-		internal static State AddState(FlowMachine machine, string name, StateBehaviour behaviour)
-		{
-			State state = Asset<State>(name);
-			TestGame.SetField(state, "m_parent", machine);
-			TestGame.SetField(state, "m_behaviour", behaviour);
-			machine.AddState(state);
-			return state;
-		}
-
-		internal static void AddTrigger(State from, Trigger trigger, string destination)
-		{
-			trigger.Construct(from, destination);
-			((List<Trigger>)typeof(State).GetField("m_triggers", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(from)).Add(trigger);
-		}
-
 		/// <summary>
 		/// What the Boot scene and the loader give the map: the online services and the player state, the game
 		/// manifest with the databases the map reads, the window flow on "Map", and the player logged in.
@@ -73,22 +50,17 @@ namespace Game.Tests
 		private PlayerState StartGame()
 		{
 			m_server = TestGame.Start();
-			FlowMachine machine = Asset<FlowMachine>("Flow");
-			State map = AddState(machine, "Map", null);
-			m_nodeState = Asset<MapNodeRecorder>("MapNode");
-			m_cleanupState = Asset<CleanupRecorder>("CleanupReward");
-			AddState(machine, "MapNode", m_nodeState);
-			AddState(machine, "Story", Asset<StoryRecorder>("Story"));
-			AddState(machine, "CleanupReward", m_cleanupState);
-			AddTrigger(map, Asset<TriggerType<MapNode>>("MapNode"), "MapNode");
-			AddTrigger(map, Asset<TriggerType<StoryScreenContext>>("Story"), "Story");
-			AddTrigger(map, Asset<TriggerType<MapService.CleanupRewardResponse>>("CleanupReward"), "CleanupReward");
-			GameObject flowObject = new GameObject("WindowFlow");
-			flowObject.SetActive(false);
-			m_flow = flowObject.AddComponent<WindowFlow>();
-			TestGame.SetField(m_flow, "m_flowAsset", machine);
-			TestGame.SetField(m_flow, "m_defaultState", "Map");
-			flowObject.SetActive(true);
+			FlowMachine machine = TestGame.Asset<FlowMachine>("Flow");
+			State map = TestGame.AddState(machine, "Map", null);
+			m_nodeState = TestGame.Asset<MapNodeRecorder>("MapNode");
+			m_cleanupState = TestGame.Asset<CleanupRecorder>("CleanupReward");
+			TestGame.AddState(machine, "MapNode", m_nodeState);
+			TestGame.AddState(machine, "Story", TestGame.Asset<StoryRecorder>("Story"));
+			TestGame.AddState(machine, "CleanupReward", m_cleanupState);
+			TestGame.AddTrigger(map, TestGame.Asset<TriggerType<MapNode>>("MapNode"), "MapNode");
+			TestGame.AddTrigger(map, TestGame.Asset<TriggerType<StoryScreenContext>>("Story"), "Story");
+			TestGame.AddTrigger(map, TestGame.Asset<TriggerType<MapService.CleanupRewardResponse>>("CleanupReward"), "CleanupReward");
+			m_flow = TestGame.StartFlow(machine, "Map");
 
 			Assert.True(Engine.RunUntil(() => m_flow.ActiveState == map, 100));
 			Engine.Exceptions.Clear();
@@ -242,16 +214,11 @@ namespace Game.Tests
 		{
 			m_server = TestGame.Start();
 			MelriLor.Core.Singleton<TutorialManager>.Instance.Init();
-			FlowMachine machine = MapTests.Asset<FlowMachine>("Flow");
-			State map = MapTests.AddState(machine, "Map", null);
-			State crew = MapTests.AddState(machine, "PlayerMonster", null);
-			MapTests.AddTrigger(map, MapTests.Asset<Trigger>("PlayerMonster"), "PlayerMonster");
-			GameObject flowObject = new GameObject("WindowFlow");
-			flowObject.SetActive(false);
-			WindowFlow flow = flowObject.AddComponent<WindowFlow>();
-			TestGame.SetField(flow, "m_flowAsset", machine);
-			TestGame.SetField(flow, "m_defaultState", "Map");
-			flowObject.SetActive(true);
+			FlowMachine machine = TestGame.Asset<FlowMachine>("Flow");
+			State map = TestGame.AddState(machine, "Map", null);
+			State crew = TestGame.AddState(machine, "PlayerMonster", null);
+			TestGame.AddTrigger(map, TestGame.Asset<Trigger>("PlayerMonster"), "PlayerMonster");
+			WindowFlow flow = TestGame.StartFlow(machine, "Map");
 			TestGame.Make<WindowManager>().gameObject.SetActive(true);
 			TutorialView view = TestGame.Make<TutorialView>();
 			view.Darkenator.transform.SetParent(view.Raycaster.transform, false);
@@ -270,7 +237,7 @@ namespace Game.Tests
 			GameObject enter = TestGame.GetField<GameObject>(popup, "m_enterButton");
 			TutorialObject target = enter.AddComponent<TutorialObject>();
 			target.RectTransform = (RectTransform)enter.transform;
-			TutorialStep step = MapTests.Asset<TutorialStep>("NodeSummaryEnter");
+			TutorialStep step = TestGame.Asset<TutorialStep>("NodeSummaryEnter");
 			step.DialogueKeys = new List<string> { "TUTORIAL_ENTER" };
 			GameObject tutorial = new GameObject("Tutorial");
 			tutorial.SetActive(false);

@@ -28,23 +28,6 @@ namespace Game.Tests
 			});
 		}
 
-		static State AddState(FlowMachine flow, string name, StateBehaviour behaviour, params string[] next)
-		{
-			State state = ScriptableObject.CreateInstance<State>();
-			state.name = name;
-			TestGame.SetField(state, "m_parent", flow);
-			TestGame.SetField(state, "m_behaviour", behaviour);
-			flow.AddState(state);
-			foreach (string to in next)
-			{
-				Trigger trigger = ScriptableObject.CreateInstance<Trigger>();
-				trigger.name = to;
-				trigger.Construct(state, to);
-				TestGame.GetField<List<Trigger>>(state, "m_triggers").Add(trigger);
-			}
-			return state;
-		}
-
 		/// <summary>
 		/// The Boot state with its decision, as the boot reaches it once loaded, and the two states it leads to.
 		/// </summary>
@@ -58,14 +41,10 @@ namespace Game.Tests
 			decision.FirstTime = "Game";
 			decision.OtherTime = "Map";
 			FlowMachine flow = ScriptableObject.CreateInstance<FlowMachine>();
-			AddState(flow, "Boot", decision, "Map", "Game");
-			AddState(flow, "Map", null);
-			AddState(flow, "Game", null);
-			WindowFlow windows = TestGame.Make<WindowFlow>();
-			TestGame.SetField(windows, "m_flowAsset", flow);
-			TestGame.SetField(windows, "m_defaultState", "Boot");
-			windows.gameObject.SetActive(true);
-			return windows;
+			TestGame.AddState(flow, "Boot", decision, "Map", "Game");
+			TestGame.AddState(flow, "Map", null);
+			TestGame.AddState(flow, "Game", null);
+			return TestGame.StartFlow(flow, "Boot");
 		}
 
 		/// <summary>

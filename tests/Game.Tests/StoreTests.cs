@@ -393,32 +393,16 @@ namespace Game.Tests
 			}
 		}
 
-		private static State AddState<T>(FlowMachine machine, string name, StateBehaviour behaviour) where T : State
-		{
-			T state = ScriptableObject.CreateInstance<T>();
-			state.name = name;
-			TestGame.SetField(state, "m_parent", machine);
-			TestGame.SetField(state, "m_behaviour", behaviour);
-			machine.AddState(state);
-			return state;
-		}
-
 		/// <summary>
 		/// A WindowFlow entered at a blank "Map" with one trigger to the given screen's state, as the game's flow asset would hold them.
 		/// </summary>
 		private static WindowFlow StartFlow<TContext, TState>(string screen, StateBehaviour behaviour, out State screenState) where TState : State
 		{
 			FlowMachine machine = ScriptableObject.CreateInstance<FlowMachine>();
-			State map = AddState<State>(machine, "Map", ScriptableObject.CreateInstance<OfferScreen>());
-			screenState = AddState<TState>(machine, screen, behaviour);
-			Trigger trigger = ScriptableObject.CreateInstance<TriggerType<TContext>>();
-			trigger.name = screen;
-			trigger.Construct(map, screen);
-			TestGame.GetField<List<Trigger>>(map, "m_triggers").Add(trigger);
-			WindowFlow flow = TestGame.Make<WindowFlow>();
-			TestGame.SetField(flow, "m_flowAsset", machine);
-			TestGame.SetField(flow, "m_defaultState", "Map");
-			flow.gameObject.SetActive(true);
+			State map = TestGame.AddState(machine, "Map", ScriptableObject.CreateInstance<OfferScreen>());
+			screenState = TestGame.AddState<TState>(machine, screen, behaviour);
+			TestGame.AddTrigger(map, TestGame.Asset<TriggerType<TContext>>(screen), screen);
+			WindowFlow flow = TestGame.StartFlow(machine, "Map");
 			TestGame.RunUntil(() => flow.ActiveState == map);
 			return flow;
 		}

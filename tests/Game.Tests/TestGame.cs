@@ -230,6 +230,56 @@ namespace Game.Tests
 			done();
 		}
 
+		/// <summary>
+		/// A named asset, as the project holds it.
+		/// </summary>
+		internal static T Asset<T>(string name) where T : ScriptableObject
+		{
+			T asset = ScriptableObject.CreateInstance<T>();
+			asset.name = name;
+			return asset;
+		}
+
+		/// <summary>
+		/// A state of the flow asset, as the game's asset holds it: in the machine, with its behaviour and a plain
+		/// trigger to each state named in next.
+		/// </summary>
+		internal static T AddState<T>(FlowMachine machine, string name, StateBehaviour behaviour, params string[] next) where T : State
+		{
+			T state = Asset<T>(name);
+			SetField(state, "m_parent", machine);
+			SetField(state, "m_behaviour", behaviour);
+			machine.AddState(state);
+			foreach (string to in next)
+			{
+				AddTrigger(state, Asset<Trigger>(to), to);
+			}
+			return state;
+		}
+
+		internal static State AddState(FlowMachine machine, string name, StateBehaviour behaviour, params string[] next)
+		{
+			return AddState<State>(machine, name, behaviour, next);
+		}
+
+		internal static void AddTrigger(State from, Trigger trigger, string destination)
+		{
+			trigger.Construct(from, destination);
+			GetField<System.Collections.Generic.List<Trigger>>(from, "m_triggers").Add(trigger);
+		}
+
+		/// <summary>
+		/// The scene's WindowFlow on the flow asset; its Awake enters the first state.
+		/// </summary>
+		internal static WindowFlow StartFlow(FlowMachine machine, string first)
+		{
+			WindowFlow windows = Make<WindowFlow>();
+			SetField(windows, "m_flowAsset", machine);
+			SetField(windows, "m_defaultState", first);
+			windows.gameObject.SetActive(true);
+			return windows;
+		}
+
 		internal static PlayerState Player
 		{
 			get { return Singleton<PlayerState>.Instance; }
