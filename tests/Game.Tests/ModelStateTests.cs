@@ -32,16 +32,6 @@ namespace Game.Tests
 			Engine.Reset();
 		}
 
-		private static Dictionary<string, object> Tree(params object[] pairs)
-		{
-			var tree = new Dictionary<string, object>();
-			for (int i = 0; i < pairs.Length; i += 2)
-			{
-				tree[(string)pairs[i]] = pairs[i + 1];
-			}
-			return tree;
-		}
-
 		[Fact]
 		public void LoginReplyWalletReachesThePlayerStateAndRepeatsAbsolute()
 		{
@@ -73,8 +63,8 @@ namespace Game.Tests
 			PlayerState state = Singleton<PlayerState>.Instance;
 
 			Alliance alliance = new Alliance();
-			alliance.SyncFrom(ServerAlliance.CreateFromDataTree(Tree("id", 9L, "n", "Wolves", "mc", 3L, "c", 20L, "ilc", 12L,
-				"lvl", 4L, "xp", 350L, "maxlvl", 4L, "su", Tree("lu", 2L))));
+			alliance.SyncFrom(ServerAlliance.CreateFromDataTree(TestGame.Tree("id", 9L, "n", "Wolves", "mc", 3L, "c", 20L, "ilc", 12L,
+				"lvl", 4L, "xp", 350L, "maxlvl", 4L, "su", TestGame.Tree("lu", 2L))));
 			Assert.Equal(4, alliance.Level);
 			Assert.Equal(350, alliance.Exp);
 			Assert.True(alliance.AtMaxLevel);
@@ -84,15 +74,15 @@ namespace Game.Tests
 			alliance.UpdateMemberCount(4);
 			Assert.Equal(4, alliance.MemberCount);
 
-			AllianceMember leader = AllianceMember.CreateFromDataTree(Tree("name", "leader", "permission_mask", 0xFL, "user_id", 5L,
-				"alias", "Ana", "master_level", 30L, "vip", true, "henchman", Tree("id", 71L, "m", "flame_imp", "t", 2L, "s", 0L, "l", 9L, "ul", 9L, "h", 100L, "ht", 0L, "xp", 0L)));
+			AllianceMember leader = AllianceMember.CreateFromDataTree(TestGame.Tree("name", "leader", "permission_mask", 0xFL, "user_id", 5L,
+				"alias", "Ana", "master_level", 30L, "vip", true, "henchman", TestGame.Tree("id", 71L, "m", "flame_imp", "t", 2L, "s", 0L, "l", 9L, "ul", 9L, "h", 100L, "ht", 0L, "xp", 0L)));
 			Assert.Equal(AllianceMember.RoleType.Leader, leader.GetRoleType());
 			Assert.True(leader.MemberRole.HasPermission("kick_member"));
 			Assert.Equal("flame_imp", leader.Henchman.Type);
 
-			AllianceMember demoted = AllianceMember.CreateFromDataTree(Tree("name", "member", "permission_mask", 0L, "user_id", 5L, "alias", "Ana"));
+			AllianceMember demoted = AllianceMember.CreateFromDataTree(TestGame.Tree("name", "member", "permission_mask", 0L, "user_id", 5L, "alias", "Ana"));
 			Assert.False(demoted.MemberRole.HasPermission("kick_member"));
-			Assert.Null(AllianceMember.CreateFromDataTree(Tree("name", "member", "user_id", 6L)));
+			Assert.Null(AllianceMember.CreateFromDataTree(TestGame.Tree("name", "member", "user_id", 6L)));
 
 			state.Alliance.OnServerMembers(new List<AllianceMember>() { leader });
 			state.Alliance.OnServerMembers(new List<AllianceMember>() { demoted });
@@ -108,15 +98,15 @@ namespace Game.Tests
 			Assert.False(alliance.RaidShield.IsPurchasedByMember);
 			Assert.Empty(alliance.Leaderboards.CurrentRankings);
 
-			alliance.OnRaidShield(RaidShield.CreateFromDataTree(Tree("end", 2000000000L, "length_hours", 8L,
-				"member", Tree("user_id", 5L, "alias", "Ana", "vip", true))));
+			alliance.OnRaidShield(RaidShield.CreateFromDataTree(TestGame.Tree("end", 2000000000L, "length_hours", 8L,
+				"member", TestGame.Tree("user_id", 5L, "alias", "Ana", "vip", true))));
 			Assert.Equal(8, alliance.RaidShield.ShieldLengthHour);
 			Assert.True(alliance.RaidShield.IsPurchasedByMember);
 			Assert.Equal(5L, alliance.RaidShield.ShieldPurchaseMember.MemberFenbelioId);
 			Assert.Equal(new DateTime(2033, 5, 18, 3, 33, 20), alliance.RaidShield.ShieldPurfiyEndDate);
 
 			var result = new AllianceService.AllianceLeaderboardResult();
-			result.Current.Add(ServerAllianceRank.CreateFromDataTree(Tree("alliance_id", 9L, "alliance_name", "Wolves", "rank", 1L)));
+			result.Current.Add(ServerAllianceRank.CreateFromDataTree(TestGame.Tree("alliance_id", 9L, "alliance_name", "Wolves", "rank", 1L)));
 			alliance.OnLeaderboards(result);
 			Assert.Single(alliance.Leaderboards.CurrentRankings);
 			Assert.Empty(alliance.Leaderboards.PreviousRankings);

@@ -7,40 +7,30 @@ namespace Game.Tests
 {
 	public class ModelTests
 	{
-		private static Dictionary<string, object> Tree(params object[] pairs)
-		{
-			var tree = new Dictionary<string, object>();
-			for (int i = 0; i < pairs.Length; i += 2)
-			{
-				tree[(string)pairs[i]] = pairs[i + 1];
-			}
-			return tree;
-		}
-
 		[Fact]
 		public void RewardsParseFromAnIdentifierOrATree()
 		{
 			Assert.Equal("gold_100", ServerReward.CreateFromDataTree("gold_100").RewardIdentifier);
 
-			ServerReward counted = ServerReward.CreateFromDataTree(Tree("rid", "shard_pack", "c", 3L));
+			ServerReward counted = ServerReward.CreateFromDataTree(TestGame.Tree("rid", "shard_pack", "c", 3L));
 			Assert.Equal("shard_pack", counted.RewardIdentifier);
 			Assert.Equal(3, counted.Count);
 
-			Assert.Equal(1, ServerReward.CreateFromDataTree(Tree("rid", "single")).Count);
-			Assert.Null(ServerReward.CreateFromDataTree(Tree("c", 2L)));
+			Assert.Equal(1, ServerReward.CreateFromDataTree(TestGame.Tree("rid", "single")).Count);
+			Assert.Null(ServerReward.CreateFromDataTree(TestGame.Tree("c", 2L)));
 			Assert.Null(ServerReward.CreateFromDataTree(42L));
 		}
 
 		[Fact]
 		public void AllianceLabAndRaidCostsParse()
 		{
-			AllianceLab lab = AllianceLab.CreateFromDataTree(Tree("red", 4L, "green", 1L, "blue", 0L, "dark", 7L, "light", 2L));
+			AllianceLab lab = AllianceLab.CreateFromDataTree(TestGame.Tree("red", 4L, "green", 1L, "blue", 0L, "dark", 7L, "light", 2L));
 			Assert.Equal(4, lab.FactionKeysRed);
 			Assert.Equal(7, lab.FactionKeysDark);
 			Assert.Equal(2, lab.FactionKeysLight);
 
 			// A colour the server sends no cost for cannot be raided: its cost stays null.
-			AllianceAttackCosts costs = AllianceAttackCosts.CreateFromDataTree(Tree("red", 3L, "dark", 5L, "light", 1L));
+			AllianceAttackCosts costs = AllianceAttackCosts.CreateFromDataTree(TestGame.Tree("red", 3L, "dark", 5L, "light", 1L));
 			Assert.Equal(3, costs.RedKeyCost);
 			Assert.Equal(5, costs.PrupleKeyCost);
 			Assert.Equal(1, costs.YellowKeyCost);
@@ -51,9 +41,9 @@ namespace Game.Tests
 		[Fact]
 		public void AllianceLevelingParsesCostsAndRates()
 		{
-			AllianceLevelingState state = AllianceLevelingState.CreateFromDataTree(Tree(
-				"costs", Tree("reset", 86400L, "soft_cost", 1000L, "premium_cost", 50L, "soft_value", 2000L),
-				"rewards", Tree("soft_rate", 0.5, "premium_rate", 2L)));
+			AllianceLevelingState state = AllianceLevelingState.CreateFromDataTree(TestGame.Tree(
+				"costs", TestGame.Tree("reset", 86400L, "soft_cost", 1000L, "premium_cost", 50L, "soft_value", 2000L),
+				"rewards", TestGame.Tree("soft_rate", 0.5, "premium_rate", 2L)));
 
 			Assert.Equal(new System.DateTime(1970, 1, 2, 0, 0, 0, System.DateTimeKind.Utc), state.Costs.ResetDateTime.Value.ToUniversalTime());
 			Assert.Equal(1000, state.Costs.SoftCurrencyCost);
@@ -64,7 +54,7 @@ namespace Game.Tests
 			Assert.Equal(2f, state.Rewards.PremiumXPRate);
 			Assert.Equal(0f, state.Rewards.AllianceXPRate);
 
-			AllianceLevelingState empty = AllianceLevelingState.CreateFromDataTree(Tree());
+			AllianceLevelingState empty = AllianceLevelingState.CreateFromDataTree(TestGame.Tree());
 			Assert.False(empty.Costs.ResetDateTime.HasValue);
 			Assert.NotNull(empty.Rewards);
 		}
@@ -72,14 +62,14 @@ namespace Game.Tests
 		[Fact]
 		public void WeeklyPayoutKeepsOnlyContributionsWithAnId()
 		{
-			AllianceLabWeeklyPayout payout = AllianceLabWeeklyPayout.CreateFromDataTree(Tree(
+			AllianceLabWeeklyPayout payout = AllianceLabWeeklyPayout.CreateFromDataTree(TestGame.Tree(
 				"user_cut", 120L, "rate", 0.25, "stash", 4000L, "payout", 1000L,
 				"contributions", new List<object>
 				{
-					Tree("id", 11L, "alias", "Ann", "material", 300L, "rank", 1L),
-					Tree("alias", "nobody"),
+					TestGame.Tree("id", 11L, "alias", "Ann", "material", 300L, "rank", 1L),
+					TestGame.Tree("alias", "nobody"),
 					"not a tree",
-					Tree("id", 12L, "rank", 2L)
+					TestGame.Tree("id", 12L, "rank", 2L)
 				}));
 
 			Assert.Equal(120, payout.UserCut);
@@ -97,8 +87,8 @@ namespace Game.Tests
 		public void TimelineOfferCountersKeepValuesTheMessageLeavesOut()
 		{
 			var offers = new TimelineOffers();
-			offers.Update(Tree("actions", 3L, "required_actions", 5L, "shows", 0L, "max_daily_shows", 2L));
-			offers.Update(Tree("actions", 6L));
+			offers.Update(TestGame.Tree("actions", 3L, "required_actions", 5L, "shows", 0L, "max_daily_shows", 2L));
+			offers.Update(TestGame.Tree("actions", 6L));
 
 			Assert.Equal(6, offers.CurrentActions);
 			Assert.Equal(5, offers.RequiredActions);

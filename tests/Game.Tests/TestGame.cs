@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.IO;
 using System.Diagnostics;
 using System.Reflection;
@@ -265,7 +266,7 @@ namespace Game.Tests
 		internal static void AddTrigger(State from, Trigger trigger, string destination)
 		{
 			trigger.Construct(from, destination);
-			GetField<System.Collections.Generic.List<Trigger>>(from, "m_triggers").Add(trigger);
+			GetField<List<Trigger>>(from, "m_triggers").Add(trigger);
 		}
 
 		/// <summary>
@@ -278,6 +279,19 @@ namespace Game.Tests
 			SetField(windows, "m_defaultState", first);
 			windows.gameObject.SetActive(true);
 			return windows;
+		}
+
+		/// <summary>
+		/// A reply's data tree from key, value pairs.
+		/// </summary>
+		internal static Dictionary<string, object> Tree(params object[] pairs)
+		{
+			var tree = new Dictionary<string, object>();
+			for (int i = 0; i < pairs.Length; i += 2)
+			{
+				tree[(string)pairs[i]] = pairs[i + 1];
+			}
+			return tree;
 		}
 
 		internal static PlayerState Player
