@@ -10,37 +10,26 @@ public static class MonsterAI
 {
 	public static Monster GetBestAttacker(List<Monster> attackers, List<Monster> defenders)
 	{
-		Monster best = null;
-		float bestWeight = float.MinValue;
-
-		for (int i = 0; i < attackers.Count; ++i)
-		{
-			Monster attacker = attackers[i];
-			float weight = Weigh(attacker.DefinitionBestAttacker, attacker, attackers, BestMatchup(attacker, defenders));
-
-			if (weight > bestWeight)
-			{
-				best = attacker;
-				bestWeight = weight;
-			}
-		}
-
-		return best;
+		return Heaviest(attackers, attacker => Weigh(attacker.DefinitionBestAttacker, attacker, attackers, BestMatchup(attacker, defenders)));
 	}
 
 	public static Monster GetBestTarget(Monster attacker, List<Monster> defenders)
 	{
+		return Heaviest(defenders, defender => Weigh(attacker.DefinitionBestTarget, defender, defenders, Matchup(attacker, defender)));
+	}
+
+	static Monster Heaviest(List<Monster> candidates, System.Func<Monster, float> weigh)
+	{
 		Monster best = null;
 		float bestWeight = float.MinValue;
 
-		for (int i = 0; i < defenders.Count; ++i)
+		for (int i = 0; i < candidates.Count; ++i)
 		{
-			Monster defender = defenders[i];
-			float weight = Weigh(attacker.DefinitionBestTarget, defender, defenders, Matchup(attacker, defender));
+			float weight = weigh(candidates[i]);
 
 			if (weight > bestWeight)
 			{
-				best = defender;
+				best = candidates[i];
 				bestWeight = weight;
 			}
 		}
