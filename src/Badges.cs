@@ -135,6 +135,21 @@ public static class Badges
     }
     #endregion
 
+    #region Gacha pool
+    public static bool HasNewThingInGachaPool()
+    {
+        object data = PrivateUserState.GetUserStateData(GetKey("g:new"));
+
+        return data == null ? true : Convert.ToBoolean(data);
+    }
+
+    public static void MarkNewThingInGachaPool(bool isNew)
+    {
+        PrivateUserState.SetUserStateData(GetKey("g:new"), isNew);
+        PrivateUserState.StoreLocalDataLocally();
+    }
+    #endregion
+
     #region key
     static string GetNewMonsterKey(int monsterIdentifier)
     {

@@ -6,7 +6,7 @@ using System.Collections.Generic;
 using UnityEngine;
 
 [System.Serializable]
-public class BattleWaveMonsters
+public partial class BattleWaveMonsters
 {
 	public List<Definitions.MonsterDefinition> OpponentMonsterDefinitions = new List<Definitions.MonsterDefinition>();
 	public List<Monster>						OpponentMonsters			= new List<Monster>();

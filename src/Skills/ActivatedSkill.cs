@@ -155,8 +155,7 @@ namespace Skills
                 // Leftover is the overflow, limited to the amount given. For example, charge 8 of
                 // 10 plus 5 gives 13 and returns 3.
                 toAdd = Mathf.Clamp(CurrentCharge - ChargeAmount, 0, amount);
-                // Its result is discarded, so CurrentCharge stays above ChargeAmount.
-                Mathf.Clamp(CurrentCharge, 0, ChargeAmount);
+                CurrentCharge = Mathf.Clamp(CurrentCharge, 0, ChargeAmount);
             }
 
             // Integer division: the result is the gem count when the kept charge is at least the

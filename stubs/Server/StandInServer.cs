@@ -340,16 +340,6 @@ namespace StandIn.Server
 
 			switch (path)
 			{
-				case "messaging/user_inbox_reward_state":
-					Dictionary<string, object> states = new Dictionary<string, object>();
-					if (args.TryGetValue("guids", out object guids) && guids is List<object>)
-					{
-						foreach (object guid in (List<object>)guids)
-						{
-							states[guid.ToString()] = false;
-						}
-					}
-					return states;
 				case "map/node/start":
 				case "map/node/end":
 				case "3/map/city/start":
@@ -358,16 +348,6 @@ namespace StandIn.Server
 				case "3/map/node/cleanup/finish": return this.AnswerMap(user, path, args);
 				case "battle/begin": return this.BattleBegin(user, args);
 				case "battle/submit": return this.BattleSubmit(user, args);
-				case "alliance": return args.ContainsKey("name") ? this.AllianceCreate(user, args) : this.AllianceOf(user);
-				case "alliance/leave":
-					Alliance left = this.Alliances.Find(a => a.Id == user.AllianceId);
-					if (left == null)
-					{
-						throw new Failure(400, 10004, "Not in an alliance");
-					}
-					left.Members.Remove(user.Id);
-					user.AllianceId = 0;
-					return new Dictionary<string, object>() { { "alliance", null } };
 			}
 
 			if (this.AnswerShop(path, user, args, out object shop))
@@ -459,46 +439,6 @@ namespace StandIn.Server
 			Dictionary<string, object> reply = this.PlayerState(user);
 			reply["exp"] = new Dictionary<string, object>() { { "user", userExp }, { "monsters", monsters } };
 			return reply;
-		}
-
-		private object AllianceCreate(User user, Dictionary<string, object> args)
-		{
-			if (user.AllianceId != 0)
-			{
-				throw new Failure(400, 10005, "Already in an alliance");
-			}
-
-			string name = Text(args, "name");
-			if (this.Alliances.Exists(a => string.Equals(a.Name, name, StringComparison.OrdinalIgnoreCase)))
-			{
-				throw new Failure(400, 10002, "Alliance name in use");
-			}
-
-			Alliance alliance = new Alliance() { Id = ++this.m_nextId, Name = name, Description = Text(args, "description"), Faction = Long(args, "ft"), InviteOn = !(args.TryGetValue("invite", out object invite) && invite is bool && !(bool)invite) };
-			alliance.Members.Add(user.Id);
-			this.Alliances.Add(alliance);
-			user.AllianceId = alliance.Id;
-			return this.AllianceOf(user);
-		}
-
-		private object AllianceOf(User user)
-		{
-			Alliance alliance = this.Alliances.Find(a => a.Id == user.AllianceId);
-			if (alliance == null)
-			{
-				throw new Failure(400, 10004, "Not in an alliance");
-			}
-
-			return new Dictionary<string, object>()
-			{
-				{ "alliance", new Dictionary<string, object>()
-					{
-						{ "id", alliance.Id }, { "n", alliance.Name }, { "d", alliance.Description }, { "f", alliance.Faction }, { "i", alliance.InviteOn },
-						{ "mc", (long)alliance.Members.Count }, { "lvl", 1L }, { "xp", 0L }, { "lg", 1L }, { "l", "english" }, { "r", "nz" }, { "c", 30L }, { "ilc", 0L }, { "maxlvl", 10L },
-					}
-				},
-				{ "role", new Dictionary<string, object>() { { "r", alliance.Members[0] == user.Id ? "leader" : "member" } } },
-			};
 		}
 	}
 }

@@ -24,8 +24,10 @@ namespace MelriLor.Advertising
 
         public bool AwardUser { get; protected set; }
 
+        public AdReward RewardUserState { get { return AwardUser ? AdReward.Rewarded : AdReward.None; } }
+
         private AdState m_state;
-        public AdState State 
+        public virtual AdState State
         {
             get { return m_state; }
             set 

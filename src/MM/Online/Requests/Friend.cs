@@ -53,9 +53,8 @@ namespace MM.Online.Requests
             
             PlayerService playerService = OnlineServiceManager.Instance.GetService<PlayerService>();
             var request = playerService.SetFriendHelper(m_monsterId);
-            // Only the outcome is used here; Status is left unset, unlike the other requests in
-            // this file.
             yield return request;
+            Status = request.Request.Status;
             if(request.IsSuccessful)
             {
                 IsSuccessful = true;

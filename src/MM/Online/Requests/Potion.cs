@@ -50,9 +50,7 @@ namespace MM.Online.Requests
 			yield return request.Wait();
 
 			Status = request.Request.Status;
-			// IsSuccessful is set even when the server call fails; check Status to tell the cases
-			// apart.
-			IsSuccessful = true;
+			IsSuccessful = request.IsSuccessful;
 
 			// Hidden on the normal path as well as on the login failure above.
 			RequestBlockerScreen.Instance.Hide();
