@@ -77,6 +77,7 @@ namespace MM.Online.Requests
 
 				Status = request.Request.Status;
 				IsSuccessful = request.IsSuccessful;
+				CleanupStarted = request.IsSuccessful && request.Data;
 			}
 		}
 
@@ -147,6 +148,7 @@ namespace MM.Online.Requests
 					if(autoRetry.Request.Data != null && autoRetry.Request.Data.IsSuccessful)
 					{
 						m_cleanResponse = autoRetry.Request.Data;
+						CleanupFinished = m_cleanResponse.NodeRewards.Count > 0;
 					}
 
 					IsSuccessful = true;
