@@ -299,6 +299,18 @@ namespace UnityEngine
 			return clone;
 		}
 
+		static bool IsEvent(Type type)
+		{
+			for (; type != null; type = type.BaseType)
+			{
+				if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(Events.UnityEventBase<>))
+				{
+					return true;
+				}
+			}
+			return false;
+		}
+
 		static void RemapFields(Object target, Dictionary<Object, Object> map)
 		{
 			for (Type t = target.GetType(); t != null && t != typeof(Object); t = t.BaseType)
@@ -328,6 +340,11 @@ namespace UnityEngine
 							}
 						}
 						f.SetValue(target, copy);
+					}
+					else if (value != null && IsEvent(value.GetType()))
+					{
+						// Listeners added at run time stay with the original, as in Unity.
+						f.SetValue(target, Activator.CreateInstance(value.GetType(), true));
 					}
 					else if (value is IList list && value.GetType().IsGenericType && typeof(Object).IsAssignableFrom(value.GetType().GetGenericArguments()[0]))
 					{
