@@ -4,8 +4,9 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// The city on the map: populates its zones in order, owns the map camera, focuses a clicked node
-/// and offers the next city once the last node has been played.
+/// The city on the map: builds its zones from the city's map prefab and populates them in order,
+/// owns the map camera, focuses a clicked node and offers the next city once the last node has been
+/// played.
 /// </summary>
 public class MapCityPopulator : MonoBehaviour
 {
@@ -34,6 +35,16 @@ public class MapCityPopulator : MonoBehaviour
 		m_city = city;
 		m_showIntro = showIntro;
 		m_focused = null;
+
+		for (int i = 0; i < m_zones.Count; ++i)
+		{
+			Destroy(m_zones[i].gameObject);
+		}
+		m_zones.Clear();
+		foreach (MapZonePopulator region in city.CityResource.Asset.Regions)
+		{
+			m_zones.Add(Instantiate(region, transform, false));
+		}
 
 		int count = Mathf.Min(m_zones.Count, city.Regions.Count);
 		for (int i = 0; i < count; ++i)

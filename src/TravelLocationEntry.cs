@@ -84,9 +84,9 @@ public class TravelLocationEntry : MonoBehaviour
             m_travelButton.gameObject.SetActive(true);
             m_locationText.gameObject.SetActive(false);
 
-            // Inside this branch active is always false, so the button is enabled only for an
-            // unstarted city that is not flagged as newly unlocked.
-            bool shouldButtonBeEnabled = (playerProgress == null && !newUnlock) || active;
+            // Inside this branch active is always false, so the button is enabled for a city
+            // that has been reached or is flagged as newly unlocked.
+            bool shouldButtonBeEnabled = (playerProgress != null || newUnlock) || active;
             m_travelButton.ButtonState = (shouldButtonBeEnabled) ? ButtonType.Secondary : ButtonType.Disabled;
         }
 

@@ -23,7 +23,7 @@ namespace StandIn.Server
 		/// <summary>
 		/// Nodes in each city, alike in every difficulty; node numbers run on across the cities of a difficulty.
 		/// </summary>
-		public List<long> CityNodes { get; } = new List<long>() { 5, 5, 5 };
+		public List<long> CityNodes { get; } = new List<long>() { 5, 5 };
 		public long CleanupSeconds { get; set; } = 4 * 3600;
 		public long CleanupPrice { get; set; } = 100;
 		public Dictionary<long, string> CleanupRewards { get; } = new Dictionary<long, string>();
