@@ -82,6 +82,39 @@ public class SettingsTests
 		}
 	}
 
+	/// <summary>
+	/// "Restart now" on the graphics setting resets the flow: the Boot scene is unloaded and loaded again, and the
+	/// game boots to the end a second time in the same process, with the new quality kept.
+	/// </summary>
+	[Fact]
+	public void AGraphicsChangeOnTheSettingsScreenRebootsTheGame()
+	{
+		StandIn.Server.StandInServer server = TestGame.StartHost();
+		try
+		{
+			BootLoader first = SceneSingleton<BootLoader>.Instance;
+			MelriLor.Core.DeviceQuality quality = MelriLor.Core.Singleton<MelriLor.Core.DeviceQualityManager>.Instance.DeviceQuality;
+			Assert.NotEqual(MelriLor.Core.DeviceQuality.QualitySetting.VeryLow, quality.CurrentQualitySetting);
+			MakeAudioManager(new AudioMixer());
+			SettingsPopup popup = OpenSettings();
+			ErrorPopup confirm = SceneSingleton<ErrorPopup>.Instance;
+
+			popup.OnGraphicsSettingsClicked();
+			TestGame.RunUntil(() => confirm.m_root.activeSelf);
+			Assert.Equal(Localization.Instance.Translate("GFX_POPUP_MSG"), confirm.m_message.text);
+			confirm.UIOnClose(1);
+			TestGame.RunUntil(() => !first && SceneSingleton<BootLoader>.Exists && SceneSingleton<BootLoader>.Instance.IsLoaded);
+
+			Assert.Equal(MelriLor.Core.DeviceQuality.QualitySetting.VeryLow, quality.CurrentQualitySetting);
+			Assert.Equal(2, server.Calls.FindAll(c => c == "mm/user/login").Count);
+			Assert.True(MM.Online.OnlineServiceManager.Instance.GetService<MM.Online.PlayerService>().IsloggedIn);
+		}
+		finally
+		{
+			server.Stop();
+		}
+	}
+
 	static ErrorPopup MakeErrorPopup()
 	{
 		ErrorPopup popup = TestGame.Make<ErrorPopup>();

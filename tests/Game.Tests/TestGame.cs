@@ -319,5 +319,28 @@ namespace Game.Tests
 			yield return routine;
 			done();
 		}
+
+		/// <summary>
+		/// The host's scenes as the program lays them out, run until the boot has loaded. With no server: a new server
+		/// and a fresh data folder, so a new player; with one: the same device started again after Engine.Reset.
+		/// </summary>
+		internal static StandInServer StartHost(StandInServer server = null)
+		{
+			if (GameManifest.Instance != null)
+			{
+				GameManifest.Reset();
+			}
+			Field(typeof(MonsterFactory), "m_loaded").SetValue(null, false);
+			Engine.Reset();
+			if (server == null)
+			{
+				server = StartServer();
+				Environment.SetEnvironmentVariable("UNITY_STANDIN_DATA", Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N")));
+				OnlineServiceManager.DeleteStoredUser();
+			}
+			Program.LoadScenes(server.Url);
+			RunUntil(() => SceneSingleton<BootLoader>.Exists && SceneSingleton<BootLoader>.Instance.IsLoaded);
+			return server;
+		}
 	}
 }
