@@ -16,6 +16,19 @@ public static class NameEntry
 		return !string.IsNullOrEmpty(state.GetUserStateData(c_aliasKey) as string);
 	}
 
+	/// <summary>
+	/// Gives the signed-in user the alias entered before, which the private user state keeps across restarts.
+	/// </summary>
+	public static void ApplyAlias(User user)
+	{
+		var state = CoreObjectManager.ServiceManager.GetService<PrivateUserStateService>();
+		string alias = state.GetUserStateData(c_aliasKey) as string;
+		if (!string.IsNullOrEmpty(alias))
+		{
+			user.Name = alias;
+		}
+	}
+
 	public static IEnumerator UpdateAlias(string name)
 	{
 		var user = CoreObjectManager.ServiceManager.GetService<UserService>().CurrentUser;

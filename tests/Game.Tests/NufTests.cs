@@ -110,6 +110,25 @@ namespace Game.Tests
 		}
 
 		/// <summary>
+		/// The master's name, entered through the name popup's OK handler, is kept in the private user state: after a
+		/// restart the boot's backend login gives it back as the user's name, which the screens show.
+		/// </summary>
+		[Fact]
+		public void TheEnteredNameIsTheMastersNameAfterARestart()
+		{
+			StandInServer server = TestGame.StartHost();
+			var users = MelriLor.FenbeLio.CoreObjectManager.ServiceManager.GetService<MelriLor.FenbeLio.Services.UserService>();
+			long id = users.CurrentUser.FenbeLioID;
+			TestGame.Run(NameEntry.UpdateAlias("Ember"));
+
+			TestGame.StartHost(server);
+			users = MelriLor.FenbeLio.CoreObjectManager.ServiceManager.GetService<MelriLor.FenbeLio.Services.UserService>();
+			Assert.Equal(id, users.CurrentUser.FenbeLioID);
+			Assert.Equal("Ember", users.CurrentUser.Name);
+			server.Stop();
+		}
+
+		/// <summary>
 		/// The element chart is taught in the third battle, the portal opens after the fifth: the monster select
 		/// popup and the failed-capture screen show them from then on.
 		/// </summary>

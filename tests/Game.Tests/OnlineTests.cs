@@ -255,6 +255,28 @@ namespace Game.Tests
 			Assert.Equal(MM.Online.Error.UnknownError, retry.Request.Request.Status.MMServerError);
 		}
 
+		/// <summary>
+		/// Where the backend login completes, the A/B test director is given the user's id, which sets its group number.
+		/// </summary>
+		[Fact]
+		public void TheBackendLoginHandsTheUsersIdToTheTestDirector()
+		{
+			m_server.Stop();
+			m_server = TestGame.StartHost();
+			m_manager = OnlineServiceManager.Instance;
+			TestDirector director = TestGame.Make<TestDirector>();
+			director.gameObject.SetActive(true);
+			BootLoader first = SceneSingleton<BootLoader>.Instance;
+
+			WindowFlow.Instance.Reset();
+			TestGame.RunUntil(() => !first && SceneSingleton<BootLoader>.Exists && SceneSingleton<BootLoader>.Instance.IsLoaded);
+
+			long id = m_manager.GetService<PlayerService>().CurrentUser.FenbeLioID;
+			Assert.Equal(id, director.FenbelioID);
+			Assert.Equal(0, id % director.MyPrimeNumber);
+			Assert.NotEqual(1, director.MyPrimeNumber);
+		}
+
 		private static System.Collections.IEnumerator Finish(System.Collections.IEnumerator job, Action done)
 		{
 			yield return job;

@@ -128,20 +128,24 @@ public class SettingsTests
 		return popup;
 	}
 
+	/// <summary>
+	/// Linking goes through the scene's Facebook sign-in service, which is never signed in: the guest account stays
+	/// and nothing is shown.
+	/// </summary>
 	[Fact]
 	public void LinkingFacebookFromTheSettingsScreenLeavesTheGuestAccount()
 	{
-		StandIn.Server.StandInServer server = TestGame.Start();
+		StandIn.Server.StandInServer server = TestGame.StartHost();
 		try
 		{
-			MelriLor.Core.Singleton<MelriLor.Core.DeviceQualityManager>.Instance.Initialise();
 			MakeAudioManager(new AudioMixer());
-			ErrorPopup error = MakeErrorPopup();
+			ErrorPopup error = SceneSingleton<ErrorPopup>.Instance;
 			SettingsPopup popup = OpenSettings();
 			UberButton facebook = TestGame.GetField<UberButton>(popup, "m_facebookButton");
 			var users = MelriLor.FenbeLio.CoreObjectManager.ServiceManager.GetService<MelriLor.FenbeLio.Services.UserService>();
 			long id = users.CurrentUser.FenbeLioID;
 			Assert.Equal(ButtonType.Facebook, facebook.ButtonState);
+			Assert.NotNull(MelriLor.FenbeLio.AppIntegration.AuthServiceManager.Instance.GetAuthService(MelriLor.FenbeLio.AuthType.Facebook));
 
 			popup.OnFacebookLoginPressed();
 			Engine.RunFrames(10);
@@ -150,6 +154,7 @@ public class SettingsTests
 			Assert.Equal(ButtonType.Facebook, facebook.ButtonState);
 			Assert.Equal(id, users.CurrentUser.FenbeLioID);
 			Assert.True(users.CurrentUser.IsAnonymous);
+			Assert.DoesNotContain("user/v1/upgrade", server.Calls);
 			Assert.False(FacebookRestore.ProfileHasBeenRestored);
 			Assert.False(error.m_root.activeSelf);
 		}

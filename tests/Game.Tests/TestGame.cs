@@ -321,7 +321,8 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// The host's scenes as the program lays them out, run until the boot has loaded. With no server: a new server
+		/// The host's scenes as the program lays them out, run until the boot has loaded and its decision has left the
+		/// Boot state (a new player is in the first battle). With no server: a new server
 		/// and a fresh data folder, so a new player; with one: the same device started again after Engine.Reset.
 		/// </summary>
 		internal static StandInServer StartHost(StandInServer server = null)
@@ -340,6 +341,7 @@ namespace Game.Tests
 			}
 			Program.LoadScenes(server.Url);
 			RunUntil(() => SceneSingleton<BootLoader>.Exists && SceneSingleton<BootLoader>.Instance.IsLoaded);
+			RunUntil(() => WindowFlow.Instance.ActiveState.Name != "Boot");
 			return server;
 		}
 	}

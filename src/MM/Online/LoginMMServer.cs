@@ -32,7 +32,12 @@ namespace MM.Online
             if (login.IsSuccessful && login.Data.User != null)
             {
                 this.User = login.Data.User;
+                NameEntry.ApplyAlias(this.User);
                 OnlineServiceManager.SaveFenbeLioUserToDisk(this.User, false);
+                if (SceneSingleton<TestDirector>.Exists)
+                {
+                    SceneSingleton<TestDirector>.Instance.SubmitFenbelioID(this.User.FenbeLioID.ToString());
+                }
                 this.IsSuccessful = true;
             }
         }

@@ -7,7 +7,7 @@ using System.Text.Json;
 namespace UnityEngine
 {
 	// Kept in playerprefs.json inside the folder named by UNITY_STANDIN_DATA, else in
-	// standin-data beside the program. Loaded on first use and written after every Set.
+	// standin-data beside the program. Loaded on first use in that folder and written after every Set.
 	// As in Unity, a key holds one value of one type: reading it as another type gives the default.
 	public static class PlayerPrefs
 	{
@@ -19,6 +19,7 @@ namespace UnityEngine
 
 		private static readonly object s_lock = new object();
 		private static Store s_store;
+		private static string s_storePath;
 
 		private static string FilePath
 		{
@@ -37,10 +38,11 @@ namespace UnityEngine
 		{
 			get
 			{
-				if (s_store == null)
+				string path = FilePath;
+				if (s_store == null || s_storePath != path)
 				{
 					s_store = new Store();
-					string path = FilePath;
+					s_storePath = path;
 					if (File.Exists(path))
 					{
 						try
