@@ -230,6 +230,64 @@ public class SettingsTests
 		done();
 	}
 
+	static CloudConflictResolutionPopup.ProfileUI ProfileUI()
+	{
+		return new CloudConflictResolutionPopup.ProfileUI
+		{
+			MasterLevelText = new GameObject("Level").AddComponent<Text>(),
+			NumMonstersOwnedText = new GameObject("Monsters").AddComponent<Text>(),
+			PremiumCurrencyText = new GameObject("Premium").AddComponent<Text>(),
+			LastActiveText = new GameObject("LastActive").AddComponent<Text>(),
+		};
+	}
+
+	/// <summary>
+	/// A cloud save of another account: both profiles are fetched from the server, the conflict popup shows them, and
+	/// "use server" confirmed logs that account in through a reboot to the end in the same process.
+	/// </summary>
+	[Fact]
+	public void ChoosingTheServerProfileOfACloudConflictRebootsIntoThatAccount()
+	{
+		StandIn.Server.StandInServer server = TestGame.StartHost();
+		try
+		{
+			var users = MelriLor.FenbeLio.CoreObjectManager.ServiceManager.GetService<MelriLor.FenbeLio.Services.UserService>();
+			long local = users.CurrentUser.FenbeLioID;
+			server.Users.Add(new StandIn.Server.StandInServer.User { Id = 5000, AuthType = "guid", AuthId = "phone", Token = "secret", Level = 7 });
+			CloudSaveManager cloud = MelriLor.Core.Singleton<PlatformServices>.Instance.CloudSaveManager;
+			var saved = new CloudSaveManager.Profile("{\"type\": \"guid\", \"id\": \"phone\", \"token\": \"secret\", \"pcubedid\": 5000}", null);
+
+			TestGame.Run((System.Collections.IEnumerator)typeof(CloudSaveManager).GetMethod("FetchProfiles", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(cloud, new object[] { saved, null, null }));
+			TestGame.RunUntil(() => cloud.HasConflict);
+			Assert.Equal(local, cloud.LocalProfile.FenbeLioID);
+			Assert.Equal(3, cloud.LocalProfile.NumMonstersOwned);
+			Assert.Equal(7, cloud.ServerProfile.MasterLevel);
+
+			CloudConflictResolutionPopup popup = TestGame.Make<CloudConflictResolutionPopup>();
+			popup.LocalProfile = ProfileUI();
+			popup.ServerProfile = ProfileUI();
+			popup.gameObject.SetActive(true);
+			ErrorPopup confirm = SceneSingleton<ErrorPopup>.Instance;
+			BootLoader first = SceneSingleton<BootLoader>.Instance;
+			cloud.StartCoroutine(cloud.ShowConflictPopup());
+			TestGame.RunUntil(() => popup.ServerProfile.Profile == saved);
+			Assert.Equal("7", popup.ServerProfile.MasterLevelText.text);
+			popup.ChooseServer();
+			TestGame.RunUntil(() => confirm.m_root.activeSelf);
+			Assert.Equal(Localization.Instance.Translate("CLOUD_CONFLICT_CONFIRM_BODY"), confirm.m_message.text);
+			confirm.UIOnClose(1);
+			TestGame.RunUntil(() => !first && SceneSingleton<BootLoader>.Exists && SceneSingleton<BootLoader>.Instance.IsLoaded);
+
+			Assert.Equal(5000, users.CurrentUser.FenbeLioID);
+			Assert.Equal(5000, TestGame.Player.Identifier);
+			Assert.False(cloud.HasConflict);
+		}
+		finally
+		{
+			server.Stop();
+		}
+	}
+
 	[Fact]
 	public void CloudSaveWaitsForASignInThatNeverComes()
 	{
