@@ -17,7 +17,7 @@ namespace MelriLor.Core
 
 		public static string CustomerSupport()
 		{
-			return "http://faq.example/customer/en/portal/topics/971858-shadow-wars/articles";
+			return "http://faq.example/customer/en/portal/emails/new?lang=en";
 		}
 
 		public static string MoreGames()
