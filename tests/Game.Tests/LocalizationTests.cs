@@ -73,6 +73,103 @@ public class LocalizationTests
 		}
 	}
 
+	/// <summary>
+	/// The credits screen lists the shipped credits between its header and footer, titles from the text table.
+	/// </summary>
+	[Fact]
+	public void TheCreditsScreenListsTheShippedCredits()
+	{
+		StandIn.Server.StandInServer server = TestGame.Start();
+		try
+		{
+			CreditsDatabase credits = Resources.Load<CreditsDatabase>("CreditsDatabase");
+			GameObject screen = Object.Instantiate(Resources.Load<GameObject>("Credits/Credits"));
+			Transform content = screen.GetComponent<UnityEngine.UI.ScrollRect>().content;
+
+			Assert.Equal(credits.Entries.Count + 2, content.childCount);
+			Assert.Equal(Localization.Instance.Translate(credits.Entries[0].Text), content.GetChild(1).GetComponent<UnityEngine.UI.Text>().text);
+			Assert.Equal(credits.Entries[1].Text, content.GetChild(2).GetComponent<UnityEngine.UI.Text>().text);
+			Assert.DoesNotContain(content.GetComponentsInChildren<UnityEngine.UI.Text>(), text => text.text.StartsWith("#"));
+		}
+		finally
+		{
+			server.Stop();
+		}
+	}
+
+	/// <summary>
+	/// The step the name entry shows before the fifth battle, as shipped: its line comes from the text table, and
+	/// the next tap ends it.
+	/// </summary>
+	[Fact]
+	public void AShippedTutorialStepShowsItsLinesAndEnds()
+	{
+		StandIn.Server.StandInServer server = TestGame.Start();
+		try
+		{
+			MelriLor.Core.Singleton<TutorialManager>.Instance.Init();
+			TutorialView view = TestGame.Make<TutorialView>();
+			view.gameObject.SetActive(true);
+			TutorialStep step = Resources.Load<TutorialStep>("TutorialSteps/Identity");
+
+			TutorialManager.ExecuteStep(step, null);
+			TestGame.RunUntil(() => !view.DelayPanel.activeSelf);
+			Assert.Equal(Localization.Instance.Translate(step.DialogueKeys[0]), view.Dialogue.text);
+			Assert.DoesNotContain("#", view.Dialogue.text);
+			view.Click();
+			Assert.False(view.Viewing);
+		}
+		finally
+		{
+			server.Stop();
+		}
+	}
+
+	/// <summary>
+	/// Going to the background schedules the reminders, with their texts from the table.
+	/// </summary>
+	[Fact]
+	public void PausingTheGameSchedulesRemindersWithTheirTexts()
+	{
+		StandIn.Server.StandInServer server = TestGame.StartHost();
+		try
+		{
+			Engine.SendApplicationPause(true);
+			var platform = (MelriLor.Notifications.Platform.StandaloneLocalNotificationsPlatform)MelriLor.Notifications.LocalNotifications.Instance.Platform;
+
+			MelriLor.Notifications.LocalNotification reminder = platform.Scheduled.Find(n => n.ID == 20000);
+			Assert.Equal(Localization.Instance.Translate("3_DAY_NOTIF_TITLE"), reminder.Title);
+			Assert.DoesNotContain(platform.Scheduled, n => n.Title.StartsWith("#") || n.Message.StartsWith("#"));
+			Assert.Empty(Engine.Exceptions);
+		}
+		finally
+		{
+			server.Stop();
+		}
+	}
+
+	/// <summary>
+	/// The texts the boot, settings and account screens show are in the shipped tables.
+	/// </summary>
+	[Fact]
+	public void TheBootSettingsAndAccountTextsAreShipped()
+	{
+		StandIn.Server.StandInServer server = TestGame.Start();
+		try
+		{
+			Localization localization = Localization.Instance;
+			string text;
+			foreach (string key in new[] { "CONTACTING_SERVER", "Login failed", "GFX_POPUP_MSG", "GFX_LOW", "GFX_HIGH", "RESTART_NOW", "ARE_YOU_SURE", "CLOUD_CONFLICT_CONFIRM_BODY", "SOCIAL_SIGNIN_GOOGLEPLAY_CLOUDSAVES", "SOCIAL_SIGNIN_GOOGLEPLAY_ACHIEVEMENTS", "NODE_05_NUF_04", localization.GetLanguageDetail(localization.CurrentLanguage).Title })
+			{
+				Assert.True(localization.TryTranslate(key, out text), key);
+			}
+		}
+		finally
+		{
+			server.Stop();
+		}
+	}
+
 	[Fact]
 	public void ParserFindsNestedAndSelfClosingTags()
 	{
