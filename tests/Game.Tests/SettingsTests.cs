@@ -82,6 +82,39 @@ public class SettingsTests
 		}
 	}
 
+	/// <summary>
+	/// "Restart now" on the graphics setting resets the flow: the Boot scene is unloaded and loaded again, and the
+	/// game boots to the end a second time in the same process, with the new quality kept.
+	/// </summary>
+	[Fact]
+	public void AGraphicsChangeOnTheSettingsScreenRebootsTheGame()
+	{
+		StandIn.Server.StandInServer server = TestGame.StartHost();
+		try
+		{
+			BootLoader first = SceneSingleton<BootLoader>.Instance;
+			MelriLor.Core.DeviceQuality quality = MelriLor.Core.Singleton<MelriLor.Core.DeviceQualityManager>.Instance.DeviceQuality;
+			Assert.NotEqual(MelriLor.Core.DeviceQuality.QualitySetting.VeryLow, quality.CurrentQualitySetting);
+			MakeAudioManager(new AudioMixer());
+			SettingsPopup popup = OpenSettings();
+			ErrorPopup confirm = SceneSingleton<ErrorPopup>.Instance;
+
+			popup.OnGraphicsSettingsClicked();
+			TestGame.RunUntil(() => confirm.m_root.activeSelf);
+			Assert.Equal(Localization.Instance.Translate("GFX_POPUP_MSG"), confirm.m_message.text);
+			confirm.UIOnClose(1);
+			TestGame.RunUntil(() => !first && SceneSingleton<BootLoader>.Exists && SceneSingleton<BootLoader>.Instance.IsLoaded);
+
+			Assert.Equal(MelriLor.Core.DeviceQuality.QualitySetting.VeryLow, quality.CurrentQualitySetting);
+			Assert.Equal(2, server.Calls.FindAll(c => c == "mm/user/login").Count);
+			Assert.True(MM.Online.OnlineServiceManager.Instance.GetService<MM.Online.PlayerService>().IsloggedIn);
+		}
+		finally
+		{
+			server.Stop();
+		}
+	}
+
 	static ErrorPopup MakeErrorPopup()
 	{
 		ErrorPopup popup = TestGame.Make<ErrorPopup>();
@@ -95,20 +128,24 @@ public class SettingsTests
 		return popup;
 	}
 
+	/// <summary>
+	/// Linking goes through the scene's Facebook sign-in service, which is never signed in: the guest account stays
+	/// and nothing is shown.
+	/// </summary>
 	[Fact]
 	public void LinkingFacebookFromTheSettingsScreenLeavesTheGuestAccount()
 	{
-		StandIn.Server.StandInServer server = TestGame.Start();
+		StandIn.Server.StandInServer server = TestGame.StartHost();
 		try
 		{
-			MelriLor.Core.Singleton<MelriLor.Core.DeviceQualityManager>.Instance.Initialise();
 			MakeAudioManager(new AudioMixer());
-			ErrorPopup error = MakeErrorPopup();
+			ErrorPopup error = SceneSingleton<ErrorPopup>.Instance;
 			SettingsPopup popup = OpenSettings();
 			UberButton facebook = TestGame.GetField<UberButton>(popup, "m_facebookButton");
 			var users = MelriLor.FenbeLio.CoreObjectManager.ServiceManager.GetService<MelriLor.FenbeLio.Services.UserService>();
 			long id = users.CurrentUser.FenbeLioID;
 			Assert.Equal(ButtonType.Facebook, facebook.ButtonState);
+			Assert.NotNull(MelriLor.FenbeLio.AppIntegration.AuthServiceManager.Instance.GetAuthService(MelriLor.FenbeLio.AuthType.Facebook));
 
 			popup.OnFacebookLoginPressed();
 			Engine.RunFrames(10);
@@ -117,6 +154,7 @@ public class SettingsTests
 			Assert.Equal(ButtonType.Facebook, facebook.ButtonState);
 			Assert.Equal(id, users.CurrentUser.FenbeLioID);
 			Assert.True(users.CurrentUser.IsAnonymous);
+			Assert.DoesNotContain("user/v1/upgrade", server.Calls);
 			Assert.False(FacebookRestore.ProfileHasBeenRestored);
 			Assert.False(error.m_root.activeSelf);
 		}
@@ -190,6 +228,64 @@ public class SettingsTests
 	{
 		yield return share;
 		done();
+	}
+
+	static CloudConflictResolutionPopup.ProfileUI ProfileUI()
+	{
+		return new CloudConflictResolutionPopup.ProfileUI
+		{
+			MasterLevelText = new GameObject("Level").AddComponent<Text>(),
+			NumMonstersOwnedText = new GameObject("Monsters").AddComponent<Text>(),
+			PremiumCurrencyText = new GameObject("Premium").AddComponent<Text>(),
+			LastActiveText = new GameObject("LastActive").AddComponent<Text>(),
+		};
+	}
+
+	/// <summary>
+	/// A cloud save of another account: both profiles are fetched from the server, the conflict popup shows them, and
+	/// "use server" confirmed logs that account in through a reboot to the end in the same process.
+	/// </summary>
+	[Fact]
+	public void ChoosingTheServerProfileOfACloudConflictRebootsIntoThatAccount()
+	{
+		StandIn.Server.StandInServer server = TestGame.StartHost();
+		try
+		{
+			var users = MelriLor.FenbeLio.CoreObjectManager.ServiceManager.GetService<MelriLor.FenbeLio.Services.UserService>();
+			long local = users.CurrentUser.FenbeLioID;
+			server.Users.Add(new StandIn.Server.StandInServer.User { Id = 5000, AuthType = "guid", AuthId = "phone", Token = "secret", Level = 7 });
+			CloudSaveManager cloud = MelriLor.Core.Singleton<PlatformServices>.Instance.CloudSaveManager;
+			var saved = new CloudSaveManager.Profile("{\"type\": \"guid\", \"id\": \"phone\", \"token\": \"secret\", \"pcubedid\": 5000}", null);
+
+			TestGame.Run((System.Collections.IEnumerator)typeof(CloudSaveManager).GetMethod("FetchProfiles", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(cloud, new object[] { saved, null, null }));
+			TestGame.RunUntil(() => cloud.HasConflict);
+			Assert.Equal(local, cloud.LocalProfile.FenbeLioID);
+			Assert.Equal(3, cloud.LocalProfile.NumMonstersOwned);
+			Assert.Equal(7, cloud.ServerProfile.MasterLevel);
+
+			CloudConflictResolutionPopup popup = TestGame.Make<CloudConflictResolutionPopup>();
+			popup.LocalProfile = ProfileUI();
+			popup.ServerProfile = ProfileUI();
+			popup.gameObject.SetActive(true);
+			ErrorPopup confirm = SceneSingleton<ErrorPopup>.Instance;
+			BootLoader first = SceneSingleton<BootLoader>.Instance;
+			cloud.StartCoroutine(cloud.ShowConflictPopup());
+			TestGame.RunUntil(() => popup.ServerProfile.Profile == saved);
+			Assert.Equal("7", popup.ServerProfile.MasterLevelText.text);
+			popup.ChooseServer();
+			TestGame.RunUntil(() => confirm.m_root.activeSelf);
+			Assert.Equal(Localization.Instance.Translate("CLOUD_CONFLICT_CONFIRM_BODY"), confirm.m_message.text);
+			confirm.UIOnClose(1);
+			TestGame.RunUntil(() => !first && SceneSingleton<BootLoader>.Exists && SceneSingleton<BootLoader>.Instance.IsLoaded);
+
+			Assert.Equal(5000, users.CurrentUser.FenbeLioID);
+			Assert.Equal(5000, TestGame.Player.Identifier);
+			Assert.False(cloud.HasConflict);
+		}
+		finally
+		{
+			server.Stop();
+		}
 	}
 
 	[Fact]
