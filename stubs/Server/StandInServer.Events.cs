@@ -1,7 +1,11 @@
-// Stand-in for the game server's inbox reward, event message, weekly payout and map event paths (/mm/messaging/..., /mm/map_events/..., /mm/alliance/claim_payout_rewards).
+// Stand-in for the game server's inbox reward, event message, weekly payout, map event and payload paths (/mm/messaging/..., /mm/map_events/..., /mm/alliance/claim_payout_rewards, /mm/payload/...).
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
+using System.Text.Json;
 
 namespace StandIn.Server
 {
@@ -12,18 +16,33 @@ namespace StandIn.Server
 			public long Id;
 			public string Identifier = "daily_1";
 			public string Type = "daily";
-			public int Nodes = 3;
+			public int Nodes = 2;
 			public long Ends;
 			public long Reward = 100;
 			public long OfferCost = 20;
-			public Dictionary<long, string> Rewards = new Dictionary<long, string>();
+			public string Bundle = "event_1";
+			public string OfferPricing = "event_offer";
+			public string OfferReward = "event_offer_reward";
+			public Dictionary<long, string> Rewards = new Dictionary<long, string>() { { 2, "daily_1_reward" } };
+
+			/// <summary>
+			/// The week's event: two battles, a reward after each.
+			/// </summary>
+			public static MapEvent Weekly(long id, long ends)
+			{
+				return new MapEvent() { Id = id, Identifier = "weekly_1", Type = "weekly", Ends = ends, Rewards = new Dictionary<long, string>() { { 1, "weekly_1_reward_1" }, { 2, "weekly_1_reward_2" } } };
+			}
 
 			/// <summary>
 			/// The event's data as the event service and the map status carry it.
 			/// </summary>
 			public Dictionary<string, object> Data()
 			{
-				return new Dictionary<string, object>() { { "event_type", this.Type }, { "event_id", this.Identifier }, { "rewards", this.Rewards.Select(r => (object)new Dictionary<string, object>() { { "battles", r.Key }, { "reward", r.Value } }).ToList() } };
+				return new Dictionary<string, object>()
+				{
+					{ "event_type", this.Type }, { "event_id", this.Identifier }, { "bundle", this.Bundle }, { "offer_pricing", this.OfferPricing }, { "offer_reward", this.OfferReward },
+					{ "rewards", this.Rewards.Select(r => (object)new Dictionary<string, object>() { { "battles", r.Key }, { "reward", r.Value } }).ToList() },
+				};
 			}
 		}
 
@@ -151,6 +170,29 @@ namespace StandIn.Server
 			}
 
 			throw new Failure(404, 1003, "Unknown path /mm/" + path);
+		}
+
+		/// <summary>
+		/// The payload lists and downloads: a named payload is the bundle folder of that name among the game's streaming assets
+		/// (payload/list/{platform}/{build}/{name}), downloaded from payload/file/{name} as one object of its assets.
+		/// </summary>
+		private object Payload(string path)
+		{
+			string[] parts = path.Split('/');
+			string name = parts[parts.Length - 1];
+			string folder = Path.Combine(AppContext.BaseDirectory, "StreamingAssets", name);
+			Dictionary<string, object> assets = Directory.Exists(folder) && (parts[1] == "file" || parts.Length > 4) ? Directory.GetFiles(folder, "*.json").ToDictionary(f => Path.GetFileNameWithoutExtension(f), f => ToTree(JsonDocument.Parse(File.ReadAllText(f)).RootElement)) : null;
+			if (parts[1] == "file")
+			{
+				return assets ?? throw new Failure(404, 1003, "No payload " + name);
+			}
+			List<object> payloads = new List<object>();
+			if (assets != null)
+			{
+				string hash = Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes(JsonSerializer.Serialize(assets)))).ToLowerInvariant();
+				payloads.Add(new Dictionary<string, object>() { { "name", name }, { "hash", hash }, { "url", this.Url + "/mm/payload/file/" + name }, { "crc", 0L } });
+			}
+			return new Dictionary<string, object>() { { "payloads", payloads } };
 		}
 
 		private EventProgress Progress(User user, MapEvent mapEvent)

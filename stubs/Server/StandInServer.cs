@@ -301,9 +301,9 @@ namespace StandIn.Server
 
 		private object AnswerGame(string path, Dictionary<string, object> args, System.Collections.Specialized.NameValueCollection headers)
 		{
-			if (path.StartsWith("payload/list/"))
+			if (path.StartsWith("payload/"))
 			{
-				return new Dictionary<string, object>() { { "payloads", new List<object>() } };
+				return this.Payload(path);
 			}
 
 			if (path == "time")

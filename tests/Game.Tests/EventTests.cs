@@ -4,6 +4,7 @@ using MelriLor.Notifications;
 using MelriLor.Notifications.Platform;
 using MM.Online;
 using StandIn.Server;
+using UnityEngine;
 using Xunit;
 
 namespace Game.Tests
@@ -71,91 +72,184 @@ namespace Game.Tests
 			return new Dictionary<string, object>() { { "guid", guid }, { "type", type }, { "recipient", recipient }, { "expires", expires }, { "data", data } };
 		}
 
-		[Fact]
-		public void DailyEventEnteredPlayedLeftAndItsRewardCollected()
+		/// <summary>
+		/// The map's events window with its tabs, over a flow at "Map" holding the event screens, as the map scene holds them.
+		/// </summary>
+		private static UIEvents StartEvents(out FlowMachine machine)
 		{
-			StandInServer.MapEvent daily = new StandInServer.MapEvent() { Id = 5, Nodes = 2, Ends = DateTimeOffset.UtcNow.ToUnixTimeSeconds() + 3600, Rewards = { { 2, "daily_1_reward" } } };
-			m_server = TestGame.Start((server, user) => server.MapEvents.Add(daily));
-			Definitions.MonstersDatabase.Instance.Rewards.Add(new Definitions.RewardDefinition() { RewardIdentifier = "daily_1_reward", SoftCurrency = 100 });
-			new UnityEngine.GameObject("UpsellManager").AddComponent<UpsellManager>();
-			EventsService service = EventsService.Instance;
-			PlayerState player = TestGame.Player;
-			TestGame.Run(MM.Online.Inbox.RefreshFenbeLioMessages());
-			TestGame.Run(service.Load());
-			MapEvent mapEvent = Assert.Single(service.CurrentEvents);
-			Assert.Equal(5, mapEvent.EventID);
-			Assert.Equal(Definitions.EventDefinition.EventType.Daily, mapEvent.Definition.Type);
-			Assert.Equal(MapEventService.MapEventStatusResult.StatusType.New, mapEvent.StatusData.Status);
-			Assert.Same(mapEvent, service.GetCurrentEvent());
+			TestGame.Make<WindowManager>().gameObject.SetActive(true);
+			TestGame.Make<ResourceObjectPrefetcher>().gameObject.SetActive(true);
+			TestGame.Make<MMAdvertising>().gameObject.SetActive(true);
+			FramePlayerState frame = Art(TestGame.Make<FramePlayerState>());
+			frame.ChatButton.gameObject.SetActive(false);
+			frame.gameObject.SetActive(true);
+			BootLoader boot = SceneSingleton<BootLoader>.Instance;
+			TestGame.GetField<GameObject>(boot, "m_loadingScreen").AddComponent<Canvas>();
+			boot.GetComponentInChildren<BootSpinner>(true).Prefabs.Add(new PrefabResourceObject { ResourceName = "LoadingVs" });
+			machine = TestGame.Asset<FlowMachine>("Flow");
+			State map = TestGame.AddState(machine, "Map", null);
+			Screen<UIDailyEventEnter, MapEvent>(machine, map, "EventDailyEnterPopup", TestGame.Asset<MapEventStateBehaviour>("EventDailyEnterPopup"), "Map");
+			Screen<UIWeeklyEventEnter, MapEvent>(machine, map, "EventWeeklyEnterPopup", TestGame.Asset<MapEventStateBehaviour>("EventWeeklyEnterPopup"), "Map");
+			Screen<UIRewardEventWindow, UIRewardEventWindow.Context>(machine, map, "EventRewardQualified", TestGame.Asset<EventRewardQualifiedStateBehaviour>("EventRewardQualified"), "Map");
+			Screen<UIEventCollectRewardWindow, UIEventButton>(machine, map, "EventRewardCollect", TestGame.Asset<EventRewardCollectStateBehaviour>("EventRewardCollect"), "Map",
+				w => TestGame.SetField(w, "m_rewardPrefab", Prefab<RewardPopulator>()));
+			Screen<EventOfferPopup, EventOfferContext>(machine, map, "EventOffer", TestGame.Asset<EventOfferStateBehaviour>("EventOffer"), "Map");
+			TestGame.AddState(machine, "Store", null);
+			TestGame.AddTrigger(map, TestGame.Asset<TriggerType<StoreScreenContext>>("Store"), "Store");
+			WindowFlow flow = TestGame.StartFlow(machine, "Map");
+			TestGame.RunUntil(() => flow.ActiveState == map);
 
-			MapEvent entered = null;
-			service.EventEntered += e => entered = e;
-			TestGame.Run(service.OpenEvent(mapEvent, null));
-			service.EnterCurrentEvent();
-			TestGame.RunUntil(() => entered != null);
-			Assert.True(player.IsInEventMap);
-			Assert.Equal("event_daily_1", player.EventMap.City.Definition.Identifier);
-			List<MapNode> nodes = player.EventMap.City.Nodes;
-			Assert.True(nodes[0].Unlocked);
-			Assert.False(nodes[1].Unlocked);
+			UIEvents events = Art(TestGame.Make<UIEvents>(depth: 3));
+			events.TabsContainer = new GameObject("Tabs").transform;
+			events.TabsContainer.SetParent(events.transform, false);
+			events.PrefabTab = Art(TestGame.Make<UIEventButton>());
+			UnityEngine.Object.DestroyImmediate(TestGame.GetField<UIEvents>(events.EventMapOverlayUI, "m_context").gameObject);
+			TestGame.SetField(events.EventMapOverlayUI, "m_context", events);
+			events.WindowFlow = machine;
+			events.gameObject.SetActive(true);
+			return events;
+		}
 
-			player.EventMap.NodeStarted(nodes[0]);
-			TestGame.RunUntil(() => nodes[0].Started);
-			player.EventMap.NodeFinished(nodes[0]);
-			TestGame.RunUntil(() => nodes[0].Finished);
-			Assert.True(nodes[1].Unlocked);
-			player.EventMap.NodeStarted(nodes[1]);
-			player.EventMap.NodeFinished(nodes[1]);
-			TestGame.RunUntil(() => nodes[1].Finished);
+		private static UIEventButton Tab(UIEvents events, Definitions.EventDefinition.EventType type)
+		{
+			UIEventButton tab = null;
+			TestGame.RunUntil(() => (tab = Array.Find(events.TabsContainer.GetComponentsInChildren<UIEventButton>(), t => t.Event.Definition.Type == type)) != null);
+			return tab;
+		}
 
-			bool completed = false;
-			service.QualifiedForReward += (battles, reward, exit) => completed = battles == 2 && reward.RewardIdentifier == "daily_1_reward" && exit;
-			service.UpdateEventStatus();
-			TestGame.RunUntil(() => completed);
-			Assert.Equal(MapEventService.MapEventStatusResult.StatusType.Complete, mapEvent.StatusData.Status);
+		private static T Shown<T>(FlowMachine machine, string state) where T : Window
+		{
+			T window = null;
+			TestGame.RunUntil(() => machine.ActiveState == machine.GetState(state) && (window = UnityEngine.Object.FindObjectOfType<T>()) != null && window.Showing);
+			return window;
+		}
 
-			MapEvent exited = null;
-			service.EventExited += e => exited = e;
-			service.ExitCurrentEvent();
-			TestGame.RunUntil(() => exited == mapEvent);
-			Assert.Null(service.Selected);
-			Assert.False(player.IsInEventMap);
+		/// <summary>
+		/// Wins the event map's nodes from the first, through the event map as a battle on it reports them.
+		/// </summary>
+		private static void Play(int count)
+		{
+			List<MapNode> nodes = TestGame.Player.EventMap.City.Nodes;
+			for (int i = 0; i < count; ++i)
+			{
+				Assert.True(nodes[i].Unlocked);
+				TestGame.Player.EventMap.NodeStarted(nodes[i]);
+				TestGame.RunUntil(() => nodes[i].Started);
+				TestGame.Player.EventMap.NodeFinished(nodes[i]);
+				TestGame.RunUntil(() => nodes[i].Finished);
+			}
+		}
 
-			daily.Ends = DateTimeOffset.UtcNow.ToUnixTimeSeconds() - 1;
-			TestGame.Run(service.Load());
-			mapEvent = Assert.Single(service.CurrentEvents);
-			Assert.Equal(MapEventService.MapEventStatusResult.StatusType.Collect, mapEvent.StatusData.Status);
-			Assert.Equal("daily_1_reward", mapEvent.GetBestQualifiedReward().RewardIdentifier);
-			long soft = player.Wallet.SoftCurrency;
-			MapEventCollectReward collect = Events.CollectReward(5);
-			TestGame.Run(collect);
-			Assert.True(collect.IsSuccessful);
-			Assert.Equal(soft + 100, player.Wallet.SoftCurrency);
-
-			TestGame.Run(service.Load());
-			Assert.Empty(service.CurrentEvents);
-			collect = Events.CollectReward(5);
-			TestGame.Run(collect);
-			Assert.Equal(MM.Online.Error.EventRewardAlreadyClaimed, collect.Status.MMServerError);
+		/// <summary>
+		/// Waits until the event is left for the main map and the tabs are shown again.
+		/// </summary>
+		private static void Left(UIEvents events)
+		{
+			TestGame.RunUntil(() => EventsService.Instance.Selected == null && !TestGame.Player.IsInEventMap && events.TabsContainer.gameObject.activeSelf);
 		}
 
 		[Fact]
-		public void EventOfferBoughtOnceForGameCurrency()
+		public void DailyAndWeeklyEventsEnteredFromTheirTabsPlayedLeftAndTheRewardCollected()
 		{
-			m_server = TestGame.Start((server, user) => server.MapEvents.Add(new StandInServer.MapEvent() { Id = 7, Ends = DateTimeOffset.UtcNow.ToUnixTimeSeconds() + 3600 }));
+			long hour = DateTimeOffset.UtcNow.ToUnixTimeSeconds() + 3600;
+			StandInServer.MapEvent daily = new StandInServer.MapEvent() { Id = 5, Ends = hour };
+			m_server = TestGame.Start((server, user) =>
+			{
+				server.MapEvents.Add(daily);
+				server.MapEvents.Add(StandInServer.MapEvent.Weekly(6, hour + 86400));
+			});
+			new GameObject("UpsellManager").AddComponent<UpsellManager>();
 			PlayerState player = TestGame.Player;
-			long premium = player.Wallet.PremiumCurrency;
+			TestGame.Run(MM.Online.Inbox.RefreshFenbeLioMessages());
+			List<string> cities = new List<string>();
+			Action<MapCity> reload = c => cities.Add(c.Definition.Identifier);
+			PlayerStateMapBase.MapCityUpdated += reload;
+			try
+			{
+				UIEvents events = StartEvents(out FlowMachine machine);
+				EventsService service = EventsService.Instance;
+
+				UIEventButton tab = Tab(events, Definitions.EventDefinition.EventType.Daily);
+				Assert.Equal(MapEventService.MapEventStatusResult.StatusType.New, tab.Event.StatusData.Status);
+				tab.UIClick();
+				Shown<UIDailyEventEnter>(machine, "EventDailyEnterPopup").EnterEvent();
+				TestGame.RunUntil(() => player.IsInEventMap && events.EventMapOverlayUI.gameObject.activeSelf);
+				Assert.Equal("event_daily_1", cities[cities.Count - 1]);
+				Play(2);
+				service.UpdateEventStatus();
+				UIRewardEventWindow qualified = Shown<UIRewardEventWindow>(machine, "EventRewardQualified");
+				Assert.Equal("100", TestGame.GetField<UnityEngine.UI.Text>(qualified, "m_dailyRewardValue").text);
+				Assert.Equal(MapEventService.MapEventStatusResult.StatusType.Complete, service.Selected.StatusData.Status);
+				qualified.Dismiss();
+				Left(events);
+				Assert.Equal("city_1", cities[cities.Count - 1]);
+
+				tab = Tab(events, Definitions.EventDefinition.EventType.Weekly);
+				tab.UIClick();
+				Shown<UIWeeklyEventEnter>(machine, "EventWeeklyEnterPopup").EnterEvent();
+				TestGame.RunUntil(() => player.IsInEventMap && events.EventMapOverlayUI.gameObject.activeSelf);
+				Assert.Equal("event_weekly_1", cities[cities.Count - 1]);
+				Play(1);
+				service.UpdateEventStatus();
+				qualified = Shown<UIRewardEventWindow>(machine, "EventRewardQualified");
+				Assert.Equal("Reward: 5 x Dark Shards", qualified.m_rewardName.text);
+				Assert.Equal(MapEventService.MapEventStatusResult.StatusType.Active, service.Selected.StatusData.Status);
+				qualified.Dismiss();
+				TestGame.RunUntil(() => machine.ActiveState == machine.GetState("Map"));
+				Assert.True(player.IsInEventMap);
+				events.EventMapOverlayUI.UIClose();
+				Left(events);
+				Assert.Equal("city_1", cities[cities.Count - 1]);
+
+				daily.Ends = DateTimeOffset.UtcNow.ToUnixTimeSeconds() - 1;
+				events.RefreshEvents();
+				TestGame.RunUntil(() => events.TabsContainer.gameObject.activeSelf);
+				Assert.Equal(MapEventService.MapEventStatusResult.StatusType.Collect, Tab(events, Definitions.EventDefinition.EventType.Daily).Event.StatusData.Status);
+				long soft = player.Wallet.SoftCurrency;
+				Tab(events, Definitions.EventDefinition.EventType.Daily).UIClick();
+				Shown<UIEventCollectRewardWindow>(machine, "EventRewardCollect").CollectReward();
+				TestGame.RunUntil(() => player.Wallet.SoftCurrency == soft + 100 && machine.ActiveState == machine.GetState("Map"));
+				MapEventCollectReward again = Events.CollectReward(5);
+				TestGame.Run(again);
+				Assert.Equal(MM.Online.Error.EventRewardAlreadyClaimed, again.Status.MMServerError);
+			}
+			finally
+			{
+				PlayerStateMapBase.MapCityUpdated -= reload;
+			}
+		}
+
+		[Fact]
+		public void EventOfferOpenedFromItsTabBoughtForItsPriceAndRefusedForAShortWallet()
+		{
+			long hour = DateTimeOffset.UtcNow.ToUnixTimeSeconds() + 3600;
+			m_server = TestGame.Start((server, user) =>
+			{
+				server.MapEvents.Add(new StandInServer.MapEvent() { Id = 7, Ends = hour });
+				server.MapEvents.Add(StandInServer.MapEvent.Weekly(8, hour));
+				user.Wallet["premium"] = 30;
+			});
+			new GameObject("UpsellManager").AddComponent<UpsellManager>();
+			TestGame.Run(MM.Online.Inbox.RefreshFenbeLioMessages());
+			UIEvents events = StartEvents(out FlowMachine machine);
+			TestGame.AddTrigger(machine.GetState("EventOffer"), TestGame.Asset<Trigger>("Map"), "Map");
+			PlayerState player = TestGame.Player;
 			long soft = player.Wallet.SoftCurrency;
-			MapEventPurchaseOffer offer = Events.PurchaseOffer(7);
-			TestGame.Run(offer);
-			Assert.True(offer.IsSuccessful);
-			Assert.Equal(premium - 20, player.Wallet.PremiumCurrency);
+
+			Tab(events, Definitions.EventDefinition.EventType.Daily).OfferClick();
+			EventOfferPopup popup = Shown<EventOfferPopup>(machine, "EventOffer");
+			Assert.Equal("Event Offer", TestGame.GetField<UnityEngine.UI.Text>(popup, "m_title").text);
+			Assert.Equal("100\nGold", TestGame.GetField<UnityEngine.UI.Text>(popup, "m_primaryItemText").text);
+			popup.Purchase();
+			TestGame.RunUntil(() => machine.ActiveState == machine.GetState("Map"));
+			Assert.Equal(10, player.Wallet.PremiumCurrency);
 			Assert.Equal(soft + 100, player.Wallet.SoftCurrency);
 
-			offer = Events.PurchaseOffer(7);
-			TestGame.Run(offer);
-			Assert.False(offer.IsSuccessful);
-			Assert.Equal(premium - 20, player.Wallet.PremiumCurrency);
+			Tab(events, Definitions.EventDefinition.EventType.Weekly).OfferClick();
+			Shown<EventOfferPopup>(machine, "EventOffer").Purchase();
+			TestGame.RunUntil(() => machine.ActiveState == machine.GetState("Store"));
+			Assert.Equal(10, player.Wallet.PremiumCurrency);
+			Assert.Single(m_server.Calls, "mm/map_events/purchase_offer");
 		}
 
 		[Fact]
@@ -177,8 +271,61 @@ namespace Game.Tests
 			Assert.Equal(0, platform.BadgeNumber);
 		}
 
+		/// <summary>
+		/// A screen of the map's flow in a scene of its own, the window with blank placeholders for its art (its root its own
+		/// object, as the screens are built), entered from the given state by a trigger with a context and left by Back.
+		/// </summary>
+		private static Func<TWindow> Screen<TWindow, TContext>(FlowMachine machine, State from, string name, SceneStateBehaviour behaviour, string back, Action<TWindow> art = null) where TWindow : Window
+		{
+			TestGame.SetField(behaviour, "m_sceneName", name);
+			State state = behaviour is WindowStateBehaviour ? TestGame.AddState(machine, name, behaviour) : TestGame.AddState<SubState>(machine, name, behaviour);
+			TestGame.AddTrigger(from, typeof(TContext) == typeof(object) ? TestGame.Asset<Trigger>(name) : TestGame.Asset<TriggerType<TContext>>(name), name);
+			Trigger backTrigger = TestGame.Asset<Trigger>("Back");
+			TestGame.AddTrigger(state, backTrigger, back);
+			backTrigger.name = "Back";
+			TWindow window = null;
+			Engine.SceneContent[name] = scene =>
+			{
+				window = Art(TestGame.Make<TWindow>(name, 3));
+				TestGame.SetField(window, "m_name", name);
+				TestGame.SetField(window, "m_window", window.gameObject);
+				art?.Invoke(window);
+				window.gameObject.SetActive(true);
+			};
+			return () => window;
+		}
+
+		/// <summary>
+		/// A prefab a screen instantiates, blank placeholders for its art.
+		/// </summary>
+		private static T Prefab<T>() where T : Component
+		{
+			T prefab = Art(TestGame.Make<T>());
+			prefab.gameObject.SetActive(true);
+			return prefab;
+		}
+
+		/// <summary>
+		/// The buttons' animators and the elemental colourings' (empty) element objects, as the placeholders for art lack them.
+		/// </summary>
+		private static T Art<T>(T screen) where T : Component
+		{
+			foreach (UberButton button in screen.GetComponentsInChildren<UberButton>(true))
+			{
+				button.gameObject.AddComponent<Animator>();
+			}
+			foreach (ElementalColouring colouring in screen.GetComponentsInChildren<ElementalColouring>(true))
+			{
+				TestGame.SetField(colouring, "m_elementalGameObjects", new ElementalColouring.GameObjectElementToggle
+				{
+					Red = new GameObject[0], Blue = new GameObject[0], Green = new GameObject[0], Yellow = new GameObject[0], Purple = new GameObject[0]
+				});
+			}
+			return screen;
+		}
+
 		[Fact]
-		public void MessagesFetchedOneReadAndItsRewardClaimed()
+		public void InboxGiftCollectedFromItsMessageOnce()
 		{
 			long soon = DateTimeOffset.UtcNow.ToUnixTimeSeconds() + 600;
 			m_server = TestGame.Start((server, user) =>
@@ -187,34 +334,50 @@ namespace Game.Tests
 				user.Messages.Add(Message("news", 0, "game", soon, new Dictionary<string, object>() { { "title", "News" } }));
 				user.Messages.Add(Message("odd", 7, "user", soon, new Dictionary<string, object>()));
 			});
-			Definitions.MonstersDatabase.Instance.Rewards.Add(new Definitions.RewardDefinition() { RewardIdentifier = "inbox_gift", SoftCurrency = 25 });
-			new UnityEngine.GameObject("UpsellManager").AddComponent<UpsellManager>();
+			new GameObject("UpsellManager").AddComponent<UpsellManager>();
 			PlayerStateInbox inbox = TestGame.Player.Inbox;
-
 			TestGame.Run(MM.Online.Inbox.RefreshFenbeLioMessages());
 			Assert.Equal(new[] { "news", "gift" }, inbox.Messages.ConvertAll(m => m.GUID));
 			Assert.Equal(2, inbox.GetUnreadMessages());
-			GameMessage gift = inbox.Messages[1];
-			Assert.Equal(Inbox.GameMessageType.CustomerSupport, gift.MessageType);
-			Assert.Equal("A gift", gift.Title);
-			Assert.False(gift.RewardClaimed);
 
-			gift.FlagMessageAsRead();
-			Assert.Equal(1, inbox.GetUnreadMessages());
+			TestGame.Make<WindowManager>().gameObject.SetActive(true);
+			TestGame.Make<SwipePagingSingleton>().gameObject.SetActive(true);
+			FlowMachine machine = TestGame.Asset<FlowMachine>("Flow");
+			State map = TestGame.AddState(machine, "Map", null);
+			Func<InboxScreen> screen = Screen<InboxScreen, object>(machine, map, "Inbox", TestGame.Asset<WindowStateBehaviour>("Inbox"), "Map",
+				w => TestGame.SetField(w, "m_inboxItemPrefab", Prefab<InboxItem>().gameObject));
+			Func<InboxMessagePopup> popup = Screen<InboxMessagePopup, InboxMessageContext>(machine, machine.GetState("Inbox"), "InboxMessage", TestGame.Asset<InboxMessageStateBehaviour>("InboxMessage"), "Inbox",
+				w => TestGame.SetField(w, "m_rewardPrefab", Prefab<RewardPopulator>().gameObject));
+			WindowFlow flow = TestGame.StartFlow(machine, "Map");
+			TestGame.RunUntil(() => flow.ActiveState == map);
+
+			TestGame.Make<HamburgerButtons>().OnInboxMenuSelect();
+			TestGame.RunUntil(() => screen() != null && screen().GetComponentsInChildren<InboxItem>().Length == 2);
+			InboxItem item = Assert.Single(screen().GetComponentsInChildren<InboxItem>(), i => i.Message.GUID == "gift");
+			Assert.Equal(Inbox.GameMessageType.CustomerSupport, item.Message.MessageType);
+			Assert.Equal("A gift", item.Message.Title);
+
+			item.OpenMessage();
+			TestGame.RunUntil(() => popup() != null && popup().Showing);
+			GameObject collect = TestGame.GetField<UberButton>(popup(), "m_collectButton").gameObject;
+			Assert.True(collect.activeSelf);
 			long soft = TestGame.Player.Wallet.SoftCurrency;
-			ClaimInboxRewardRequest claim = MM.Online.Inbox.ClaimInboxReward("gift");
-			TestGame.Run(claim);
-			Assert.True(claim.IsSuccessful);
+			popup().OnCollect();
+			TestGame.RunUntil(() => item.Message.RewardClaimed);
 			Assert.Equal(soft + 25, TestGame.Player.Wallet.SoftCurrency);
+			Assert.False(collect.activeSelf);
+			Assert.Equal(1, inbox.GetUnreadMessages());
+			popup().OnClose();
+			TestGame.RunUntil(() => flow.ActiveState == machine.GetState("Inbox"));
 
 			TestGame.Run(MM.Online.Inbox.RefreshFenbeLioMessages());
-			gift = inbox.Messages.Find(m => m.GUID == "gift");
+			GameMessage gift = inbox.Messages.Find(m => m.GUID == "gift");
 			Assert.True(gift.IsRead);
 			Assert.True(gift.RewardClaimed);
-			Assert.Equal(1, inbox.GetUnreadMessages());
 			ClaimInboxRewardRequest again = MM.Online.Inbox.ClaimInboxReward("gift");
 			TestGame.Run(again);
 			Assert.False(again.IsSuccessful);
+			Assert.Equal(soft + 25, TestGame.Player.Wallet.SoftCurrency);
 		}
 	}
 }
