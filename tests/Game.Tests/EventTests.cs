@@ -55,7 +55,7 @@ namespace Game.Tests
 	}
 
 	/// <summary>
-	/// The inbox, events and reminders through the game's requests, logged in through the real boot path.
+	/// The inbox, events and reminders through the game's screens and requests, logged in through the real boot path.
 	/// </summary>
 	[Collection("Engine")]
 	public class InboxGameTests : IDisposable
@@ -98,7 +98,14 @@ namespace Game.Tests
 			TestGame.AddTrigger(map, TestGame.Asset<TriggerType<StoreScreenContext>>("Store"), "Store");
 			WindowFlow flow = TestGame.StartFlow(machine, "Map");
 			TestGame.RunUntil(() => flow.ActiveState == map);
+			return EventsWindow(machine);
+		}
 
+		/// <summary>
+		/// The events window, as each load of the map scene makes it.
+		/// </summary>
+		private static UIEvents EventsWindow(FlowMachine machine)
+		{
 			UIEvents events = Art(TestGame.Make<UIEvents>(depth: 3));
 			events.TabsContainer = new GameObject("Tabs").transform;
 			events.TabsContainer.SetParent(events.transform, false);
@@ -125,7 +132,8 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// Wins the event map's nodes from the first, through the event map as a battle on it reports them.
+		/// Wins the event map's nodes from the first, through the event map as a battle on it reports them; the map scene
+		/// (and its events window) is loaded again after.
 		/// </summary>
 		private static void Play(int count)
 		{
@@ -176,7 +184,8 @@ namespace Game.Tests
 				TestGame.RunUntil(() => player.IsInEventMap && events.EventMapOverlayUI.gameObject.activeSelf);
 				Assert.Equal("event_daily_1", cities[cities.Count - 1]);
 				Play(2);
-				service.UpdateEventStatus();
+				UnityEngine.Object.DestroyImmediate(events.gameObject);
+				events = EventsWindow(machine);
 				UIRewardEventWindow qualified = Shown<UIRewardEventWindow>(machine, "EventRewardQualified");
 				Assert.Equal("100", TestGame.GetField<UnityEngine.UI.Text>(qualified, "m_dailyRewardValue").text);
 				Assert.Equal(MapEventService.MapEventStatusResult.StatusType.Complete, service.Selected.StatusData.Status);
@@ -190,7 +199,8 @@ namespace Game.Tests
 				TestGame.RunUntil(() => player.IsInEventMap && events.EventMapOverlayUI.gameObject.activeSelf);
 				Assert.Equal("event_weekly_1", cities[cities.Count - 1]);
 				Play(1);
-				service.UpdateEventStatus();
+				UnityEngine.Object.DestroyImmediate(events.gameObject);
+				events = EventsWindow(machine);
 				qualified = Shown<UIRewardEventWindow>(machine, "EventRewardQualified");
 				Assert.Equal("Reward: 5 x Dark Shards", qualified.m_rewardName.text);
 				Assert.Equal(MapEventService.MapEventStatusResult.StatusType.Active, service.Selected.StatusData.Status);
