@@ -153,11 +153,14 @@ namespace UnityEngine
 		/// <summary>Destroys every object and clears the loop, the time and the scenes: a fresh start for a test.</summary>
 		public static void Reset()
 		{
-			foreach (GameObject go in GameObject.s_all.ToList())
+			while (GameObject.s_all.Any(go => go != null && go.transform.parent == null))
 			{
-				if (go != null && go.transform.parent == null)
+				foreach (GameObject go in GameObject.s_all.ToList())
 				{
-					Object.DestroyImmediate(go);
+					if (go != null && go.transform.parent == null)
+					{
+						Object.DestroyImmediate(go);
+					}
 				}
 			}
 			GameObject.s_all.Clear();

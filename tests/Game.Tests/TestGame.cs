@@ -112,7 +112,7 @@ namespace Game.Tests
 					{
 						f.SetValue(component, Child(component, f.Name, null, depth));
 					}
-					else if (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && depth > 0)
+					else if (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && (depth > 0 || component.GetComponent(type) != null))
 					{
 						f.SetValue(component, component.GetComponent(type) ?? Child(component, f.Name, type, depth).GetComponent(type));
 					}
@@ -145,10 +145,7 @@ namespace Game.Tests
 			if (component != null)
 			{
 				Component added = go.AddComponent(component);
-				if (depth > 1)
-				{
-					Fill(added, depth - 1);
-				}
+				Fill(added, depth - 1);
 			}
 			return go;
 		}
