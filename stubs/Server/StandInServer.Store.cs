@@ -23,7 +23,6 @@ namespace StandIn.Server
 		{
 			public Dictionary<string, long> MonsterPool = new Dictionary<string, long>() { { "gacha_monster_01", 2 }, { "gacha_monster_02", 1 } };
 			public Dictionary<string, long> ArtefactPool = new Dictionary<string, long>() { { "gacha_artefact_01", 2 } };
-			public List<Dictionary<string, object>> Artefacts = new List<Dictionary<string, object>>();
 			public long MonsterFree;
 			public long ArtefactFree;
 			public long SurplusFree;
@@ -53,13 +52,13 @@ namespace StandIn.Server
 		};
 
 		/// <summary>
-		/// Black market slots: the reward each gives and its price, wallet key and amount.
+		/// Black market slots: the reward each gives and its price, wallet key and amount; the reward's monster and shards, artefact, or soft currency.
 		/// </summary>
-		private static readonly (string Slot, string Reward, string Pricing, string Currency, long Cost)[] s_blackMarketSlots =
+		private static readonly (string Slot, string Reward, string Pricing, string Currency, long Cost, string Monster, long Shards, string Artefact, long Soft)[] s_blackMarketSlots =
 		{
-			("p1", "bm_monster_01", "bm_premium_200", "premium", 200),
-			("p2", "bm_artefact_01", "bm_premium_100", "premium", 100),
-			("n1", "bm_soft_01", "bm_soft_500", "soft", 500),
+			("p1", "bm_monster_01", "bm_premium_200", "premium", 200, "gacha_monster_02", 10, null, 0),
+			("p2", "bm_artefact_01", "bm_premium_100", "premium", 100, null, 0, "bm_artefact_01", 0),
+			("n1", "bm_soft_01", "bm_soft_500", "soft", 500, null, 0, null, 1000),
 		};
 
 		private readonly Dictionary<long, Shop> m_shops = new Dictionary<long, Shop>();
@@ -171,8 +170,19 @@ namespace StandIn.Server
 		}
 
 		/// <summary>
-		/// A monster the player already has comes back as shards of it.
+		/// A monster the player already has comes back as the given shards of it.
 		/// </summary>
+		private Dictionary<string, object> GrantMonster(User user, string type, long shards)
+		{
+			Dictionary<string, object> monster = user.Monsters.Find(m => m.ContainsKey("m") && (string)m["m"] == type);
+			if (monster == null)
+			{
+				return this.NewMonster(user, type);
+			}
+			monster["s"] = Convert.ToInt64(monster["s"]) + shards;
+			return monster;
+		}
+
 		private object MonsterGacha(User user, Shop shop, bool free)
 		{
 			if (!shop.MonsterPool.Any(p => p.Value > 0))
@@ -181,17 +191,9 @@ namespace StandIn.Server
 			}
 			this.SpendPlay(user, free, ref shop.MonsterFree, MonsterFreeSeconds, "premium", MonsterGachaCost);
 			string type = Draw(shop.MonsterPool);
-			Dictionary<string, object> monster = user.Monsters.Find(m => m.ContainsKey("m") && (string)m["m"] == type);
-			long shards = 0;
-			if (monster == null)
-			{
-				monster = this.NewMonster(user, type);
-			}
-			else
-			{
-				shards = 10;
-				monster["s"] = Convert.ToInt64(monster["s"]) + shards;
-			}
+			bool owned = user.Monsters.Exists(m => m.ContainsKey("m") && (string)m["m"] == type);
+			Dictionary<string, object> monster = this.GrantMonster(user, type, 10);
+			long shards = owned ? 10 : 0;
 
 			return new Dictionary<string, object>()
 			{
@@ -209,8 +211,7 @@ namespace StandIn.Server
 			}
 			this.SpendPlay(user, free, ref shop.ArtefactFree, ArtefactFreeSeconds, "premium", ArtefactGachaCost);
 			string type = Draw(shop.ArtefactPool);
-			Dictionary<string, object> artefact = new Dictionary<string, object>() { { "id", ++this.m_nextId }, { "i", type }, { "m", 0L } };
-			shop.Artefacts.Add(artefact);
+			Dictionary<string, object> artefact = this.AddArtefact(user.Id, type);
 
 			return new Dictionary<string, object>()
 			{
@@ -230,7 +231,9 @@ namespace StandIn.Server
 			List<object> monsters = new List<object>();
 			if (user.Monsters.Count > 0)
 			{
-				monsters.Add(user.Monsters[new Random().Next(user.Monsters.Count)]);
+				Dictionary<string, object> monster = user.Monsters[new Random().Next(user.Monsters.Count)];
+				monster["s"] = Convert.ToInt64(monster["s"]) + 5;
+				monsters.Add(monster);
 			}
 
 			return new Dictionary<string, object>()
@@ -393,20 +396,15 @@ namespace StandIn.Server
 
 			List<object> monsters = new List<object>();
 			List<object> artefacts = new List<object>();
-			if (offer.Reward.Contains("monster"))
+			if (offer.Monster != null)
 			{
-				monsters.Add(this.NewMonster(user, "gacha_monster_02"));
+				monsters.Add(this.GrantMonster(user, offer.Monster, offer.Shards));
 			}
-			else if (offer.Reward.Contains("artefact"))
+			if (offer.Artefact != null)
 			{
-				Dictionary<string, object> artefact = new Dictionary<string, object>() { { "id", ++this.m_nextId }, { "i", offer.Reward }, { "m", 0L } };
-				shop.Artefacts.Add(artefact);
-				artefacts.Add(artefact);
+				artefacts.Add(this.AddArtefact(user.Id, offer.Artefact));
 			}
-			else
-			{
-				user.Wallet["soft"] += 1000;
-			}
+			user.Wallet["soft"] += offer.Soft;
 			return new Dictionary<string, object>() { { "monsters", monsters }, { "artefacts", artefacts }, { "black_market", this.BlackMarketReply(shop) }, { "wallet", this.WalletReply(user) } };
 		}
 	}

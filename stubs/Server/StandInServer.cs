@@ -394,6 +394,7 @@ namespace StandIn.Server
 				{ "artefacts", this.ArmouryOf(user.Id).Artefacts.Cast<object>().ToList() },
 				{ "map", this.Map(user) },
 				{ "timeline_offers", this.TimelineOffers(user) },
+				{ "subscription", this.SubscriptionReply(this.ShopOf(user.Id)) },
 			};
 		}
 

@@ -66,23 +66,58 @@ namespace Game.Tests
 			Assert.True(sorter.StoredData.Ascending);
 		}
 
-		[Fact]
-		public void ChoosingASkillIsKeptOnTheServerAndTheMonster()
+		/// <summary>
+		/// The artefact panel as the details prefab holds it: its change button, and the hidden change list with a tab per
+		/// rarity and one artefact a page.
+		/// </summary>
+		private static void ArtefactPanel(UIMonsterArtefact panel)
 		{
-			long id = 0;
-			m_server = TestGame.Start((server, user) => id = Id(server.AddMonster(user.Id, Djinn, 2, 0, 100)));
+			panel.ChangeButton.AddComponent<Animator>();
+			panel.ChangeButton.AddComponent<UberButton>();
+			UIArtefactChange change = panel.ArtefactChange;
+			change.gameObject.SetActive(false);
+			change.ConfirmSelling.gameObject.SetActive(false);
+			change.ConfirmChange.gameObject.SetActive(false);
+			change.ItemsPerPage = 1;
+			change.ArtefactsList.Add(TestGame.Screen<UIArtefact>());
+			foreach (ArtefactDefinition.ArtefactRarity rarity in Enum.GetValues(typeof(ArtefactDefinition.ArtefactRarity)))
+			{
+				UIArtefactTab tab = TestGame.Make<UIArtefactTab>();
+				UnityEngine.Object.DestroyImmediate(tab.m_artefactChange.gameObject);
+				tab.Rarity = rarity;
+				tab.m_artefactChange = change;
+				tab.transform.SetParent(change.transform, false);
+				change.Tabs.Add(tab);
+			}
+			change.Tabs.ForEach(tab => tab.gameObject.SetActive(true));
+		}
 
-			MonsterDefinition djinn = Mine(id);
-			SetMonsterSkill request = MonsterSkill.ApplySkillPreference(djinn, 2);
-			TestGame.Run(request);
-
-			Assert.True(request.IsSuccessful);
-			Assert.Equal(2L, OnServer(TestGame.ServerUser(m_server), id)["sl"]);
-			Assert.Equal(2, Mine(id).SkillPreference);
+		private static UIMonsterDetailsData Details(MonsterDefinition monster)
+		{
+			return new UIMonsterDetailsData(monster, true, false, true, true);
 		}
 
 		[Fact]
-		public void AHealthPotionHealsToFullAndIsSpent()
+		public void ChoosingTheSecondSkillIsKeptOnTheServerAndTheMonster()
+		{
+			long id = 0;
+			m_server = TestGame.Start((server, user) => id = Id(server.AddMonster(user.Id, Djinn, 2, 0, 100)));
+			UIMonsterDetailsSkills skills = TestGame.Screen<UIMonsterDetailsSkills>(prefab => ArtefactPanel(prefab.Artefact));
+			skills.ActiveSkills.AddRange(new[] { TestGame.Screen<UIMonsterSkill>(), TestGame.Screen<UIMonsterSkill>() });
+
+			skills.Init(Details(Mine(id)));
+			Assert.Equal("Blast", skills.ActiveSkills[1].SkillName.text);
+			Assert.True(skills.ActiveSkills[1].SelectSkillButton.gameObject.activeSelf);
+			skills.ActiveSkills[1].UISelectSkillButtonClick();
+
+			TestGame.RunUntil(() => Mine(id).SkillPreference == 1);
+			Assert.Equal(1L, OnServer(TestGame.ServerUser(m_server), id)["sl"]);
+			Assert.True(skills.ActiveSkills[1].Check.gameObject.activeSelf);
+			Assert.False(skills.ActiveSkills[0].Check.gameObject.activeSelf);
+		}
+
+		[Fact]
+		public void PotionsHealAndLevelTheMonsterFromItsDetails()
 		{
 			long id = 0;
 			m_server = TestGame.Start((server, user) =>
@@ -91,72 +126,89 @@ namespace Game.Tests
 				monster["h"] = 10L;
 				id = Id(monster);
 				server.ArmouryOf(user.Id).Potions["h"] = 1;
+				server.ArmouryOf(user.Id).Potions["xp"] = 1;
+				user.Level = 2;
 			});
-			MonsterDefinition djinn = Mine(id);
-			Assert.Equal(1, TestGame.Player.Inventory.HealthPotions);
-			Assert.Equal(MonsterBoost.State.BoostAvailable, MonsterBoost.GetHealthState(djinn));
+			UIMonsterDetailsInfo info = TestGame.Screen<UIMonsterDetailsInfo>();
+			info.Init(Details(Mine(id)));
+			Assert.Equal(MonsterBoost.State.BoostAvailable, MonsterBoost.GetHealthState(Mine(id)));
 
-			TestGame.Run(Potion.HealMonster(djinn));
-
-			Assert.Equal(0, TestGame.Player.Inventory.HealthPotions);
+			info.HealClicked();
+			TestGame.RunUntil(() => TestGame.Player.Inventory.HealthPotions == 0);
 			Assert.Equal(MonsterBoost.State.Max, MonsterBoost.GetHealthState(Mine(id)));
 			Assert.Equal(100L, OnServer(TestGame.ServerUser(m_server), id)["h"]);
+
+			info.LevelUpClicked();
+			TestGame.RunUntil(() => Mine(id).Subtype.Level == 2);
+			Assert.Equal(0, TestGame.Player.Inventory.MonsterXpPotions);
 		}
 
 		[Fact]
-		public void TrainingThenSkippingEvolvesToTheNextTier()
+		public void TrainingThenAPaidSkipEvolvesToTheNextTier()
 		{
 			long id = 0;
 			m_server = TestGame.Start((server, user) => id = Id(server.AddMonster(user.Id, Djinn, 1, 12, 100)));
 			StandInServer.User user = TestGame.ServerUser(m_server);
 			long premium = user.Wallet["premium"];
-			MonsterDefinition djinn = Mine(id);
-			Assert.Equal(MonsterEvolution.State.None, MonsterEvolution.GetEvolutionState(djinn));
-			Assert.True(MonsterEvolution.ReadyToEvolve(djinn));
+			TriggerType<MonsterEvolutionContext> popup = TestGame.Asset<TriggerType<MonsterEvolutionContext>>("MonsterEvolutionPopup");
+			WindowFlow flow = TestGame.MapFlow(popup);
+			UIMonsterDetailsInfo info = TestGame.Screen<UIMonsterDetailsInfo>();
+			info.Init(Details(Mine(id)));
+			Assert.Equal("init_evo", info.m_evolvePricing.PriceType);
 
-			TrainMonsterRequest train = Training.TrainMonster(djinn);
-			TestGame.Run(train);
-			Assert.True(train.IsSuccessful);
-			Assert.Equal(MonsterEvolution.State.Training, MonsterEvolution.GetEvolutionState(train.TrainingMonster));
+			info.EvolveClicked();
+			TestGame.RunUntil(() => MonsterEvolution.GetEvolutionState(Mine(id)) == MonsterEvolution.State.Training);
+			Assert.Equal("skip_evo", info.m_evolvePricing.PriceType);
+			int skipCost = info.m_evolvePricing.PriceQuantity;
 
-			PurchaseTrainingMonster skip = Training.PurchaseTrainingMonster(train.TrainingMonster);
-			TestGame.Run(skip);
-			Assert.True(skip.IsSuccessful);
-			Assert.Equal(2, skip.TrainedMonster.Type.Tier);
-			Assert.Equal(MonsterEvolution.State.None, MonsterEvolution.GetEvolutionState(skip.TrainedMonster));
-			Assert.Equal(premium - djinn.Evo.CalculateSkipCost(60), user.Wallet["premium"]);
+			info.EvolveClicked();
+			TestGame.RunUntil(() => flow.ActiveState.Name == "MonsterEvolutionPopup");
+			Assert.Equal(2, Mine(id).Type.Tier);
+			Assert.Equal(premium - skipCost, user.Wallet["premium"]);
+			Assert.Equal(premium - skipCost, TestGame.Player.Wallet.PremiumCurrency);
+			flow.Trigger("Map");
+			TestGame.RunUntil(() => info.m_evolvePricing.PriceType == "init_evo");
 		}
 
 		[Fact]
-		public void EquippingSwapsTheArtefactAndAFreeOneSells()
+		public void AnArtefactIsEquippedSwappedAndTheFreeOneSoldFromTheDetails()
 		{
-			long id = 0, first = 0, second = 0;
+			long id = 0, common = 0, rare = 0;
 			m_server = TestGame.Start((server, user) =>
 			{
-				// MonstersDatabase.json holds no artefact definitions yet; these two stand in for the editor's.
-				MonstersDatabase.Instance.ArtefactDefinitions.Add(new ArtefactDefinition() { Identifier = "artefact_01" });
-				MonstersDatabase.Instance.ArtefactDefinitions.Add(new ArtefactDefinition() { Identifier = "artefact_02" });
 				id = Id(server.AddMonster(user.Id, Djinn, 1, 0, 100));
-				first = Convert.ToInt64(server.AddArtefact(user.Id, "artefact_01")["id"]);
-				second = Convert.ToInt64(server.AddArtefact(user.Id, "artefact_02")["id"]);
+				common = Convert.ToInt64(server.AddArtefact(user.Id, "gacha_artefact_01")["id"]);
+				rare = Convert.ToInt64(server.AddArtefact(user.Id, "bm_artefact_01")["id"]);
 			});
-			PlayerStateArtefacts owned = TestGame.Player.Artefacts;
-			Assert.Equal(2, owned.Count);
 			StandInServer.User user = TestGame.ServerUser(m_server);
 			long soft = user.Wallet["soft"];
-			MonsterDefinition djinn = Mine(id);
-			ArtefactsInventory inventory = Singleton<ArtefactsInventory>.Instance;
+			UIMonsterArtefact panel = TestGame.Screen<UIMonsterArtefact>(ArtefactPanel);
+			UIArtefactChange change = panel.ArtefactChange;
+			panel.Init(Details(Mine(id)), Mine(id).Element);
+			UIArtefact shown = change.ArtefactsList[0];
+			Func<long, Artefact> owned = artefact => TestGame.Player.Artefacts.Find(a => a.Identifier == artefact);
 
-			inventory.Equip(owned.Find(a => a.Identifier == first), djinn);
-			TestGame.RunUntil(() => !inventory.ActiveRequest && owned.Find(a => a.Identifier == first).MonsterDefinition != null);
-			inventory.Equip(owned.Find(a => a.Identifier == second), djinn);
-			TestGame.RunUntil(() => Convert.ToInt64(OnServer(user, id)["a"]) == second && owned.Find(a => a.Identifier == first).MonsterDefinition == null);
-			Assert.Equal("artefact_02", Mine(id).Artefact.Identifier);
+			panel.UIChange();
+			Assert.Same(owned(rare), shown.Artefact);
+			shown.UIToggle(true);
+			TestGame.RunUntil(() => Mine(id).Artefact != null && !Singleton<ArtefactsInventory>.Instance.ActiveRequest);
+			Assert.Equal("bm_artefact_01", Mine(id).Artefact.Identifier);
+			Assert.Equal(rare, OnServer(user, id)["a"]);
 
-			inventory.Sell(owned.Find(a => a.Identifier == first));
-			TestGame.RunUntil(() => owned.Count == 1);
+			change.Tabs[0].UIClicked();
+			Assert.Same(owned(common), shown.Artefact);
+			shown.UIToggle(true);
+			TestGame.RunUntil(() => Mine(id).Artefact.Identifier == "gacha_artefact_01" && !Singleton<ArtefactsInventory>.Instance.ActiveRequest);
+			Assert.Equal(common, OnServer(user, id)["a"]);
+			Assert.Null(owned(rare).MonsterDefinition);
+			Assert.True(panel.PanelSelected.activeSelf);
+
+			change.Tabs[1].UIClicked();
+			shown.UISell();
+			change.ConfirmSelling.UIClick(true);
+			TestGame.RunUntil(() => TestGame.Player.Artefacts.Count == 1);
 			Assert.Equal(soft + StandInServer.ArtefactSellPrice, user.Wallet["soft"]);
-			Assert.Equal(second, Assert.Single(m_server.ArmouryOf(user.Id).Artefacts)["id"]);
+			Assert.Equal(common, Assert.Single(m_server.ArmouryOf(user.Id).Artefacts)["id"]);
 		}
 
 		[Fact]

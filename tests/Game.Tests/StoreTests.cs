@@ -12,6 +12,7 @@ using MM.Online;
 using MM.Online.Requests;
 using StandIn.Server;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Game.Tests
@@ -86,33 +87,109 @@ namespace Game.Tests
 			return request;
 		}
 
-		[Fact]
-		public void MonsterPullThroughTheClientSpendsAndAddsTheMonster()
+		private static FlowMachine Machine(WindowFlow flow)
 		{
-			PlayerState player = TestGame.Player;
-			Run(Gacha.MonsterGacha(true));
-			TestGame.ServerUser(m_server).Wallet["premium"] = 500;
-			int owned = player.Monsters.Count;
-
-			Gacha.PlayPremiumRequest pull = Run(Gacha.MonsterGacha(false));
-
-			Assert.True(pull.IsSuccessful);
-			Assert.NotNull(pull.Monster);
-			Assert.Equal(500 - StandInServer.MonsterGachaCost, player.Wallet.PremiumCurrency);
-			Assert.True(player.Gacha.NextMonsterFreePlay > DateTime.UtcNow);
-			Assert.Contains(pull.Monster, player.Monsters);
+			return TestGame.GetField<FlowMachine>(flow, "m_flowAsset");
 		}
 
 		[Fact]
-		public void SurplusPullThroughTheClientGivesItsRewards()
+		public void MonsterPullsSpendAndAddAndAShortWalletGoesToTheStore()
+		{
+			m_server.Stop();
+			m_server = TestGame.Start((server, user) =>
+			{
+				user.Wallet["premium"] = StandInServer.MonsterGachaCost + 50;
+				server.ShopOf(user.Id).MonsterPool = new Dictionary<string, long>() { { "gacha_monster_01", 3 } };
+			});
+			PlayerState player = TestGame.Player;
+			WindowFlow flow = TestGame.MapFlow(TestGame.Asset<Trigger>("GachaPortal"), TestGame.Asset<TriggerType<StoreScreenContext>>("Store"));
+			BootLoader boot = SceneSingleton<BootLoader>.Instance;
+			TestGame.GetField<GameObject>(boot, "m_loadingScreen").AddComponent<Canvas>();
+			boot.GetComponentInChildren<BootSpinner>(true).Prefabs.Add(new PrefabResourceObject { ResourceName = "LoadingVs" });
+			GachaMonsterPopulator gacha = TestGame.Screen<GachaMonsterPopulator>(prefab =>
+			{
+				TestGame.SetField(prefab, "m_monsterPortraitLoaders", new[] { TestGame.Make<GameObjectResourceLoader>(), TestGame.Make<GameObjectResourceLoader>() });
+				TestGame.SetField(prefab, "m_monsterLogoLoaders", new[] { TestGame.Make<GameObjectResourceLoader>(), TestGame.Make<GameObjectResourceLoader>() });
+			});
+			Func<int> naiadShards = () => player.Monsters.Find(m => m.MonsterIdentifier == "gacha_monster_01").Shards;
+
+			for (int pull = 1; pull <= 2; pull++)
+			{
+				gacha.OnSummonClicked();
+				TestGame.RunUntil(() => flow.ActiveState.Name == "GachaPortal");
+				Assert.Equal("gacha_monster_01", Singleton<GachaContext>.Instance.Monster.MonsterIdentifier);
+				Assert.Equal(10 * pull, naiadShards());
+				flow.Trigger("Map");
+				TestGame.RunUntil(() => flow.ActiveState.Name == "Map");
+				gacha.gameObject.SetActive(false);
+				gacha.gameObject.SetActive(true);
+			}
+			Assert.Equal(50, player.Wallet.PremiumCurrency);
+			Assert.Equal(50, TestGame.ServerUser(m_server).Wallet["premium"]);
+
+			gacha.OnSummonClicked();
+			TestGame.RunUntil(() => flow.ActiveState.Name == "Store");
+			Assert.Equal(20, naiadShards());
+		}
+
+		[Fact]
+		public void ArtefactPullsReachTheOwnedArtefactsAndAShortWalletGoesToTheStore()
+		{
+			m_server.Stop();
+			m_server = TestGame.Start((server, user) => user.Wallet["premium"] = StandInServer.ArtefactGachaCost);
+			PlayerState player = TestGame.Player;
+			TriggerType<Artefact> captured = TestGame.Asset<TriggerType<Artefact>>("CapturedArtefact");
+			WindowFlow flow = TestGame.MapFlow(captured, TestGame.Asset<TriggerType<StoreScreenContext>>("Store"));
+			ButtonPricingPopulator price = null;
+			GachaArtefactPopulator gacha = TestGame.Screen<GachaArtefactPopulator>(prefab =>
+			{
+				price = TestGame.GetField<ButtonPricingPopulator>(prefab, "m_gachaPricing");
+				price.PriceType = "gacha_artefacts";
+				GameObject summon = TestGame.GetField<GameObject>(prefab, "m_summonButton");
+				summon.AddComponent<Animator>();
+				summon.AddComponent<UberButton>();
+			});
+			List<Dictionary<string, object>> armoury = m_server.ArmouryOf(TestGame.ServerUser(m_server).Id).Artefacts;
+
+			for (int pull = 1; pull <= 2; pull++)
+			{
+				gacha.OnSummonClicked();
+				TestGame.RunUntil(() => flow.ActiveState == flow.GetState("CapturedArtefact"));
+				Assert.Contains(captured.Context, player.Artefacts);
+				Assert.Equal("gacha_artefact_01", captured.Context.Definition.Identifier);
+				Assert.Null(captured.Context.MonsterDefinition);
+				Assert.Equal(-1L, armoury.Find(a => Convert.ToInt64(a["id"]) == captured.Context.Identifier)["m"]);
+				flow.Trigger("Map");
+				TestGame.RunUntil(() => flow.ActiveState.Name == "Map" && price.PriceQuantity == 1);
+			}
+			Assert.Equal(2, player.Artefacts.Count);
+			Assert.Equal(0, player.Wallet.PremiumCurrency);
+
+			gacha.OnSummonClicked();
+			TestGame.RunUntil(() => flow.ActiveState.Name == "Store");
+			Assert.Equal(2, armoury.Count);
+		}
+
+		[Fact]
+		public void TheSurplusGiftShowsItsRewards()
 		{
 			PlayerState player = TestGame.Player;
 			long soft = player.Wallet.SoftCurrency;
+			TriggerType<RewardContext> carousel = TestGame.Asset<TriggerType<RewardContext>>("RewardCarousel");
+			WindowFlow flow = TestGame.MapFlow(carousel);
+			SurplusRewardPopup popup = TestGame.Screen<SurplusRewardPopup>();
+			popup.WindowFlow = Machine(flow);
 
-			Gacha.PlaySocialRequest pull = Run(Gacha.SurplusGacha(true));
+			popup.Show();
+			popup.OnSummonClicked();
+			TestGame.RunUntil(() => flow.ActiveState.Name == "RewardCarousel");
 
-			Assert.True(pull.IsSuccessful);
+			List<Definitions.RewardDefinition> rewards = carousel.Context.Rewards;
+			Assert.Equal(250, rewards[0].SoftCurrency);
+			Assert.Equal(5, rewards[1].MonsterShards);
+			Assert.NotNull(rewards[1].MonsterIdentifier);
 			Assert.Equal(soft + 250, player.Wallet.SoftCurrency);
+			Assert.Equal(5L, TestGame.ServerUser(m_server).Monsters.Sum(m => Convert.ToInt64(m["s"])));
 			Assert.True(player.Gacha.NextSurplusFreePlay > DateTime.UtcNow);
 		}
 
@@ -157,9 +234,16 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void SubscriptionIsClaimedAndItsDeliveryCollected()
+		public void SubscriptionWindowShowsItsContentsThenItIsClaimedAndItsDeliveryCollected()
 		{
 			PlayerState player = TestGame.Player;
+			ReadyStore();
+			SubscriptionUpsellWindow window = TestGame.Screen<SubscriptionUpsellWindow>(prefab => prefab.WindowRoot.SetActive(false));
+			Assert.Equal(StandInServer.DailySummons.ToString(), TestGame.GetField<Text>(window, "m_monsterSummonRewardAmount").text);
+			Assert.Equal(StandInServer.DailyAllianceCurrency.ToString(), TestGame.GetField<Text>(window, "m_rawArcReward").text);
+			Assert.StartsWith("--/", TestGame.GetField<Text>(window, "m_subscriptionPriceText").text);
+			Assert.True(player.Subscription.Config.Enabled);
+
 			BillingPurchase purchase = BillingClient.LaunchPurchaseFlow("subscription_00");
 			BillingClient.SetPaid(purchase.OrderId);
 
@@ -178,22 +262,59 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void BlackMarketRefreshAndPurchaseThroughTheClient()
+		public void BlackMarketShowsRefreshesAndSellsItsSlotsAndRefusesAShortWallet()
 		{
 			PlayerState player = TestGame.Player;
+			StandInServer.User user = TestGame.ServerUser(m_server);
 			Assert.True(Run(MM.Online.BlackMarket.Refresh()).IsSuccessful);
-			MM.Online.Models.ServerBlackMarket market = OnlineServiceManager.Instance.GetService<PlayerService>().Player.BlackMarket;
-			Assert.True(market.IsAvailable);
-			Assert.False(market.GetSlot("p1").Purchased);
-			TestGame.ServerUser(m_server).Wallet["premium"] = 300;
-			int owned = player.Monsters.Count;
+			user.Wallet["premium"] = 350;
+			TriggerType<MonsterEvolutionContext> shards = TestGame.Asset<TriggerType<MonsterEvolutionContext>>("MonsterEvolutionPopup");
+			TriggerType<Artefact> artefact = TestGame.Asset<TriggerType<Artefact>>("CapturedArtefact");
+			WindowFlow flow = TestGame.MapFlow(shards, artefact, TestGame.Asset<TriggerType<StoreScreenContext>>("Store"));
+			List<GameObject> premium = null;
+			UIBlackMarket market = TestGame.Screen<UIBlackMarket>(prefab =>
+			{
+				GameObject assets = new GameObject("Prefabs");
+				assets.SetActive(false);
+				foreach (string offer in new[] { "m_prefabShard", "m_prefabArtefact", "m_prefabCurrency" })
+				{
+					TestGame.GetField<UIBlackMarketOffer>(prefab, offer).transform.SetParent(assets.transform, false);
+				}
+				premium = new List<GameObject>() { new GameObject("p1"), new GameObject("p2") };
+				TestGame.SetField(prefab, "m_premiumContainers", premium);
+				TestGame.SetField(prefab, "m_softContainers", new List<GameObject>() { new GameObject("n1") });
+			});
+			market.WindowFlow = Machine(flow);
+			Text refreshes = TestGame.GetField<Text>(market, "m_refresh");
+			Action<string> back = state =>
+			{
+				TestGame.RunUntil(() => flow.ActiveState.Name == state);
+				flow.Trigger("Map");
+				TestGame.RunUntil(() => flow.ActiveState.Name == "Map");
+			};
 
-			MM.Online.BlackMarketPurchaseRequest bought = Run(MM.Online.BlackMarket.Purchase("p1"));
+			market.Show();
+			Assert.Equal("3/3", refreshes.text);
+			market.Refresh();
+			TestGame.RunUntil(() => refreshes.text == "2/3" && player.Wallet.PremiumCurrency == 300);
 
-			Assert.True(bought.IsSuccessful);
-			Assert.True(market.GetSlot("p1").Purchased);
-			Assert.Equal(100, player.Wallet.PremiumCurrency);
-			Assert.Equal(owned + 1, player.Monsters.Count);
+			premium[1].GetComponentInChildren<UIBlackMarketOffer>().Buy();
+			back("CapturedArtefact");
+			Assert.Equal("bm_artefact_01", artefact.Context.Definition.Identifier);
+			Assert.Contains(artefact.Context, player.Artefacts);
+			Assert.Equal(-1L, Assert.Single(m_server.ArmouryOf(user.Id).Artefacts)["m"]);
+
+			premium[0].GetComponentInChildren<UIBlackMarketOffer>().Buy();
+			back("MonsterEvolutionPopup");
+			Assert.Equal("gacha_monster_02", shards.Context.Monster.MonsterIdentifier);
+			Assert.Equal(10L, user.Monsters.Find(m => (string)m["m"] == "gacha_monster_02")["s"]);
+			Assert.True(OnlineServiceManager.Instance.GetService<PlayerService>().Player.BlackMarket.GetSlot("p1").Purchased);
+			TestGame.RunUntil(() => player.Wallet.PremiumCurrency == 0);
+
+			market.Refresh();
+			TestGame.RunUntil(() => flow.ActiveState.Name == "Store");
+			Assert.Equal("2/3", refreshes.text);
+			Assert.Equal(0, user.Wallet["premium"]);
 		}
 
 		[Fact]
@@ -382,24 +503,13 @@ namespace Game.Tests
 			Assert.Equal(600, Wallet("premium"));
 		}
 
-		public class OfferScreen : StateBehaviour, IEnterable<EventOfferContext>
-		{
-			public EventOfferContext Shown;
-
-			public IEnumerator Enter(EventOfferContext context)
-			{
-				Shown = context;
-				yield break;
-			}
-		}
-
 		/// <summary>
 		/// A WindowFlow entered at a blank "Map" with one trigger to the given screen's state, as the game's flow asset would hold them.
 		/// </summary>
 		private static WindowFlow StartFlow<TContext, TState>(string screen, StateBehaviour behaviour, out State screenState) where TState : State
 		{
 			FlowMachine machine = ScriptableObject.CreateInstance<FlowMachine>();
-			State map = TestGame.AddState(machine, "Map", ScriptableObject.CreateInstance<OfferScreen>());
+			State map = TestGame.AddState(machine, "Map", null);
 			screenState = TestGame.AddState<TState>(machine, screen, behaviour);
 			TestGame.AddTrigger(map, TestGame.Asset<TriggerType<TContext>>(screen), screen);
 			WindowFlow flow = TestGame.StartFlow(machine, "Map");
@@ -408,14 +518,29 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void TheFirstTimeOfferShowsItsPack()
+		{
+			ReadyStore();
+			WindowFlow flow = TestGame.MapFlow(TestGame.Asset<Trigger>("FirstTimeOffer"));
+			UIFirstTimeOfferPopulator window = TestGame.Screen<UIFirstTimeOfferPopulator>(prefab => TestGame.SetField(prefab, "m_CurrencyText", new[] { TestGame.Make<LocalizeText>(), TestGame.Make<LocalizeText>(), TestGame.Make<LocalizeText>() }));
+
+			Assert.True(Singleton<FirstTimeOffer>.Instance.ShowOffer());
+			TestGame.RunUntil(() => flow.ActiveState.Name == "FirstTimeOffer");
+			window.Show();
+
+			LocalizeText[] currencies = TestGame.GetField<LocalizeText[]>(window, "m_CurrencyText");
+			Assert.Equal(new object[] { 500, 200, 0 }, currencies.Select(c => c.Parameters[0]));
+			Assert.Equal("--", TestGame.GetField<Text>(window, "m_ActualPriceText").text);
+		}
+
+		[Fact]
 		public void TimelineOfferIsShownOnceDueAndAcceptedThroughTheStore()
 		{
 			m_server.Stop();
 			m_server = TestGame.Start((server, user) => server.ShopOf(user.Id).OfferActions = StandInServer.TimelineOfferActions);
 			MMStore mmStore = ReadyMMStore();
-			OfferScreen screen = ScriptableObject.CreateInstance<OfferScreen>();
-			State offerState;
-			WindowFlow flow = StartFlow<EventOfferContext, SubState>("EventOffer", screen, out offerState);
+			TriggerType<EventOfferContext> shown = TestGame.Asset<TriggerType<EventOfferContext>>("EventOffer");
+			WindowFlow flow = TestGame.MapFlow(shown);
 			TOManager offers = TestGame.Make<TOManager>();
 			offers.gameObject.SetActive(true);
 			CampaignAllianceButtons.WindowEnabled = true;
@@ -425,13 +550,13 @@ namespace Game.Tests
 			try
 			{
 				Assert.True(offers.ShowOffer());
-				TestGame.RunUntil(() => flow.ActiveState == offerState);
-				Assert.Equal("first_time_offer", screen.Shown.OfferProduct.ProductName);
-				Assert.Equal(500, screen.Shown.OfferProduct.PremiumCurrency);
+				TestGame.RunUntil(() => flow.ActiveState.Name == "EventOffer");
+				Assert.Equal("first_time_offer", shown.Context.OfferProduct.ProductName);
+				Assert.Equal(500, shown.Context.OfferProduct.PremiumCurrency);
 				Assert.Equal(1, TestGame.Player.Store.TimelineOffers.CurrentShowCount);
 				Assert.False(offers.HasOfferToShow);
 
-				AsyncStoreOperation purchase = screen.Shown.OfferProduct.Purchase(false);
+				AsyncStoreOperation purchase = shown.Context.OfferProduct.Purchase(false);
 				TestGame.RunUntil(() => purchase.IsComplete);
 				Assert.Equal(StorePurchaseStatus.PurchaseFailed, purchase.Status);
 				Assert.Equal(50, TestGame.ServerUser(m_server).Wallet["premium"]);

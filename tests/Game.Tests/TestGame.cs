@@ -316,5 +316,56 @@ namespace Game.Tests
 			yield return routine;
 			done();
 		}
+
+		/// <summary>
+		/// A screen as its prefab holds it, active: Make's placeholders five levels deep, each UberButton on its Button and
+		/// Animator, each ElementalColouring with no objects to toggle, and what prefab sets before it wakes (hidden panels,
+		/// list entries) done by prefab; the scene's
+		/// WindowManager, AudioTriggerManager, TutorialView and SwipePagingSingleton beside it.
+		/// </summary>
+		internal static T Screen<T>(Action<T> prefab = null) where T : Component
+		{
+			if (!SceneSingleton<WindowManager>.Exists)
+			{
+				Make<WindowManager>().gameObject.SetActive(true);
+				Make<AudioTriggerManager>().gameObject.SetActive(true);
+				Make<TutorialView>().gameObject.SetActive(true);
+				Make<SwipePagingSingleton>().gameObject.SetActive(true);
+			}
+			T screen = Make<T>(null, 5);
+			foreach (UberButton button in screen.GetComponentsInChildren<UberButton>(true))
+			{
+				button.gameObject.AddComponent<Animator>();
+				button.gameObject.AddComponent<UnityEngine.UI.Button>();
+			}
+			foreach (ElementalColouring colouring in screen.GetComponentsInChildren<ElementalColouring>(true))
+			{
+				SetField(colouring, "m_elementalGameObjects", new ElementalColouring.GameObjectElementToggle
+				{
+					Red = new GameObject[0], Blue = new GameObject[0], Green = new GameObject[0], Yellow = new GameObject[0], Purple = new GameObject[0]
+				});
+			}
+			prefab?.Invoke(screen);
+			screen.gameObject.SetActive(true);
+			return screen;
+		}
+
+		/// <summary>
+		/// A WindowFlow entered at a blank "Map" with a trigger to each screen's blank state (a TriggerType asset for a
+		/// screen entered with a context), each with a plain trigger back to "Map".
+		/// </summary>
+		internal static WindowFlow MapFlow(params Trigger[] screens)
+		{
+			FlowMachine machine = ScriptableObject.CreateInstance<FlowMachine>();
+			State map = AddState(machine, "Map", null);
+			foreach (Trigger screen in screens)
+			{
+				AddState(machine, screen.name, null, "Map");
+				AddTrigger(map, screen, screen.name);
+			}
+			WindowFlow flow = StartFlow(machine, "Map");
+			RunUntil(() => flow.ActiveState == map);
+			return flow;
+		}
 	}
 }
