@@ -16,21 +16,21 @@ namespace StandIn.Server
 			public long Id;
 			public string Identifier = "daily_1";
 			public string Type = "daily";
-			public int Nodes = 2;
+			public int Nodes = 1;
 			public long Ends;
 			public long Reward = 100;
 			public long OfferCost = 20;
 			public string Bundle = "event_1";
 			public string OfferPricing = "event_offer";
 			public string OfferReward = "event_offer_reward";
-			public Dictionary<long, string> Rewards = new Dictionary<long, string>() { { 2, "daily_1_reward" } };
+			public Dictionary<long, string> Rewards = new Dictionary<long, string>() { { 1, "daily_1_reward" } };
 
 			/// <summary>
 			/// The week's event: two battles, a reward after each.
 			/// </summary>
 			public static MapEvent Weekly(long id, long ends)
 			{
-				return new MapEvent() { Id = id, Identifier = "weekly_1", Type = "weekly", Ends = ends, Rewards = new Dictionary<long, string>() { { 1, "weekly_1_reward_1" }, { 2, "weekly_1_reward_2" } } };
+				return new MapEvent() { Id = id, Identifier = "weekly_1", Type = "weekly", Nodes = 2, Ends = ends, Rewards = new Dictionary<long, string>() { { 1, "weekly_1_reward_1" }, { 2, "weekly_1_reward_2" } } };
 			}
 
 			/// <summary>

@@ -73,7 +73,9 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// The map's events window with its tabs, over a flow at "Map" holding the event screens, as the map scene holds them.
+		/// The map's events window with its tabs, over a flow at "Map" holding the event screens, as the map scene holds them:
+		/// the "Map" state loads the map scene (Resources/Scenes/Map.json here) with the events window, and leads to "Game",
+		/// where a battle is played. The Boot scene's loader has the host's loading screen placeholders.
 		/// </summary>
 		private static UIEvents StartEvents(out FlowMachine machine)
 		{
@@ -84,10 +86,19 @@ namespace Game.Tests
 			frame.ChatButton.gameObject.SetActive(false);
 			frame.gameObject.SetActive(true);
 			BootLoader boot = SceneSingleton<BootLoader>.Instance;
-			TestGame.GetField<GameObject>(boot, "m_loadingScreen").AddComponent<Canvas>();
-			boot.GetComponentInChildren<BootSpinner>(true).Prefabs.Add(new PrefabResourceObject { ResourceName = "LoadingVs" });
+			boot.LoadingScreen.AddComponent<Canvas>();
+			boot.GetComponentInChildren<BootSpinner>(true).Prefabs.Add(new PrefabResourceObject { ResourceName = "LoadingScreen" });
 			machine = TestGame.Asset<FlowMachine>("Flow");
-			State map = TestGame.AddState(machine, "Map", null);
+			FlowMachine flowAsset = machine;
+			SceneStateBehaviour mapScene = TestGame.Asset<SceneStateBehaviour>("Map");
+			TestGame.SetField(mapScene, "m_sceneName", "Map");
+			Engine.SceneContent["Map"] = scene =>
+			{
+				UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Scenes/Map"));
+				EventsWindow(flowAsset);
+			};
+			State map = TestGame.AddState(machine, "Map", mapScene, "Game");
+			TestGame.AddState(machine, "Game", null, "Map");
 			Screen<UIDailyEventEnter, MapEvent>(machine, map, "EventDailyEnterPopup", TestGame.Asset<MapEventStateBehaviour>("EventDailyEnterPopup"), "Map");
 			Screen<UIWeeklyEventEnter, MapEvent>(machine, map, "EventWeeklyEnterPopup", TestGame.Asset<MapEventStateBehaviour>("EventWeeklyEnterPopup"), "Map");
 			Screen<UIRewardEventWindow, UIRewardEventWindow.Context>(machine, map, "EventRewardQualified", TestGame.Asset<EventRewardQualifiedStateBehaviour>("EventRewardQualified"), "Map");
@@ -97,8 +108,8 @@ namespace Game.Tests
 			TestGame.AddState(machine, "Store", null);
 			TestGame.AddTrigger(map, TestGame.Asset<TriggerType<StoreScreenContext>>("Store"), "Store");
 			WindowFlow flow = TestGame.StartFlow(machine, "Map");
-			TestGame.RunUntil(() => flow.ActiveState == map);
-			return EventsWindow(machine);
+			TestGame.RunUntil(() => flow.ActiveState == map && Shows(TestGame.Player.Map.City));
+			return UnityEngine.Object.FindObjectOfType<UIEvents>();
 		}
 
 		/// <summary>
@@ -117,6 +128,17 @@ namespace Game.Tests
 			return events;
 		}
 
+		/// <summary>
+		/// The map scene shows the city: its map manager has loaded it, each of its nodes has its view, and the loading
+		/// screen is hidden.
+		/// </summary>
+		private static bool Shows(MapCity city)
+		{
+			MapNodeView[] views = UnityEngine.Object.FindObjectsOfType<MapNodeView>();
+			return SceneSingleton<MapManager>.Exists && SceneSingleton<MapManager>.Instance.City == city && city.Nodes.TrueForAll(node => Array.Exists(views, view => view.MapNode == node))
+				&& !SceneSingleton<BootLoader>.Instance.LoadingScreen.activeSelf;
+		}
+
 		private static UIEventButton Tab(UIEvents events, Definitions.EventDefinition.EventType type)
 		{
 			UIEventButton tab = null;
@@ -132,28 +154,44 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// Wins the event map's nodes from the first, through the event map as a battle on it reports them; the map scene
-		/// (and its events window) is loaded again after.
+		/// Wins the event map's nodes from the first, each in a battle: the flow leaves the map for "Game", where the event
+		/// map reports the node as a battle on it does, and comes back, the map scene (and its events window) loaded again.
 		/// </summary>
-		private static void Play(int count)
+		private static UIEvents Play(FlowMachine machine, int count)
 		{
 			List<MapNode> nodes = TestGame.Player.EventMap.City.Nodes;
 			for (int i = 0; i < count; ++i)
 			{
 				Assert.True(nodes[i].Unlocked);
+				machine.Trigger("Game");
+				TestGame.RunUntil(() => machine.ActiveState == machine.GetState("Game") && !SceneSingleton<MapManager>.Exists);
 				TestGame.Player.EventMap.NodeStarted(nodes[i]);
 				TestGame.RunUntil(() => nodes[i].Started);
 				TestGame.Player.EventMap.NodeFinished(nodes[i]);
 				TestGame.RunUntil(() => nodes[i].Finished);
+				machine.Trigger("Map");
+				TestGame.RunUntil(() => Shows(TestGame.Player.EventMap.City));
 			}
+			return UnityEngine.Object.FindObjectOfType<UIEvents>();
 		}
 
 		/// <summary>
-		/// Waits until the event is left for the main map and the tabs are shown again.
+		/// Waits until the event is left for the main map, which the map scene shows again, and the tabs are shown again.
 		/// </summary>
 		private static void Left(UIEvents events)
 		{
-			TestGame.RunUntil(() => EventsService.Instance.Selected == null && !TestGame.Player.IsInEventMap && events.TabsContainer.gameObject.activeSelf);
+			Assert.True(SceneSingleton<BootLoader>.Instance.LoadingScreen.activeSelf);
+			TestGame.RunUntil(() => EventsService.Instance.Selected == null && !TestGame.Player.IsInEventMap && events.TabsContainer.gameObject.activeSelf && Shows(TestGame.Player.Map.City));
+		}
+
+		/// <summary>
+		/// Waits until the event is entered and the map scene shows its city, after the loading screen that entering shows.
+		/// </summary>
+		private static void Entered(UIEvents events, string city)
+		{
+			Assert.True(SceneSingleton<BootLoader>.Instance.LoadingScreen.activeSelf);
+			TestGame.RunUntil(() => TestGame.Player.IsInEventMap && events.EventMapOverlayUI.gameObject.activeSelf && Shows(TestGame.Player.EventMap.City));
+			Assert.Equal(city, SceneSingleton<MapManager>.Instance.City.Definition.Identifier);
 		}
 
 		[Fact]
@@ -169,64 +207,46 @@ namespace Game.Tests
 			new GameObject("UpsellManager").AddComponent<UpsellManager>();
 			PlayerState player = TestGame.Player;
 			TestGame.Run(MM.Online.Inbox.RefreshFenbeLioMessages());
-			List<string> cities = new List<string>();
-			Action<MapCity> reload = c => cities.Add(c.Definition.Identifier);
-			PlayerStateMapBase.MapCityUpdated += reload;
-			try
-			{
-				UIEvents events = StartEvents(out FlowMachine machine);
-				EventsService service = EventsService.Instance;
+			UIEvents events = StartEvents(out FlowMachine machine);
+			EventsService service = EventsService.Instance;
 
-				UIEventButton tab = Tab(events, Definitions.EventDefinition.EventType.Daily);
-				Assert.Equal(MapEventService.MapEventStatusResult.StatusType.New, tab.Event.StatusData.Status);
-				tab.UIClick();
-				Shown<UIDailyEventEnter>(machine, "EventDailyEnterPopup").EnterEvent();
-				TestGame.RunUntil(() => player.IsInEventMap && events.EventMapOverlayUI.gameObject.activeSelf);
-				Assert.Equal("event_daily_1", cities[cities.Count - 1]);
-				Play(2);
-				UnityEngine.Object.DestroyImmediate(events.gameObject);
-				events = EventsWindow(machine);
-				UIRewardEventWindow qualified = Shown<UIRewardEventWindow>(machine, "EventRewardQualified");
-				Assert.Equal("100", TestGame.GetField<UnityEngine.UI.Text>(qualified, "m_dailyRewardValue").text);
-				Assert.Equal(MapEventService.MapEventStatusResult.StatusType.Complete, service.Selected.StatusData.Status);
-				qualified.Dismiss();
-				Left(events);
-				Assert.Equal("city_1", cities[cities.Count - 1]);
+			UIEventButton tab = Tab(events, Definitions.EventDefinition.EventType.Daily);
+			Assert.Equal(MapEventService.MapEventStatusResult.StatusType.New, tab.Event.StatusData.Status);
+			tab.UIClick();
+			Shown<UIDailyEventEnter>(machine, "EventDailyEnterPopup").EnterEvent();
+			Entered(events, "event_daily_1");
+			events = Play(machine, 1);
+			UIRewardEventWindow qualified = Shown<UIRewardEventWindow>(machine, "EventRewardQualified");
+			Assert.Equal("100", TestGame.GetField<UnityEngine.UI.Text>(qualified, "m_dailyRewardValue").text);
+			Assert.Equal(MapEventService.MapEventStatusResult.StatusType.Complete, service.Selected.StatusData.Status);
+			qualified.Dismiss();
+			Left(events);
 
-				tab = Tab(events, Definitions.EventDefinition.EventType.Weekly);
-				tab.UIClick();
-				Shown<UIWeeklyEventEnter>(machine, "EventWeeklyEnterPopup").EnterEvent();
-				TestGame.RunUntil(() => player.IsInEventMap && events.EventMapOverlayUI.gameObject.activeSelf);
-				Assert.Equal("event_weekly_1", cities[cities.Count - 1]);
-				Play(1);
-				UnityEngine.Object.DestroyImmediate(events.gameObject);
-				events = EventsWindow(machine);
-				qualified = Shown<UIRewardEventWindow>(machine, "EventRewardQualified");
-				Assert.Equal("Reward: 5 x Dark Shards", qualified.m_rewardName.text);
-				Assert.Equal(MapEventService.MapEventStatusResult.StatusType.Active, service.Selected.StatusData.Status);
-				qualified.Dismiss();
-				TestGame.RunUntil(() => machine.ActiveState == machine.GetState("Map"));
-				Assert.True(player.IsInEventMap);
-				events.EventMapOverlayUI.UIClose();
-				Left(events);
-				Assert.Equal("city_1", cities[cities.Count - 1]);
+			tab = Tab(events, Definitions.EventDefinition.EventType.Weekly);
+			tab.UIClick();
+			Shown<UIWeeklyEventEnter>(machine, "EventWeeklyEnterPopup").EnterEvent();
+			Entered(events, "event_weekly_1");
+			events = Play(machine, 1);
+			qualified = Shown<UIRewardEventWindow>(machine, "EventRewardQualified");
+			Assert.Equal("Reward: 5 x Dark Shards", qualified.m_rewardName.text);
+			Assert.Equal(MapEventService.MapEventStatusResult.StatusType.Active, service.Selected.StatusData.Status);
+			qualified.Dismiss();
+			TestGame.RunUntil(() => machine.ActiveState == machine.GetState("Map"));
+			Assert.True(player.IsInEventMap);
+			events.EventMapOverlayUI.UIClose();
+			Left(events);
 
-				daily.Ends = DateTimeOffset.UtcNow.ToUnixTimeSeconds() - 1;
-				events.RefreshEvents();
-				TestGame.RunUntil(() => events.TabsContainer.gameObject.activeSelf);
-				Assert.Equal(MapEventService.MapEventStatusResult.StatusType.Collect, Tab(events, Definitions.EventDefinition.EventType.Daily).Event.StatusData.Status);
-				long soft = player.Wallet.SoftCurrency;
-				Tab(events, Definitions.EventDefinition.EventType.Daily).UIClick();
-				Shown<UIEventCollectRewardWindow>(machine, "EventRewardCollect").CollectReward();
-				TestGame.RunUntil(() => player.Wallet.SoftCurrency == soft + 100 && machine.ActiveState == machine.GetState("Map"));
-				MapEventCollectReward again = Events.CollectReward(5);
-				TestGame.Run(again);
-				Assert.Equal(MM.Online.Error.EventRewardAlreadyClaimed, again.Status.MMServerError);
-			}
-			finally
-			{
-				PlayerStateMapBase.MapCityUpdated -= reload;
-			}
+			daily.Ends = DateTimeOffset.UtcNow.ToUnixTimeSeconds() - 1;
+			events.RefreshEvents();
+			TestGame.RunUntil(() => events.TabsContainer.gameObject.activeSelf);
+			Assert.Equal(MapEventService.MapEventStatusResult.StatusType.Collect, Tab(events, Definitions.EventDefinition.EventType.Daily).Event.StatusData.Status);
+			long soft = player.Wallet.SoftCurrency;
+			Tab(events, Definitions.EventDefinition.EventType.Daily).UIClick();
+			Shown<UIEventCollectRewardWindow>(machine, "EventRewardCollect").CollectReward();
+			TestGame.RunUntil(() => player.Wallet.SoftCurrency == soft + 100 && machine.ActiveState == machine.GetState("Map"));
+			MapEventCollectReward again = Events.CollectReward(5);
+			TestGame.Run(again);
+			Assert.Equal(MM.Online.Error.EventRewardAlreadyClaimed, again.Status.MMServerError);
 		}
 
 		[Fact]
@@ -283,12 +303,13 @@ namespace Game.Tests
 
 		/// <summary>
 		/// A screen of the map's flow in a scene of its own, the window with blank placeholders for its art (its root its own
-		/// object, as the screens are built), entered from the given state by a trigger with a context and left by Back.
+		/// object, as the screens are built), over the given state, entered from it by a trigger with a context and left by Back.
 		/// </summary>
 		private static Func<TWindow> Screen<TWindow, TContext>(FlowMachine machine, State from, string name, SceneStateBehaviour behaviour, string back, Action<TWindow> art = null) where TWindow : Window
 		{
 			TestGame.SetField(behaviour, "m_sceneName", name);
 			State state = behaviour is WindowStateBehaviour ? TestGame.AddState(machine, name, behaviour) : TestGame.AddState<SubState>(machine, name, behaviour);
+			TestGame.SetField(state, "m_parent", from);
 			TestGame.AddTrigger(from, typeof(TContext) == typeof(object) ? TestGame.Asset<Trigger>(name) : TestGame.Asset<TriggerType<TContext>>(name), name);
 			Trigger backTrigger = TestGame.Asset<Trigger>("Back");
 			TestGame.AddTrigger(state, backTrigger, back);
