@@ -133,6 +133,13 @@ namespace Game.Tests
 			info.Init(Details(Mine(id)));
 			Assert.Equal(MonsterBoost.State.BoostAvailable, MonsterBoost.GetHealthState(Mine(id)));
 
+			StandInServer.Armoury armoury = m_server.ArmouryOf(TestGame.ServerUser(m_server).Id);
+			armoury.Potions["h"] = 0;
+			SpendMonsterHealthPotion refused = Potion.HealMonster(Mine(id));
+			TestGame.Run(refused);
+			Assert.False(refused.IsSuccessful);
+			armoury.Potions["h"] = 1;
+
 			info.HealClicked();
 			TestGame.RunUntil(() => TestGame.Player.Inventory.HealthPotions == 0);
 			Assert.Equal(MonsterBoost.State.Max, MonsterBoost.GetHealthState(Mine(id)));

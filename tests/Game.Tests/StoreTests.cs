@@ -93,6 +93,20 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void TheGachaPoolsNewMarkerShowsUntilItIsCleared()
+		{
+			GachaPoolNew pool = TestGame.Make<GachaPoolNew>();
+			GameObject marker = TestGame.GetField<GameObject>(pool, "m_new");
+			pool.gameObject.SetActive(true);
+			Assert.True(marker.activeSelf);
+
+			pool.ClearNewThing();
+			pool.gameObject.SetActive(false);
+			pool.gameObject.SetActive(true);
+			Assert.False(marker.activeSelf);
+		}
+
+		[Fact]
 		public void MonsterPullsSpendAndAddAndAShortWalletGoesToTheStore()
 		{
 			m_server.Stop();
