@@ -1,4 +1,4 @@
-// Stand-in for the game server's battle wave path (/mm/battle/complete_wave) and the submit of a lost battle.
+// Stand-in for the game server's battle wave path (/mm/battle/complete_wave) and the submit of a battle: stars and a capture when won, nothing when lost.
 using System;
 using System.Collections.Generic;
 
@@ -8,17 +8,30 @@ namespace StandIn.Server
 	{
 		/// <summary>
 		/// A wave's result within the battle begun last: the sent monsters' health is kept and returned; a lost wave
-		/// marks the battle lost, so its submit gives nothing.
+		/// marks the battle lost, so its submit gives nothing. A won battle's submit tells its stars and offers one of
+		/// its opponents to capture.
 		/// </summary>
 		private object AnswerBattle(User user, string path, Dictionary<string, object> args)
 		{
-			if (path != "battle/complete_wave" && !(path == "battle/submit" && user.Battle != null && user.Battle.ContainsKey("lost")))
+			if (path != "battle/complete_wave" && !(path == "battle/submit" && user.Battle != null))
 			{
 				return null;
 			}
 			if (user.Battle == null)
 			{
 				throw new Failure(400, 10031, "No battle in progress");
+			}
+			if (path == "battle/submit" && !user.Battle.ContainsKey("lost"))
+			{
+				long node = (long)user.Battle["node"];
+				Dictionary<string, object> result = (Dictionary<string, object>)this.BattleSubmit(user, args);
+				result["stars"] = user.MapStars[node];
+				Dictionary<string, object> capture = this.OfferCapture(user, node);
+				if (capture != null)
+				{
+					result["capture_monster"] = capture;
+				}
+				return result;
 			}
 			if (path == "battle/submit")
 			{

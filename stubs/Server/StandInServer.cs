@@ -333,6 +333,7 @@ namespace StandIn.Server
 			}
 
 			object answer = this.AnswerEvents(user, path, args) ?? this.AnswerAlliance(user, path, args) ?? this.AnswerBattle(user, path, args) ?? this.AnswerRevive(user, path, args);
+			answer = answer ?? this.AnswerHelpers(user, path, args);
 			if (answer != null)
 			{
 				return answer;

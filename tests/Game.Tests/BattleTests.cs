@@ -216,7 +216,11 @@ public class BattleTests
 		Assert.Equal(0f, MonsterAI.Weigh(null, weakFire, defenders, AI.Element.Good));
 	}
 
-	static StandInServer LogIn(int nodesWon)
+	/// <summary>
+	/// A player who has won the first nodes; one who has won the whole normal map (every tutorial gate passed) has
+	/// the hard difficulty open.
+	/// </summary>
+	static StandInServer LogIn(int nodesWon, bool normalWon = false)
 	{
 		StandInServer server = TestGame.Start((s, user) =>
 		{
@@ -225,6 +229,7 @@ public class BattleTests
 				user.MapStars[node] = 3;
 				s.MapOf(user.Id).Nodes["0:" + node] = 0x08 | 0x10 | 3;
 			}
+			s.MapOf(user.Id).HighestDifficulty = normalWon ? 1 : 0;
 		});
 		TestGame.Make<WindowManager>().gameObject.SetActive(true);
 		BootLoader boot = SceneSingleton<BootLoader>.Instance;
@@ -258,18 +263,13 @@ public class BattleTests
 	/// A player who has won node 1 starts node 2 from BattleContext.StartBattle, as MonsterSelectContext.Commit does,
 	/// and the flow reaches the Game state.
 	/// </summary>
-	static StandInServer StartNodeTwo(out WindowFlow windows, Action<UnityEngine.SceneManagement.Scene> scene = null)
+	static StandInServer StartNodeTwo(out WindowFlow windows, Action<UnityEngine.SceneManagement.Scene> scene = null, bool pastTutorial = false)
 	{
-		StandInServer server = LogIn(1);
+		StandInServer server = pastTutorial ? LogIn(5, true) : LogIn(1);
 		windows = TestGame.StartFlow(GameFlow("Map", scene), "Map");
 
 		PlayerState player = PlayerState.Instance;
-		MapNode node = player.Map.City.Nodes[1];
-		node.Definition.Boss = node.Definition.Boss ?? node.Definition.BattleWaves[0].Monsters[0];
-		if (Definitions.MonstersDatabase.Instance.GetLeveling("DEFAULT", 1) == null)
-		{
-			Definitions.MonstersDatabase.Instance.MonsterLeveling.ToArray().ToList().ForEach(l => Definitions.MonstersDatabase.Instance.MonsterLeveling.Add(new Definitions.MonsterLeveling { Identifier = "DEFAULT", Level = l.Level, XPRequired = l.XPRequired }));
-		}
+		MapNode node = player.Map.City.Nodes[pastTutorial ? 4 : 1];
 		BattleContext context = Singleton<BattleContext>.Instance;
 		context.SetupBattle(node);
 		context.PlayerMonsterDefinitions.Clear();
@@ -303,10 +303,10 @@ public class BattleTests
 	/// <summary>
 	/// StartBattle into node 2 with the Game scene (tests' Resources/Scenes/Game.json) loaded, until the battle runs.
 	/// </summary>
-	static Battle OpenGameScene(out StandInServer server, out WindowFlow windows)
+	static Battle OpenGameScene(out StandInServer server, out WindowFlow windows, bool pastTutorial = false)
 	{
 		Battle battle = null;
-		server = StartNodeTwo(out windows, scene => battle = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Scenes/Game")).GetComponentInChildren<Battle>(true));
+		server = StartNodeTwo(out windows, scene => battle = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Scenes/Game")).GetComponentInChildren<Battle>(true), pastTutorial);
 		TestGame.RunUntil(() => battle != null && battle.isActiveAndEnabled);
 		return battle;
 	}
@@ -337,6 +337,10 @@ public class BattleTests
 			{
 				battle.PlayerMonsters.Where(m => m.Health.Alive).ToList().ForEach(m => m.MonstersCard.CardPressed?.Invoke(m.MonstersCard));
 			}
+			else if (flow.CurrentState == BattleFlow.State.BoardStart && !board.Locked && !board.Busy && !human.LockAllActions && !skip.gameObject.activeInHierarchy && battle.PlayerMonsters.Any(m => m.Health.Alive && m.ActivatedSkills.SelectedSkill.Charged))
+			{
+				battle.PlayerMonsters.First(m => m.Health.Alive && m.ActivatedSkills.SelectedSkill.Charged).MonstersCard.OnSkillPressed();
+			}
 			else if (flow.CurrentState == BattleFlow.State.BoardStart && human.RemainingTurnCount > 0 && !board.Locked && !board.Busy)
 			{
 				Gem gem = board.GetCurrentGems().FirstOrDefault(g => g != null && board.CheckMatch(g, cluster));
@@ -362,10 +366,10 @@ public class BattleTests
 	[Fact]
 	public void ABattleFromStartBattleIsWonOnTheBoardAndSubmitted()
 	{
-		Battle battle = OpenGameScene(out StandInServer server, out WindowFlow windows);
+		Battle battle = OpenGameScene(out StandInServer server, out WindowFlow windows, true);
 		BattleContext context = Singleton<BattleContext>.Instance;
 		Assert.True(context.StartSuccessful);
-		Assert.Equal(2L, TestGame.ServerUser(server).Battle["node"]);
+		Assert.Equal(5L, TestGame.ServerUser(server).Battle["node"]);
 		Assert.Equal(2, context.TotalWaves);
 		long soft = TestGame.ServerUser(server).Wallet["soft"];
 		Assert.Equal(PlayerState.Instance.Monsters.Count, battle.PlayerMonsters.Count);
@@ -385,7 +389,7 @@ public class BattleTests
 		Assert.Equal(BattleVictoryType.Won, BattleResults.Instance.VictoryType);
 		Assert.Contains("mm/battle/submit", server.Calls);
 		Assert.Null(TestGame.ServerUser(server).Battle);
-		Assert.Equal(3, TestGame.ServerUser(server).MapStars[2]);
+		Assert.Equal(3, TestGame.ServerUser(server).MapStars[5]);
 		Assert.Equal(soft + 50, TestGame.ServerUser(server).Wallet["soft"]);
 		Assert.Equal(soft + 50, PlayerState.Instance.Wallet.SoftCurrency);
 		server.Stop();
@@ -479,9 +483,6 @@ public class BattleTests
 		BattleFlow flow = battle.GetComponent<BattleFlow>();
 		Assert.True(Play(battle, windows, () => flow.CurrentState == BattleFlow.State.BoardStart && battle.AttackerPlayer == Player.Type.Human));
 		Monster fallen = battle.PlayerMonster;
-		TestGame.SetField(fallen.Populator, "m_reviveButtonPrefab", new GameObject("ReviveButton", typeof(Animator)));
-		TestGame.SetField(fallen.Populator, "m_reviveFXPrefab", new GameObject("ReviveFX"));
-		TestGame.SetField(fallen.Effects, "m_attackedEffect", TestGame.Make<MonsterAttackedDamageEffect>());
 		fallen.Health.Damage(fallen.Health.MaxHealth * 2);
 		Assert.True(fallen.Health.Dead);
 		Engine.RunUntil(() => false, 90);
