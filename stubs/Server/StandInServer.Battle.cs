@@ -1,6 +1,7 @@
 // Stand-in for the game server's battle wave path (/mm/battle/complete_wave) and the submit of a battle: stars and a capture when won, nothing when lost.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace StandIn.Server
 {
@@ -8,8 +9,8 @@ namespace StandIn.Server
 	{
 		/// <summary>
 		/// A wave's result within the battle begun last: the sent monsters' health is kept and returned; a lost wave
-		/// marks the battle lost, so its submit gives nothing. A won battle's submit tells its stars and offers one of
-		/// its opponents to capture.
+		/// marks the battle lost, so its submit gives nothing. A won battle's submit gives experience to the player's own
+		/// monsters (a helper gains none), tells its stars and offers one of its opponents to capture.
 		/// </summary>
 		private object AnswerBattle(User user, string path, Dictionary<string, object> args)
 		{
@@ -24,6 +25,10 @@ namespace StandIn.Server
 			if (path == "battle/submit" && !user.Battle.ContainsKey("lost"))
 			{
 				long node = (long)user.Battle["node"];
+				if (args.TryGetValue("player_monsters", out object team) && team is List<object>)
+				{
+					args["player_monsters"] = ((List<object>)team).Where(e => e is Dictionary<string, object> pair && user.Monsters.Exists(m => Convert.ToInt64(m["id"]) == Convert.ToInt64(pair["id"]))).ToList();
+				}
 				Dictionary<string, object> result = (Dictionary<string, object>)this.BattleSubmit(user, args);
 				result["stars"] = user.MapStars[node];
 				Dictionary<string, object> capture = this.OfferCapture(user, node);

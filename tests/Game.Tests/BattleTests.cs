@@ -241,10 +241,20 @@ public class BattleTests
 	/// <summary>
 	/// The window flow from the first state into Game (its scene given by scene, if any) and on to its ends.
 	/// </summary>
-	static FlowMachine GameFlow(string first, Action<UnityEngine.SceneManagement.Scene> scene)
+	static FlowMachine GameFlow(string first, Action<UnityEngine.SceneManagement.Scene> scene, params string[] next)
 	{
 		FlowMachine flow = ScriptableObject.CreateInstance<FlowMachine>();
-		TestGame.AddState(flow, first, null, "Game");
+		string[] steps = new[] { first }.Concat(next).ToArray();
+		for (int i = 0; i < steps.Length; i++)
+		{
+			State step = TestGame.AddState(flow, steps[i], null, "Game");
+			if (i + 1 < steps.Length)
+			{
+				Trigger onNext = TestGame.Asset<Trigger>("Next");
+				TestGame.AddTrigger(step, onNext, steps[i + 1]);
+				onNext.name = "Next";
+			}
+		}
 		State game = TestGame.AddState(flow, "Game", null, "Won", "Lost", "Exit");
 		if (scene != null)
 		{
@@ -253,7 +263,10 @@ public class BattleTests
 			Engine.SceneContent["Game"] = scene;
 			TestGame.SetField(game, "m_behaviour", loader);
 		}
-		TestGame.AddState(flow, "Won", null);
+		State won = TestGame.AddState(flow, "Won", null, "CaptureMonsterFailed");
+		TestGame.AddTrigger(won, TestGame.Asset<TriggerType<NewMonsterContext>>("CaptureMonsterSuccessful"), "CaptureMonsterSuccessful");
+		TestGame.AddState(flow, "CaptureMonsterSuccessful", null);
+		TestGame.AddState(flow, "CaptureMonsterFailed", null);
 		TestGame.AddState(flow, "Lost", null);
 		TestGame.AddState(flow, "Exit", null);
 		return flow;
@@ -263,13 +276,13 @@ public class BattleTests
 	/// A player who has won node 1 starts node 2 from BattleContext.StartBattle, as MonsterSelectContext.Commit does,
 	/// and the flow reaches the Game state.
 	/// </summary>
-	static StandInServer StartNodeTwo(out WindowFlow windows, Action<UnityEngine.SceneManagement.Scene> scene = null, bool pastTutorial = false)
+	static StandInServer StartNodeTwo(out WindowFlow windows, Action<UnityEngine.SceneManagement.Scene> scene = null)
 	{
-		StandInServer server = pastTutorial ? LogIn(5, true) : LogIn(1);
+		StandInServer server = LogIn(1);
 		windows = TestGame.StartFlow(GameFlow("Map", scene), "Map");
 
 		PlayerState player = PlayerState.Instance;
-		MapNode node = player.Map.City.Nodes[pastTutorial ? 4 : 1];
+		MapNode node = player.Map.City.Nodes[1];
 		BattleContext context = Singleton<BattleContext>.Instance;
 		context.SetupBattle(node);
 		context.PlayerMonsterDefinitions.Clear();
@@ -303,10 +316,10 @@ public class BattleTests
 	/// <summary>
 	/// StartBattle into node 2 with the Game scene (tests' Resources/Scenes/Game.json) loaded, until the battle runs.
 	/// </summary>
-	static Battle OpenGameScene(out StandInServer server, out WindowFlow windows, bool pastTutorial = false)
+	static Battle OpenGameScene(out StandInServer server, out WindowFlow windows)
 	{
 		Battle battle = null;
-		server = StartNodeTwo(out windows, scene => battle = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Scenes/Game")).GetComponentInChildren<Battle>(true), pastTutorial);
+		server = StartNodeTwo(out windows, scene => battle = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Scenes/Game")).GetComponentInChildren<Battle>(true));
 		TestGame.RunUntil(() => battle != null && battle.isActiveAndEnabled);
 		return battle;
 	}
@@ -360,38 +373,199 @@ public class BattleTests
 	}
 
 	/// <summary>
-	/// A whole battle: StartBattle enters node 2 on the server, the Game scene loads the monsters and the board, the
-	/// player plays until both waves fall (the opponent's turn in between); the win is submitted.
+	/// The monster portrait prefab as the screens hold it: blank art, its animator and its tier stars.
+	/// </summary>
+	static MonsterPortrait Portrait(MonsterPortrait portrait)
+	{
+		portrait.gameObject.AddComponent<Animator>();
+		UITierStars stars = TestGame.Make<UITierStars>();
+		stars.transform.SetParent(portrait.transform, false);
+		stars.StarContainer = new StarContainer
+		{
+			InnerStars = Enumerable.Range(0, 7).Select(i => new GameObject("Star").AddComponent<Image>()).ToArray(),
+			OuterStars = Enumerable.Range(0, 7).Select(i => new GameObject("Outline").AddComponent<Image>()).ToArray(),
+		};
+		stars.gameObject.SetActive(true);
+		return portrait;
+	}
+
+	/// <summary>
+	/// Each UberButton of a screen with the Button and Animator its prefab holds.
+	/// </summary>
+	static T Buttons<T>(T screen) where T : Component
+	{
+		foreach (UberButton button in screen.GetComponentsInChildren<UberButton>(true).Where(b => !b.GetComponent<Animator>()))
+		{
+			button.gameObject.AddComponent<Animator>();
+			button.gameObject.AddComponent<Button>();
+		}
+		return screen;
+	}
+
+	static List<MonsterSelectSlot> Slots(int count)
+	{
+		return Enumerable.Range(0, count).Select(i => TestGame.Make<MonsterSelectSlot>(depth: 1)).Select(slot => { slot.gameObject.SetActive(true); return slot; }).ToList();
+	}
+
+	/// <summary>
+	/// Sets a screen's field to another scene object, leaving the placeholder Make gave it inactive.
+	/// </summary>
+	static void Join(Component owner, string field, Component value)
+	{
+		Component placeholder = TestGame.GetField<Component>(owner, field);
+		if (placeholder && (!value || placeholder.gameObject != value.gameObject) && placeholder.gameObject != owner.gameObject)
+		{
+			placeholder.gameObject.SetActive(false);
+		}
+		TestGame.SetField(owner, field, value);
+	}
+
+	/// <summary>
+	/// One picker of the lineup window under its screen: its collection (the given populator) and its lineup, three
+	/// slots each.
+	/// </summary>
+	static NewMonsterSelectContext Picker(Component screen, MonsterPortrait portrait, NewMonsterSelectPopulator collection)
+	{
+		NewMonsterSelectContext picker = TestGame.Make<NewMonsterSelectContext>(depth: 0);
+		NewMonsterSelectLineupPopulator lineup = TestGame.Make<NewMonsterSelectLineupPopulator>(depth: 0);
+		TestGame.SetField(collection, "m_portraitHolders", Slots(3));
+		TestGame.SetField(lineup, "m_portraitSlots", Slots(3));
+		Join(collection, "m_pagingNavigation", null);
+		foreach (Component part in new Component[] { collection, lineup })
+		{
+			TestGame.SetField(part, "m_monsterPortaitPrefab", portrait);
+			Join(part, "m_context", picker);
+			part.transform.SetParent(picker.transform, false);
+			part.gameObject.SetActive(true);
+		}
+		TestGame.SetField(picker, "m_populator", collection);
+		TestGame.SetField(picker, "m_playerLineup", lineup);
+		picker.transform.SetParent(screen.transform, false);
+		picker.gameObject.SetActive(true);
+		return picker;
+	}
+
+	/// <summary>
+	/// The lineup window as its scene holds it: the player's picker, the helper screen (HelperContext and its
+	/// HelperSelectPopulator, the helpers' picker) and the boost screen, each inactive until its state shows it.
+	/// </summary>
+	static MonsterSelectContext LineUp(FlowMachine flow, out HelperContext helpers, out BoostMonstersScreen boost)
+	{
+		new GameObject("Pool").AddComponent<ObjectPool>();
+		TestGame.Make<CascadedResourceLoader>().gameObject.SetActive(true);
+		TestGame.Make<AudioTriggerManager>().gameObject.SetActive(true);
+		MonsterPortrait portrait = Portrait(TestGame.Make<MonsterPortrait>());
+		MonsterSelectContext lineup = Buttons(TestGame.Make<MonsterSelectContext>());
+		TestGame.GetField<WindowScene>(lineup, "m_windowScene").WindowFlow = flow;
+		helpers = TestGame.Make<HelperContext>(depth: 0);
+		HelperSelectPopulator helperSelect = Buttons(TestGame.Make<HelperSelectPopulator>());
+		Join(helperSelect, "m_monsterContext", lineup);
+		Join(TestGame.GetField<HelperAlliance>(helperSelect, "m_helperAlliance"), "m_helperSelect", helperSelect);
+		TestGame.Make<MMAdvertising>().gameObject.SetActive(true);
+		TestGame.Make<TutorialView>().gameObject.SetActive(true);
+		TestGame.SetField(helpers, "m_helperSelectPopulator", helperSelect);
+		Join(lineup, "m_playerMonstersContext", Picker(lineup, portrait, TestGame.Make<NewMonsterSelectPopulator>(depth: 0)));
+		Join(lineup, "m_helperMonstersContext", Picker(helpers, portrait, helperSelect));
+		boost = Buttons(TestGame.Make<BoostMonstersScreen>());
+		Join(boost, "Context", lineup);
+		TestGame.SetField(boost, "m_boostSliderEnabledValues", Enumerable.Range(0, 5).Select(i => new GameObject("On")).ToList());
+		TestGame.SetField(boost, "m_boostSliderDisabledValues", Enumerable.Range(0, 5).Select(i => new GameObject("Off")).ToList());
+		return lineup;
+	}
+
+	/// <summary>
+	/// A whole battle past the tutorial (the whole normal map won), node 5 from its lineup: the player lends a monster
+	/// as their own helper, picks two monsters, takes the mercenary the server offers, boosts the team for a boost
+	/// potion and commits; StartBattle enters the node on the server and the Game scene loads. The player plays both
+	/// waves, casting each skill its gems charge, through the opponent's board turns (its gem pops charge its attack
+	/// and skill) to the won result: stars, experience and coins. A high-chance roll then captures the opponent the
+	/// server offered.
 	/// </summary>
 	[Fact]
-	public void ABattleFromStartBattleIsWonOnTheBoardAndSubmitted()
+	public void ABattleFromTheLineupIsBoostedHelpedWonAndCaptured()
 	{
-		Battle battle = OpenGameScene(out StandInServer server, out WindowFlow windows, true);
+		Battle battle = null;
+		StandInServer server = LogIn(5, true);
+		StandInServer.User user = TestGame.ServerUser(server);
+		server.ArmouryOf(user.Id).Potions["s"] = 1;
+		server.HighCaptureChance = 1;
+		FlowMachine flow = GameFlow("MonsterSelect", scene => battle = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Scenes/Game")).GetComponentInChildren<Battle>(true), "Helper", "Boost");
+		WindowFlow windows = TestGame.StartFlow(flow, "MonsterSelect");
 		BattleContext context = Singleton<BattleContext>.Instance;
-		Assert.True(context.StartSuccessful);
-		Assert.Equal(5L, TestGame.ServerUser(server).Battle["node"]);
-		Assert.Equal(2, context.TotalWaves);
-		long soft = TestGame.ServerUser(server).Wallet["soft"];
-		Assert.Equal(PlayerState.Instance.Monsters.Count, battle.PlayerMonsters.Count);
+		context.SetupBattle(PlayerState.Instance.Map.City.Nodes[4]);
 
-		BattleFlow flow = battle.GetComponent<BattleFlow>();
-		bool opponentsTurn = false;
+		Definitions.MonsterDefinition lent = PlayerState.Instance.Monsters[2];
+		MonsterDetailHelperPopulator lend = Buttons(TestGame.Make<MonsterDetailHelperPopulator>());
+		lend.gameObject.SetActive(true);
+		lend.Populate(lent);
+		TestGame.Run(Press(TestGame.GetField<UberButton>(lend, "m_setHelperButton").Button.onClick.Invoke));
+		TestGame.RunUntil(() => PlayerState.Instance.Inventory.HelperMonster == lent);
+
+		MonsterSelectContext lineup = LineUp(flow, out HelperContext helpers, out BoostMonstersScreen boost);
+		UberButton next = TestGame.GetField<UberButton>(lineup, "m_nextButton");
+		lineup.gameObject.SetActive(true);
+		NewMonsterSelectContext players = TestGame.GetField<NewMonsterSelectContext>(lineup, "m_playerMonstersContext");
+		players.CollectionSlots.Take(2).ToList().ForEach(slot => TestGame.Run(Press(slot.Portrait.OnClicked)));
+		Assert.True(next.gameObject.activeSelf);
+		TestGame.Run(Press(next.Button.onClick.Invoke));
+		TestGame.RunUntil(() => windows.ActiveState.Name == "Helper");
+		helpers.gameObject.SetActive(true);
+		HelperSelectPopulator helperSelect = helpers.GetComponentInChildren<HelperSelectPopulator>(true);
+		TestGame.RunUntil(() => !helperSelect.StrangerSlot.Empty);
+		Definitions.MonsterDefinition mercenary = helperSelect.StrangerSlot.Portrait.Monster;
+		Assert.Equal(Definitions.HelperType.Mercenary, mercenary.HelperType);
+		TestGame.Run(Press(helperSelect.StrangerSlot.Portrait.OnClicked));
+		TestGame.Run(Press(next.Button.onClick.Invoke));
+		TestGame.RunUntil(() => windows.ActiveState.Name == "Boost");
+		helpers.gameObject.SetActive(false);
+		boost.gameObject.SetActive(true);
+		TestGame.Run(Press(TestGame.GetField<UberButton>(boost, "m_boostStatsButton").Button.onClick.Invoke));
+		TestGame.RunUntil(() => lineup.BoostLevel == 1);
+		Assert.Equal(0, server.ArmouryOf(user.Id).Potions["s"]);
+		Assert.All(lineup.AllSelectedMonsters(), m => Assert.Equal(new[] { "BOOST_DAMAGE_LEVEL_1", "BOOST_CRIT_LEVEL_1", "BOOST_ARMOUR_LEVEL_1", "BOOST_MAX_HEALTH_LEVEL_1" }, m.PassiveBoostSkillDefinitions.Select(p => p.Identifier)));
+		TestGame.Run(Press(TestGame.GetField<UberButton>(lineup, "m_battleButton").Button.onClick.Invoke));
+		TestGame.RunUntil(() => battle != null && battle.isActiveAndEnabled);
+
+		Assert.True(context.StartSuccessful);
+		Assert.Equal(5L, user.Battle["node"]);
+		Assert.Equal(2, context.TotalWaves);
+		Assert.Equal(Definitions.HelperType.Mercenary, context.HelperMonsterType);
+		Assert.Equal(lineup.AllSelectedMonsters(), battle.PlayerMonsters.Select(m => m.Definition));
+		Assert.All(battle.PlayerMonsters, m => Assert.Equal(4, m.PassiveSkills.Count(p => p.Definition.IsBoost)));
+		long soft = user.Wallet["soft"];
+		int casts = 0, charged = 0;
+		battle.PlayerMonsters.ForEach(m => m.ActivatedSkills.SelectedSkill.SkillActivated += skill => casts++);
+		battle.PlayerMonsters.ForEach(m => m.ActivatedSkills.SelectedSkill.SkillChargeChanged += (skill, before, after) => charged += Math.Max(0, after - before));
+		BattleFlow battleFlow = battle.GetComponent<BattleFlow>();
+		bool opponentsTurn = false, opponentCharged = false;
 		Assert.True(Play(battle, windows, () =>
 		{
-			opponentsTurn |= flow.CurrentState == BattleFlow.State.CombatStart && battle.AttackerPlayer == Player.Type.Opponent;
+			opponentsTurn |= battleFlow.CurrentState == BattleFlow.State.CombatStart && battle.AttackerPlayer == Player.Type.Opponent;
+			opponentCharged |= battle.OpponentMonsters.Any(m => m.ActivatedSkills.SelectedSkill.CurrentCharge > 0);
 			return false;
 		}));
 		Assert.Empty(Engine.Exceptions);
 
 		Assert.Equal("Won", windows.ActiveState.Name);
-		Assert.True(opponentsTurn);
+		Assert.True(charged > 0 && casts > 0);
+		Assert.True(opponentsTurn && opponentCharged);
 		Assert.Equal(Player.Type.Human, context.Winner);
 		Assert.Equal(BattleVictoryType.Won, BattleResults.Instance.VictoryType);
-		Assert.Contains("mm/battle/submit", server.Calls);
-		Assert.Null(TestGame.ServerUser(server).Battle);
-		Assert.Equal(3, TestGame.ServerUser(server).MapStars[5]);
-		Assert.Equal(soft + 50, TestGame.ServerUser(server).Wallet["soft"]);
+		Assert.Null(user.Battle);
+		Assert.Equal(3, user.MapStars[5]);
+		Assert.Equal(3, BattleResults.Instance.Stars);
+		Assert.Equal(10, BattleResults.Instance.MasterExperience);
+		Assert.Equal(players.SelectedMonsters, BattleResults.Instance.MonstersExperience.Select(e => e.Monster));
 		Assert.Equal(soft + 50, PlayerState.Instance.Wallet.SoftCurrency);
+		Assert.Equal("IMP_DAMAGE_DARK_GRUNT", BattleResults.Instance.CaptureMonster.MonsterIdentifier);
+
+		long premium = user.Wallet["premium"];
+		MonsterDrop drop = Buttons(TestGame.Make<MonsterDrop>());
+		drop.gameObject.SetActive(true);
+		TestGame.Run(Press(drop.HighChanceButtonClicked));
+		TestGame.RunUntil(() => windows.ActiveState.Name == "CaptureMonsterSuccessful");
+		Assert.Equal(premium - 20, user.Wallet["premium"]);
+		Assert.Contains(PlayerState.Instance.Monsters, m => m.MonsterIdentifier == "IMP_DAMAGE_DARK_GRUNT" && m == BattleResults.Instance.CapturedMonster);
 		server.Stop();
 	}
 
@@ -418,15 +592,7 @@ public class BattleTests
 		TestGame.Make<CascadedResourceLoader>().gameObject.SetActive(true);
 		UIDebug debug = TestGame.Make<UIDebug>(depth: 3);
 		TestGame.SetField(debug, "m_name", "Debug");
-		debug.PrefabPortrait.gameObject.AddComponent<Animator>();
-		UITierStars stars = TestGame.Make<UITierStars>();
-		stars.transform.SetParent(debug.PrefabPortrait.transform, false);
-		stars.StarContainer = new StarContainer
-		{
-			InnerStars = Enumerable.Range(0, 7).Select(i => new GameObject("Star").AddComponent<Image>()).ToArray(),
-			OuterStars = Enumerable.Range(0, 7).Select(i => new GameObject("Outline").AddComponent<Image>()).ToArray(),
-		};
-		stars.gameObject.SetActive(true);
+		Portrait(debug.PrefabPortrait);
 		debug.WindowRoot.SetActive(false);
 		debug.WindowFlow = flow;
 		debug.PlayerSlots = Enumerable.Range(0, 4).Select(i => new GameObject("PlayerSlot")).ToList();

@@ -3,9 +3,9 @@ namespace MM.Online
     using System.Collections;
 
     /// <summary>
-    /// The result of a game-server call: yield Wait() until the service has completed it with its data.
+    /// The result of a game-server call: yield it (or Wait()) until the service has completed it with its data.
     /// </summary>
-    public class AsyncMMOperation<T>
+    public class AsyncMMOperation<T> : UnityEngine.CustomYieldInstruction
     {
         public AsyncMMOperation(Request request)
         {
@@ -27,6 +27,11 @@ namespace MM.Online
         {
             this.Data = data;
             this.IsComplete = true;
+        }
+
+        public override bool keepWaiting
+        {
+            get { return !this.IsComplete; }
         }
 
         public IEnumerator Wait()
