@@ -475,11 +475,11 @@ public class BattleTests
 
 	/// <summary>
 	/// A whole battle past the tutorial (the whole normal map won), node 5 from its lineup: the player lends a monster
-	/// as their own helper, picks two monsters, takes the mercenary the server offers, boosts the team for a boost
-	/// potion and commits; StartBattle enters the node on the server and the Game scene loads. The player plays both
-	/// waves, casting each skill its gems charge, through the opponent's board turns (its gem pops charge its attack
-	/// and skill) to the won result: stars, experience and coins. A high-chance roll then captures the opponent the
-	/// server offered.
+	/// as their own helper, picks two monsters, pays for another mercenary than the one the server offers and takes
+	/// it, boosts the team for a boost potion and commits; StartBattle enters the node on the server and the Game
+	/// scene loads. The player plays both waves, casting each skill its gems charge, through the opponent's board
+	/// turns (its gem pops charge its attack and skill) to the won result: stars, experience and coins. A high-chance
+	/// roll then captures the opponent the server offered.
 	/// </summary>
 	[Fact]
 	public void ABattleFromTheLineupIsBoostedHelpedWonAndCaptured()
@@ -511,8 +511,14 @@ public class BattleTests
 		TestGame.RunUntil(() => windows.ActiveState.Name == "Helper");
 		helpers.gameObject.SetActive(true);
 		HelperSelectPopulator helperSelect = helpers.GetComponentInChildren<HelperSelectPopulator>(true);
-		TestGame.RunUntil(() => !helperSelect.StrangerSlot.Empty);
+		TestGame.RunUntil(() => !helperSelect.StrangerSlot.Empty && TestGame.GetField<UberButton>(helperSelect, "m_mercRefreshButton").ButtonState == ButtonType.Normal);
+		Definitions.MonsterDefinition offered = helperSelect.StrangerSlot.Portrait.Monster;
+		long premium = user.Wallet["premium"];
+		TestGame.Run(Press(helperSelect.RefreshMercMonsterClicked));
+		TestGame.RunUntil(() => !helperSelect.StrangerSlot.Empty && helperSelect.StrangerSlot.Portrait.Monster != offered);
+		Assert.Equal(premium - 5, user.Wallet["premium"]);
 		Definitions.MonsterDefinition mercenary = helperSelect.StrangerSlot.Portrait.Monster;
+		Assert.NotEqual(offered.MonsterIdentifier, mercenary.MonsterIdentifier);
 		Assert.Equal(Definitions.HelperType.Mercenary, mercenary.HelperType);
 		TestGame.Run(Press(helperSelect.StrangerSlot.Portrait.OnClicked));
 		TestGame.Run(Press(next.Button.onClick.Invoke));
@@ -559,7 +565,7 @@ public class BattleTests
 		Assert.Equal(soft + 50, PlayerState.Instance.Wallet.SoftCurrency);
 		Assert.Equal("IMP_DAMAGE_DARK_GRUNT", BattleResults.Instance.CaptureMonster.MonsterIdentifier);
 
-		long premium = user.Wallet["premium"];
+		premium = user.Wallet["premium"];
 		MonsterDrop drop = Buttons(TestGame.Make<MonsterDrop>());
 		drop.gameObject.SetActive(true);
 		TestGame.Run(Press(drop.HighChanceButtonClicked));
