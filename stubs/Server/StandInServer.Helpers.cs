@@ -66,9 +66,7 @@ namespace StandIn.Server
 					break;
 				case "friend/helper":
 					this.m_helpers[user.Id] = Convert.ToInt64(this.MonsterOf(user, Long(args, "monster_id"))["id"]);
-					Dictionary<string, object> inventory = this.Inventory(user);
-					inventory["helper"] = this.HelperOf(user);
-					reply["inventory"] = inventory;
+					reply["inventory"] = this.HelperInventory(user);
 					return reply;
 				case "battle/roll_gacha": return this.RollCapture(user, args);
 				default: return null;
@@ -78,7 +76,7 @@ namespace StandIn.Server
 			{
 				reply["mercenary_helper"] = this.m_mercenaries[user.Id];
 			}
-			reply["inventory"] = this.Inventory(user);
+			reply["inventory"] = this.HelperInventory(user);
 			reply["wallet"] = new Dictionary<string, object>(user.Wallet.ToDictionary(p => p.Key, p => (object)p.Value));
 			return reply;
 		}
@@ -90,6 +88,16 @@ namespace StandIn.Server
 		{
 			long id;
 			return this.m_helpers.TryGetValue(user.Id, out id) ? user.Monsters.Find(m => Convert.ToInt64(m["id"]) == id) ?? user.Monsters[0] : user.Monsters[0];
+		}
+
+		/// <summary>
+		/// The inventory with the helper the user has set.
+		/// </summary>
+		private Dictionary<string, object> HelperInventory(User user)
+		{
+			Dictionary<string, object> inventory = this.Inventory(user);
+			inventory["helper"] = this.HelperOf(user);
+			return inventory;
 		}
 
 		/// <summary>

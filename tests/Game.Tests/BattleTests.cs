@@ -528,6 +528,7 @@ public class BattleTests
 		TestGame.Run(Press(TestGame.GetField<UberButton>(boost, "m_boostStatsButton").Button.onClick.Invoke));
 		TestGame.RunUntil(() => lineup.BoostLevel == 1);
 		Assert.Equal(0, server.ArmouryOf(user.Id).Potions["s"]);
+		Assert.Same(lent, PlayerState.Instance.Inventory.HelperMonster);
 		Assert.All(lineup.AllSelectedMonsters(), m => Assert.Equal(new[] { "BOOST_DAMAGE_LEVEL_1", "BOOST_CRIT_LEVEL_1", "BOOST_ARMOUR_LEVEL_1", "BOOST_MAX_HEALTH_LEVEL_1" }, m.PassiveBoostSkillDefinitions.Select(p => p.Identifier)));
 		TestGame.Run(Press(TestGame.GetField<UberButton>(lineup, "m_battleButton").Button.onClick.Invoke));
 		TestGame.RunUntil(() => battle != null && battle.isActiveAndEnabled);
