@@ -23,6 +23,10 @@ namespace StandIn.Server
 		private readonly Dictionary<long, Dictionary<string, object>> m_captures = new Dictionary<long, Dictionary<string, object>>();
 		private readonly Random m_random = new Random();
 
+		/// <summary>
+		/// A boost spends a stat potion, else premium currency; a refresh (paid, or after a video) draws another mercenary;
+		/// the current helpers are the mercenary, the monster the first known friend lends and an alliance member's.
+		/// </summary>
 		private object AnswerHelpers(User user, string path, Dictionary<string, object> args)
 		{
 			Dictionary<string, object> reply = new Dictionary<string, object>();
