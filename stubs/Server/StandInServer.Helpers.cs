@@ -70,7 +70,7 @@ namespace StandIn.Server
 					break;
 				case "friend/helper":
 					this.m_helpers[user.Id] = Convert.ToInt64(this.MonsterOf(user, Long(args, "monster_id"))["id"]);
-					reply["inventory"] = this.HelperInventory(user);
+					reply["inventory"] = this.Inventory(user);
 					return reply;
 				case "battle/roll_gacha": return this.RollCapture(user, args);
 				default: return null;
@@ -80,7 +80,7 @@ namespace StandIn.Server
 			{
 				reply["mercenary_helper"] = this.m_mercenaries[user.Id];
 			}
-			reply["inventory"] = this.HelperInventory(user);
+			reply["inventory"] = this.Inventory(user);
 			reply["wallet"] = new Dictionary<string, object>(user.Wallet.ToDictionary(p => p.Key, p => (object)p.Value));
 			return reply;
 		}
@@ -92,16 +92,6 @@ namespace StandIn.Server
 		{
 			long id;
 			return this.m_helpers.TryGetValue(user.Id, out id) ? user.Monsters.Find(m => Convert.ToInt64(m["id"]) == id) ?? user.Monsters[0] : user.Monsters[0];
-		}
-
-		/// <summary>
-		/// The inventory with the helper the user has set.
-		/// </summary>
-		private Dictionary<string, object> HelperInventory(User user)
-		{
-			Dictionary<string, object> inventory = this.Inventory(user);
-			inventory["helper"] = this.HelperOf(user);
-			return inventory;
 		}
 
 		/// <summary>

@@ -223,7 +223,7 @@ namespace StandIn.Server
 		}
 
 		/// <summary>
-		/// Potions and the friend helper, the player's first monster; a new player is given the starter monster so there is one.
+		/// Potions and the friend helper the player has set; a new player is given the starter monster so there is one.
 		/// </summary>
 		private Dictionary<string, object> Inventory(User user)
 		{
@@ -231,7 +231,7 @@ namespace StandIn.Server
 			{
 				this.AddMonster(user.Id, StarterMonster, 1, 0, 100);
 			}
-			return new Dictionary<string, object>() { { "potions", this.ArmouryOf(user.Id).Potions.ToDictionary(p => p.Key, p => (object)p.Value) }, { "helper", user.Monsters[0] } };
+			return new Dictionary<string, object>() { { "potions", this.ArmouryOf(user.Id).Potions.ToDictionary(p => p.Key, p => (object)p.Value) }, { "helper", this.HelperOf(user) } };
 		}
 
 		private Dictionary<string, object> MonstersReply(User user, Armoury armoury)

@@ -29,7 +29,7 @@ namespace StandIn.Server
 				throw new Failure(400, 10407, "No potions left");
 			}
 			armoury.Potions["h"] -= quantity;
-			return new Dictionary<string, object>() { { "inventory", this.HelperInventory(user) } };
+			return new Dictionary<string, object>() { { "inventory", this.Inventory(user) } };
 		}
 	}
 }

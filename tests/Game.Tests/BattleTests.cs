@@ -494,6 +494,11 @@ public class BattleTests
 		BattleContext context = Singleton<BattleContext>.Instance;
 		context.SetupBattle(PlayerState.Instance.Map.City.Nodes[4]);
 
+		MM.Online.Requests.FriendHelperSet refused = MM.Online.Requests.Friend.SetFriendHelper(-1);
+		TestGame.Run(refused);
+		Assert.False(refused.IsSuccessful);
+		Assert.NotNull(refused.Status);
+
 		Definitions.MonsterDefinition lent = PlayerState.Instance.Monsters[2];
 		MonsterDetailHelperPopulator lend = Buttons(TestGame.Make<MonsterDetailHelperPopulator>());
 		lend.gameObject.SetActive(true);
@@ -849,6 +854,7 @@ public class BattleTests
 		Assert.Equal(3, monster.ActivatedSkills.SelectedSkill.CurrentCharge);
 		monster.ActivatedSkills.Charge(match);
 		Assert.True(monster.ActivatedSkills.SelectedSkill.Charged);
+		Assert.Equal(5, monster.ActivatedSkills.SelectedSkill.CurrentCharge);
 		Assert.Equal(1, charged);
 		monster.ActivatedSkills.SelectedSkill.Discharge(2);
 		Assert.False(monster.ActivatedSkills.SelectedSkill.Charged);
