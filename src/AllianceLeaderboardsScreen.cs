@@ -72,8 +72,8 @@ public class AllianceLeaderboardsScreen : WindowScene
 
         if(m_windowMode == ResultsMode.CurrentEvent)
         {
-            // The rankings are read from PlayerState, not fetched here. Count is read without a
-            // null check, so both lists must be non-null before the screen gains focus.
+            // The rankings are read from PlayerState, which FetchStandings fills. Count is read
+            // without a null check, so both lists must be non-null before the screen gains focus.
             PopulateLeaderboardList(Singleton<PlayerState>.Instance.Alliance.Leaderboards.CurrentRankings);
         }else
         {
@@ -86,6 +86,12 @@ public class AllianceLeaderboardsScreen : WindowScene
         base.OnFocusGained();
 
         m_animator.SetTrigger("Enter");
+        StartCoroutine(FetchStandings());
+    }
+
+    private System.Collections.IEnumerator FetchStandings()
+    {
+        yield return new MM.Online.Requests.AllianceLeaderboardRequest();
         Refresh();
     }
 

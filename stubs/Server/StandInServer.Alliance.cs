@@ -9,7 +9,7 @@ namespace StandIn.Server
 	{
 		private static readonly string[] s_roles = { "Member", "Officer", "Elder", "SecondInCommand", "Leader" };
 		private static readonly long[] s_roleMasks = { 0, 2, 7, 15, 15 };
-		private const long c_memberCap = 30, c_levelExp = 1000, c_shieldHours = 8;
+		private const long c_memberCap = 30, c_levelExp = 1000, c_maxLevel = 3, c_leagues = 2, c_shieldHours = 8, c_week = 7 * 24 * 3600;
 
 		private readonly Dictionary<long, int> m_roles = new Dictionary<long, int>();
 		private readonly Dictionary<long, List<object>> m_defense = new Dictionary<long, List<object>>();
@@ -17,6 +17,8 @@ namespace StandIn.Server
 		private readonly Dictionary<long, long> m_contributions = new Dictionary<long, long>();
 		private readonly Dictionary<long, long> m_softContributedAt = new Dictionary<long, long>();
 		private readonly Dictionary<long, long> m_shieldEnds = new Dictionary<long, long>();
+		private readonly Dictionary<long, long> m_leagues = new Dictionary<long, long>();
+		private readonly Dictionary<long, long> m_joinLevels = new Dictionary<long, long>();
 
 		private object AnswerAlliance(User user, string path, Dictionary<string, object> args)
 		{
@@ -33,11 +35,11 @@ namespace StandIn.Server
 					string keyword = Text(args, "keyword") ?? string.Empty;
 					return new Dictionary<string, object>() { { "r", this.Alliances.Where(a => a.Name.IndexOf(keyword, StringComparison.OrdinalIgnoreCase) >= 0).Select(this.AllianceTree).ToList<object>() } };
 				case "alliance/find":
-					return new Dictionary<string, object>() { { "alliances", this.Alliances.Where(a => a.InviteOn && a.Members.Count < c_memberCap).Select(this.AllianceTree).ToList<object>() } };
+					return new Dictionary<string, object>() { { "alliances", this.Alliances.Where(a => this.Open(a, user)).Select(this.AllianceTree).ToList<object>() } };
 				case "alliance/join":
 					return this.JoinAlliance(user, this.Alliances.Find(a => a.Id == Long(args, "alliance_id")));
 				case "alliance/join/random":
-					Alliance open = this.Alliances.Find(a => a.InviteOn && a.Members.Count < c_memberCap);
+					Alliance open = this.Alliances.Find(a => this.Open(a, user));
 					if (open == null)
 					{
 						throw new Failure(400, 10008, "No alliance found");
@@ -103,6 +105,16 @@ namespace StandIn.Server
 					}
 					alliance.Description = Text(args, "description") ?? alliance.Description;
 					alliance.InviteOn = args.ContainsKey("accept_join") ? (bool)args["accept_join"] : alliance.InviteOn;
+					m_joinLevels[alliance.Id] = args.ContainsKey("min_member_level") ? Long(args, "min_member_level") : this.JoinLevel(alliance);
+					if (args.ContainsKey("league"))
+					{
+						long league = Long(args, "league");
+						if (league < 1 || league > this.LeagueUnlocked(alliance))
+						{
+							throw new Failure(400, 1003, "League locked");
+						}
+						m_leagues[alliance.Id] = league;
+					}
 					return this.AllianceReply(user, false);
 				case "alliance/xp_costs": return new Dictionary<string, object>() { { "alliance_leveling", this.Leveling(user) } };
 				case "alliance/buy_xp":
@@ -178,7 +190,11 @@ namespace StandIn.Server
 				throw new Failure(400, 10005, "Already in an alliance");
 			}
 			string name = Text(args, "name");
-			if (string.IsNullOrEmpty(name) || this.Alliances.Exists(a => string.Equals(a.Name, name, StringComparison.OrdinalIgnoreCase)))
+			if (string.IsNullOrEmpty(name))
+			{
+				throw new Failure(400, 10003, "Alliance name missing");
+			}
+			if (this.Alliances.Exists(a => string.Equals(a.Name, name, StringComparison.OrdinalIgnoreCase)))
 			{
 				throw new Failure(400, 10002, "Alliance name in use");
 			}
@@ -189,7 +205,37 @@ namespace StandIn.Server
 
 			Alliance alliance = new Alliance() { Id = ++this.m_nextId, Name = name, Description = Text(args, "description"), Faction = Long(args, "ft"), InviteOn = !(args.TryGetValue("invite", out object invite) && invite is bool && !(bool)invite) };
 			this.Alliances.Add(alliance);
-			return this.JoinAlliance(user, alliance, 4);
+			Dictionary<string, object> created = (Dictionary<string, object>)this.JoinAlliance(user, alliance, 4);
+			created["wallet"] = new Dictionary<string, object>(user.Wallet.ToDictionary(p => p.Key, p => (object)p.Value));
+			return created;
+		}
+
+		private bool Open(Alliance alliance, User user)
+		{
+			return alliance.InviteOn && alliance.Members.Count < c_memberCap && user.Level >= this.JoinLevel(alliance);
+		}
+
+		private long JoinLevel(Alliance alliance)
+		{
+			return m_joinLevels.TryGetValue(alliance.Id, out long level) ? level : 0;
+		}
+
+		private long League(Alliance alliance)
+		{
+			return m_leagues.TryGetValue(alliance.Id, out long league) ? league : 1;
+		}
+
+		/// <summary>
+		/// League n opens at alliance level n.
+		/// </summary>
+		private long LeagueUnlocked(Alliance alliance)
+		{
+			return Math.Min(this.Level(alliance), c_leagues);
+		}
+
+		private long Level(Alliance alliance)
+		{
+			return Math.Min(1 + this.AllianceExp(alliance) / c_levelExp, c_maxLevel);
 		}
 
 		private object JoinAlliance(User user, Alliance alliance, int role = 0)
@@ -228,7 +274,8 @@ namespace StandIn.Server
 			return new Dictionary<string, object>()
 			{
 				{ "id", alliance.Id }, { "n", alliance.Name }, { "d", alliance.Description }, { "f", alliance.Faction }, { "i", alliance.InviteOn },
-				{ "mc", (long)alliance.Members.Count }, { "lvl", 1 + exp / c_levelExp }, { "xp", exp % c_levelExp }, { "lg", 1L }, { "l", "english" }, { "r", "nz" }, { "c", c_memberCap }, { "ilc", 0L }, { "maxlvl", 10L },
+				{ "mc", (long)alliance.Members.Count }, { "lvl", this.Level(alliance) }, { "xp", exp - (this.Level(alliance) - 1) * c_levelExp }, { "lg", this.League(alliance) }, { "l", "english" }, { "r", "nz" }, { "c", c_memberCap },
+				{ "ilc", this.JoinLevel(alliance) }, { "maxlvl", c_maxLevel }, { "su", new Dictionary<string, object>() { { "lu", this.LeagueUnlocked(alliance) } } },
 			};
 		}
 
@@ -254,6 +301,7 @@ namespace StandIn.Server
 				{ "alliance_attack_costs", s_factions.ToDictionary(f => f, f => (object)c_keyCost) },
 				{ "raid_costs", new Dictionary<string, object>() { { "rfk_ratio", 0.5 } } },
 				{ "raid", this.RaidTree(user, alliance) },
+				{ "alliance_leveling", this.Leveling(user) },
 			};
 			if (withMembers)
 			{
@@ -283,13 +331,13 @@ namespace StandIn.Server
 		{
 			return new Dictionary<string, object>()
 			{
-				{ "rank", (long)rank }, { "alliance_id", alliance.Id }, { "alliance_name", alliance.Name }, { "alliance_level", 1 + this.AllianceExp(alliance) / c_levelExp }, { "score", this.AllianceExp(alliance) }, { "faction_type", alliance.Faction }, { "league", 1L },
+				{ "rank", (long)rank }, { "alliance_id", alliance.Id }, { "alliance_name", alliance.Name }, { "alliance_level", this.Level(alliance) }, { "score", this.AllianceExp(alliance) }, { "faction_type", alliance.Faction }, { "league", this.League(alliance) },
 			};
 		}
 
 		private static readonly string[] s_factions = { "red", "blue", "green", "dark", "light" };
 		private const long c_keyCost = 1, c_raidSeconds = 3600, c_battleSeconds = 300;
-		private const int c_pickTeam = 1, c_pickOpponent = 2, c_ended = 4;
+		private const int c_start = 0, c_pickTeam = 1, c_pickOpponent = 2, c_ended = 4;
 
 		private class Raid
 		{
@@ -517,7 +565,7 @@ namespace StandIn.Server
 		/// </summary>
 		private Dictionary<string, object> RaidTree(User user, Alliance alliance)
 		{
-			Dictionary<string, object> eventTree = new Dictionary<string, object>() { { "m", this.Stash(alliance) }, { "lg", 1L }, { "ac", 0L } };
+			Dictionary<string, object> eventTree = new Dictionary<string, object>() { { "m", this.Stash(alliance) }, { "lg", this.League(alliance) }, { "ac", 0L }, { "et", (Now() / c_week + 1) * c_week } };
 			if (this.UnderAttack(alliance))
 			{
 				Raid on = m_raidedBy[alliance.Id];
@@ -536,6 +584,10 @@ namespace StandIn.Server
 					((Dictionary<string, object>)tree["user"])["attack_report"] = this.AttackReport(raid, user.Id);
 				}
 			}
+			else
+			{
+				tree["user"] = new Dictionary<string, object>() { { "p", (long)c_start } };
+			}
 			return tree;
 		}
 
@@ -544,7 +596,7 @@ namespace StandIn.Server
 			KeyValuePair<long, long> top = raid.Stolen.OrderByDescending(s => s.Value).FirstOrDefault();
 			return new Dictionary<string, object>()
 			{
-				{ "enemy_name", raid.Defender.Name }, { "enemy_faction", raid.Defender.Faction }, { "enemy_level", 1 + this.AllianceExp(raid.Defender) / c_levelExp }, { "league", 1L },
+				{ "enemy_name", raid.Defender.Name }, { "enemy_faction", raid.Defender.Faction }, { "enemy_level", this.Level(raid.Defender) }, { "league", this.League(raid.Defender) },
 				{ "defeated", (long)raid.DefeatedBy.Count }, { "enemies", (long)raid.Defenders.Count }, { "stolen", raid.Stolen.Values.Sum() }, { "contribution", raid.Stolen.TryGetValue(userId, out long mine) ? mine : 0L },
 				{ "top_name", top.Key != 0 ? this.FindUser(top.Key).Name : null }, { "top_contribution", top.Value },
 			};
@@ -555,7 +607,7 @@ namespace StandIn.Server
 			long killer = raid.Kills.OrderByDescending(k => k.Value).FirstOrDefault().Key;
 			Dictionary<string, object> report = new Dictionary<string, object>()
 			{
-				{ "raid_id", raid.Id }, { "enemy_name", raid.Attacker.Name }, { "enemy_faction", raid.Attacker.Faction }, { "enemy_level", 1 + this.AllianceExp(raid.Attacker) / c_levelExp },
+				{ "raid_id", raid.Id }, { "enemy_name", raid.Attacker.Name }, { "enemy_faction", raid.Attacker.Faction }, { "enemy_level", this.Level(raid.Attacker) },
 				{ "stolen", raid.Stolen.Values.Sum() }, { "surviving", (long)(raid.Defenders.Count - raid.DefeatedBy.Count) }, { "defenders", (long)raid.Defenders.Count },
 				{ "first_to_fall", raid.Fallen.Count > 0 ? this.FindUser(raid.Fallen[0]).Name : null }, { "top_killer", killer != 0 ? this.FindUser(killer).Name : null },
 			};

@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.AndroidJavaObject and AndroidJavaClass (Unity engine): there is no JVM here, so every
-// call and field read gives the default value.
+// call and field read gives the default value, and a Java object asked for is an empty one that answers the same.
 using System;
 
 namespace UnityEngine
@@ -16,17 +16,22 @@ namespace UnityEngine
 
 		public T Call<T>(string methodName, params object[] args)
 		{
-			return default(T);
+			return Default<T>();
 		}
 
 		public T Get<T>(string fieldName)
 		{
-			return default(T);
+			return Default<T>();
 		}
 
 		public T GetStatic<T>(string fieldName)
 		{
-			return default(T);
+			return Default<T>();
+		}
+
+		private static T Default<T>()
+		{
+			return typeof(T) == typeof(AndroidJavaObject) ? (T)(object)new AndroidJavaObject(null) : default(T);
 		}
 
 		public void Dispose()
