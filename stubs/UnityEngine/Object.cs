@@ -299,6 +299,21 @@ namespace UnityEngine
 			return clone;
 		}
 
+		/// <summary>
+		/// A copy's UnityEvents start empty: listeners added at run time are not copied.
+		/// </summary>
+		static bool IsUnityEvent(Type type)
+		{
+			for (; type != null; type = type.BaseType)
+			{
+				if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(Events.UnityEventBase<>))
+				{
+					return true;
+				}
+			}
+			return false;
+		}
+
 		static void RemapFields(Object target, Dictionary<Object, Object> map)
 		{
 			for (Type t = target.GetType(); t != null && t != typeof(Object); t = t.BaseType)
@@ -328,6 +343,10 @@ namespace UnityEngine
 							}
 						}
 						f.SetValue(target, copy);
+					}
+					else if (value != null && IsUnityEvent(value.GetType()))
+					{
+						f.SetValue(target, Activator.CreateInstance(value.GetType()));
 					}
 					else if (value is IList list && value.GetType().IsGenericType && typeof(Object).IsAssignableFrom(value.GetType().GetGenericArguments()[0]))
 					{

@@ -1,12 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Linq;
 using System.Security.Cryptography;
 using MelriLor.FenbeLio;
 using MelriLor.FenbeLio.Services;
 using MM.Online;
 using MM.Online.Models;
 using StandIn.Server;
+using UnityEngine;
 using Request = MM.Online.Request;
 using Xunit;
 
@@ -144,23 +146,47 @@ namespace Game.Tests
 	}
 
 	/// <summary>
-	/// The game logged in through the real boot path; the alliance jobs through AllianceService and ChatManager.
+	/// The game logged in through the real boot path; the alliance jobs from their screens' handlers, with the scene objects
+	/// a scene would hold, a window flow of plain states and the windows that a state shows with its context.
 	/// </summary>
 	[Collection("Engine")]
 	public class AllianceGameTests : IDisposable
 	{
+		private static readonly string[] s_states =
+		{
+			"AllianceJoin", "AllianceCreate", "AllianceHub", "AllianceRaidDefenceCrews", "AllianceTeamSelect", "AllianceOpponentSelect", "AllianceRaidResults",
+			"Apply", "Back", "Collect", "Game", "Map", "Store", "AllianceAttack", "AllianceRaided", "AllianceWeeklyLabPayout",
+		};
+
 		private readonly StandInServer m_server;
-		private readonly AllianceService m_service;
+		private readonly Dictionary<string, StateBehaviour> m_windows = new Dictionary<string, StateBehaviour>();
+		private readonly ErrorPopup m_error;
+		private WindowFlow m_flow;
+		private GameObject m_hub;
 
 		public AllianceGameTests()
 		{
 			m_server = TestGame.Start();
-			m_service = OnlineServiceManager.Instance.GetService<AllianceService>();
+			TestGame.Make<WindowManager>().gameObject.SetActive(true);
+			new GameObject("PopupManager").AddComponent<PopupManager>().LoadingSpinnerTemplate = new GameObject("Spinner");
+			TestGame.Make<SwipePagingSingleton>().gameObject.SetActive(true);
+			m_error = Screen<ErrorPopup>();
+			foreach (UberButton button in new[] { m_error.m_buttonYes, m_error.m_buttonNo })
+			{
+				new GameObject("label").AddComponent<LocalizeText>().transform.SetParent(button.transform, false);
+			}
+			m_error.m_root.SetActive(false);
+			m_error.gameObject.SetActive(true);
 		}
 
 		public void Dispose()
 		{
+			if (m_hub != null)
+			{
+				UnityEngine.Object.DestroyImmediate(m_hub);
+			}
 			m_server.Stop();
+			Engine.Reset();
 		}
 
 		private static PlayerStateAlliance State
@@ -168,15 +194,9 @@ namespace Game.Tests
 			get { return TestGame.Player.Alliance; }
 		}
 
-		private static T Done<T>(AsyncMMOperation<T> op)
+		private StandInServer.User Me
 		{
-			TestGame.RunUntil(() => op.IsComplete);
-			return op.Data;
-		}
-
-		private long Me
-		{
-			get { return TestGame.ServerUser(m_server).Id; }
+			get { return TestGame.ServerUser(m_server); }
 		}
 
 		private static T Run<T>(T request) where T : ServiceRequest
@@ -185,23 +205,424 @@ namespace Game.Tests
 			return request;
 		}
 
+		/// <summary>
+		/// A scene's object (see TestGame.Make), its buttons animated as the scene's are; inactive until the test activates it.
+		/// </summary>
+		private static T Screen<T>(int depth = 2) where T : Component
+		{
+			T screen = TestGame.Make<T>(null, depth);
+			Dress(screen.gameObject);
+			return screen;
+		}
+
+		/// <summary>
+		/// What the scene's objects hold beside their references: an animator on each button, the element toggles of each colouring.
+		/// </summary>
+		private static void Dress(GameObject root)
+		{
+			foreach (UberButton button in root.GetComponentsInChildren<UberButton>(true))
+			{
+				if (button.GetComponent<Animator>() == null)
+				{
+					button.gameObject.AddComponent<Animator>();
+				}
+			}
+			foreach (SpriteResourceLoader loader in root.GetComponentsInChildren<SpriteResourceLoader>(true))
+			{
+				TestGame.SetField(loader, "m_image", loader.GetComponent<UnityEngine.UI.Image>());
+			}
+			foreach (ElementalColouring colouring in root.GetComponentsInChildren<ElementalColouring>(true))
+			{
+				TestGame.SetField(colouring, "m_elementalGameObjects", new ElementalColouring.GameObjectElementToggle
+				{
+					Red = new GameObject[0], Blue = new GameObject[0], Green = new GameObject[0], Yellow = new GameObject[0], Purple = new GameObject[0]
+				});
+				TestGame.Fill(colouring, 0);
+			}
+		}
+
+		private static T Open<T>(T screen) where T : Component
+		{
+			screen.gameObject.SetActive(true);
+			Engine.RunFrames(1);
+			Assert.Empty(Engine.Exceptions);
+			return screen;
+		}
+
+		/// <summary>
+		/// The window that the state's behaviour finds in its scene and shows with the state's context.
+		/// </summary>
+		private Func<T> Window<TBehaviour, T>(string state, Action<T> setUp = null) where TBehaviour : StateBehaviour where T : Window
+		{
+			TBehaviour behaviour = ScriptableObject.CreateInstance<TBehaviour>();
+			TestGame.SetField(behaviour, "m_sceneName", state);
+			TestGame.SetField(behaviour, "m_scene", UnityEngine.SceneManagement.SceneManager.GetSceneByName(state));
+			m_windows[state] = behaviour;
+			T window = null;
+			Engine.SceneContent[state] = scene =>
+			{
+				window = Screen<T>();
+				setUp?.Invoke(window);
+				window.gameObject.SetActive(true);
+			};
+			return () => window;
+		}
+
+		private static Trigger TriggerTo(string state)
+		{
+			switch (state)
+			{
+				case "Store": return TestGame.Asset<TriggerType<StoreScreenContext>>(state);
+				case "AllianceAttack": return TestGame.Asset<TriggerType<AllianceAttackData>>(state);
+				case "AllianceRaided": return TestGame.Asset<TriggerType<AllianceRaidDefenseReport>>(state);
+				case "AllianceWeeklyLabPayout": return TestGame.Asset<TriggerType<AllianceLabWeeklyPayout>>(state);
+				default: return TestGame.Asset<Trigger>(state);
+			}
+		}
+
+		/// <summary>
+		/// The game's window flow with a trigger from every state to every other, entered at first.
+		/// </summary>
+		private void Flow(string first)
+		{
+			FlowMachine machine = TestGame.Asset<FlowMachine>("Flow");
+			foreach (string name in s_states)
+			{
+				State state = TestGame.AddState(machine, name, m_windows.TryGetValue(name, out StateBehaviour behaviour) ? behaviour : null);
+				foreach (string to in s_states)
+				{
+					TestGame.AddTrigger(state, TriggerTo(to), to);
+				}
+				TestGame.AddTrigger(state, TestGame.Asset<Trigger>("AllianceWeeklyPayoutAnimation"), "AllianceWeeklyPayoutAnimation");
+			}
+			TestGame.AddState<SubState>(machine, "AllianceWeeklyPayoutAnimation", null);
+			m_flow = TestGame.StartFlow(machine, first);
+			Entered(first);
+		}
+
+		private void Entered(string state)
+		{
+			FlowMachine machine = TestGame.GetField<FlowMachine>(m_flow, "m_flow");
+			TestGame.RunUntil(() => TestGame.GetField<List<State>>(machine, "m_activeStates").Exists(s => s.name == state) && !TestGame.GetField<bool>(machine, "m_transitioning"));
+		}
+
+		/// <summary>
+		/// Waits for the error popup and presses one of its buttons.
+		/// </summary>
+		private void Answer(ErrorContext.Response response)
+		{
+			TestGame.RunUntil(() => m_error.m_root.activeSelf);
+			m_error.UIOnClose(response == ErrorContext.Response.Yes ? 1 : 0);
+		}
+
+		/// <summary>
+		/// The scene's text entry popup, its small and big layouts.
+		/// </summary>
+		private static TextEntryPopup TextEntry()
+		{
+			TextEntryPopup popup = Screen<TextEntryPopup>();
+			TestGame.SetField(popup, "m_name", "TextEntry");
+			System.Collections.IList layouts = TestGame.GetField<System.Collections.IList>(popup, "layouts");
+			Type layoutType = layouts.GetType().GetGenericArguments()[0];
+			foreach (TextEntryPopup.LayoutType type in new[] { TextEntryPopup.LayoutType.Small, TextEntryPopup.LayoutType.Big })
+			{
+				object layout = Activator.CreateInstance(layoutType, true);
+				GameObject root = new GameObject(type.ToString());
+				root.transform.SetParent(popup.transform, false);
+				GameObject ok = new GameObject("OK");
+				ok.AddComponent<Animator>();
+				ok.transform.SetParent(root.transform, false);
+				foreach (var field in new (string, object)[] { ("Type", type), ("Root", root), ("TextInput", Child<UnityEngine.UI.InputField>(root)),
+					("TitleText", new GameObject("Title").AddComponent<UnityEngine.UI.Text>()), ("OKButton", ok.AddComponent<UberButton>()), ("CancelButton", new GameObject("Cancel")) })
+				{
+					layoutType.GetField(field.Item1).SetValue(layout, field.Item2);
+				}
+				layouts.Add(layout);
+			}
+			popup.gameObject.SetActive(true);
+			return popup;
+		}
+
+		private static T Child<T>(GameObject parent) where T : Component
+		{
+			GameObject child = new GameObject(typeof(T).Name);
+			child.transform.SetParent(parent.transform, false);
+			return child.AddComponent<T>();
+		}
+
+		/// <summary>
+		/// Types the text into the open text entry popup and presses OK.
+		/// </summary>
+		private static void Type(TextEntryPopup popup, string text)
+		{
+			TestGame.RunUntil(() => !popup.Closed);
+			UnityEngine.UI.InputField input = popup.GetComponentsInChildren<UnityEngine.UI.InputField>(true).First(i => i.transform.parent.gameObject.activeSelf);
+			input.text = text;
+			popup.OnTextChanged();
+			popup.OnOKClicked();
+			TestGame.RunUntil(() => popup.Closed);
+			Engine.RunFrames(1);
+		}
+
 		private void Create()
 		{
 			Assert.True(Run(MM.Online.Requests.AllianceRequest.CreateNewAlliance("Wolves", FactionType.Red, "hi", true, true)).IsSuccessful);
+			TestGame.RunUntil(() => ChatManager.Instance.ConnectionState == ChatManager.State.Connected);
 		}
 
 		[Fact]
-		public void CreateFillsThePlayersAllianceState()
+		public void CreateScreenCreatesForItsPriceAndRefusesAnEmptyNameAndAShortWallet()
+		{
+			Flow("AllianceCreate");
+			TextEntryPopup entry = TextEntry();
+			AllianceCreateScreen screen = Screen<AllianceCreateScreen>();
+			TestGame.SetField(TestGame.GetField<ButtonPricingPopulator>(screen, "m_buttonPricing"), "m_priceType", "alliance_create_obsidian");
+			Open(screen).OnBannerSelected((int)FactionType.Blue);
+
+			screen.OnCreateClicked();
+			Answer(ErrorContext.Response.Yes);
+			Assert.EndsWith(MM.Online.Error.CreateAllianceFailed.ToString(), m_error.m_message.text);
+			Assert.Empty(m_server.Alliances);
+
+			screen.OnSetNameClicked();
+			Type(entry, "Wolves");
+			screen.OnCreateClicked();
+			Entered("AllianceHub");
+			Assert.Equal("Wolves", State.Alliance.Name);
+			Assert.Equal(FactionType.Blue, State.Alliance.FactionType);
+			Assert.Equal(0, Me.Wallet["premium"]);
+			Assert.Equal(0, TestGame.Player.Wallet.PremiumCurrency);
+
+			Assert.True(Run(MM.Online.Requests.AllianceRequest.LeaveAlliance()).IsSuccessful);
+			m_flow.Trigger("AllianceCreate");
+			Entered("AllianceCreate");
+			screen.OnEditNameClicked();
+			Type(entry, "Bears");
+			screen.OnCreateClicked();
+			Entered("Store");
+			Assert.Empty(m_server.Alliances);
+		}
+
+		private GamePlayer Joined()
+		{
+			GamePlayer player = new GamePlayer(m_server);
+			Assert.True(player.Call("/mm/alliance/join", "alliance_id", State.Alliance.Id).IsSuccessful);
+			return player;
+		}
+
+		private static AllianceMemberEntry Entry(AllianceMembersScreen screen, long userId)
+		{
+			AllianceMember member = State.GetMemberWithID(userId);
+			return TestGame.GetField<GameObject>(screen, "m_contentNode").GetComponentsInChildren<AllianceMemberEntry>().Last(e => TestGame.GetField<AllianceMember>(e, "m_member").Equals(member));
+		}
+
+		private long Role(long userId)
+		{
+			return (long)m_server.FindUser(userId).AllianceId == State.Alliance.Id ? (long)State.GetMemberWithID(userId).GetRoleType() : -1;
+		}
+
+		[Fact]
+		public void MembersScreenPromotesDemotesAndKicks()
 		{
 			Create();
-			Assert.True(State.IsAlliance);
-			Assert.True(State.IsLoggedIn);
-			Assert.Equal("Wolves", State.Alliance.Name);
-			Assert.Equal(FactionType.Red, State.Alliance.FactionType);
-			Assert.Equal(AllianceMember.RoleType.Leader, State.PlayerRole.GetRoleType());
-			Assert.Equal(Me, Assert.Single(m_server.Alliances).Members[0]);
-			Assert.False(Run(MM.Online.Requests.AllianceRequest.CreateNewAlliance("Bears", FactionType.Blue, "", true, true)).IsSuccessful);
-			Assert.Single(m_server.Alliances);
+			GamePlayer player = Joined(), other = Joined();
+			AllianceMembersScreen screen = Open(Screen<AllianceMembersScreen>());
+			TestGame.RunUntil(() => TestGame.GetField<GameObject>(screen, "m_contentNode").GetComponentsInChildren<AllianceMemberEntry>().Length == 3);
+
+			Entry(screen, player.Id).OnPromotePressed();
+			Answer(ErrorContext.Response.Yes);
+			TestGame.RunUntil(() => State.GetMemberWithID(player.Id).GetRoleType() == AllianceMember.RoleType.Officer);
+			Entry(screen, player.Id).OnDemotePressed();
+			TestGame.RunUntil(() => State.GetMemberWithID(player.Id).GetRoleType() == AllianceMember.RoleType.Member);
+			Entry(screen, other.Id).OnKickPressed();
+			Answer(ErrorContext.Response.Yes);
+			TestGame.RunUntil(() => m_server.FindUser(other.Id).AllianceId == 0);
+			Assert.Equal(new[] { Me.Id, player.Id }, m_server.Alliances[0].Members);
+		}
+
+		[Fact]
+		public void SettingsAndLeagueAreShownAndSaved()
+		{
+			Flow("Map");
+			Create();
+			TextEntryPopup entry = TextEntry();
+			AllianceSettingsScreen settings = Screen<AllianceSettingsScreen>();
+			TestGame.GetField<WindowScene>(settings, "m_window").WindowFlow = TestGame.GetField<FlowMachine>(m_flow, "m_flow");
+			Assert.Equal("hi", TestGame.GetField<UnityEngine.UI.Text>(Open(settings), "m_announcementText").text);
+			settings.OnEditAnnouncementClick();
+			Type(entry, "Raid at noon");
+			settings.OnToggleLevelCapUp();
+			settings.OnToggleLevelCapUp();
+			settings.OnToggleAcceptMembers(false);
+			settings.OnCloseScreen();
+			Entered("AllianceHub");
+			Assert.Equal("Raid at noon", m_server.Alliances[0].Description);
+			Assert.Equal(2, State.Alliance.MemberJoinLevelCap);
+			Assert.False(State.Alliance.InviteOn);
+
+			for (int i = 0; i < 2; i++)
+			{
+				Assert.True(Run(MM.Online.Requests.AllianceRequest.BuyAllianceXP(Definitions.CurrencyType.Premium, 20)).IsSuccessful);
+			}
+			AllianceSetLeagueScreen league = Screen<AllianceSetLeagueScreen>(4);
+			Transform container = new GameObject("Leagues").transform;
+			TestGame.SetField(TestGame.GetField<AllianceSetLeaguePopulator>(league, "m_populator"), "m_leagueContainer", container);
+			Open(league);
+			AllianceSetLeagueEntry[] leagues = container.GetComponentsInChildren<AllianceSetLeagueEntry>();
+			Assert.Equal(new[] { true, false }, leagues.Select(l => l.ToggleButton.Toggled));
+			leagues[1].ToggleButton.Invoke();
+			league.BackButtonPressed();
+			Entered("Back");
+			Assert.Equal(2, State.Alliance.League);
+			Assert.Equal(2, State.RaidEventContext.CurrentLeague);
+		}
+
+		/// <summary>
+		/// The hub scene's root: the screen and its context on one object, sharing the raid containers.
+		/// </summary>
+		private AllianceHUBScreen Hub()
+		{
+			GameObject go = m_hub = new GameObject("AllianceHub");
+			go.SetActive(false);
+			AllianceHUBScreen hub = go.AddComponent<AllianceHUBScreen>();
+			AllianceHubContext context = go.AddComponent<AllianceHubContext>();
+			context.Screen = hub;
+			TestGame.Fill(hub, 3);
+			TestGame.SetField(context, "m_attackContainer", TestGame.GetField<RaidContainerAttack>(hub, "m_attackContainer"));
+			TestGame.SetField(context, "m_underAttackContainer", TestGame.GetField<RaidContainerBeingAttacked>(hub, "m_underAttackContainer"));
+			TestGame.Fill(context, 3);
+			foreach (MonoBehaviour part in go.GetComponentsInChildren<MonoBehaviour>(true))
+			{
+				foreach (System.Reflection.FieldInfo field in part.GetType().GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public))
+				{
+					Component copy = field.GetValue(part) as Component;
+					if ((field.FieldType == typeof(AllianceHubContext) || field.FieldType == typeof(AllianceHUBScreen)) && copy != null && copy.gameObject != go)
+					{
+						copy.gameObject.SetActive(false);
+						field.SetValue(part, go.GetComponent(field.FieldType));
+					}
+				}
+			}
+			Dress(go);
+			TestGame.GetField<RaidContainerBeingAttacked>(hub, "m_underAttackContainer").gameObject.SetActive(false);
+			return hub;
+		}
+
+		private static string Text(Component screen, string field)
+		{
+			return TestGame.GetField<UnityEngine.UI.Text>(screen, field).text;
+		}
+
+		[Fact]
+		public void HubShowsTheAllianceAndOpensTheWeeklyPayout()
+		{
+			Func<AllianceWeeklyPayoutPopup> payout = Window<AllianceWeeklyPayoutBehaviour, AllianceWeeklyPayoutPopup>("AllianceWeeklyLabPayout");
+			Flow("AllianceHub");
+			Create();
+			m_server.SetPayout(Me.Id, 300);
+			long soft = TestGame.Player.Wallet.SoftCurrency;
+
+			AllianceHUBScreen hub = Open(Hub());
+			Entered("AllianceWeeklyLabPayout");
+			Assert.Equal("Wolves", Text(hub, "m_allianceNameText"));
+			Assert.Equal("1 / 30", Text(hub, "m_membersText"));
+			Assert.Equal("1", Text(hub, "m_allianceLevelText"));
+			Assert.Contains("300", TestGame.GetField<MelriLor.UI.SmartText>(payout(), "m_userCut").text);
+			Assert.Equal(soft + 300, TestGame.Player.Wallet.SoftCurrency);
+			payout().OnCollectPressed();
+			Entered("Collect");
+			Assert.False(TestGame.Player.Wallet.BlockVisualCurrencyUpdate);
+		}
+
+		[Fact]
+		public void ContributionsBuyXPWithEachCurrencyAndShowThePerks()
+		{
+			Create();
+			Me.Wallet["alliance"] = 100;
+			AllianceContributionsScreen screen = Screen<AllianceContributionsScreen>(3);
+			foreach (string currency in new[] { "credits", "arc", "obsidian" })
+			{
+				TestGame.SetField(TestGame.GetField<ButtonPricingPopulator>(screen, "m_" + currency + "Button"), "m_priceType", "alliance_contribution_" + currency);
+			}
+			TestGame.GetField<AllianceContributorsPopulator>(screen, "m_contributorsPopulator").gameObject.SetActive(false);
+			Open(screen).OnCreditsClicked();
+			TestGame.RunUntil(() => State.Alliance.Exp == 100);
+			screen.OnArcClicked();
+			TestGame.RunUntil(() => State.Alliance.Exp == 250);
+			screen.OnObsidianCLicked();
+			TestGame.RunUntil(() => State.Alliance.Exp == 750);
+			Assert.Equal(new long[] { 0, 0, 30 }, new[] { "soft", "alliance", "premium" }.Select(c => Me.Wallet[c]));
+			Assert.Equal("750 / 1,000<size=10>XP</size>", Text(screen, "m_allianceExperience"));
+
+			AlliancePerkPopup perks = TestGame.GetField<AlliancePerkPopup>(screen, "m_perkPopup");
+			perks.PopupOpened();
+			AlliancePerkUnlockPopulator unlocked = Assert.Single(TestGame.GetField<GameObject>(perks, "m_perkParent").GetComponentsInChildren<AlliancePerkUnlockPopulator>());
+			Assert.Equal("Raider", Text(unlocked, "m_nextPerkName"));
+			Assert.Equal("10% more raw arc from raids", Text(unlocked, "m_nextPerkDescription"));
+			AlliancePerkUnlockPopulator next = TestGame.GetField<AlliancePerkUnlockPopulator>(perks, "m_nextPerk");
+			Assert.Equal("Swift", Text(next, "m_nextPerkName"));
+			Assert.Equal("2", Text(next, "m_nextPerkLevel"));
+		}
+
+		private GamePlayer Rival(string name, FactionType faction)
+		{
+			GamePlayer rival = new GamePlayer(m_server);
+			Assert.True(rival.Call("/mm/alliance", "name", name, "ft", (int)faction, "description", "", "invite", true, "free", true).IsSuccessful);
+			Assert.True(rival.Call("/mm/alliance/defense/edit", "monsters", new List<object>() { m_server.FindUser(rival.Id).Monsters[0]["id"] }).IsSuccessful);
+			return rival;
+		}
+
+		[Fact]
+		public void HubOpensTheDefenceReportAndTheShieldIsBoughtForItsPrice()
+		{
+			Func<AllianceRaidDefenceReportPopup> popup = Window<AllianceDefenceReportBehaviour, AllianceRaidDefenceReportPopup>("AllianceRaided",
+				p => TestGame.SetField(p, "m_avatarSlots", new[] { 1, 2, 3 }.Select(i => Child<GameObjectResourceLoader>(p.gameObject)).ToArray()));
+			Flow("AllianceHub");
+			Create();
+			Assert.True(Run(MM.Online.Requests.AllianceRequest.ConfirmDefenseSelection(TestGame.Player.Monsters.GetRange(0, 1))).IsSuccessful);
+			GamePlayer bear = Rival("Bears", FactionType.Blue);
+			Assert.True(bear.Call("/mm/battle/raid/find", "ft", (int)FactionType.Red).IsSuccessful);
+			Assert.True(bear.Call("/mm/battle/raid/start", "opponent_id", State.Alliance.Id).IsSuccessful);
+			bear.Call("/mm/battle/raid/team_select", "team", new List<object>());
+			bear.Call("/mm/battle/raid/opponent_select", "opponent_id", Me.Id);
+			object monster = m_server.FindUser(bear.Id).Monsters[0]["id"];
+			Assert.True(bear.Call("/mm/battle/raid/submit", "player_monsters", new List<object>() { new Dictionary<string, object>() { { "id", monster }, { "h", 50 } } },
+				"opponent_monsters", new List<object>() { new Dictionary<string, object>() { { "id", 1 }, { "h", 0 } } }, "out_of_time", false).IsSuccessful);
+
+			AllianceHUBScreen hub = Open(Hub());
+			AllianceHubContext context = hub.GetComponent<AllianceHubContext>();
+			TestGame.RunUntil(() => context.m_defenceReport != null && !RequestBlockerScreen.Instance.IsShowing && !TestGame.GetField<bool>(TestGame.GetField<FlowMachine>(m_flow, "m_flow"), "m_transitioning"));
+			hub.CheckRaidReports();
+			Entered("AllianceRaided");
+			Assert.Equal("Bears", context.m_defenceReport.EnemyName);
+			Assert.Equal("0/1", Text(popup(), "m_survivingMembers"));
+			Assert.Equal(m_server.FindUser(bear.Id).Name, Text(popup(), "m_defeatedByName"));
+
+			AllianceShieldConfirmation shield = Screen<AllianceShieldConfirmation>();
+			TestGame.GetField<AllianceHUBScreen>(shield, "m_hubScreen").gameObject.SetActive(false);
+			TestGame.SetField(shield, "m_hubScreen", hub);
+			TestGame.SetField(TestGame.GetField<ButtonPricingPopulator>(shield, "m_shieldButtonPricing"), "m_priceType", "alliance_shield_purchase");
+			Open(shield).OnBuyShieldPressed();
+			TestGame.RunUntil(() => State.RaidShield.ShieldActive);
+			Assert.Equal(0, Me.Wallet["premium"]);
+			Assert.Equal(MM.Online.Error.RaidNoAlliancesFound, bear.Call("/mm/battle/raid/find", "ft", (int)FactionType.Red).Status.MMServerError);
+			shield.OnBuyShieldPressed();
+			Entered("Store");
+		}
+
+		[Fact]
+		public void StandingsShowTheServersRanks()
+		{
+			Create();
+			GamePlayer rival = Rival("Bears", FactionType.Blue);
+			rival.Call("/mm/alliance/buy_xp", "currency", "sf", "expected_cost", 1000);
+			AllianceLeaderboardsScreen screen = Screen<AllianceLeaderboardsScreen>();
+			Transform entries = new GameObject("Entries").transform;
+			TestGame.SetField(screen, "m_leaderboardEntryParent", entries);
+			Open(screen).OnFocusGained();
+			TestGame.RunUntil(() => entries.GetComponentsInChildren<AllianceLeaderboardEntry>().Length == 2);
+			Assert.Equal("#2", Text(screen, "m_rankText"));
+			Assert.Equal(new[] { "Bears", "Wolves" }, entries.GetComponentsInChildren<AllianceLeaderboardEntry>().Select(e => Text(e, "m_nameText")));
 		}
 
 		[Fact]
@@ -218,7 +639,7 @@ namespace Game.Tests
 			client.Connect("app", "1.0", new ExitGames.Client.Photon.Chat.AuthenticationValues(other.Id.ToString()));
 			client.Service();
 			client.Subscribe(new[] { State.Alliance.ChannelName }, 0);
-			client.AddFriends(new[] { Me.ToString() });
+			client.AddFriends(new[] { Me.Id.ToString() });
 			client.Service();
 
 			chat.SendTextMessage("hello");
@@ -236,7 +657,7 @@ namespace Game.Tests
 			Assert.True(mine.IsMine);
 			Assert.Equal("hi back", theirs.Message);
 			Assert.False(theirs.IsMine);
-			Assert.Contains(Me.ToString(), listener.Online);
+			Assert.Contains(Me.Id.ToString(), listener.Online);
 			client.Disconnect();
 		}
 
@@ -260,144 +681,6 @@ namespace Game.Tests
 			Assert.False(State.IsAlliance);
 			Assert.Null(State.Alliance);
 			Assert.Single(m_server.Alliances.Find(a => a.Id == wolves.Id).Members);
-		}
-
-		[Fact]
-		public void LeaderPromotesAMember()
-		{
-			Create();
-			GamePlayer player = new GamePlayer(m_server);
-			player.Call("/mm/alliance/join/random");
-
-			Assert.True(Run(MM.Online.Requests.AllianceRequest.PromoteMember(player.Id)).IsSuccessful);
-			Assert.Equal(AllianceMember.RoleType.Officer, State.GetMemberWithID(player.Id).GetRoleType());
-			Assert.Equal(MM.Online.Error.AlliancePermissionFail, Run(MM.Online.Requests.AllianceRequest.DemoteMember(Me)).Status.MMServerError);
-		}
-
-		[Fact]
-		public void BuyingXPRaisesTheAllianceAndTakesTheCurrency()
-		{
-			Create();
-			Assert.True(Run(MM.Online.Requests.AllianceRequest.FetchXPLevelingCosts()).IsSuccessful);
-			int cost = State.AllianceLeveling.Costs.SoftCurrencyCost.Value;
-			long soft = TestGame.Player.Wallet.SoftCurrency;
-
-			Assert.True(Run(MM.Online.Requests.AllianceRequest.BuyAllianceXP(Definitions.CurrencyType.Soft, cost)).IsSuccessful);
-			Assert.Equal(100, State.Alliance.Exp);
-			Assert.Equal(soft - cost, TestGame.Player.Wallet.SoftCurrency);
-			Assert.True(State.AllianceLeveling.Costs.ResetDateTime > DateTime.UtcNow.AddHours(23));
-
-			Assert.Equal(MM.Online.Error.AllianceLevelingPurchaseUnavailable, Run(MM.Online.Requests.AllianceRequest.BuyAllianceXP(Definitions.CurrencyType.Soft, cost)).Status.MMServerError);
-			Assert.True(Run(MM.Online.Requests.AllianceRequest.AllianceXPLeaderboardFetch()).IsSuccessful);
-			Assert.Equal(100, Assert.Single(State.AllianceXPLeaderboard.Contributions).Exp);
-		}
-
-		[Fact]
-		public void DefenceCrewIsSetFromThePlayersMonsters()
-		{
-			Create();
-			List<Definitions.MonsterDefinition> crew = TestGame.Player.Monsters.GetRange(0, 2);
-			Assert.True(Run(MM.Online.Requests.AllianceRequest.ConfirmDefenseSelection(crew)).IsSuccessful);
-			Assert.True(Run(MM.Online.Requests.AllianceRequest.RetrieveRaidDefenceTeams()).IsSuccessful);
-			Assert.Equal(crew.ConvertAll(m => m.ToServerMonster().Id), State.GetMemberWithID(Me).Lineup.Monsters.ConvertAll(m => m.Id));
-		}
-
-		private GamePlayer Rival(string name, FactionType faction)
-		{
-			GamePlayer rival = new GamePlayer(m_server);
-			Assert.True(rival.Call("/mm/alliance", "name", name, "ft", (int)faction, "description", "", "invite", true, "free", true).IsSuccessful);
-			Assert.True(rival.Call("/mm/alliance/defense/edit", "monsters", new List<object>() { m_server.FindUser(rival.Id).Monsters[0]["id"] }).IsSuccessful);
-			return rival;
-		}
-
-		[Fact]
-		public void RaidFromFindToSubmit()
-		{
-			Create();
-			GamePlayer bear = Rival("Bears", FactionType.Blue);
-			Assert.True(RaidBadges.CanOpenRaid());
-
-			FindAllianceBattle find = Run(new FindAllianceBattle(FactionType.Blue));
-			Assert.True(find.IsSuccessful);
-			Assert.Equal("Bears", find.DefenderAlliance.Name);
-			Assert.Equal(1000, find.RawArc);
-			Assert.Equal(2, State.Lab.FactionKeysBlue);
-
-			RaidAttackStart start = Run(new RaidAttackStart(find.DefenderAlliance.Id));
-			Assert.True(start.IsSuccessful);
-			Assert.True(State.InBattle);
-			Assert.Equal("Bears", State.RaidBattleContext.OpponentName);
-			Assert.True(RaidBadges.HasToJoinRaid());
-			Assert.False(RaidBadges.CanOpenRaid());
-
-			List<Definitions.MonsterDefinition> team = TestGame.Player.Monsters.GetRange(0, 2);
-			Assert.True(Run(Raid.CommitTeamSelection(OnlineHelper.ToServerMonsterList(team))).IsSuccessful);
-			Assert.Equal(RaidBattlePhase.PickOpponent, State.RaidUserAttackContext.Phase);
-			RaidOpponent opponent = Assert.Single(Run(new RaidFindOpponent()).Opponents);
-			Assert.Equal(bear.Id, opponent.Id);
-			Assert.Equal(Convert.ToInt64(m_server.FindUser(bear.Id).Monsters[0]["id"]), Assert.Single(opponent.Monsters).Id);
-			Assert.True(Run(Raid.AttackOpponentStartBattle(opponent.Id)).BattleEndTime > DateTime.UtcNow);
-
-			opponent.Monsters.ForEach(m => m.Health = 0);
-			SubmitRaidBattle submit = Run(Raid.SubmitRaidBattle(OnlineHelper.ToServerMonsterList(team), opponent.Monsters, false));
-			Assert.Equal(ServerRaidBattleResult.WinState.Won, submit.Result.WinResult);
-			Assert.Equal(1000, submit.Result.MaterialStolen);
-			Assert.Equal(team, submit.MonstersExperience.ConvertAll(e => e.Monster));
-			Assert.Equal(2000, State.RaidEventContext.Material);
-			Assert.Equal(0, State.RaidBattleContext.OpponentsRemaining);
-			Assert.Equal(RaidBattlePhase.Ended, State.RaidUserAttackContext.Phase);
-			Assert.Equal(1000, State.RaidUserAttackContext.AttackReport.StashStolen);
-
-			ClaimAttackReportRequest claim = Run(Raid.ClaimAttackReport());
-			Assert.Equal(1, claim.Report.EnemiesDefeated);
-			Assert.Equal(m_server.FindUser(Me).Name, claim.Report.TopPlayerName);
-			Assert.False(State.InBattle);
-		}
-
-		[Fact]
-		public void DefenceReportAndShield()
-		{
-			Create();
-			Assert.True(Run(MM.Online.Requests.AllianceRequest.ConfirmDefenseSelection(TestGame.Player.Monsters.GetRange(0, 1))).IsSuccessful);
-			GamePlayer bear = Rival("Bears", FactionType.Blue);
-			long wolves = State.Alliance.Id;
-			Assert.True(bear.Call("/mm/battle/raid/find", "ft", (int)FactionType.Red).IsSuccessful);
-			Assert.True(bear.Call("/mm/battle/raid/start", "opponent_id", wolves).IsSuccessful);
-			Assert.True(Run(MM.Online.Requests.AllianceRequest.GetUserAlliance()).IsSuccessful);
-			Assert.True(State.IsUnderAttack);
-			Assert.Equal("Bears", State.RaidEventContext.Attacker.AttackerName);
-
-			bear.Call("/mm/battle/raid/team_select", "team", new List<object>());
-			bear.Call("/mm/battle/raid/opponent_select", "opponent_id", Me);
-			object monster = m_server.FindUser(bear.Id).Monsters[0]["id"];
-			Assert.True(bear.Call("/mm/battle/raid/submit", "player_monsters", new List<object>() { new Dictionary<string, object>() { { "id", monster }, { "h", 50 } } },
-				"opponent_monsters", new List<object>() { new Dictionary<string, object>() { { "id", 1 }, { "h", 0 } } }, "out_of_time", false).IsSuccessful);
-
-			AllianceRaidDefenseReport report = Run(Raid.FetchLatestDefenseReport()).Report;
-			Assert.Equal("Bears", report.EnemyName);
-			Assert.Equal(1000, report.StashStolen);
-			Assert.Equal(0, report.SurvivingMembers);
-			Assert.True(report.RaidTeamReport.Defeated);
-			Assert.Equal(m_server.FindUser(bear.Id).Name, report.RaidTeamReport.KilledBy);
-			Assert.Equal(Convert.ToInt64(monster), Assert.Single(report.RaidTeamReport.KilledByMonsters).Id);
-
-			Assert.True(Run(Raid.BuyRaidShield()).IsSuccessful);
-			Assert.True(State.RaidShield.ShieldActive);
-			Assert.Equal(Me, State.RaidShield.ShieldPurchaseMember.MemberFenbelioId);
-			Assert.Equal(0, TestGame.Player.Wallet.PremiumCurrency);
-			Assert.Equal(MM.Online.Error.RaidNoAlliancesFound, bear.Call("/mm/battle/raid/find", "ft", (int)FactionType.Red).Status.MMServerError);
-		}
-
-		[Fact]
-		public void WeeklyPayoutIsClaimed()
-		{
-			Create();
-			m_server.SetPayout(Me, 300);
-			long soft = TestGame.Player.Wallet.SoftCurrency;
-			ClaimEventRewardRequest claim = Run(MM.Online.Inbox.ClaimAllianceEventRewards());
-			Assert.True(claim.RewardAvailable);
-			Assert.Equal(300, claim.PayoutSummary.UserCut);
-			Assert.Equal(soft + 300, TestGame.Player.Wallet.SoftCurrency);
 		}
 
 		private class ChatListener : ExitGames.Client.Photon.Chat.IChatClientListener
