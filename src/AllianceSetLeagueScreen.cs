@@ -53,8 +53,7 @@ public class AllianceSetLeagueScreen : MonoBehaviour
         // result.
         m_backButton.ButtonState = ButtonType.Loading;
 
-        AllianceService allianceService = OnlineServiceManager.Instance.GetService<AllianceService>();
-        yield return allianceService.SetAllianceLeague(selectedLeague);
+        yield return new SetAllianceLeague(selectedLeague);
 
         m_backButton.ButtonState = ButtonType.CTP;
         WindowFlow.Instance.Trigger("Back");        

@@ -146,7 +146,9 @@ namespace StandIn.Server
 					};
 				case "alliance/defense/edit":
 					m_defense[user.Id] = args.TryGetValue("monsters", out object ids) && ids is List<object> ? ((List<object>)ids).Select(id => (object)user.Monsters.Find(m => Convert.ToInt64(m["id"]) == Convert.ToInt64(id))).Where(m => m != null).ToList() : new List<object>();
-					return this.DefenseReply(alliance);
+					Dictionary<string, object> defense = this.DefenseReply(alliance);
+					defense["monsters"] = Lineup(user, m_defense[user.Id].Select(m => ((Dictionary<string, object>)m)["id"]).ToList(), "rd");
+					return defense;
 				case "alliance/defense/all": return this.DefenseReply(alliance);
 				case "alliance/leaderboard":
 					List<Alliance> ranked = this.Alliances.OrderByDescending(this.AllianceExp).ToList();
@@ -432,6 +434,7 @@ namespace StandIn.Server
 						throw new Failure(400, 10150, "Team already set");
 					}
 					raid.Phase[user.Id] = c_pickOpponent;
+					reply["monsters"] = Lineup(user, args.TryGetValue("team", out object team) && team is List<object> ? (List<object>)team : new List<object>(), "ri");
 					break;
 				case "opponent_find":
 					reply["o"] = raid.Defenders.Select(id => (object)new Dictionary<string, object>()
@@ -516,6 +519,26 @@ namespace StandIn.Server
 			reply["soft"] = won ? 100L : 0L;
 			reply["exp"] = new Dictionary<string, object>() { { "user", 0L }, { "monsters", mine.Select(m => (object)new Dictionary<string, object>() { { "id", Long(m, "id") }, { "l", 0L }, { "xp", 0L } }).ToList() } };
 			reply["wallet"] = new Dictionary<string, object>(user.Wallet.ToDictionary(p => p.Key, p => (object)p.Value));
+		}
+
+		/// <summary>
+		/// Marks the user's monsters in the raid line-up (key "ri" attackers, "rd" defenders) with their order in it, and gives the monster list.
+		/// </summary>
+		private static Dictionary<string, object> Lineup(User user, List<object> ids, string key)
+		{
+			foreach (Dictionary<string, object> monster in user.Monsters)
+			{
+				int order = ids.FindIndex(id => Convert.ToInt64(id) == Convert.ToInt64(monster["id"]));
+				if (order < 0)
+				{
+					monster.Remove(key);
+				}
+				else
+				{
+					monster[key] = (long)order;
+				}
+			}
+			return new Dictionary<string, object>() { { "list", user.Monsters } };
 		}
 
 		private static List<Dictionary<string, object>> Pairs(Dictionary<string, object> args, string key)

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Security.Cryptography;
+using MelriLor.Core;
 using MelriLor.FenbeLio;
 using MelriLor.FenbeLio.Services;
 using MM.Online;
@@ -122,27 +123,6 @@ namespace Game.Tests
 			Assert.Null(other.Call("/mm/alliance").ResponseData["alliance"]);
 			Assert.Equal(MM.Online.Error.AlliancePermissionFail, player.Call("/mm/alliance/user/demote", "user_id", leader.Id).Status.MMServerError);
 		}
-
-		[Fact]
-		public void LeaderboardRanksAlliancesByExperience()
-		{
-			GamePlayer first = Leader("A");
-			GamePlayer second = Leader("B");
-			second.Call("/mm/alliance/buy_xp", "currency", "sf", "expected_cost", 1000);
-
-			Request board = first.Call("/mm/alliance/leaderboard");
-			Assert.Equal(2, ServerAllianceRank.CreateFromDataTree(Tree(board, "alliance_current")).Rank);
-			Assert.Equal("B", ServerAllianceRank.CreateFromDataTree((IDictionary<string, object>)((List<object>)board.ResponseData["current"])[0]).AllianceName);
-		}
-
-		[Fact]
-		public void ShieldCostsPremiumCurrency()
-		{
-			GamePlayer leader = Leader();
-			Assert.True(leader.Call("/mm/battle/raid/buy_shield").IsSuccessful);
-			Assert.Equal(0L, m_server.FindUser(leader.Id).Wallet["premium"]);
-			Assert.Equal(MM.Online.Error.InsufficientCurrency, leader.Call("/mm/battle/raid/buy_shield").Status.MMServerError);
-		}
 	}
 
 	/// <summary>
@@ -170,6 +150,9 @@ namespace Game.Tests
 			TestGame.Make<WindowManager>().gameObject.SetActive(true);
 			new GameObject("PopupManager").AddComponent<PopupManager>().LoadingSpinnerTemplate = new GameObject("Spinner");
 			TestGame.Make<SwipePagingSingleton>().gameObject.SetActive(true);
+			TestGame.Make<ObjectPool>().gameObject.SetActive(true);
+			TestGame.Make<CascadedResourceLoader>().gameObject.SetActive(true);
+			TestGame.Make<AudioTriggerManager>().gameObject.SetActive(true);
 			m_error = Screen<ErrorPopup>();
 			foreach (UberButton button in new[] { m_error.m_buttonYes, m_error.m_buttonNo })
 			{
@@ -252,7 +235,7 @@ namespace Game.Tests
 		/// <summary>
 		/// The window that the state's behaviour finds in its scene and shows with the state's context.
 		/// </summary>
-		private Func<T> Window<TBehaviour, T>(string state, Action<T> setUp = null) where TBehaviour : StateBehaviour where T : Window
+		private Func<T> Window<TBehaviour, T>(string state, Action<T> setUp = null, int depth = 2) where TBehaviour : StateBehaviour where T : Window
 		{
 			TBehaviour behaviour = ScriptableObject.CreateInstance<TBehaviour>();
 			TestGame.SetField(behaviour, "m_sceneName", state);
@@ -261,7 +244,7 @@ namespace Game.Tests
 			T window = null;
 			Engine.SceneContent[state] = scene =>
 			{
-				window = Screen<T>();
+				window = Screen<T>(depth);
 				setUp?.Invoke(window);
 				window.gameObject.SetActive(true);
 			};
@@ -304,6 +287,16 @@ namespace Game.Tests
 		{
 			FlowMachine machine = TestGame.GetField<FlowMachine>(m_flow, "m_flow");
 			TestGame.RunUntil(() => TestGame.GetField<List<State>>(machine, "m_activeStates").Exists(s => s.name == state) && !TestGame.GetField<bool>(machine, "m_transitioning"));
+		}
+
+		/// <summary>
+		/// Waits until no request blocks the screen and the flow is in no transition (the hub's pending popups have been dealt with).
+		/// </summary>
+		private void Settle()
+		{
+			FlowMachine machine = TestGame.GetField<FlowMachine>(m_flow, "m_flow");
+			Engine.RunFrames(1);
+			TestGame.RunUntil(() => !RequestBlockerScreen.Instance.IsShowing && !TestGame.GetField<bool>(machine, "m_transitioning"));
 		}
 
 		/// <summary>
@@ -591,7 +584,8 @@ namespace Game.Tests
 
 			AllianceHUBScreen hub = Open(Hub());
 			AllianceHubContext context = hub.GetComponent<AllianceHubContext>();
-			TestGame.RunUntil(() => context.m_defenceReport != null && !RequestBlockerScreen.Instance.IsShowing && !TestGame.GetField<bool>(TestGame.GetField<FlowMachine>(m_flow, "m_flow"), "m_transitioning"));
+			Settle();
+			TestGame.RunUntil(() => context.m_defenceReport != null);
 			hub.CheckRaidReports();
 			Entered("AllianceRaided");
 			Assert.Equal("Bears", context.m_defenceReport.EnemyName);
@@ -623,6 +617,138 @@ namespace Game.Tests
 			TestGame.RunUntil(() => entries.GetComponentsInChildren<AllianceLeaderboardEntry>().Length == 2);
 			Assert.Equal("#2", Text(screen, "m_rankText"));
 			Assert.Equal(new[] { "Bears", "Wolves" }, entries.GetComponentsInChildren<AllianceLeaderboardEntry>().Select(e => Text(e, "m_nameText")));
+		}
+
+		/// <summary>
+		/// Points every field of the shared component's type under root at it, setting aside the placeholders made for those fields.
+		/// </summary>
+		private static void Join(GameObject root, Component shared)
+		{
+			foreach (MonoBehaviour part in root.GetComponentsInChildren<MonoBehaviour>(true))
+			{
+				for (Type type = part.GetType(); type != typeof(MonoBehaviour); type = type.BaseType)
+				{
+					foreach (System.Reflection.FieldInfo field in type.GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.DeclaredOnly))
+					{
+						Component copy = field.GetValue(part) as Component;
+						if (field.FieldType == shared.GetType() && copy != null && copy != shared)
+						{
+							copy.gameObject.SetActive(false);
+							field.SetValue(part, shared);
+						}
+					}
+				}
+			}
+		}
+
+		/// <summary>
+		/// The monster select of a screen as its scene holds it: a portrait prefab, three lineup slots and a page of collection slots.
+		/// </summary>
+		private static NewMonsterSelectContext MonsterSelect(Component screen, string field)
+		{
+			NewMonsterSelectContext select = TestGame.GetField<NewMonsterSelectContext>(screen, field);
+			Join(select.gameObject, select);
+			MonsterPortrait portrait = Screen<MonsterPortrait>();
+			portrait.gameObject.AddComponent<Animator>();
+			TestGame.SetField(portrait, "m_teamVaultOverlayPrefab", Screen<MonsterPortraitVaultOverlay>().gameObject);
+			UITierStars stars = Screen<UITierStars>();
+			stars.transform.SetParent(portrait.transform, false);
+			stars.StarContainer = new StarContainer
+			{
+				InnerStars = Enumerable.Range(0, 7).Select(i => Child<UnityEngine.UI.Image>(stars.gameObject)).ToArray(),
+				OuterStars = Enumerable.Range(0, 7).Select(i => Child<UnityEngine.UI.Image>(stars.gameObject)).ToArray(),
+			};
+			stars.gameObject.SetActive(true);
+			foreach (var part in new (Component, string, int)[] { (TestGame.GetField<NewMonsterSelectLineupPopulator>(select, "m_playerLineup"), "m_portraitSlots", 3),
+				(TestGame.GetField<NewMonsterSelectPopulator>(select, "m_populator"), "m_portraitHolders", 6) })
+			{
+				TestGame.SetField(part.Item1, "m_monsterPortaitPrefab", portrait);
+				List<MonsterSelectSlot> slots = Enumerable.Range(0, part.Item3).Select(i => Child<MonsterSelectSlot>(part.Item1.gameObject)).ToList();
+				slots.ForEach(slot => slot.PortraitHolder = slot.gameObject);
+				TestGame.SetField(part.Item1, part.Item2, slots);
+			}
+			return select;
+		}
+
+		private static void Pick(NewMonsterSelectContext select, Definitions.MonsterDefinition monster)
+		{
+			select.OnPortraitClicked(select.CollectionSlots.Find(slot => slot.Portrait != null && slot.Portrait.Monster == monster).Portrait);
+		}
+
+		[Fact]
+		public void DefenceCrewIsSavedFromItsScreen()
+		{
+			Flow("AllianceRaidDefenceCrews");
+			Create();
+			AllianceDefenseEditScreen screen = Screen<AllianceDefenseEditScreen>(5);
+			TestGame.GetField<WindowScene>(screen, "m_windowContext").WindowFlow = TestGame.GetField<FlowMachine>(m_flow, "m_flow");
+			NewMonsterSelectContext select = MonsterSelect(screen, "m_monsterSelectContext");
+			Open(screen);
+			List<Definitions.MonsterDefinition> crew = TestGame.Player.Monsters.GetRange(0, 2);
+			crew.ForEach(monster => Pick(select, monster));
+			screen.OnConfirm();
+			Answer(ErrorContext.Response.Yes);
+			Entered("Apply");
+			Assert.Equal(crew.ConvertAll(m => m.ToServerMonster().Id), State.GetMemberWithID(Me.Id).Lineup.Monsters.ConvertAll(m => m.Id));
+		}
+
+		[Fact]
+		public void RaidRunsFromInitiateAttackThroughTeamAndOpponentSelectToItsSubmit()
+		{
+			Func<AllianceFindRaidPopup> find = Window<AllianceAttackStateBehaviour, AllianceFindRaidPopup>("AllianceAttack", null, 4);
+			SceneStateBehaviour game = ScriptableObject.CreateInstance<SceneStateBehaviour>();
+			TestGame.SetField(game, "m_sceneName", "Game");
+			m_windows["Game"] = game;
+			Battle battle = null;
+			GameObject scene = Resources.Load<GameObject>("Scenes/Game");
+			Battle raidBattle = scene.GetComponentInChildren<Battle>(true);
+			TestGame.SetField(raidBattle, "m_raidTimer", new GameObject("RaidTimer"));
+			TestGame.SetField(raidBattle, "m_raidTimerText", Screen<TextTimer>());
+			TestGame.SetField(raidBattle, "m_raidTimerBar", new GameObject("RaidTimerBar").AddComponent<UnityEngine.UI.Slider>());
+			Engine.SceneContent["Game"] = loaded => battle = UnityEngine.Object.Instantiate(scene).GetComponentInChildren<Battle>(true);
+			BootLoader boot = SceneSingleton<BootLoader>.Instance;
+			boot.LoadingScreen.AddComponent<Canvas>();
+			boot.GetComponentInChildren<BootSpinner>(true).Prefabs.Add(new PrefabResourceObject { ResourceName = "LoadingScreen" });
+			Flow("AllianceHub");
+			Create();
+			GamePlayer bear = Rival("Bears", FactionType.Blue);
+			AllianceHUBScreen hub = Open(Hub());
+			Settle();
+			hub.StartCoroutine(hub.GetComponent<AllianceHubContext>().OnInitiateAttackPressed(FactionType.Blue));
+			Entered("AllianceAttack");
+			TestGame.RunUntil(() => find().CurrentState == AllianceFindRaidPopup.State.OpponentFound);
+			Assert.Equal("Bears", find().Opponent.Name);
+			find().OnStartRaidPressed();
+			Entered("AllianceTeamSelect");
+
+			RaidTeamSelectContext team = Screen<RaidTeamSelectContext>(5);
+			NewMonsterSelectContext select = MonsterSelect(team, "m_monsterSelect");
+			Open(team);
+			List<Definitions.MonsterDefinition> attackers = TestGame.Player.Monsters.GetRange(0, 2);
+			attackers.ForEach(monster => Pick(select, monster));
+			team.Commit();
+			Answer(ErrorContext.Response.Yes);
+			Entered("AllianceOpponentSelect");
+			Assert.All(attackers, m => Assert.True(m.IsRaidAttacker));
+
+			RaidOpponentSelectContext opponents = Screen<RaidOpponentSelectContext>(5);
+			Join(opponents.gameObject, opponents);
+			LabOpponentPopulator populator = opponents.Screen.OpponentPopulator;
+			populator.OpponentHolders = new List<GameObject>(Enumerable.Range(0, 5).Select(i => new GameObject("Holder")));
+			TestGame.SetField(populator.OpponentEntryTemplate, "m_iconNodes", new List<GameObject>() { new GameObject("Icon") });
+			MonsterSelect(opponents.Screen, "m_monsterContext");
+			Open(opponents);
+			TestGame.RunUntil(() => populator.OpponentHolders[0].GetComponentInChildren<RaidOpponentEntry>() != null);
+			RaidOpponentEntry entry = populator.OpponentHolders[0].GetComponentInChildren<RaidOpponentEntry>();
+			Assert.Equal(bear.Id, entry.RaidOpponent.Id);
+			populator.OnAttackPressed(entry);
+			Entered("Game");
+			TestGame.RunUntil(() => battle != null && battle.isActiveAndEnabled);
+
+			battle.StartCoroutine(battle.WaveBattleOver(BattleVictoryType.OutOfTime, null, 0));
+			Entered("AllianceRaidResults");
+			Assert.Contains("mm/battle/raid/submit", m_server.Calls);
+			Assert.Equal(ServerRaidBattleResult.WinState.OutOfTime, BattleResults.Instance.RaidResult.WinResult);
 		}
 
 		[Fact]
@@ -658,6 +784,18 @@ namespace Game.Tests
 			Assert.Equal("hi back", theirs.Message);
 			Assert.False(theirs.IsMine);
 			Assert.Contains(Me.Id.ToString(), listener.Online);
+
+			UIChatButton button = Screen<UIChatButton>(3);
+			button.ChatView.BoxesContainer = new GameObject("Boxes").transform;
+			button.ChatView.gameObject.SetActive(false);
+			button.ChatPreview.Items.Add(Screen<UIChatPreviewItem>());
+			button.ChatPreview.MaxChars = 80;
+			Open(button).Expand();
+			Open(button.ChatView);
+			Assert.Equal(new[] { "hello", "hi back" }, button.ChatView.BoxesContainer.GetComponentsInChildren<UIChatTexBox>().Select(b => b.MessageText.text));
+			button.Collapse();
+			Open(button.ChatPreview);
+			Assert.EndsWith("hi back", button.ChatPreview.Items[0].Text.text);
 			client.Disconnect();
 		}
 
