@@ -484,18 +484,8 @@ namespace Game.Tests
 			TestGame.SetField(context, "m_attackContainer", TestGame.GetField<RaidContainerAttack>(hub, "m_attackContainer"));
 			TestGame.SetField(context, "m_underAttackContainer", TestGame.GetField<RaidContainerBeingAttacked>(hub, "m_underAttackContainer"));
 			TestGame.Fill(context, 3);
-			foreach (MonoBehaviour part in go.GetComponentsInChildren<MonoBehaviour>(true))
-			{
-				foreach (System.Reflection.FieldInfo field in part.GetType().GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public))
-				{
-					Component copy = field.GetValue(part) as Component;
-					if ((field.FieldType == typeof(AllianceHubContext) || field.FieldType == typeof(AllianceHUBScreen)) && copy != null && copy.gameObject != go)
-					{
-						copy.gameObject.SetActive(false);
-						field.SetValue(part, go.GetComponent(field.FieldType));
-					}
-				}
-			}
+			Join(go, context);
+			Join(go, hub);
 			Dress(go);
 			TestGame.GetField<RaidContainerBeingAttacked>(hub, "m_underAttackContainer").gameObject.SetActive(false);
 			return hub;
