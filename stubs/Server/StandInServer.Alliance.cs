@@ -11,6 +11,7 @@ namespace StandIn.Server
 		private static readonly long[] s_roleMasks = { 0, 2, 7, 15, 15 };
 		private const long c_memberCap = 30, c_levelExp = 1000, c_maxLevel = 3, c_leagues = 2, c_shieldHours = 8, c_week = 7 * 24 * 3600;
 
+		private readonly long m_raidEventEnd = Now() + c_week;
 		private readonly Dictionary<long, int> m_roles = new Dictionary<long, int>();
 		private readonly Dictionary<long, List<object>> m_defense = new Dictionary<long, List<object>>();
 		private readonly Dictionary<long, long> m_allianceExp = new Dictionary<long, long>();
@@ -588,7 +589,7 @@ namespace StandIn.Server
 		/// </summary>
 		private Dictionary<string, object> RaidTree(User user, Alliance alliance)
 		{
-			Dictionary<string, object> eventTree = new Dictionary<string, object>() { { "m", this.Stash(alliance) }, { "lg", this.League(alliance) }, { "ac", 0L }, { "et", (Now() / c_week + 1) * c_week } };
+			Dictionary<string, object> eventTree = new Dictionary<string, object>() { { "m", this.Stash(alliance) }, { "lg", this.League(alliance) }, { "ac", 0L }, { "et", this.m_raidEventEnd } };
 			if (this.UnderAttack(alliance))
 			{
 				Raid on = m_raidedBy[alliance.Id];

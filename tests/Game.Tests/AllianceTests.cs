@@ -691,10 +691,6 @@ namespace Game.Tests
 			m_windows["Game"] = game;
 			Battle battle = null;
 			GameObject scene = Resources.Load<GameObject>("Scenes/Game");
-			Battle raidBattle = scene.GetComponentInChildren<Battle>(true);
-			TestGame.SetField(raidBattle, "m_raidTimer", new GameObject("RaidTimer"));
-			TestGame.SetField(raidBattle, "m_raidTimerText", Screen<TextTimer>());
-			TestGame.SetField(raidBattle, "m_raidTimerBar", new GameObject("RaidTimerBar").AddComponent<UnityEngine.UI.Slider>());
 			Engine.SceneContent["Game"] = loaded => battle = UnityEngine.Object.Instantiate(scene).GetComponentInChildren<Battle>(true);
 			BootLoader boot = SceneSingleton<BootLoader>.Instance;
 			boot.LoadingScreen.AddComponent<Canvas>();
