@@ -109,7 +109,10 @@ namespace StandIn.Server
 				case "messaging/event_rewards":
 					return new Dictionary<string, object>() { { "rewards", this.MapEvents.Where(e => this.Progress(user, e).Collected).Select(e => (object)new Dictionary<string, object>() { { "id", e.Id }, { "expires", e.Ends } }).ToList() } };
 				case "alliance/claim_payout_rewards":
-					long payout = m_payouts.TryGetValue(user.Id, out long owed) ? owed : 0;
+					if (!m_payouts.TryGetValue(user.Id, out long payout))
+					{
+						throw new Failure(400, 10053, "No payout to claim");
+					}
 					m_payouts.Remove(user.Id);
 					Dictionary<string, object> paid = this.Reward(user, payout);
 					foreach (KeyValuePair<string, object> entry in new Dictionary<string, object>() { { "user_cut", payout }, { "rate", 1L }, { "stash", payout }, { "payout", payout }, { "contributions", new List<object>() } })
