@@ -324,6 +324,8 @@ namespace StandIn.Server
 				user.LoggedInToGame = true;
 				Dictionary<string, object> reply = this.PlayerState(user);
 				reply["login"] = new Dictionary<string, object>() { { "id", user.Id }, { "name", user.Name }, { "time", Now() } };
+				reply["gacha_monsters"] = this.ShopOf(user.Id).MonsterPool.ToDictionary(p => p.Key, p => (object)p.Value);
+				reply["gacha_artefacts"] = this.ShopOf(user.Id).ArtefactPool.ToDictionary(p => p.Key, p => (object)p.Value);
 				return reply;
 			}
 

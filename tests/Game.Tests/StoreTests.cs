@@ -116,6 +116,7 @@ namespace Game.Tests
 				server.ShopOf(user.Id).MonsterPool = new Dictionary<string, long>() { { "gacha_monster_01", 3 } };
 			});
 			PlayerState player = TestGame.Player;
+			Assert.Equal("gacha_monster_01", Assert.Single(player.Gacha.Monsters).Monster.Identifier);
 			WindowFlow flow = TestGame.MapFlow(TestGame.Asset<Trigger>("GachaPortal"), TestGame.Asset<TriggerType<StoreScreenContext>>("Store"));
 			BootLoader boot = SceneSingleton<BootLoader>.Instance;
 			TestGame.GetField<GameObject>(boot, "m_loadingScreen").AddComponent<Canvas>();
