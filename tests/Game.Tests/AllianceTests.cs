@@ -142,7 +142,6 @@ namespace Game.Tests
 		private readonly Dictionary<string, StateBehaviour> m_windows = new Dictionary<string, StateBehaviour>();
 		private readonly ErrorPopup m_error;
 		private WindowFlow m_flow;
-		private GameObject m_hub;
 
 		public AllianceGameTests()
 		{
@@ -164,10 +163,6 @@ namespace Game.Tests
 
 		public void Dispose()
 		{
-			if (m_hub != null)
-			{
-				UnityEngine.Object.DestroyImmediate(m_hub);
-			}
 			m_server.Stop();
 			Engine.Reset();
 		}
@@ -475,7 +470,7 @@ namespace Game.Tests
 		/// </summary>
 		private AllianceHUBScreen Hub()
 		{
-			GameObject go = m_hub = new GameObject("AllianceHub");
+			GameObject go = new GameObject("AllianceHub");
 			go.SetActive(false);
 			AllianceHUBScreen hub = go.AddComponent<AllianceHUBScreen>();
 			AllianceHubContext context = go.AddComponent<AllianceHubContext>();
