@@ -84,7 +84,7 @@ public class MasterLevelUpdater : MelriLor.Core.SceneSingleton<MasterLevelUpdate
         long newLevel = rollbackLevel;
         long newExperience = rollbackExperience;
 
-        if (experienceGained < rollbackExperience)
+        if (experienceGained <= rollbackExperience)
         {
             // did not reach next level, simple rollback to last available state
             newExperience = rollbackExperience - experienceGained;

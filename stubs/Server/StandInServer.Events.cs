@@ -114,7 +114,7 @@ namespace StandIn.Server
 						throw new Failure(400, 10053, "No payout to claim");
 					}
 					m_payouts.Remove(user.Id);
-					Dictionary<string, object> paid = this.Reward(user, payout);
+					Dictionary<string, object> paid = this.Reward(user, payout, "alliance");
 					foreach (KeyValuePair<string, object> entry in new Dictionary<string, object>() { { "user_cut", payout }, { "rate", 1L }, { "stash", payout }, { "payout", payout }, { "contributions", new List<object>() } })
 					{
 						paid[entry.Key] = entry.Value;
@@ -237,9 +237,9 @@ namespace StandIn.Server
 			};
 		}
 
-		private Dictionary<string, object> Reward(User user, long soft)
+		private Dictionary<string, object> Reward(User user, long amount, string currency = "soft")
 		{
-			user.Wallet["soft"] += soft;
+			user.Wallet[currency] += amount;
 			return new Dictionary<string, object>() { { "wallet", new Dictionary<string, object>(user.Wallet.ToDictionary(p => p.Key, p => (object)p.Value)) } };
 		}
 	}

@@ -498,7 +498,7 @@ namespace Game.Tests
 			Flow("AllianceHub");
 			Create();
 			m_server.SetPayout(Me.Id, 300);
-			long soft = TestGame.Player.Wallet.SoftCurrency;
+			long alliance = TestGame.Player.Wallet.AllianceCurrency;
 
 			AllianceHUBScreen hub = Open(Hub());
 			Entered("AllianceWeeklyLabPayout");
@@ -506,7 +506,7 @@ namespace Game.Tests
 			Assert.Equal("1 / 30", Text(hub, "m_membersText"));
 			Assert.Equal("1", Text(hub, "m_allianceLevelText"));
 			Assert.Contains("300", TestGame.GetField<MelriLor.UI.SmartText>(payout(), "m_userCut").text);
-			Assert.Equal(soft + 300, TestGame.Player.Wallet.SoftCurrency);
+			Assert.Equal(alliance + 300, TestGame.Player.Wallet.AllianceCurrency);
 			payout().OnCollectPressed();
 			Entered("Collect");
 			Assert.False(TestGame.Player.Wallet.BlockVisualCurrencyUpdate);

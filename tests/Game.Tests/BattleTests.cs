@@ -680,6 +680,55 @@ public class BattleTests
 		server.Stop();
 	}
 
+	/// <summary>
+	/// A new master (no experience at level 1) wins node 2 on the board; the won state's post-game opens on the results
+	/// with the master bar at the level before the battle and, once its stars have appeared, fills it to the experience
+	/// the battle gave, with no level-up.
+	/// </summary>
+	[Fact]
+	public void ANewMastersFirstWinReachesThePostGamesMasterLevel()
+	{
+		Battle battle = OpenGameScene(out StandInServer server, out WindowFlow windows);
+		Assert.Equal(0, PlayerState.Instance.Levelling.MasterExperience);
+		Assert.True(Play(battle, windows, () => false));
+		Assert.Equal("Won", windows.ActiveState.Name);
+		Assert.Equal(BattleResults.Instance.MasterExperience, PlayerState.Instance.Levelling.MasterExperience);
+
+		bool finished = false, levelledUp = false;
+		Action onFinished = () => finished = true;
+		Action<int> onLevelledUp = level => levelledUp = true;
+		MasterLevelUpdater.MasterLevelUpFinished += onFinished;
+		MasterLevelUpdater.MasterLevelledUp += onLevelledUp;
+		try
+		{
+			new GameObject("Pool").AddComponent<ObjectPool>();
+			TestGame.Make<CascadedResourceLoader>().gameObject.SetActive(true);
+			MasterLevelUpdater master = TestGame.Make<MasterLevelUpdater>();
+			master.gameObject.SetActive(true);
+			PostGamePopulator postGame = TestGame.Make<PostGamePopulator>();
+			PostGameExperiencePopulator experience = TestGame.GetField<PostGameExperiencePopulator>(postGame, "m_experiencePopulator");
+			NewMonsterSelectPopulator team = TestGame.Make<NewMonsterSelectPopulator>(depth: 0);
+			Join(experience, "m_monsterContext", Picker(experience, Portrait(TestGame.Make<MonsterPortrait>()), team));
+			Join(experience, "m_populator", team);
+			postGame.gameObject.SetActive(true);
+			Image bar = TestGame.GetField<Image>(master, "m_playerMasterExperienceBar");
+			Assert.Empty(Engine.Exceptions);
+			Assert.Equal(0f, bar.fillAmount);
+
+			postGame.OnStarAppeared(new AnimatorWaitContext { ParamString = "3" });
+			TestGame.RunUntil(() => finished);
+			Assert.False(levelledUp);
+			Assert.Equal("1", TestGame.GetField<Text>(master, "m_playerMasterLevel").text);
+			Assert.Equal(PlayerState.Instance.Levelling.MasterExperience / (float)PlayerState.Instance.Levelling.Definition.XP, bar.fillAmount, 3);
+		}
+		finally
+		{
+			MasterLevelUpdater.MasterLevelUpFinished -= onFinished;
+			MasterLevelUpdater.MasterLevelledUp -= onLevelledUp;
+			server.Stop();
+		}
+	}
+
 	static MonsterAttack.CalculateDamageDelegate Attacker(Monster monster)
 	{
 		MonsterAttack attack = monster.GetComponent<MonsterAttack>() ?? monster.gameObject.AddComponent<MonsterAttack>();

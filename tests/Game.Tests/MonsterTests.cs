@@ -70,7 +70,7 @@ namespace Game.Tests
 		/// The artefact panel as the details prefab holds it: its change button, and the hidden change list with a tab per
 		/// rarity and one artefact a page.
 		/// </summary>
-		private static void ArtefactPanel(UIMonsterArtefact panel)
+		internal static void ArtefactPanel(UIMonsterArtefact panel)
 		{
 			panel.ChangeButton.AddComponent<Animator>();
 			panel.ChangeButton.AddComponent<UberButton>();

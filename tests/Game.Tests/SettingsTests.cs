@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Reflection;
 using MelriLor.Core.Storage;
 using UnityEngine;
@@ -202,15 +203,16 @@ public class SettingsTests
 			SocialShareManager sharing = MelriLor.Core.Singleton<SocialShareManager>.Instance;
 			string notAvailable = Localization.Instance.Translate("INVITES_NOT_AVAILABLE");
 
-			bool done = false;
-			TestGame.Player.StartCoroutine(Share(sharing.DoMonsterDetailsShare(new RenderTexture(64, 64, 0), "Monster"), () => done = true));
+			UIMonsterDetails details = MonsterDetails(out WindowFlow flow);
+			details.OnShareClicked();
 			TestGame.RunUntil(() => error.m_root.activeSelf);
 			Assert.Equal(notAvailable, error.m_message.text);
 			Assert.False(sharing.IsInvite());
 			error.UIOnClose(1);
-			TestGame.RunUntil(() => done);
+			TestGame.RunUntil(() => flow.ActiveState.Name == "MonsterDetails");
+			Assert.False(SceneSingleton<RequestBlockerScreen>.Instance.IsShowing);
 
-			done = false;
+			bool done = false;
 			TestGame.Player.StartCoroutine(Share(sharing.DoShadowWarsInvite(), () => done = true));
 			TestGame.RunUntil(() => error.m_root.activeSelf);
 			Assert.Equal(notAvailable, error.m_message.text);
@@ -222,6 +224,53 @@ public class SettingsTests
 		{
 			server.Stop();
 		}
+	}
+
+	/// <summary>
+	/// A flow at "MonsterDetails", the details screen shown on the player's first monster, leading to "ShareScreenshot":
+	/// the share scene holds the card popup with blank placeholders for its art and its render camera's texture.
+	/// </summary>
+	static UIMonsterDetails MonsterDetails(out WindowFlow flow)
+	{
+		FlowMachine machine = TestGame.Asset<FlowMachine>("Flow");
+		State detailsState = TestGame.AddState(machine, "MonsterDetails", null);
+		ShareScreenshotStateBehaviour shareScene = TestGame.Asset<ShareScreenshotStateBehaviour>("ShareScreenshot");
+		TestGame.SetField(shareScene, "m_sceneName", "ShareScreenshot");
+		TestGame.SetField(shareScene, "m_windowName", "SharingScreenshotCapture");
+		State share = TestGame.AddState<SubState>(machine, "ShareScreenshot", shareScene);
+		TestGame.SetField(share, "m_parent", detailsState);
+		TestGame.AddTrigger(detailsState, TestGame.Asset<TriggerType<Definitions.MonsterDefinition>>("ShareScreenshot"), "ShareScreenshot");
+		Trigger back = TestGame.Asset<Trigger>("Back");
+		TestGame.AddTrigger(share, back, "MonsterDetails");
+		back.name = "Back";
+		Engine.SceneContent["ShareScreenshot"] = scene => TestGame.Screen<SharingScreenshotCapture>(card =>
+		{
+			TestGame.SetField(card, "m_name", "SharingScreenshotCapture");
+			TestGame.SetField(card, "m_window", card.gameObject);
+			TestGame.GetField<Camera>(card, "m_shareRenderCamera").targetTexture = new RenderTexture(64, 64, 0);
+		});
+		flow = TestGame.StartFlow(machine, "MonsterDetails");
+		UIMonsterDetails details = TestGame.Screen<UIMonsterDetails>(prefab =>
+		{
+			UnityEngine.Object.DestroyImmediate(TestGame.GetField<UIMonsterDetailTab>(prefab, "m_activeTab").gameObject);
+			foreach (UIMonsterDetailTab.TabDetail detail in new[] { UIMonsterDetailTab.TabDetail.Info, UIMonsterDetailTab.TabDetail.Skills, UIMonsterDetailTab.TabDetail.Gems })
+			{
+				UIMonsterDetailTab tab = TestGame.Make<UIMonsterDetailTab>();
+				UnityEngine.Object.DestroyImmediate(TestGame.GetField<UIMonsterDetails>(tab, "m_monsterDetails").gameObject);
+				TestGame.SetField(tab, "m_monsterDetails", prefab);
+				tab.Tab = detail;
+				tab.transform.SetParent(prefab.transform, false);
+				tab.gameObject.SetActive(true);
+				prefab.Tabs.Add(tab);
+			}
+			TestGame.SetField(prefab, "m_activeTab", prefab.Tabs[0]);
+			prefab.Skills.ActiveSkills.AddRange(new[] { TestGame.Screen<UIMonsterSkill>(), TestGame.Screen<UIMonsterSkill>() });
+			Game.Tests.MonsterTests.ArtefactPanel(prefab.Skills.Artefact);
+		});
+		details.WindowFlow = machine;
+		Definitions.MonsterDefinition monster = TestGame.Player.Monsters[0];
+		details.Show(new UMonsterDetailsContext { Selected = monster, Monsters = new List<UIMonsterDetailsData> { new UIMonsterDetailsData(monster, true, false, true, true) } });
+		return details;
 	}
 
 	static System.Collections.IEnumerator Share(System.Collections.IEnumerator share, System.Action done)
