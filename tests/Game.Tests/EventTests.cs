@@ -31,9 +31,9 @@ namespace Game.Tests
 			m_server.SetPayout(player.Id, 300);
 			var summary = MM.Online.Models.AllianceLabWeeklyPayout.CreateFromDataTree(player.Call("/mm/alliance/claim_payout_rewards", "event_ids", new List<int>()).ResponseData);
 			Assert.Equal(300, summary.TotalPayout);
-			Assert.Equal(1300L, m_server.FindUser(player.Id).Wallet["soft"]);
+			Assert.Equal(300L, m_server.FindUser(player.Id).Wallet["alliance"]);
 			player.Call("/mm/alliance/claim_payout_rewards", "event_ids", new List<int>());
-			Assert.Equal(1300L, m_server.FindUser(player.Id).Wallet["soft"]);
+			Assert.Equal(300L, m_server.FindUser(player.Id).Wallet["alliance"]);
 		}
 
 		[Fact]
