@@ -92,7 +92,7 @@ namespace Game.Tests
 			change.Tabs.ForEach(tab => tab.gameObject.SetActive(true));
 		}
 
-		private static UIMonsterDetailsData Details(MonsterDefinition monster)
+		internal static UIMonsterDetailsData Details(MonsterDefinition monster)
 		{
 			return new UIMonsterDetailsData(monster, true, false, true, true);
 		}

@@ -269,7 +269,7 @@ public class SettingsTests
 		});
 		details.WindowFlow = machine;
 		Definitions.MonsterDefinition monster = TestGame.Player.Monsters[0];
-		details.Show(new UMonsterDetailsContext { Selected = monster, Monsters = new List<UIMonsterDetailsData> { new UIMonsterDetailsData(monster, true, false, true, true) } });
+		details.Show(new UMonsterDetailsContext { Selected = monster, Monsters = new List<UIMonsterDetailsData> { Game.Tests.MonsterTests.Details(monster) } });
 		return details;
 	}
 
