@@ -193,35 +193,54 @@ public class SettingsTests
 		}
 	}
 
+	/// <summary>
+	/// A monster share from the details screen and an invite each reach the invite view, which logs the share texts and
+	/// the image: the monster card's PNG, the invite's picture. Offline, an invite says invites are not available.
+	/// </summary>
 	[Fact]
-	public void SharingAMonsterOrAnInviteSaysInvitesAreNotAvailable()
+	public void SharingAMonsterOrAnInviteReachesTheInviteView()
 	{
 		StandIn.Server.StandInServer server = TestGame.Start();
+		System.IO.TextWriter console = System.Console.Out;
+		System.IO.StringWriter log = new System.IO.StringWriter();
+		System.Console.SetOut(log);
 		try
 		{
 			ErrorPopup error = MakeErrorPopup();
 			SocialShareManager sharing = MelriLor.Core.Singleton<SocialShareManager>.Instance;
-			string notAvailable = Localization.Instance.Translate("INVITES_NOT_AVAILABLE");
+			Definitions.MonsterDefinition monster = TestGame.Player.Monsters[0];
 
 			UIMonsterDetails details = MonsterDetails(out WindowFlow flow);
 			details.OnShareClicked();
-			TestGame.RunUntil(() => error.m_root.activeSelf);
-			Assert.Equal(notAvailable, error.m_message.text);
-			Assert.False(sharing.IsInvite());
-			error.UIOnClose(1);
+			TestGame.RunUntil(() => log.ToString().Contains("GetSocial invite view"));
 			TestGame.RunUntil(() => flow.ActiveState.Name == "MonsterDetails");
+			Assert.False(error.m_root.activeSelf);
+			Assert.False(sharing.IsInvite());
 			Assert.False(SceneSingleton<RequestBlockerScreen>.Instance.IsShowing);
+			Assert.Contains("subject \"Look at my monster\", text \"Look at my " + monster.LocalizedName + "! Come and play: [APP_INVITE_URL]\", title \"Share\", image "
+				+ new Texture2D(64, 64).EncodeToPNG().Length + " bytes", log.ToString());
 
 			bool done = false;
 			TestGame.Player.StartCoroutine(Share(sharing.DoShadowWarsInvite(), () => done = true));
-			TestGame.RunUntil(() => error.m_root.activeSelf);
-			Assert.Equal(notAvailable, error.m_message.text);
+			TestGame.RunUntil(() => done);
+			Assert.False(error.m_root.activeSelf);
 			Assert.True(sharing.IsInvite());
+			long picture = new System.IO.FileInfo(Application.streamingAssetsPath + "/share_images/SWInviteShare.png").Length;
+			Assert.Contains("subject \"Come and play\"", log.ToString());
+			Assert.Contains("title \"Invite\", image " + picture + " bytes", log.ToString());
+
+			Application.internetReachability = NetworkReachability.NotReachable;
+			done = false;
+			TestGame.Player.StartCoroutine(Share(sharing.DoShadowWarsInvite(), () => done = true));
+			TestGame.RunUntil(() => error.m_root.activeSelf);
+			Assert.Equal(Localization.Instance.Translate("INVITES_NOT_AVAILABLE"), error.m_message.text);
 			error.UIOnClose(1);
 			TestGame.RunUntil(() => done);
 		}
 		finally
 		{
+			Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+			System.Console.SetOut(console);
 			server.Stop();
 		}
 	}
