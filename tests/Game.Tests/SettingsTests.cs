@@ -208,7 +208,6 @@ public class SettingsTests
 		{
 			ErrorPopup error = MakeErrorPopup();
 			SocialShareManager sharing = MelriLor.Core.Singleton<SocialShareManager>.Instance;
-			Definitions.MonsterDefinition monster = TestGame.Player.Monsters[0];
 
 			UIMonsterDetails details = MonsterDetails(out WindowFlow flow);
 			details.OnShareClicked();
@@ -217,7 +216,7 @@ public class SettingsTests
 			Assert.False(error.m_root.activeSelf);
 			Assert.False(sharing.IsInvite());
 			Assert.False(SceneSingleton<RequestBlockerScreen>.Instance.IsShowing);
-			Assert.Contains("subject \"Look at my monster\", text \"Look at my " + monster.LocalizedName + "! Come and play: [APP_INVITE_URL]\", title \"Share\", image "
+			Assert.Contains("subject \"Look at my monster\", text \"Come and play: [APP_INVITE_URL]\", title \"Share\", image "
 				+ new Texture2D(64, 64).EncodeToPNG().Length + " bytes", log.ToString());
 
 			bool done = false;
@@ -226,8 +225,7 @@ public class SettingsTests
 			Assert.False(error.m_root.activeSelf);
 			Assert.True(sharing.IsInvite());
 			long picture = new System.IO.FileInfo(Application.streamingAssetsPath + "/share_images/SWInviteShare.png").Length;
-			Assert.Contains("subject \"Come and play\"", log.ToString());
-			Assert.Contains("title \"Invite\", image " + picture + " bytes", log.ToString());
+			Assert.Contains("subject \"Come and play\", text \"Come and play: [APP_INVITE_URL]\", title \"Invite\", image " + picture + " bytes", log.ToString());
 
 			Application.internetReachability = NetworkReachability.NotReachable;
 			done = false;
