@@ -117,8 +117,8 @@ public class AllianceContributorsPopulator : MonoBehaviour
 
 		if (m_contributors != null && m_contributors.Count > m_maxMonstersPerPage) 
 		{
-			// With 25 contributors and 10 per page this gives 2.5, rounded up to 3 pages.
-			float pages = m_contributors.Count / (float)m_maxMonstersPerPage;
+			// With 25 contributors, 3 top and 7 regular slots this gives 22 / 7, rounded up to 4 pages.
+			float pages = (m_contributors.Count - TopEntrySlots.Length) / (float)(m_maxMonstersPerPage - TopEntrySlots.Length);
 
 			m_numberOfPages = Mathf.CeilToInt (pages);
 			for(int index = 0; index < m_contributors.Count; ++index)
@@ -126,9 +126,9 @@ public class AllianceContributorsPopulator : MonoBehaviour
 				var attempt = m_contributors [index];
 				if (attempt.FenbelioID == UserService.CurrentUser.FenbeLioID) 
 				{
-					// Opens on the current user's page. Indices 0 and 10 give 0 and 1, and the Max
-					// below moves index 0 up to page 1.
-					int page = Mathf.CeilToInt (index / ((float)m_maxMonstersPerPage));
+					// Opens on the current user's page. The top entries show on every page, so
+					// indices 0 to 9 give page 1 and index 10 gives page 2.
+					int page = (index - TopEntrySlots.Length) / EntrySlots.Length + 1;
 					m_currentPage = Mathf.Max (1, page);
 					break;
 				}
