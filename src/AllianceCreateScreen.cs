@@ -34,6 +34,7 @@ public class AllianceCreateScreen : MonoBehaviour
 		// Resets the faction each time the screen opens. Until a banner is picked, bannerSet keeps
 		// Create inactive.
 		factionType = MM.Online.FactionType.Red;
+		bannerSet = false;
 		
 		m_allianceName = string.Empty;
 
