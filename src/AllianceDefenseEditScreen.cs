@@ -49,7 +49,7 @@ public class AllianceDefenseEditScreen : MonoBehaviour
 		m_leagueText.UpdateParameters(league);
 
 		AllianceDatabase allianceDatabase = (AllianceDatabase)GameManifest.Instance.AllianceDatabase;
-		Definitions.AllianceLeagueDefinition leagueCap = allianceDatabase.GetLeague(league);
+		Definitions.AllianceLeagueDefinition leagueCap = league >= 1 && league <= allianceDatabase.LeagueCount ? allianceDatabase.GetLeague(league) : null;
 		m_capText.UpdateParameters(leagueCap != null ? leagueCap.RaidMonsterLevelCap.ToString() : "?");
 
 		// The rest waits one frame, to the end of the frame, before the monster list is built.

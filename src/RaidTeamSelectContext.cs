@@ -75,7 +75,7 @@ public class RaidTeamSelectContext : MonoBehaviour
 		m_defenderBanner.Resource = man.GetFactionBannerSprite(allianceState.RaidBattleContext.FactionType);
 
 		AllianceDatabase db = (AllianceDatabase)GameManifest.Instance.AllianceDatabase;
-		AllianceLeagueDefinition league = db.GetLeague(leagueNumber);
+		AllianceLeagueDefinition league = leagueNumber >= 1 && leagueNumber <= db.LeagueCount ? db.GetLeague(leagueNumber) : null;
 		// A league with no definition shows "?" as the level cap.
 		m_raidCapText.text = Singleton<Localization>.Instance.TranslateWithParameter("RAID_ATTACK_CAP", league != null ? league.RaidMonsterLevelCap.ToString() : "?");
 
