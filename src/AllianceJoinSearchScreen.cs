@@ -27,7 +27,7 @@ public class AllianceJoinSearchScreen : MonoBehaviour {
     private string m_searchKeyword = string.Empty;
 
     /// <summary>
-    /// Clears old results and subscribes to text edits; setting the text then fires a search
+    /// Clears old results and subscribes to text edits; each later edit fires a search
     /// through the listener.
     /// </summary>
     void OnEnable() {
@@ -36,7 +36,7 @@ public class AllianceJoinSearchScreen : MonoBehaviour {
 
         m_inputField.onValueChanged.AddListener(OnTextEdited);
 
-        m_inputField.text = "Test";
+        m_inputField.text = m_searchKeyword;
     }
     void OnDisable() {
         m_inputField.onValueChanged.RemoveListener(OnTextEdited);
