@@ -109,8 +109,7 @@ public class AllianceMembersScreen : PagingPopulator
 			return;
 		}
 
-		// After a kick the list still holds the removed member and TotalItems is unchanged, so the
-		// same range is redrawn.
+		// A kick removes the member from the list and lowers TotalItems before this redraw.
 		for (int i = FirstItemIndex; i < LastItemIndex; ++i)
 		{
 			var currentMember = m_allianceMembers[i];
@@ -296,6 +295,11 @@ public class AllianceMembersScreen : PagingPopulator
 
 			if (request.IsSuccessful)
 			{
+				m_allianceMembers.RemoveAll(m => m.UserId == member.UserId);
+				TotalItems = m_allianceMembers.Count;
+				if (CurrentPage > 1 && FirstItemIndex >= TotalItems)
+					CurrentPage--;
+				Refresh();
 				PopulateContent();
 				// The chat kick only happens once the server has accepted the removal.
 				Singleton<ChatManager>.Instance.Kick(member.UserId);

@@ -426,6 +426,7 @@ namespace Game.Tests
 			Answer(ErrorContext.Response.Yes);
 			TestGame.RunUntil(() => m_server.FindUser(other.Id).AllianceId == 0);
 			Assert.Equal(new[] { Me.Id, player.Id }, m_server.Alliances[0].Members);
+			TestGame.RunUntil(() => TestGame.GetField<GameObject>(screen, "m_contentNode").GetComponentsInChildren<AllianceMemberEntry>().Length == 2);
 		}
 
 		[Fact]
