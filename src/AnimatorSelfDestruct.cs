@@ -37,6 +37,7 @@ public class AnimatorSelfDestruct : StateMachineBehaviour
 		{
 			m_updating = true;
 			animator.Update(0);
+			m_updating = false;
 		}
 
 		if (m_mode == Mode.Disable)
