@@ -45,7 +45,7 @@ public class AudioGachaMusicManager : MonoBehaviour
     {
         // Repeated calls while draw music plays keep the first remembered state instead of
         // overwriting it with the draw music ID.
-        if (m_previousState != m_audioMusicMaster.GachaMusicID)
+        if (m_audioMusicMaster.CurrentState != m_audioMusicMaster.GachaMusicID)
         {
             m_previousState = m_audioMusicMaster.CurrentState;
         }
