@@ -33,12 +33,22 @@ public class AudioTriggerManager : SceneSingleton<AudioTriggerManager>
 
     public void TriggerMusicSwitch(string musicEventName, string switchTo)
     {
+        if (m_eventManager == null)
+        {
+            return;
+        }
+
         // Sets a switch on the named music event, not a play, on this object.
         m_eventManager.PostEvent(musicEventName, Fabric.EventAction.SetSwitch, switchTo, this.gameObject);
     }
 
     public void TriggerMonsterVoice(string[] voiceTriggers, GameObject go = null)
     {
+        if (m_eventManager == null)
+        {
+            return;
+        }
+
         var list = m_eventManager._eventList;
         var canTrigger = true;
         // Every name is checked before any plays, and each missing one is logged.
