@@ -40,6 +40,9 @@ public class BattleCommunicationScreen : MonoBehaviour
     /// </summary>
     private void OnDisable()
     {
+        // Unity stops the coroutine when the object is deactivated.
+        m_running = null;
+
         if (m_player)
         {
             m_player.ActivatedSkills.SkillActivated -= OnSkillActivated;

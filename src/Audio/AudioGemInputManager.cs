@@ -95,6 +95,8 @@ namespace Audio
             SceneSingleton<Board>.Instance.Matching.MatchPreviewed -= PreviewMatch;
             SceneSingleton<Board>.Instance.Matching.MatchChosen -= MatchChosen;
 			SceneSingleton<Board>.Instance.Matching.MatchCancelled -= CancelMatch;
+			// Unity stops the coroutine when the object is deactivated.
+			m_waitingForLoopStop = null;
 		}
 
 		void PreviewMatch (Gem gem, List<Gem> matches, Gem powerGem, float damage)
