@@ -49,9 +49,10 @@ namespace Blocks
 		{
 			--m_tapsTillActive;
 
-			// Not reset after firing, so later matches before removal start the effect again.
+			// Listening stops on firing, so later matches before removal do not start the effect again.
 			if (m_tapsTillActive <= 0)
 			{
+				SceneSingleton<Board>.Instance.Matching.MatchFinished -= OnTapFinished;
 				m_owner.Gem.StartCoroutine(ApplyDefensiveEffect ());
 			}
 			else
