@@ -146,6 +146,10 @@ public class Board : SceneSingleton<Board> {
         yield return BoardLayouts.Initialise();
         m_boardBacking.UpdateBacking();
         while (Locked) {
+			if (m_noDarkenLocked > 0) {
+				PopNoDarkenLock();
+				continue;
+			}
 			PopLock();
 		}
 		m_busy = true;
