@@ -111,7 +111,7 @@ public class BoardAttackBar : MonoBehaviour
         {
             m_battle.MonsterActivated -= OnMonsterActivated;
         }
-        
+        m_context = null;
     }
 
     public void Discharge()
@@ -129,11 +129,12 @@ public class BoardAttackBar : MonoBehaviour
     {
         if (player == Player.Type.Human)
         {
-            // A Monster converts to bool, so a null monster hides both bars. The next line still
-            // reads monster.Element, so it needs a monster.
+            // A Monster converts to bool, so a null monster hides both bars. The colour is only
+            // set when there is a monster to read the element from.
             m_barParent.SetActive(monster);
             m_highlightParent.SetActive(monster);
-            SetupBarColours(m_bar, m_leftCap, m_rightCap, monster.Element.Colour);
+            if (monster)
+                SetupBarColours(m_bar, m_leftCap, m_rightCap, monster.Element.Colour);
         }
     }
 
