@@ -84,9 +84,11 @@ public class BoardLineEffect : MonoBehaviour
 
 		// The offset is half the gem gap, the midpoint relative to the start gem.
 		Vector3 localPos = (end.transform.position - start.transform.position) / 2.0f;
-		// Acos gives 0 to pi, so lines at mirrored angles on either side of vertical share a
-		// rotation.
+		// Acos gives 0 to pi, so the sign is taken from the horizontal direction to tell apart
+		// lines at mirrored angles on either side of vertical.
 		float angle = Mathf.Acos(Vector3.Dot(Vector3.up, deltaPosition));
+		if (deltaPosition.x > 0.0f)
+			angle = -angle;
 
 		m_straightLines.AddGemData(start, localPos, angle - Mathf.PI / 2.0f, 1.0f);
 
