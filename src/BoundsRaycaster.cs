@@ -56,11 +56,12 @@ public class BoundsRaycaster : BaseRaycaster
 		Vector3 right = transform.TransformDirection( Vector3.Scale( m_size, new Vector3( 1, 1, -1 ) ) );
 		Vector3 up = transform.TransformDirection( Vector3.Scale( m_size, new Vector3( 1, -1, 1 ) ) );
 		Vector3 forward = transform.TransformDirection( Vector3.Scale( m_size, new Vector3( -1, 1, 1 ) ) );
-		// Each world extent is the largest absolute component among the three rotated,
+		Vector3 diagonal = transform.TransformDirection( m_size );
+		// Each world extent is the largest absolute component among the four rotated,
 		// sign-flipped size vectors.
-		float width = Mathf.Max( Mathf.Abs( right.x ), Mathf.Abs( up.x ), Mathf.Abs( forward.x ) );
-		float height = Mathf.Max( Mathf.Abs( right.y ), Mathf.Abs( up.y ), Mathf.Abs( forward.y ) );
-		float depth = Mathf.Max( Mathf.Abs( right.z ), Mathf.Abs( up.z ), Mathf.Abs( forward.z ) );
+		float width = Mathf.Max( Mathf.Abs( right.x ), Mathf.Abs( up.x ), Mathf.Abs( forward.x ), Mathf.Abs( diagonal.x ) );
+		float height = Mathf.Max( Mathf.Abs( right.y ), Mathf.Abs( up.y ), Mathf.Abs( forward.y ), Mathf.Abs( diagonal.y ) );
+		float depth = Mathf.Max( Mathf.Abs( right.z ), Mathf.Abs( up.z ), Mathf.Abs( forward.z ), Mathf.Abs( diagonal.z ) );
 		aabb.size = new Vector3( width, height, depth );
 
 		return aabb;
