@@ -81,10 +81,11 @@ public class CampaignAllianceButtons : Window
         m_CampaignFocused.SetActive(!AllianceModeActivated);
         m_CampaignInteractive.SetActive(AllianceModeActivated);   
 
-        // Handlers are added on every enable and never removed, so they accumulate over repeated
-        // enables.
-        EventsService.Instance.EventEntered += (MapEvent mapEvent) => { this.HideWindow(); };
-        EventsService.Instance.EventExited += (MapEvent mapEvent) => { this.ShowWindow(Name); };
+        // Handlers are removed before being added, so repeated enables keep a single subscription.
+        EventsService.Instance.EventEntered -= OnMapEventEntered;
+        EventsService.Instance.EventExited -= OnMapEventExited;
+        EventsService.Instance.EventEntered += OnMapEventEntered;
+        EventsService.Instance.EventExited += OnMapEventExited;
 
         if (PlayerState.Instance.IsInEventMap)
         {
@@ -95,6 +96,23 @@ public class CampaignAllianceButtons : Window
     private void OnDisable()
     {
         WindowEnabled = false;
+    }
+
+    protected new void OnDestroy()
+    {
+        base.OnDestroy();
+        EventsService.Instance.EventEntered -= OnMapEventEntered;
+        EventsService.Instance.EventExited -= OnMapEventExited;
+    }
+
+    private void OnMapEventEntered(MapEvent mapEvent)
+    {
+        this.HideWindow();
+    }
+
+    private void OnMapEventExited(MapEvent mapEvent)
+    {
+        this.ShowWindow(Name);
     }
 
     public void OnAllianceClicked(bool state)
@@ -112,8 +130,8 @@ public class CampaignAllianceButtons : Window
         {
             StartCoroutine(RequestUserAlliance());
 
-            // Set before the request finishes, so a failed request other than "not in alliance"
-            // leaves alliance mode on with no navigation.
+            // Set before the request finishes; a failed request other than "not in alliance"
+            // turns alliance mode off again.
             AllianceModeActivated = true;      
         }
     }
@@ -147,6 +165,11 @@ public class CampaignAllianceButtons : Window
         else if(request.Status.MMServerError == MM.Online.Error.UserNotInAlliance)
         {
             this.WindowFlow.Trigger("AllianceJoin");
+        }
+        else
+        {
+            AllianceModeActivated = false;
+            SceneSingleton<BootLoader>.Instance.Loaded();
         }
     }
 }
