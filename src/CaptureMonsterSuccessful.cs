@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
-/// Shown through IShowable with a NewMonsterContext; context.Monster is used unguarded when
+/// Shown through IShowable with a NewMonsterContext; context.Monster may be null when
 /// building the text and colours below.
 /// </summary>
 public class CaptureMonsterSuccessful : WindowScene, IShowable<NewMonsterContext>
@@ -46,12 +46,12 @@ public class CaptureMonsterSuccessful : WindowScene, IShowable<NewMonsterContext
 		string capturedText = (context.Summoned ? "GACHA_SUCCESS" : "CAPTURE_SUCCESS");
 
 		m_titleText.SetKey(title);
-		m_gachaText.text = Localization.Instance.TranslateWithParameter(capturedText, context.Monster.LocalizedNameWithColour);
+		m_gachaText.text = Localization.Instance.TranslateWithParameter(capturedText, context.Monster != null ? context.Monster.LocalizedNameWithColour : string.Empty);
 
 		// Rendering is redirected to this window's camera.
 		WindowManager.Instance.Camera = m_Camera;
 
-        if (m_background)
+        if (m_background && context.Monster != null)
         {
             m_background.ApplyColours(context.Monster);
         }
