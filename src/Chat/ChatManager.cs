@@ -140,7 +140,7 @@ public class ChatManager : Singleton<ChatManager>, IChatClientListener
             ConnectionState == State.Connecting)
             return;
 
-        if (m_alliance.Alliance == null)
+        if (m_alliance == null || m_alliance.Alliance == null)
             return;
 
         m_allMessages.Clear();
