@@ -31,6 +31,7 @@ public class ChatTextMessage : ChatMessage
 		// Stamped from the server clock rather than the device clock, so that times from different
 		// players compare on one scale.
 		m_timeSentRaw = TimeService.ComputedCurrentServerTimeRaw;
+		m_timeSentDate = Helpers.EpochTimeToUTCTime(m_timeSentRaw);
     }
 
     public ChatTextMessage(Dictionary<string,object> rawdata)
