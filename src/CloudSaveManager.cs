@@ -261,7 +261,7 @@ public class CloudSaveManager : MonoBehaviour
 #endif
     }
 
-    protected IEnumerator FetchProfiles(Profile serverProfile, Action<Profile> onProfileAssigned = null, Action<bool> onRequestSent = null)
+    protected IEnumerator FetchProfiles(Profile serverProfile, Action<Profile> onProfileAssigned = null, Action<bool> onRequestSent = null, Action onFetchFailed = null)
     {
         if (serverProfile == null)
             yield break;
@@ -287,6 +287,7 @@ public class CloudSaveManager : MonoBehaviour
                 List<object> accountResults = null;
                 if (info == null || !TypedDictionaryHelper.TryGetReferenceValue(info, "accounts", out accountResults))
                 {
+                    onFetchFailed?.Invoke();
                     return;
                 }
 

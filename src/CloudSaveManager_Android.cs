@@ -119,8 +119,8 @@ public class CloudSaveManager_Android : CloudSaveManager
             LoadTask task = new LoadTask(this);
             AddTask(task);
 
-            // Loaded is set by OnSavedGameOpened, by ResolveConflict when both copies are empty,
-            // or later by a conflict choice. The task stays Started until then, which blocks the
+            // Loaded is set by OnSavedGameOpened, which may follow a conflict choice. The task
+            // stays Started until then, which blocks the
             // queue.
             yield return new WaitUntil(() => Loaded);
 
@@ -264,7 +264,8 @@ public class CloudSaveManager_Android : CloudSaveManager
 
         // Identical owners keep the original. When only one copy has a profile, that copy wins.
         // When the owners differ, the choice is deferred to the conflict popup through
-        // FetchProfiles, and the open callback fires only after OnCloudProfileChosen resolves it.
+        // FetchProfiles, and the open callback fires only after OnCloudProfileChosen resolves it,
+        // or after the original is chosen when no profile can be fetched.
         if (originalGame.Profile != null && unmergedGame.Profile != null)
         {
             if (originalGame.Profile.FenbeLioID == unmergedGame.Profile.FenbeLioID)
@@ -283,15 +284,17 @@ public class CloudSaveManager_Android : CloudSaveManager
                     if (p == unmergedGame.Profile) { p.AdditionalData = unmergedGame; }
                 };
 
+                // A fetch that gets no answer, e.g. with no network, keeps the original.
+                Action onFetchFailed = () => resolver.ChooseMetadata(original);
                 StartCoroutine(FetchProfiles(unmergedGame.Profile, onProfileAssigned, (success) =>
                 {
                     if (!success)
                     {
-                        // If fetching the unmerged profile fails, the original profile is tried on
-                        // its own.
-                        StartCoroutine(FetchProfiles(originalGame.Profile, onProfileAssigned));
+                        // If the unmerged profile is the local user's, so no request is sent, the
+                        // original profile is tried on its own.
+                        StartCoroutine(FetchProfiles(originalGame.Profile, onProfileAssigned, null, onFetchFailed));
                     }
-                }));
+                }, onFetchFailed));
             }
         }
         else if (originalGame.Profile != null && unmergedGame.Profile == null)
@@ -307,8 +310,8 @@ public class CloudSaveManager_Android : CloudSaveManager
         else
         {
             Log("CloudSaveManager.ResolveConflict original and unmerged are null");
-            // Neither copy has a profile, so no resolution is made and only the wait is released.
-            Loaded = true;
+            // Neither copy has a profile, so the original is kept and the open completes normally.
+            resolver.ChooseMetadata(original);
         }
     }
 

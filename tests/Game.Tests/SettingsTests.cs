@@ -323,7 +323,7 @@ public class SettingsTests
 			CloudSaveManager cloud = MelriLor.Core.Singleton<PlatformServices>.Instance.CloudSaveManager;
 			var saved = new CloudSaveManager.Profile("{\"type\": \"guid\", \"id\": \"phone\", \"token\": \"secret\", \"pcubedid\": 5000}", null);
 
-			TestGame.Run((System.Collections.IEnumerator)typeof(CloudSaveManager).GetMethod("FetchProfiles", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(cloud, new object[] { saved, null, null }));
+			TestGame.Run((System.Collections.IEnumerator)typeof(CloudSaveManager).GetMethod("FetchProfiles", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(cloud, new object[] { saved, null, null, null }));
 			TestGame.RunUntil(() => cloud.HasConflict);
 			Assert.Equal(local, cloud.LocalProfile.FenbeLioID);
 			Assert.Equal(3, cloud.LocalProfile.NumMonstersOwned);
