@@ -47,7 +47,7 @@ public class CreditsDatabase : ScriptableObject
         Entries = new List<CreditsEntry>();
 
         // start at one to skip header
-        for (int i = 1; i < data.GetUpperBound(1); ++i)
+        for (int i = 1; i <= data.GetUpperBound(1); ++i)
         {
             string type = data[1, i];
             // Rows with an empty type are skipped. Enum.Parse throws on a type name that is not an
