@@ -56,17 +56,17 @@ public class MonstersDatabase : ScriptableObject
 	}
 	
 	/// <summary>
-	/// Blends the stats of this tier toward the next tier by shard progress. Only the tier is
-	/// matched; the type identifier plays no part in the lookup.
+	/// Blends the stats of this tier toward the next tier by shard progress. Both the type
+	/// identifier and the tier are matched.
 	/// </summary>
 	public MonsterType GetType(string typeIdentifier, int tier, int shards)
 	{
 		MonsterType type = new MonsterType();
 		
-		MonsterType baseType    = Types.Find( m => (m.Tier == tier) );
+		MonsterType baseType    = Types.Find( m => (m.Type == typeIdentifier && m.Tier == tier) );
 		// Needs an entry for tier+1 even at the top tier, otherwise nextType is null and the Lerp
 		// lines throw.
-		MonsterType nextType    = Types.Find( m => (m.Tier == (tier+1)) );
+		MonsterType nextType    = Types.Find( m => (m.Type == typeIdentifier && m.Tier == (tier+1)) );
 		
 		type.Tier = baseType.Tier;
 		type.Shards = shards;

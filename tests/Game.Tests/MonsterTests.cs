@@ -58,6 +58,7 @@ namespace Game.Tests
 			List<MonsterDefinition> shown = TestGame.GetField<List<MonsterDefinition>>(collection, "m_allMonsters");
 			Assert.Equal(TestGame.Player.Monsters.Count, shown.Count);
 			Assert.True(shown.IndexOf(Mine(low)) < shown.IndexOf(Mine(high)));
+			Assert.Equal("GRUNT", Mine(low).Type.Type);
 
 			MonsterFilterSorter sorter = Singleton<MonsterFilterSorter>.Instance;
 			sorter.StoredData = new MonsterFilterData() { SortBy = MonsterFilterData.SortingOptions.Element, Ascending = true };
