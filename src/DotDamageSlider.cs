@@ -51,15 +51,15 @@ public class DotDamageSlider : MonoBehaviour
 		gameObject.SetActive(true);
 		gameObject.transform.position = new Vector3(atGem.transform.position.x, atGem.transform.position.y, gameObject.transform.position.z);
 
-		Monster enemy = SceneSingleton<Battle>.Instance.PlayerMonster;
+		Monster enemy = SceneSingleton<Battle>.Instance.OpponentMonster;
 		Monster myMonster = SceneSingleton<Battle>.Instance.PlayerMonster;
 
 		// Damage scales linearly with gem count, e.g. 4 gems, multiplier 2 and 10 damage give 80.
-		float potentialDamage = gemCount * enemy.Element.Multiplier(myMonster.Element)  * enemy.Stats.CalculatedDamage;
+		float potentialDamage = gemCount * myMonster.Element.Multiplier(enemy.Element)  * myMonster.Stats.CalculatedDamage;
 
 		// The damage is divided by max health truncated to int, so the slider receives a fraction
 		// of a health bar.
-		SetDotSliderValue(potentialDamage / (int)myMonster.Health.MaxHealth);
+		SetDotSliderValue(potentialDamage / (int)enemy.Health.MaxHealth);
 
 		m_dotCountText.text = string.Format("{0}", totalConnections);
 		m_dotCountText.gameObject.SetActive(true);
