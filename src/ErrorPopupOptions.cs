@@ -67,6 +67,7 @@ public class ErrorPopupOptions : MonoBehaviour
         }
 
         gameObject.SetActive( true );
+        OnDisable();
 
         for( int i = 0; i < entries.Length; ++i )
         {
