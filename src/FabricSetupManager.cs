@@ -82,17 +82,20 @@ public class FabricSetupManager : Singleton<FabricSetupManager>
         // look for that suffixed name.
         string s = hierarchy.name + "(Clone)";
 
-        if (this.transform.FindChild(s) != null)
+        Transform child = this.transform.FindChild(s);
+        if (child != null)
         {
-            Destroy(this.transform.FindChild(s).gameObject);
+            // Detached first, as Destroy waits for the frame's end, so an add in the same frame
+            // no longer finds the copy.
+            child.SetParent(null);
+            Destroy(child.gameObject);
         }
     }
 
     private void AddAudioHierarchy(GameObject hierarchy)
     {
-        // This checks the plain name while instances carry the "(Clone)" suffix, so the check only
-        // matches a child added under the source's own name.
-        if (this.transform.FindChild(hierarchy.name) != null)
+        // Instances carry the "(Clone)" suffix, so the check looks for that suffixed name.
+        if (this.transform.FindChild(hierarchy.name + "(Clone)") != null)
         {
             return;
         }
