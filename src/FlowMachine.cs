@@ -245,7 +245,13 @@ public class FlowMachine : State
             // A SubState sibling stacks on the source without exiting it, so a popup keeps the
             // screen under it active.
             if(!(destinationState is SubState))
+            {
+                for (var i = 0; i < exitStates.Count; ++i)
+                {
+                    yield return exitStates[i].Exit();
+                }
                 yield return sourceState.Exit();
+            }
 
             yield return destinationState.Enter(trigger);
         }
