@@ -23,7 +23,7 @@ public class HelperState : MonoBehaviour
 	public static State GetFriendHelperState()
 	{
 		UserService service = CoreObjectManager.ServiceManager.GetService<UserService>();
-		bool flag = service.IsCurrentUserAuthenticated && service.CurrentUser.IsAnonymous;
+		bool flag = !service.IsCurrentUserAuthenticated || service.CurrentUser.IsAnonymous;
 		PlayerStateFriendHelper helper = Singleton<PlayerState>.Instance.Helper;
 		if (flag)
 		{
