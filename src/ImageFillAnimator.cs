@@ -26,6 +26,12 @@ public class ImageFillAnimator : MonoBehaviour
 		}
 	}
 
+	private void OnDisable()
+	{
+		// Unity stops running coroutines when the object is deactivated.
+		m_context = null;
+	}
+
 	/// <summary>
 	/// While an animation runs, only the target changes; the running coroutine picks up the new
 	/// value. force jumps immediately and ends the animation at its next check.
