@@ -27,6 +27,12 @@ public class ImageFillHighlighter : MonoBehaviour
 		}
 	}
 
+	private void OnDisable()
+	{
+		// Deactivation stops running coroutines, so drop the handle to allow a new animation later.
+		m_context = null;
+	}
+
 	public void Value(float value, bool force = false)
 	{
 		m_targetValue = value;
