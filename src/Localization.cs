@@ -38,12 +38,12 @@ public class Localization : Singleton<Localization>
     }
 
     /// <summary>
-    /// This is true when a saved "language" key exists, meaning the player chose a language
-    /// explicitly.
+    /// This is true when no saved "language" key exists, meaning the player has not chosen a
+    /// language explicitly.
     /// </summary>
     public bool IsSystemDefault
     {
-        get { return KeyValueStorage.Contains("language"); }
+        get { return !KeyValueStorage.Contains("language"); }
     }
 
     // handling for multiple localization sets. 
