@@ -134,9 +134,12 @@ public class LocalizationSet
 		{
 			stringTableDataResource = m_mainManifest.GetStringTable(resourcePath);
 			// Waits for the resource to be retained before reading it; a name missing from the
-			// manifest gives null here and would throw before the null check below.
-			yield return stringTableDataResource.Retain();
-			stringTableData = stringTableDataResource;
+			// manifest gives null here and is left for the null check below.
+			if (stringTableDataResource != null)
+			{
+				yield return stringTableDataResource.Retain();
+				stringTableData = stringTableDataResource;
+			}
 		}
 		else
 		{
