@@ -14,8 +14,8 @@ public abstract class LocalizeTextBase : MonoBehaviour
 	public object[] Parameters { get; set; }
 
 	/// <summary>
-	/// Subscribes only here while OnDisable unsubscribes, so a re-enabled label refreshes in
-	/// OnEnable but no longer follows language changes.
+	/// Subscribes here on first start; OnDisable unsubscribes and OnEnable subscribes again, so a
+	/// re-enabled label refreshes and keeps following language changes.
 	/// </summary>
 	public void Start()
 	{
@@ -31,6 +31,7 @@ public abstract class LocalizeTextBase : MonoBehaviour
 	{
         if (m_started)
         {
+            Localization.OnLanguageChangedEvent += OnLocalize;
             OnLocalize();
         }
 	}
