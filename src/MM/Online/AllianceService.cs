@@ -422,12 +422,13 @@ namespace MM.Online
 
 		#region AllianceRewards
 		/// <summary>
-		/// The guid and onCompleteCallback are not put on the request. OnClaimEventRewardComplete
+		/// The onCompleteCallback is not put on the request. OnClaimEventRewardComplete
 		/// has an empty body, so the returned operation is never completed.
 		/// </summary>
 		public AsyncMMOperation< ServerResponse > ClaimEventReward(string guid, Action< ServerResponse > onCompleteCallback = null)
         {
             Request r = new Request("/mm/messaging/alliance/claim_event_reward" , m_userService.CurrentUser , Request.Type.GET );
+			r.SetArgument( "guid" , guid );
 			AsyncMMOperation< ServerResponse > op = new AsyncMMOperation< ServerResponse >( r );
 
              r.SetCompleteCallback((Request callbackRequest) =>
