@@ -162,6 +162,8 @@ namespace MM.Online
 						}
 					}
 				}
+
+				m_hasData = true;
 			}
 
 			// The response hands out the live dictionary, so later refreshes change what callers
