@@ -123,7 +123,8 @@ namespace MM.Online
 			return null;
 		}
         /// <summary>
-        /// Only Id and Health are filled; other fields keep their defaults.
+        /// Id and Health are filled, raid orders are -1 and the raid skill list is empty; other
+        /// fields keep their defaults.
         /// </summary>
         public static ServerMonster CreateFromDefinition(MonsterDefinition definition)
         {
@@ -131,6 +132,9 @@ namespace MM.Online
             {
                 Id = definition.Identifier,
                 Health = definition.Health,
+                AtackerOrder = -1,
+                DefenseOrder = -1,
+                RaidSkillIdentifiers = new List<string>(),
             };
         }
 
@@ -217,8 +221,7 @@ namespace MM.Online
         public void SyncRaidSkills(MonsterDefinition definition)
         {
             definition.PassiveRaidSkillDefinitions.Clear();
-            // Throws if RaidSkillIdentifiers is null, as it is for monsters made by
-            // CreateFromDefinition.
+            // Throws if RaidSkillIdentifiers is null.
             for(int i = 0; i < RaidSkillIdentifiers.Count; ++i)
             {
                 string skillIdentifier = RaidSkillIdentifiers[i];
