@@ -448,9 +448,9 @@ public static class RemoteClientConfig
         }
         else
         {
-            // This is parsed with the current culture, so the decimal separator follows the device
-            // locale.
-            return float.Parse(stringValue);
+            // This is parsed with the invariant culture, so the decimal separator is always a dot
+            // whatever the device locale.
+            return float.Parse(stringValue, System.Globalization.CultureInfo.InvariantCulture);
         }
     }
 
