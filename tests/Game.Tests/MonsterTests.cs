@@ -195,6 +195,8 @@ namespace Game.Tests
 			panel.Init(Details(Mine(id)), Mine(id).Element);
 			UIArtefact shown = change.ArtefactsList[0];
 			Func<long, Artefact> owned = artefact => TestGame.Player.Artefacts.Find(a => a.Identifier == artefact);
+			TestGame.RunUntil(() => Singleton<ArtefactsInventory>.Instance.Initialized);
+			Assert.Equal(2, Singleton<ArtefactsInventory>.Instance.Owned.Count);
 
 			panel.UIChange();
 			Assert.Same(owned(rare), shown.Artefact);

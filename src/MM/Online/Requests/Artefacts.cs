@@ -52,9 +52,9 @@ namespace MM.Online.Requests
 			if (request.Player == null)
 				yield break;
 			
-			// This replaces only the private field, so the list passed to the constructor is not
-			// filled in.
-			m_artefacts = request.Player.Artefacts;
+			// Fills in the list passed to the constructor with the player's artefacts.
+			m_artefacts.Clear();
+			m_artefacts.AddRange(request.Player.Artefacts);
 			IsSuccessful = true;
 		}
 	}
