@@ -222,8 +222,19 @@ public class MapEvent
     /// </summary>
     public RewardDefinition GetBestQualifiedReward()
     {
-        // Returns null unless the current battle count is exactly a reward key.
-        return GetReward(StatusData.BattleCount);
+        // Returns the reward with the highest battle count at or below the current count, or null if none.
+        int battleCount = StatusData.BattleCount;
+        int bestKey = 0;
+        bool found = false;
+        foreach (KeyValuePair<int, string> kvp in m_rewards)
+        {
+            if (kvp.Key <= battleCount && (!found || kvp.Key > bestKey))
+            {
+                bestKey = kvp.Key;
+                found = true;
+            }
+        }
+        return found ? GetReward(bestKey) : null;
     }
 
     /// <summary>
