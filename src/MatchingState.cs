@@ -159,9 +159,8 @@ public class MatchingState : MonoBehaviour
 		{
 			for (int i = 0; i < this.m_state.BonusPowerGems.Count; i++)
 			{
-				// This passes the Gem component, so only the component is destroyed and not its
-				// GameObject.
-				UnityEngine.Object.Destroy(this.m_state.BonusPowerGems[i]);
+				// This passes the gem's GameObject, so the whole bonus gem is removed from the scene.
+				UnityEngine.Object.Destroy(this.m_state.BonusPowerGems[i].gameObject);
 			}
 			this.MatchCancelled(this.m_state.Matches);
 			this.m_state = null;
@@ -401,7 +400,7 @@ public class MatchingState : MonoBehaviour
 			{
 				return;
 			}
-			if (gem.Block.MatchingAllowed)
+			if (gem.Block.MatchingAllowed && !this.m_processingMatch && this.m_state != null)
 			{
 				this.StartMatch(gem);
 			}
