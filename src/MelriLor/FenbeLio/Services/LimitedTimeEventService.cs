@@ -142,7 +142,7 @@ namespace MelriLor.FenbeLio.Services
 			{
 				// Keys are stringified IDs and values are the cached hashes the server compares
 				// against.
-				hashDict.Add(id.ToString(), m_events[id].Hash);
+				hashDict[id.ToString()] = m_events[id].Hash;
 			}
 			request.SetArgument("hashes", hashDict);
 		
@@ -333,7 +333,9 @@ namespace MelriLor.FenbeLio.Services
 					// Keys that do not parse as int are skipped.
 					if (int.TryParse(kvp.Key, out accountId) && kvp.Value.ToString() != null)
 					{
-						m_events[accountId] = LimitedTimeEvent.CreateFromDataTree(JSON.Deserialise(kvp.Value.ToString()) as IDictionary<string, object>);
+						var lte = LimitedTimeEvent.CreateFromDataTree(JSON.Deserialise(kvp.Value.ToString()) as IDictionary<string, object>);
+						if (lte != null)
+							m_events[accountId] = lte;
 					}
 				}
 			}
