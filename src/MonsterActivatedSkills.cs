@@ -106,6 +106,9 @@ public class MonsterActivatedSkills : IDisposable
     /// </summary>
     void OnMonsterDied(Health health)
     {
-        SelectedSkill.Discharge(SelectedSkill.CurrentCharge);
+        if (SelectedSkill)
+        {
+            SelectedSkill.Discharge(SelectedSkill.CurrentCharge);
+        }
     }
 }
