@@ -112,6 +112,7 @@ public class MonsterCardActivatedSkill : MonoBehaviour
     /// </summary>
     private void OnSkillCloned(Monster targetMonster)
     {
+        RemoveSkillListeners();
         m_activatedSkill = m_monsterCard.Monster.ActivatedSkills.SelectedSkill;
 
         if (targetMonster != null)
