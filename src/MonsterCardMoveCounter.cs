@@ -42,6 +42,10 @@ public class MonsterCardMoveCounter : MonoBehaviour
             // Draws the pips right away, so enabling the counter mid-phase still shows the current
             // count.
             OnBoardPhase();
+            if (m_battleFlow && m_battleFlow.CurrentState == BattleFlow.State.BoardStart && SceneSingleton<Battle>.Instance.AttackerPlayer == Player.Type.Human)
+            {
+                OnRemainingTurnsChanged();
+            }
         }
     }
 
