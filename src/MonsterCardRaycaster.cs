@@ -62,8 +62,8 @@ public class MonsterCardRaycaster : BaseRaycaster
 
     private void RaycastCheck(RectTransform transform, PointerEventData eventData, List<RaycastResult> resultAppendList)
     {
-        // Only activeSelf is checked, so a button whose parent is inactive can still be hit.
-        if (!transform || !transform.gameObject.activeSelf) { return; }
+        // activeInHierarchy is checked, so a button whose parent is inactive is not hit.
+        if (!transform || !transform.gameObject.activeInHierarchy) { return; }
 
         if (RectTransformUtility.RectangleContainsScreenPoint(transform, eventData.position, m_camera))
         {
