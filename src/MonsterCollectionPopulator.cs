@@ -58,6 +58,7 @@ public class MonsterCollectionPopulator : MonoBehaviour
         // Pages are counted before the sort; sorting changes order but not count, so the page
         // total holds.
         DetermineMaxPages();
+        m_currentPage = Mathf.Min(m_currentPage, m_numberOfPages);
         UpdatePagingUI();
         ApplySort( m_filterData );
         PopulateInventory();
@@ -270,7 +271,7 @@ public class MonsterCollectionPopulator : MonoBehaviour
         }
 
         // Every branch sorts descending, so ascending order comes from reversing the list.
-        if (!data.Ascending) sorted.Reverse();
+        if (data.Ascending) sorted.Reverse();
 
 		// The three passes below run after the sort and the reverse, so their groups keep their
 		// sorted order inside each group: summon-ready first, then the sorted rest, then
@@ -315,7 +316,8 @@ public class MonsterCollectionPopulator : MonoBehaviour
     {
         if (data != null)
         {
-            // Re-running Init resets the list and the sort but keeps m_currentPage.
+            // Re-running Init resets the list and the sort but keeps m_currentPage, clamped to the
+            // new page count.
             Init(data, m_showSummon);
         }
     }

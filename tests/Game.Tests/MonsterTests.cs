@@ -57,7 +57,7 @@ namespace Game.Tests
 			collection.Init(new MonsterFilterData() { SortBy = MonsterFilterData.SortingOptions.Power, Ascending = false }, false);
 			List<MonsterDefinition> shown = TestGame.GetField<List<MonsterDefinition>>(collection, "m_allMonsters");
 			Assert.Equal(TestGame.Player.Monsters.Count, shown.Count);
-			Assert.True(shown.IndexOf(Mine(low)) < shown.IndexOf(Mine(high)));
+			Assert.True(shown.IndexOf(Mine(high)) < shown.IndexOf(Mine(low)));
 			Assert.Equal("GRUNT", Mine(low).Type.Type);
 
 			MonsterFilterSorter sorter = Singleton<MonsterFilterSorter>.Instance;
