@@ -139,7 +139,7 @@ public class MonsterDrop : MonoBehaviour {
         var request = new MM.Online.CaptureMonsterOrArtefactRequest(isHighChance);
         yield return request;
 
-        // On a failed request nothing happens and the buttons stay in Loading and Inactive.
+        // On a failed request the buttons return to their normal states so the roll can be retried.
         if (request.IsSuccessful)
         {
             switch(m_captureType)
@@ -151,6 +151,11 @@ public class MonsterDrop : MonoBehaviour {
                     yield return CaptureMonster(request);
                     break;
             }
+        }
+        else
+        {
+            m_lowChanceButton.ButtonState = ButtonType.Normal;
+            m_highChanceButton.ButtonState = ButtonType.CTA;
         }
     }
 
