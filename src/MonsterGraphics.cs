@@ -74,8 +74,7 @@ public class MonsterGraphics : MonoBehaviour
                 ActivatedLarge[skill] = skillIcon;
             }
             
-            // Callouts are collected here but not retained in Load, although OnDestroy releases
-            // them.
+            // Callouts are collected here, retained in Load and released in OnDestroy.
             GameObjectResource callout = monster.Definition.Payload.GetSkillCallout(skill.Definition.CalloutID);
             if (callout != null)
             {
@@ -133,21 +132,35 @@ public class MonsterGraphics : MonoBehaviour
             yield return kvp.Value.Retain();
         }
 
+        foreach (var kvp in SkillCallout)
+        {
+            yield return kvp.Value.Retain();
+        }
+
         // Set only after every retain has finished, so OnDestroy releases nothing when destroyed
         // mid-load.
         m_loaded = true;
     }
 
     /// <summary>
-    /// Releases each handle retained in Load; the optional cutouts are checked for null first.
+    /// Releases each handle retained in Load; each handle is checked for null first.
     /// </summary>
     void OnDestroy()
     {
         if (m_loaded)
         {
-            m_battlePortrait.Release();
-            m_battlePortraitHolder.Release();
-            m_battleLandscapeHolder.Release();
+            if (m_battlePortrait != null)
+            {
+                m_battlePortrait.Release();
+            }
+            if (m_battlePortraitHolder != null)
+            {
+                m_battlePortraitHolder.Release();
+            }
+            if (m_battleLandscapeHolder != null)
+            {
+                m_battleLandscapeHolder.Release();
+            }
             if(m_playerCutout != null)
             {
                 m_playerCutout.Release();
@@ -156,7 +169,10 @@ public class MonsterGraphics : MonoBehaviour
             {
                 m_enemyCutout.Release();
             }
-            m_classIcon.Release();
+            if (m_classIcon != null)
+            {
+                m_classIcon.Release();
+            }
 
             foreach(var icon in Activated)
             {
