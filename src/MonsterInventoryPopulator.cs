@@ -144,6 +144,11 @@ public class MonsterInventoryPopulator : MonoBehaviour
         if (data != null)
         {
             m_populator.Init(data, false);
+
+            for (var i = 0; i < m_context.PlayerMonsters.Count; ++i)
+            {
+                m_populator.MarkSelected(m_context.PlayerMonsters[i], true);
+            }
         }
     }
 
