@@ -581,8 +581,7 @@ MonsterEvolution.GetEvolutionState(m_monsterDefinition);
       SetOverlay(m_trainingOverlayPrefab);
 
       m_trainingTimer = m_overlayInstance.GetComponentInChildren<UITrainingTimer>();
-      // The subscription is removed only in the show=false branch; showing training again without
-      // hiding it first adds a second handler.
+      // The subscription is removed whenever SetOverlay replaces or clears the overlay.
       m_trainingTimer.Finished += OnTrainingFinished;
     }
     else
@@ -635,8 +634,6 @@ MonsterEvolution.GetEvolutionState(m_monsterDefinition);
   {
     if (Animator.GetBool(LowHealthId) != show)
     {
-      ClearAnimStates();
-
       Animator.SetBool(LowHealthId, show);
     }
   }
@@ -647,7 +644,10 @@ MonsterEvolution.GetEvolutionState(m_monsterDefinition);
 
     // Hides or shows the darkening image directly, after RefreshState may have set it through
     // Disabled.
-    DisabledDarkenator.gameObject.SetActive(show);
+    if (DisabledDarkenator)
+    {
+      DisabledDarkenator.gameObject.SetActive(show);
+    }
   }
 
   private void ClearAnimStates()
@@ -805,6 +805,12 @@ MonsterEvolution.GetEvolutionState(m_monsterDefinition);
 
   private void SetOverlay(GameObject prefab)
   {
+    if (m_trainingTimer != null)
+    {
+      m_trainingTimer.Finished -= OnTrainingFinished;
+      m_trainingTimer = null;
+    }
+
     if (m_overlayInstance != null)
     {
       SceneSingleton<ObjectPool>.Instance.Despawn(m_overlayInstance);
