@@ -279,8 +279,8 @@ public class NewMonsterSelectContext : MonoBehaviour
 
         if (m_playerLineup != null)
         {
-            // Walks backwards because RemoveMonster shrinks SelectedMonsters; it assumes lineup
-            // slot i holds SelectedMonsters[i].
+            // Walks backwards because a removal shrinks SelectedMonsters; the slot is found by
+            // content, since slot order can differ from SelectedMonsters order.
             for (int i = SelectedMonsters.Count - 1; i >= 0; i--)
             {
                 var selected = SelectedMonsters[i];
@@ -288,7 +288,12 @@ public class NewMonsterSelectContext : MonoBehaviour
                 // open, so the lineup is checked again.
                 if (!IsMonsterValid(SelectedMonsters[i]))
                 {
-                    RemoveMonster(m_playerLineup.PortraitHolders[i].Portrait);
+                    if (!m_selectionLocked && m_playerLineup.RemovePlayerMonster(selected))
+                    {
+                        m_populator.MarkSelected(selected, false);
+                        m_selectedMonsters.Remove(selected);
+                        OnMonsterRemoved(selected);
+                    }
                 }
             }
         }
