@@ -138,7 +138,7 @@ public class NewMonsterSelectLineupPopulator : MonoBehaviour
         // monster, context and text set again.
         MonsterPortrait portrait = SceneSingleton<ObjectPool>.Instance.SpawnByComponent(m_monsterPortaitPrefab, parent.transform);
         portrait.SetMonsterAndContext(definition, m_context.PortraitContext);
-        portrait.Clicked += OnPortraitClicked;
+        portrait.Clicked += PortraitClicked;
         portrait.InformationClicked += PortraitHeld;
         portrait.UpdateInfoText(m_context.FilterData);
         return portrait;
@@ -150,6 +150,11 @@ public class NewMonsterSelectLineupPopulator : MonoBehaviour
     public void PortraitHeld(MonsterPortrait portrait)
     {
         OnPortraitHeld(portrait, true);
+    }
+
+    private void PortraitClicked(MonsterPortrait portrait)
+    {
+        OnPortraitClicked(portrait);
     }
 
     public MonsterSelectSlot FindFreePlayerSlot()

@@ -135,10 +135,15 @@ public class NewMonsterSelectPopulator : MonoBehaviour
 
         MonsterPortrait portrait = SceneSingleton<ObjectPool>.Instance.SpawnByComponent(m_monsterPortaitPrefab, slot.PortraitHolder.transform);
         portrait.SetMonsterAndContext(definition, m_context.PortraitContext);
-        portrait.Clicked += OnPortraitClicked;
+        portrait.Clicked += PortraitClicked;
         portrait.InformationClicked += PortraitHeld;
         portrait.UpdateInfoText(m_context.FilterData);
         return portrait;
+    }
+
+    private void PortraitClicked(MonsterPortrait portrait)
+    {
+        OnPortraitClicked(portrait);
     }
 
     public void PortraitHeld(MonsterPortrait portrait)
