@@ -58,12 +58,18 @@ public class OverKillChargeEffect : MonoBehaviour
 		{
 			monsters = battle.PlayerMonsters;
 		}
-		// For every monster the inner loop checks its element over the whole list, so an element
-		// held by two monsters adds chargeValue twice.
+		// For every monster the inner loop checks its element over the whole list; each element
+		// is handled only once per call.
+		bool[] handled = new bool[m_charge.Length];
 		for(int i = 0; i < monsters.Count; ++i)
 		{
 			Monster monster = monsters[i];
 			int index = (int)monster.Element.Identifier;
+			if(handled[index])
+			{
+				continue;
+			}
+			handled[index] = true;
 
 			bool bFound = false;
 			for(int j = 0; j < monsters.Count; ++j)
