@@ -25,6 +25,7 @@ public class OverlayDarkenator : MonoBehaviour
 	{
 		gameObject.SetActive( true );
 		m_stack.Push( colour );
+		StopAllCoroutines();
 		StartCoroutine( DoTransition( duration ) );
 	}
 
@@ -32,6 +33,7 @@ public class OverlayDarkenator : MonoBehaviour
 	{
 		// Pop throws on an empty stack, so Hide must not be called more times than Show.
 		m_stack.Pop();
+		StopAllCoroutines();
 		StartCoroutine( DoTransition( duration ) );
 	}
 
