@@ -129,7 +129,7 @@ public class PlatformServices : Singleton<PlatformServices>
 			OnQuittingGame();
 			// Handlers must remove themselves from OnQuittingGame once their work is done; the
 			// quit waits until the list is empty.
-			yield return new WaitUntil( () => { return OnQuittingGame.GetInvocationList().Length == 0; } );
+			yield return new WaitUntil( () => { return OnQuittingGame == null || OnQuittingGame.GetInvocationList().Length == 0; } );
 		}
 
 		Destroy( loading );
