@@ -8,12 +8,16 @@ public class PlayerSettingsStorage
 {
 	public static bool ToggleBool(string key)
 	{
-		// When the key is missing, value stays false and false is stored rather than toggled to
+		// When the key is missing, it is treated as false and so toggled to
 		// true.
 		bool value;
 		if (KeyValueStorage.TryGetValue<bool>(key, out value))
 		{
 			value = !value;
+		}
+		else
+		{
+			value = true;
 		}
 
 		return (bool)KeyValueStorage.SetValue(key, (Value)value).Get();

@@ -387,6 +387,7 @@ public class SettingsTests
 		ScreenRecorderSettings settings = go.AddComponent<ScreenRecorderSettings>();
 		settings[ScreenRecorderSettings.Moment.Gacha] = false;
 		Assert.True(settings.Toggle(ScreenRecorderSettings.Moment.Gacha));
+		Assert.True(settings.Toggle(ScreenRecorderSettings.Moment.CampaignBattle));
 
 		Restart();
 		go = new GameObject("ScreenRecorder");
