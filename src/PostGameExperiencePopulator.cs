@@ -80,9 +80,9 @@ public class PostGameExperiencePopulator : MonoBehaviour
 	            // returns a default value with a null Monster when no match exists.
 	            if (monsterXP.Monster != null)
 	            {
-	                // Pre-battle info is indexed by position in the filtered list, so it must line
-	                // up with the non-helper order; helpers before a monster shift this index.
-	                MonsterLevelInfo preBattle = results.PlayerMonsterLevelInfoBeforeBattle[i];
+	                // Pre-battle info is indexed by position in the full team, so the monster's team
+	                // index is used; the filtered index would be shifted by helpers before a monster.
+	                MonsterLevelInfo preBattle = results.PlayerMonsterLevelInfoBeforeBattle[results.PlayerMonsters.IndexOf(monster)];
 
                 MonsterLevelInfo info = ExperienceHelper.GetLevelUpInfo(preBattle, monsterXP);
 
@@ -150,8 +150,8 @@ public class PostGameExperiencePopulator : MonoBehaviour
 				// if the monster was found, the pointer address parity check will pass
 				if (experience.Monster != null)
 				{
-					// the portrait at the correct index of the team
-					MonsterPortrait portrait = m_populator.PortraitHolders[i].Portrait;
+					// the portrait showing this monster (portraits hold only non-helpers)
+					MonsterPortrait portrait = m_populator.PortraitHolders.Find(x => !x.Empty && x.Portrait.Monster == monster).Portrait;
 					// level info about the monster before the battle started
 					MonsterLevelInfo preBattleLevelInfo = results.PlayerMonsterLevelInfoBeforeBattle[i];
 					// calculate for the level increases experience grants
