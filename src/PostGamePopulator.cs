@@ -44,6 +44,12 @@ public class PostGamePopulator : SceneSingleton<PostGamePopulator>
 
         m_allowSkipping = NUF.SkipPostGameAnimEnabled();
 
+        m_masterLevelUpFinished = false;
+        m_rewardsFinished = false;
+        m_monsterExperienceFinished = false;
+        m_seenShardsPopup = false;
+        m_postGameflowState = PostGameFlowState.None;
+
         // The master bar is prepared only when experience was earned; with zero the level-up step
         // relies on the updater to report finished.
         if (m_results.MasterExperience > 0)
@@ -64,6 +70,7 @@ public class PostGamePopulator : SceneSingleton<PostGamePopulator>
             m_starsAnimFinished = false;
         }
 
+        m_monstersInTeam = 0;
         List<Definitions.MonsterDefinition> team = m_results.PlayerMonsters;
         if (team != null)
         {
@@ -74,8 +81,8 @@ public class PostGamePopulator : SceneSingleton<PostGamePopulator>
                 Definitions.MonsterDefinition monster = team[i];
                 if (monster.HelperType == Definitions.HelperType.None)
                 {
-                    // This counter is never reset here, so re-enabling the same instance adds to
-                    // the previous count.
+                    // This counter is reset above on each enable, so it reflects only the
+                    // current team.
                     m_monstersInTeam++;
                 }
             }
