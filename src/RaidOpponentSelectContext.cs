@@ -145,7 +145,7 @@ public class RaidOpponentSelectContext : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Exits early when no attacker has health, which leaves the blocker shown and the entry in its
+	/// Exits early when no attacker has health, after hiding the blocker and clearing the entry's
 	/// loading state.
 	/// </summary>
 	private IEnumerator StartBattle(RaidOpponentEntry opponentEntry)
@@ -171,6 +171,8 @@ public class RaidOpponentSelectContext : MonoBehaviour
 
 		if (playerMonsters.Count == 0)
 		{
+			SceneSingleton<RequestBlockerScreen>.Instance.Hide();
+			opponentEntry.SetLoading(false);
 			yield break;
 		}
 
