@@ -126,6 +126,11 @@ public class RaidResultOverPopulator : MonoBehaviour
 			m_topRaiderContainer.SetActive(false);
 			m_yourContributionContainer.SetActive(false);
 		}
+		else
+		{
+			m_topRaiderContainer.SetActive(true);
+			m_yourContributionContainer.SetActive(true);
+		}
 
 		StartCoroutine(DisplayMonsterExperience(m_monsters, report, levelInfos));
 	}
@@ -138,9 +143,9 @@ public class RaidResultOverPopulator : MonoBehaviour
 	{
 		yield return new WaitForSeconds(m_initialDelay);
 
-		// This loops over the report count while indexing levelInfos, which only has one entry per
+		// This loops over levelInfos, which only has one entry per
 		// matched monster.
-		for (int i = 0; i < report.MonstersExperienceGained.Count; i++)
+		for (int i = 0; i < levelInfos.Count; i++)
 		{
 			MonsterPortrait portrait = m_monsterPopulator.PortraitHolders[i].Portrait;
 			StartCoroutine(portrait.PlayLevelUpAnim(levelInfos[i], report.MonstersExperienceGained[i].ExperienceGained));
