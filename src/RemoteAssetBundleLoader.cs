@@ -208,9 +208,11 @@ public class RemoteAssetBundleLoader : EmbeddedAssetBundleLoader
                                 LoadFromCache = true
                             };
 
-        // Overwrites any pending request with this one, which may be null, and that unblocks
-        // waiting loads.
-        m_downloadingRequest = request.Request;
+        // Records this request as pending; an already pending request is kept as it is.
+        if (webRequest != null)
+        {
+            m_downloadingRequest = request.Request;
+        }
 
         return request;
     }
