@@ -170,8 +170,9 @@ public class ResourceObjectPrefetcher : Singleton<ResourceObjectPrefetcher>
 				}
 			}
 
-			// This checks ActiveMap but not ActiveMap.City before reading NextCity.
+			// This checks ActiveMap and ActiveMap.City before reading NextCity.
 			if( Singleton<PlayerState>.Instance.ActiveMap != null && 
+				Singleton<PlayerState>.Instance.ActiveMap.City != null &&
 				Singleton<PlayerState>.Instance.ActiveMap.City.NextCity != null)
 			{
 				Definitions.MapAreaDefinition nextCity = Singleton<PlayerState>.Instance.ActiveMap.City.NextCity;
@@ -237,6 +238,11 @@ public class ResourceObjectPrefetcher : Singleton<ResourceObjectPrefetcher>
 	public HashSet<ResourceObjectPrefetchRequest> PrefetchMonster(MonsterManifest monster, bool ignoreInternalCount = true)
 	{
 		var ret = new HashSet<ResourceObjectPrefetchRequest>();
+
+		if( monster == null )
+		{
+			return ret;
+		}
 
 		for(int i = 0; i < monster.TierGraphics.Count; ++i )
 		{
