@@ -102,6 +102,7 @@ public class ReviveMonstersScreen : Popup, IPopupOpener
 
     public void OnReviveCancel()
     {
+        m_quickTimerWaiting = false;
         m_animator.SetTrigger("ReviveClose");
         
         if (OnReviveCancelled != null)
