@@ -53,9 +53,10 @@ public class RevivePopup : SceneSingleton<RevivePopup> {
 		string pricingAmount = "";
 		int quantity = 0;
 		MonsterBoost.GetRequiredRevivePricing((int)monster.Health.MaxHealth, ref pricingAmount, ref pricingType,ref quantity); 
-		// Both buttons are reset to CTA so a previous Loading or Inactive state does not carry
+		// Both buttons are reset (accept to CTA, cancel to Normal) so a previous Loading or Inactive state does not carry
 		// over.
 		m_healPricing.PricingButtonType = AcceptButton.ButtonState = ButtonType.CTA;
+		CancelButton.ButtonState = ButtonType.Normal;
 		m_healPricing.PriceType = pricingType;
 		m_healPricing.PriceQuantity = quantity;
 
