@@ -23,6 +23,10 @@ public class SceneStateBehaviour : StateBehaviour, IEnterable
 	/// 0.
 	/// </summary>
 	protected int m_referenceCount;
+	/// <summary>
+	/// True when the scene was already the active scene at the first Load, so it is never unloaded.
+	/// </summary>
+	private bool m_isMainScene;
 
 	private void OnEnable()
 	{
@@ -30,12 +34,17 @@ public class SceneStateBehaviour : StateBehaviour, IEnterable
 		// again after loading.
 		m_scene = SceneManager.GetSceneByName(m_sceneName);
 		m_referenceCount = 0;
+		m_isMainScene = false;
 	}
 
 	public virtual IEnumerator Load()
 	{
 		// Counted even when nothing is loaded, so every Load must be matched by one Unload.
 		m_referenceCount++;
+		if (m_referenceCount == 1)
+		{
+			m_isMainScene = m_scene == SceneManager.GetActiveScene();
+		}
 
 		// The active scene is never loaded again.
 		if (m_scene == SceneManager.GetActiveScene())
@@ -63,7 +72,7 @@ public class SceneStateBehaviour : StateBehaviour, IEnterable
 		// again, so the scene stays loaded.
 		m_referenceCount--;
 
-		if (m_scene.isLoaded && m_referenceCount == 0)
+		if (!m_isMainScene && m_scene.isLoaded && m_referenceCount == 0)
 		{
 			// Unloads by build index, so the scene must be in the build settings.
 			yield return	SceneManager.UnloadScene(m_scene.buildIndex);
