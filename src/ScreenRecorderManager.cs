@@ -16,6 +16,7 @@ public class ScreenRecorderManager
 	private ScreenRecorderSettings.Moment? m_currentRecording;
 	private bool m_previewAvailable;
 	private bool m_previewVisible;
+	private Coroutine m_previewCoroutine;
 
 	public ScreenRecorderManager( MelriLor.Social.ScreenRecorder recorder, ScreenRecorderSettings settings )
 	{
@@ -70,7 +71,7 @@ public class ScreenRecorderManager
     public void ShowPreviewWhenAvailable( ScreenRecorderSettings.Moment moment, bool autoDiscardPreview )
     {
         Log.Debug( "ShowPreviewWhenAvailable" );
-        Recorder.StartCoroutine( ShowPreviewWhenAvailableCoroutine( moment, autoDiscardPreview ) );
+        m_previewCoroutine = Recorder.StartCoroutine( ShowPreviewWhenAvailableCoroutine( moment, autoDiscardPreview ) );
     }
 
 	private IEnumerator ShowPreviewWhenAvailableCoroutine( ScreenRecorderSettings.Moment moment, bool autoDiscardPreview )
@@ -116,11 +117,11 @@ public class ScreenRecorderManager
 	{
 		m_previewAvailable = available;
 
-		if( !available )
+		if( !available && m_previewCoroutine != null )
 		{
-			// Stopping by name only works on coroutines started by name; this one is started with
-			// an IEnumerator.
-			Recorder.StopCoroutine( "ShowPreviewWhenAvailableCoroutine" );
+			// Stop the waiting preview coroutine through the handle returned when it was started.
+			Recorder.StopCoroutine( m_previewCoroutine );
+			m_previewCoroutine = null;
 		}
 	}
 
