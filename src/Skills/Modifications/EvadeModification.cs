@@ -19,10 +19,9 @@ namespace Skills.Modifications
             {
                 result = .5f;
             }
-            // Because m_value accumulates, a repeat cast adds the whole running total to Evading
-            // again, while Remove subtracts the total only once.
+            // m_value accumulates each cast's share, so Remove subtracts the whole total once.
             m_value += result;
-            m_target.CombatBehaviours.Evading += m_value;
+            m_target.CombatBehaviours.Evading += result;
             MM.Log.DebugGreen("Skill: Evade: {0} = {1}", m_target.Definition.LocalizedName, m_target.CombatBehaviours.Evading);
             m_target.Evade(true);
             SkillBehaviourNotifier.Instance.InvokeCastingEvade(m_behaviour.CastingMonster, m_target);
