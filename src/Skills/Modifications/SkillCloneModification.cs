@@ -62,7 +62,7 @@ namespace Skills.Modifications
         /// </summary>
         protected override void Remove() 
         {
-            if (m_caster.Health.Alive)
+            if (m_caster == null || m_caster.Health.Alive)
             {
                 return;
             }
