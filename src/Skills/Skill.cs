@@ -39,7 +39,7 @@ namespace Skills
 		{
 			get
 			{
-				return CastingMonster.Health.Dead ? true : false;
+				return CastingMonster.Health.Dead ? false : true;
 			}
 		}
 
