@@ -26,6 +26,11 @@ public class SliderAnimator : MonoBehaviour
             m_currentValue = m_slider.value;
     }
 
+    private void OnDisable()
+    {
+        m_context = null;
+    }
+
     /// <summary>
     /// force jumps straight to the value. Otherwise only one coroutine runs at a time, and it reads
     /// m_targetValue every frame, so later targets are picked up mid-run.
