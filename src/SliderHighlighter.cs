@@ -30,6 +30,11 @@ public class SliderHighlighter : MonoBehaviour
             m_currentValue = m_slider.value;
     }
 
+    private void OnDisable()
+    {
+        m_context = null;
+    }
+
     public void Value(float value, bool force = false)
     {
         m_targetValue = value;
