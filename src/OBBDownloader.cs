@@ -29,10 +29,17 @@ public class OBBDownloader : MonoBehaviour
             PermissionsManager permissionManager = MelriLor.Core.Singleton<PermissionsManager>.Instance;
             if (!permissionManager.IsPermissionAllowed(PermissionsManager.Permission.ReadExternalStorage))
             {
-                // If no rationale is offered for a permission that is not granted, the code treats
-                // it as already refused and goes straight to the settings loop.
+                // No rationale is offered before the first request either, so the system prompt is
+                // tried once first; a refusal that still offers no rationale goes to the settings loop.
                 bool denied = !permissionManager.ShouldShowRequestPermissionRationale(PermissionsManager.Permission.ReadExternalStorage);
-                if (!denied)
+                if (denied)
+                {
+                    bool firstResponse = false;
+                    permissionManager.RequestPermissions((bool b) => { denied = !b; firstResponse = true; }, PermissionsManager.Permission.ReadExternalStorage);
+                    yield return new WaitUntil(() => { return firstResponse; });
+                    denied = denied && !permissionManager.ShouldShowRequestPermissionRationale(PermissionsManager.Permission.ReadExternalStorage);
+                }
+                if (!denied && !permissionManager.IsPermissionAllowed(PermissionsManager.Permission.ReadExternalStorage))
                 {
                     bool userResponeded = false;
                     // Repeats explain-then-ask for as long as the user refuses but Android still

@@ -208,9 +208,25 @@ public class SocialShareManager : Singleton<SocialShareManager>
         PermissionsManager permissionManager = Singleton<PermissionsManager>.Instance;
         if (!permissionManager.IsPermissionAllowed(PermissionsManager.Permission.WriteExternalStorage))
         {
-            // When no rationale should be shown, the request is treated as permanently denied and
-            // only Settings can grant it.
+            // When no rationale should be shown, the system prompt is tried once first; if it is still
+            // refused without a rationale, the request is treated as permanently denied and only
+            // Settings can grant it.
             var denied = !permissionManager.ShouldShowRequestPermissionRationale(PermissionsManager.Permission.WriteExternalStorage);
+
+            if (denied)
+            {
+                bool firstResponse = false;
+                permissionManager.RequestPermissions((bool b) => { denied = !b; firstResponse = true; }, PermissionsManager.Permission.WriteExternalStorage);
+                yield return new WaitUntil(() => { return firstResponse; });
+
+                if (!denied)
+                {
+                    m_androidPermissionGiven = true;
+                    yield break;
+                }
+
+                denied = !permissionManager.ShouldShowRequestPermissionRationale(PermissionsManager.Permission.WriteExternalStorage);
+            }
 
             if (!denied)
             {
