@@ -104,11 +104,11 @@ public class TestDirector : SceneSingleton<TestDirector>
 			return 1;
 		}
 		int prime = 1;
-		for( int n = 2; n < id / 2; n++ )
+		for( long n = 2; n < id / 2 && n <= id / n; n++ )
 		{
 			if( id % n == 0 )
 			{
-				prime = n;
+				prime = ( int )n;
 				break;
 			}
 		}
