@@ -18,14 +18,23 @@ public class TextValueUpdater : MonoBehaviour
     private Coroutine m_context;
 
     /// <summary>
-    /// A Value call made while inactive only stored the target, and this starts the animation once
-    /// the object wakes.
+    /// A Value call made while inactive only stored the target, and this starts the animation
+    /// whenever the object is enabled.
     /// </summary>
-    private void Awake()
+    private void OnEnable()
     {
         if(m_targetValue != m_currentValue)
         {
             Value(m_targetValue);
+        }
+    }
+
+    private void OnDisable()
+    {
+        if (m_context != null)
+        {
+            StopCoroutine(m_context);
+            m_context = null;
         }
     }
 
