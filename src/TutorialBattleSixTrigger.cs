@@ -32,7 +32,7 @@ public class TutorialBattleSixTrigger : MonoBehaviour
       TutorialManager.ExecuteStep(m_stepHamburgerToSummon, m_ownerHamburgerToSummon);
     }
 
-    if (NUF.SeventhBattle() && NUF.FirstEvolutionReady())
+    if (NUF.SeventhBattle() && NUF.FirstEvolutionReady() && !m_stepHamburgerToEvolve.Executed)
     {
       TutorialManager.ExecuteStep(m_stepHamburgerToEvolve, m_ownerHamburgerToEvolve);
     }
