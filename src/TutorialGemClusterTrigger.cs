@@ -74,7 +74,7 @@ public class TutorialGemClusterTrigger : MonoBehaviour
       else if (state == BoardInput.State.None)
       {
         // Releasing before the delay cancels the match. Matching turns back on in OnPointerUp.
-        if (m_pointerIsDown)
+        if (m_pointerIsDown && m_waitingHold)
         {
           SceneSingleton<Board>.Instance.Matching.enabled = false;
           if (m_coroutine != null)
