@@ -144,7 +144,10 @@ public class TutorialManager : Singleton<TutorialManager>
         }
       }
     }
-    // If no card matches, chosenCard is null here and the dereference throws.
-    SceneSingleton<TutorialView>.Instance.Show(chosenCard.TutorialEntireCard, step);
+    // If no card matches, chosenCard is null here and nothing is shown.
+    if (chosenCard != null)
+    {
+      SceneSingleton<TutorialView>.Instance.Show(chosenCard.TutorialEntireCard, step);
+    }
   }
 }
