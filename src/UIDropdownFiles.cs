@@ -14,12 +14,14 @@ public class UIDropdownFiles<T> where T : ScriptableObject
     string m_id;
     List<string> m_list;
     List<T> m_assets;
+    int m_offset;
 
     public void Init(string id, Dropdown dropdown, List<T> assets, string firstOption = "Select")
     {
         Dropdown = dropdown;
         m_id = id;
-        m_assets = assets;
+        m_assets = assets.FindAll(a => (ScriptableObject)a);
+        m_offset = string.IsNullOrEmpty(firstOption) ? 0 : 1;
 
         m_list = new List<string>();
         Dropdown.ClearOptions();
@@ -32,7 +34,7 @@ public class UIDropdownFiles<T> where T : ScriptableObject
         {
             ScriptableObject b = (ScriptableObject)item;
 
-            // Null assets are skipped, which shifts later names relative to their asset index.
+            // Null assets were already left out of m_assets, so names stay aligned with their asset index.
             if (b)
             {
                 m_list.Add(b.name);
@@ -49,7 +51,7 @@ public class UIDropdownFiles<T> where T : ScriptableObject
     }
 
     /// <summary>
-    /// Index 0 is the placeholder and is never selected this way; unknown names leave the selection
+    /// The placeholder, if any, is never selected this way; unknown names leave the selection
     /// as it is.
     /// </summary>
     public void SetSelection(string assetName)
@@ -57,7 +59,7 @@ public class UIDropdownFiles<T> where T : ScriptableObject
         if (!string.IsNullOrEmpty(assetName))
         {
             int index = m_list.IndexOf(assetName);
-            if (index > 0)
+            if (index >= m_offset)
             {
                 Dropdown.value = index;
             }
@@ -66,7 +68,7 @@ public class UIDropdownFiles<T> where T : ScriptableObject
 
     public bool IsValid()
     {
-        return Dropdown.value > 0;
+        return Dropdown.value >= m_offset;
     }
 
     public string GetSelectedText()
@@ -75,12 +77,11 @@ public class UIDropdownFiles<T> where T : ScriptableObject
     }
 
     /// <summary>
-    /// Subtracts one for the placeholder, so it assumes a first option was given and no asset was
-    /// null.
+    /// Subtracts one for the placeholder when a first option was given; null assets are not listed.
     /// </summary>
     public T GetSelectedAsset()
     {
-        return m_assets[Dropdown.value - 1];
+        return m_assets[Dropdown.value - m_offset];
     }
 
     public void SaveLastSelection()
@@ -90,7 +91,7 @@ public class UIDropdownFiles<T> where T : ScriptableObject
 
     void OnValueChanged(int index)
     {
-        if (index > 0)
+        if (index >= m_offset)
         {
             OnChanged(GetSelectedAsset());
         }
