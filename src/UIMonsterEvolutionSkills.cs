@@ -36,8 +36,9 @@ public class UIMonsterEvolutionSkills : MonoBehaviour {
 			PassiveSkillDefinition passiveSkillDefinition = monstersDatabase.GetPassiveSkill(monsterSkillDefinition.Skill);
 			SkillName.text = Singleton<Localization>.Instance.Translate(passiveSkillDefinition.LocalizationId);
 			SkillDesc.text = Singleton<Localization>.Instance.Translate(string.Format("{0}_DESC", passiveSkillDefinition.LocalizationId));
-			// The passive icon is looked up but not assigned, so Icon keeps its previous resource.
+			// The passive icon is looked up and assigned to Icon.
 			SpriteResource iconSkillResource = Singleton<MonsterFactory>.Instance.Icons.TryGetIconSkills(passiveSkillDefinition);
+			Icon.Resource = iconSkillResource;
 		}
 		else if (monsterSkillDefinition.SkillType == "BOARD") {
 			BoardSkillDefinition boardSkillDefinition = monstersDatabase.GetBoardSkill(monsterSkillDefinition.Skill);
