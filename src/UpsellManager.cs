@@ -201,10 +201,10 @@ public class UpsellManager : SceneSingleton<UpsellManager>
     {
         int interval = m_purchased ? m_purchasedUpsellInterval : m_upsellInterval;
         // System-initiated shows happen every interval counts, e.g. interval 5 shows at counter 0,
-        // 5, 10. With no product only the first show is allowed. An interval of 0 would divide by
-        // zero.
+        // 5, 10. With no product only the first show is allowed. An interval of 0 allows no
+        // system-initiated show.
         return
-            (!systemInitiated || m_upsellCounter % interval == 0) &&
+            (!systemInitiated || (interval != 0 && m_upsellCounter % interval == 0)) &&
             (m_product != null || m_upsellCounter == 0);
     }
 
