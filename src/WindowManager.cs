@@ -45,6 +45,9 @@ public class WindowManager : SceneSingleton<WindowManager>
     private int m_topLayer = s_topLayer;
     private int m_popupLayer = s_popupLayer;
 
+    // Authored sorting order of each child canvas, recorded the first time it is layered
+    private Dictionary<UnityEngine.Object, int> m_childOffsets = new Dictionary<UnityEngine.Object, int>();
+
 
     public Camera Camera
     {
@@ -222,19 +225,19 @@ public class WindowManager : SceneSingleton<WindowManager>
                     {
                         // Hides without focus processing; focus is handled once for the new window
                         // at the end of ShowWindow.
-                        m_stack.ForEach(w => Hide(w, false));
+                        new List<Window>(m_stack).ForEach(w => Hide(w, false));
                     }
                     break;
 
                 case Window.Mode.Overlay:
                     {
-                        m_overlayStack.ForEach(w => Hide(w, false));
+                        new List<Window>(m_overlayStack).ForEach(w => Hide(w, false));
                     }
                     break;
 
                 case Window.Mode.Top:
                     {
-                        m_topStack.ForEach(w => Hide(w, false));
+                        new List<Window>(m_topStack).ForEach(w => Hide(w, false));
                     }
                     break;
             };
@@ -556,10 +559,12 @@ public class WindowManager : SceneSingleton<WindowManager>
             for (int i=0; i < window.CanvasChildren.Length; i++)
             {
                 window.CanvasChildren[i].sortingLayerName = "UI";
-                // Child canvases keep their authored order as an offset from the parent; adding to
-                // the existing value means a window shown again accumulates the offset. Layer
-                // stays 0 if the window was already stacked.
-                window.CanvasChildren[i].sortingOrder += layer;
+                // Child canvases keep their authored order as an offset from the parent. Layer
+                // stays 0 if the window was already stacked, and the order is then left as is.
+                if (layer != 0)
+                {
+                    window.CanvasChildren[i].sortingOrder = GetChildOffset(window.CanvasChildren[i], window.CanvasChildren[i].sortingOrder) + layer;
+                }
             }
         }
     }
@@ -583,13 +588,28 @@ public class WindowManager : SceneSingleton<WindowManager>
             for (int i=0; i < window.CanvasChildren.Length; i++)
             {
                 window.CanvasChildren[i].sortingLayerName = "UI";
-                window.CanvasChildren[i].sortingOrder += layer;
+                window.CanvasChildren[i].sortingOrder = GetChildOffset(window.CanvasChildren[i], window.CanvasChildren[i].sortingOrder) + layer;
             }
         }
 
         // Added on every call, even if the popup is already open, so repeated shows push it more
         // than once.
         m_popupStack.Add(window);
+    }
+
+
+    /// <summary>
+    /// Get the authored sorting order of a child canvas, recording it on first use.
+    /// </summary>
+    private int GetChildOffset(UnityEngine.Object child, int current)
+    {
+        int offset;
+        if (!m_childOffsets.TryGetValue(child, out offset))
+        {
+            offset = current;
+            m_childOffsets.Add(child, offset);
+        }
+        return offset;
     }
 
 
