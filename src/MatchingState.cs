@@ -245,11 +245,11 @@ public class MatchingState : MonoBehaviour
 	}
 	private IEnumerator ChargeMonsterActiveSkill(MatchingState.State state)
 	{
-		using (List<Monster>.Enumerator enumerator = SceneSingleton<Battle>.Instance.PlayerMonsters.GetEnumerator())
+		using (List<Monster>.Enumerator playerMonsterEnumerator = SceneSingleton<Battle>.Instance.PlayerMonsters.GetEnumerator())
 		{
-			while (enumerator.MoveNext())
+			while (playerMonsterEnumerator.MoveNext())
 			{
-				Monster monster = enumerator.Current;
+				Monster monster = playerMonsterEnumerator.Current;
 				if (monster.Health.Alive)
 				{
 					monster.ActivatedSkills.Charge(state.Matches);
@@ -350,9 +350,9 @@ public class MatchingState : MonoBehaviour
 	}
 	private static int GetSquaredGemDistance(GemDescriptor g, int sourceCol, int sourceRow)
 	{
-		int num = sourceRow - g.Row;
-		int num2 = sourceCol - g.Column;
-		return num * num + num2 * num2;
+		int rowDelta = sourceRow - g.Row;
+		int columnDelta = sourceCol - g.Column;
+		return rowDelta * rowDelta + columnDelta * columnDelta;
 	}
 	/// <summary>
 	/// Every non-null matched gem counts as 1 damage, so 5 gems give 5.
@@ -363,16 +363,16 @@ public class MatchingState : MonoBehaviour
 		{
 			return 0f;
 		}
-		float num = 0f;
-		foreach (Gem current in matches)
+		float damage = 0f;
+		foreach (Gem gem in matches)
 		{
-			if (current != null)
+			if (gem != null)
 			{
-				float num2 = 1f;
-				num += num2;
+				float gemDamage = 1f;
+				damage += gemDamage;
 			}
 		}
-		return num;
+		return damage;
 	}
 	private void OnBoardGemInputUpdated(BoardInput.State state, Gem gem)
 	{

@@ -13,13 +13,13 @@ public class MinionDetailsPopulator : MonoBehaviour
 
 	private void OnEnable()
 	{
-		int num = 0;
+		int portraitsUsed = 0;
 		List<BattleWave> waves = Singleton<BattleContext>.Instance.Waves;
 		// Portrait screens use four grid constraints, landscape ones two.
-		bool flag = Screen.width < Screen.height;
+		bool isPortrait = Screen.width < Screen.height;
 		if ((bool)m_GridLayoutGroup)
 		{
-			m_GridLayoutGroup.constraintCount = (flag ? 4 : 2);
+			m_GridLayoutGroup.constraintCount = (isPortrait ? 4 : 2);
 		}
 		// All portraits are hidden first so ones left over from a previous battle do not show.
 		MinionPortraits.ForEach(delegate(GameObjectResourceLoader res)
@@ -35,11 +35,11 @@ public class MinionDetailsPopulator : MonoBehaviour
 				MonsterManifest.MonsterGraphics graphics = monsterDefinition.Payload.GetGraphics(monsterDefinition);
 				// Bosses and monsters with no portrait are skipped; once every portrait holder is
 				// used, the rest of the minions are left out.
-				if (num < MinionPortraits.Count && !monsterDefinition.BossMonster && (bool)graphics.AvatarPortrait)
+				if (portraitsUsed < MinionPortraits.Count && !monsterDefinition.BossMonster && (bool)graphics.AvatarPortrait)
 				{
-					MinionPortraits[num].Resource = graphics.AvatarPortrait;
-					MinionPortraits[num].gameObject.SetActive(true);
-					num++;
+					MinionPortraits[portraitsUsed].Resource = graphics.AvatarPortrait;
+					MinionPortraits[portraitsUsed].gameObject.SetActive(true);
+					portraitsUsed++;
 				}
 			}
 		}

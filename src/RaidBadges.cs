@@ -40,8 +40,8 @@ public static class RaidBadges
             return false;
         }
         bool inBattle = Singleton<PlayerState>.Instance.Alliance.InBattle;
-        bool flag = Singleton<PlayerState>.Instance.Alliance.RaidUserAttackContext.Phase == RaidBattlePhase.PickTeam;
-        return inBattle && flag;
+        bool isPickingTeam = Singleton<PlayerState>.Instance.Alliance.RaidUserAttackContext.Phase == RaidBattlePhase.PickTeam;
+        return inBattle && isPickingTeam;
     }
 
     /// <summary>
@@ -74,22 +74,22 @@ public static class RaidBadges
         AllianceLab lab = Singleton<PlayerState>.Instance.Alliance.Lab;
         AllianceAttackCosts costs = allianceInitiateCosts;
         bool blue;
-        int? num = costs.BlueKeyCost;
+        int? blueKeyCost = costs.BlueKeyCost;
         // A missing cost for a faction means that faction cannot be used to start a raid; the
         // alliance's own faction is always excluded.
-        if (num != null)
+        if (blueKeyCost != null)
         {
-            blue = (lab.FactionKeysBlue >= num.GetValueOrDefault() && factionType != FactionType.Blue);
+            blue = (lab.FactionKeysBlue >= blueKeyCost.GetValueOrDefault() && factionType != FactionType.Blue);
         }
         else
         {
             blue = false;
         }
-        int? num2 = costs.GreenKeyCost;
+        int? greenKeyCost = costs.GreenKeyCost;
         bool green;
-        if (num2 != null)
+        if (greenKeyCost != null)
         {
-            green = (lab.FactionKeysGreen >= num2.GetValueOrDefault() && factionType != FactionType.Green);
+            green = (lab.FactionKeysGreen >= greenKeyCost.GetValueOrDefault() && factionType != FactionType.Green);
         }
         else
         {
@@ -97,31 +97,31 @@ public static class RaidBadges
         }
         // The purple cost is paid from the Dark key count and the yellow cost from the Light key
         // count.
-        int? num3 = costs.PrupleKeyCost;
+        int? purpleKeyCost = costs.PrupleKeyCost;
         bool purple;
-        if (num3 != null)
+        if (purpleKeyCost != null)
         {
-            purple = (lab.FactionKeysDark >= num3.GetValueOrDefault() && factionType != FactionType.Dark);
+            purple = (lab.FactionKeysDark >= purpleKeyCost.GetValueOrDefault() && factionType != FactionType.Dark);
         }
         else
         {
             purple = false;
         }
-        int? num4 = costs.RedKeyCost;
+        int? redKeyCost = costs.RedKeyCost;
         bool red;
-        if (num4 != null)
+        if (redKeyCost != null)
         {
-            red = (lab.FactionKeysRed >= num4.GetValueOrDefault() && factionType != FactionType.Red);
+            red = (lab.FactionKeysRed >= redKeyCost.GetValueOrDefault() && factionType != FactionType.Red);
         }
         else
         {
             red = false;
         }
-        int? num5 = costs.YellowKeyCost;
+        int? yellowKeyCost = costs.YellowKeyCost;
         bool yellow;
-        if (num5 != null)
+        if (yellowKeyCost != null)
         {
-            yellow = (lab.FactionKeysLight >= num5.GetValueOrDefault() && factionType != FactionType.Light);
+            yellow = (lab.FactionKeysLight >= yellowKeyCost.GetValueOrDefault() && factionType != FactionType.Light);
         }
         else
         {
@@ -141,11 +141,11 @@ public static class RaidBadges
         {
             return false;
         }
-        using (List<MonsterDefinition>.Enumerator enumerator = Singleton<PlayerState>.Instance.Monsters.GetEnumerator())
+        using (List<MonsterDefinition>.Enumerator monsterEnumerator = Singleton<PlayerState>.Instance.Monsters.GetEnumerator())
         {
-            while (enumerator.MoveNext())
+            while (monsterEnumerator.MoveNext())
             {
-                MonsterDefinition monsterDefinition = enumerator.Current;
+                MonsterDefinition monsterDefinition = monsterEnumerator.Current;
                 if (monsterDefinition.IsRaidDefender)
                 {
                     return false;
@@ -217,8 +217,8 @@ public static class RaidBadges
     /// </summary>
     public static bool PerkIsNew(string perkID)
     {
-        string str = perkID;
-        object userStateData = PrivateUserState.GetUserStateData(str);
+        string userStateKey = perkID;
+        object userStateData = PrivateUserState.GetUserStateData(userStateKey);
 
         return userStateData == null || Convert.ToBoolean(userStateData);
     }
@@ -227,11 +227,11 @@ public static class RaidBadges
     {
         // Only an unseen perk is stored and announced, so repeat calls neither write local data
         // nor raise PerkWasSeen again.
-        bool flag = PerkIsNew(perkID);
-        if (flag)
+        bool isNew = PerkIsNew(perkID);
+        if (isNew)
         {
-            string str = perkID;
-            PrivateUserState.SetUserStateData(str, false);
+            string userStateKey = perkID;
+            PrivateUserState.SetUserStateData(userStateKey, false);
             PrivateUserState.StoreLocalDataLocally();
             PerkWasSeen();
         }

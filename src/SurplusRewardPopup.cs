@@ -118,12 +118,12 @@ public class SurplusRewardPopup : Window, IShowable
 	/// </summary>
 	private void UpdatePrice()
 	{
-		bool flag = m_nextFreeTimer.Finished;
-		m_gachaPricing.gameObject.SetActive(flag);
-		m_gachaPricing.PriceQuantity = (flag ? 0 : 1);
+		bool free = m_nextFreeTimer.Finished;
+		m_gachaPricing.gameObject.SetActive(free);
+		m_gachaPricing.PriceQuantity = (free ? 0 : 1);
 		m_buttonText.Parameters = new object[1]
 		{
-			flag ? 1 : m_gachaPricing.CanAffordCount
+			free ? 1 : m_gachaPricing.CanAffordCount
 		};
 		m_buttonText.OnLocalize();
 	}

@@ -84,10 +84,10 @@ public class TestDirector : SceneSingleton<TestDirector>
 
 	public void SubmitFenbelioID( string id )
 	{
-		long num;
-		if( Int64.TryParse( id, out num ) && num > 1 )
+		long parsedID;
+		if( Int64.TryParse( id, out parsedID ) && parsedID > 1 )
 		{
-			this.FenbelioID = num;
+			this.FenbelioID = parsedID;
 			this.MyPrimeNumber = getPrimeNumber( this.FenbelioID );
 		}
 

@@ -36,14 +36,14 @@ public class UIWeeklyRewardItem : MonoBehaviour
 	public void Populate(RewardsManifest.Reward reward, int battleCount, bool qualified)
     {
 		m_rewardTitle.text = Localization.Instance.TranslateWithParameter("WEEKLY_FINISH_BATTLES", battleCount);
-		string str = Localization.Instance.Translate(reward.Name);
+		string rewardName = Localization.Instance.Translate(reward.Name);
 
 		if (reward.Currency == RewardsManifest.CurrencyType.Artefact)
 		{
 			// Clearing the other loader keeps a reused item from showing both icons.
 			m_icon.Resource = null;
 			m_artefactIcon.Resource = GameManifest.Instance.Artefacts.GetResourceByIdentifier(reward.Name);
-			str = Localization.Instance.TranslateWithParameter("WEEKLY_FINISH_REWARD", str);
+			rewardName = Localization.Instance.TranslateWithParameter("WEEKLY_FINISH_REWARD", rewardName);
 
 			var artefact = MonstersDatabase.Instance.GetArtefact(reward.Name);
 			
@@ -58,11 +58,11 @@ public class UIWeeklyRewardItem : MonoBehaviour
 			// The builder is shared, so its contents are taken with ToString straight away, before
 			// anything else can use it.
 			StringBuilder sb = LocalizationUtils.SharedStringBuilder;
-			sb.AppendFormat("{0} x {1}", reward.Value, str);
-			str = Localization.Instance.TranslateWithParameter("WEEKLY_FINISH_REWARD", sb.ToString());
+			sb.AppendFormat("{0} x {1}", reward.Value, rewardName);
+			rewardName = Localization.Instance.TranslateWithParameter("WEEKLY_FINISH_REWARD", sb.ToString());
 		}
 
-		m_rewardName.text = str;
+		m_rewardName.text = rewardName;
 
 		// The tick marks rewards the player has already qualified for.
 		m_rewardTick.SetActive(qualified);
