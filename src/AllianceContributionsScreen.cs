@@ -94,10 +94,10 @@ public class AllianceContributionsScreen : MonoBehaviour
 	/// </summary>
 	private void OnEnable()
 	{
-		PricingDatabase instance = PricingDatabase.Instance;
-		m_creditsPrice = instance.GetDefinition("alliance_contribution_credits");
-		m_arcPrice = instance.GetDefinition("alliance_contribution_arc");
-		m_obsidianPrice = instance.GetDefinition("alliance_contribution_obsidian");
+		PricingDatabase pricingDatabase = PricingDatabase.Instance;
+		m_creditsPrice = pricingDatabase.GetDefinition("alliance_contribution_credits");
+		m_arcPrice = pricingDatabase.GetDefinition("alliance_contribution_arc");
+		m_obsidianPrice = pricingDatabase.GetDefinition("alliance_contribution_obsidian");
 		// Started by name so that OnDisable can stop it by the same string.
 		StartCoroutine("WaitForTimer");
 	}
@@ -155,12 +155,12 @@ public class AllianceContributionsScreen : MonoBehaviour
 			}
 			else
 			{
-				string arg = LocalizationUtils.FormatThousandSeperator(allianceXP);
-				string arg2 = LocalizationUtils.FormatThousandSeperator(xp);
+				string allianceXPText = LocalizationUtils.FormatThousandSeperator(allianceXP);
+				string levelXPText = LocalizationUtils.FormatThousandSeperator(xp);
 				// The shared builder is reused, not cleared here; this relies on the getter
 				// returning it empty.
 				StringBuilder sharedStringBuilder = LocalizationUtils.SharedStringBuilder;
-				sharedStringBuilder.AppendFormat("{0} / {1}<size=10>XP</size>", arg, arg2);
+				sharedStringBuilder.AppendFormat("{0} / {1}<size=10>XP</size>", allianceXPText, levelXPText);
 				m_allianceExperience.text = sharedStringBuilder.ToString();
 			}
 			m_allianceExpBar.value = (float)allianceXP / (float)xp;
@@ -194,23 +194,23 @@ public class AllianceContributionsScreen : MonoBehaviour
 		m_creditsTimer.gameObject.SetActive(!m_creditsTimer.Finished);
 		// Missing costs and values count as 0, which hides the matching button through
 		// UpdateButton.
-		int num = costs.SoftCurrencyCost.GetValueOrDefault();
-		int num2 = costs.AllianceCurrencyCost.GetValueOrDefault();
-		int num3 = costs.PremiumCurrencyCost.GetValueOrDefault();
-		int num4 = costs.PremiumCurrencyValue.GetValueOrDefault();
-		int num5 = costs.SoftCurrencyValue.GetValueOrDefault();
-		int num6 = costs.AllianceCurrencyValue.GetValueOrDefault();
-		m_creditsPrice.SoftCurrency = num;
-		m_arcPrice.AllianceCurrency = num2;
-		m_obsidianPrice.PremiumCurrency = num3;
+		int softCurrencyCost = costs.SoftCurrencyCost.GetValueOrDefault();
+		int allianceCurrencyCost = costs.AllianceCurrencyCost.GetValueOrDefault();
+		int premiumCurrencyCost = costs.PremiumCurrencyCost.GetValueOrDefault();
+		int premiumCurrencyValue = costs.PremiumCurrencyValue.GetValueOrDefault();
+		int softCurrencyValue = costs.SoftCurrencyValue.GetValueOrDefault();
+		int allianceCurrencyValue = costs.AllianceCurrencyValue.GetValueOrDefault();
+		m_creditsPrice.SoftCurrency = softCurrencyCost;
+		m_arcPrice.AllianceCurrency = allianceCurrencyCost;
+		m_obsidianPrice.PremiumCurrency = premiumCurrencyCost;
 		// XP shown on each button is the rate times the donated value; for example a rate of 0.5
 		// and a value of 2000 show "give 1000".
-		float currency = rewards.SoftXPRate * (float)num5;
-		float currency2 = rewards.AllianceXPRate * (float)num6;
-		float currency3 = rewards.PremiumXPRate * (float)num4;
-		UpdateButton(currency, m_creditsButton, m_creditsButtonText);
-		UpdateButton(currency2, m_arcButton, m_arcButtonText);
-		UpdateButton(currency3, m_obsidianButton, m_obsidianButtonText);
+		float softCurrencyXP = rewards.SoftXPRate * (float)softCurrencyValue;
+		float allianceCurrencyXP = rewards.AllianceXPRate * (float)allianceCurrencyValue;
+		float premiumCurrencyXP = rewards.PremiumXPRate * (float)premiumCurrencyValue;
+		UpdateButton(softCurrencyXP, m_creditsButton, m_creditsButtonText);
+		UpdateButton(allianceCurrencyXP, m_arcButton, m_arcButtonText);
+		UpdateButton(premiumCurrencyXP, m_obsidianButton, m_obsidianButtonText);
 	}
 
 	private void UpdateNextPerk()
@@ -233,8 +233,8 @@ public class AllianceContributionsScreen : MonoBehaviour
 		button.gameObject.SetActive(value: true);
 		button.RefreshPricing();
 		// The XP is truncated to a whole number before formatting; for example 999.9 shows as 999.
-		string arg = LocalizationUtils.FormatThousandSeperator((long)currency);
-		text.SetText("SYN_GIVE", arg);
+		string xpText = LocalizationUtils.FormatThousandSeperator((long)currency);
+		text.SetText("SYN_GIVE", xpText);
 	}
 
 	public void OnCreditsClicked()
@@ -255,8 +255,8 @@ public class AllianceContributionsScreen : MonoBehaviour
 	{
 		if (m_obsidianButton.RequiresPremiumCurrency && !m_obsidianButton.CanAfford)
 		{
-			StoreScreenContext arg = new StoreScreenContext(TrackingPreviousScreen.PreviousActionEnum.OutOfResource);
-			Singleton<WindowFlow>.Instance.Trigger("Store", arg);
+			StoreScreenContext storeContext = new StoreScreenContext(TrackingPreviousScreen.PreviousActionEnum.OutOfResource);
+			Singleton<WindowFlow>.Instance.Trigger("Store", storeContext);
 		}
 		else
 		{

@@ -75,13 +75,13 @@ public class AnimTweenTarget : MonoBehaviour
     public void SetTransformToEnd(Transform target, Transform baseTransform = null)
     {
         m_baseTransform = baseTransform;
-        Vector3 vector;
-        Quaternion quaternion;
-        Vector3 vector2;
-        GetEndTransform(target, out vector, out quaternion, out vector2);
-        target.position = vector;
-        target.rotation = quaternion;
-        target.localScale = vector2;
+        Vector3 endPosition;
+        Quaternion endRotation;
+        Vector3 endScale;
+        GetEndTransform(target, out endPosition, out endRotation, out endScale);
+        target.position = endPosition;
+        target.rotation = endRotation;
+        target.localScale = endScale;
     }
 
     public IEnumerator DoTween(Transform target, Transform baseTransform = null)

@@ -117,8 +117,8 @@ public class AudioManager : MelriLor.Core.Singleton<AudioManager>
 		{
 			// Only silences for now and never changes the stored setting; music turned off in
 			// settings stays silent even with value false.
-			bool flag = value || !MusicEnabled;
-			MasterMixer.SetFloat(s_MusicVolumeKey, flag == true ? DB_ZERO : this.LinearToDecibel(this.MusicLevel));
+			bool silenced = value || !MusicEnabled;
+			MasterMixer.SetFloat(s_MusicVolumeKey, silenced == true ? DB_ZERO : this.LinearToDecibel(this.MusicLevel));
 		}
 	}
 
