@@ -55,13 +55,13 @@ public class GemFactory : SceneSingleton<GemFactory>
 		gameObject.transform.SetParent(this.GemPerant.transform, false);
 		gameObject.transform.position = position;
 		gameObject.transform.rotation = rotation;
-		Gem componentInChildren = gameObject.GetComponentInChildren<Gem>();
-		componentInChildren.Column = col;
-		componentInChildren.Row = row;
-		componentInChildren.Element = element;
-		componentInChildren.Prefab = gemDefinition.Graphics;
+		Gem gem = gameObject.GetComponentInChildren<Gem>();
+		gem.Column = col;
+		gem.Row = row;
+		gem.Element = element;
+		gem.Prefab = gemDefinition.Graphics;
 		// A plain gem gets a new empty Block. Power gems instead clone a named blueprint.
-		componentInChildren.Block = ScriptableObject.CreateInstance<Block>().Construct(componentInChildren);
+		gem.Block = ScriptableObject.CreateInstance<Block>().Construct(gem);
 		return gameObject;
 	}
 	public GameObject CreatePowerGem(string identifier, Element.Type element, int column, int row)
@@ -96,13 +96,13 @@ public class GemFactory : SceneSingleton<GemFactory>
 		if (powerGem != null)
 		{
 			GameObject gameObject = this.CreatePowerGem(powerGem.Identifier, powerGem.ElementType, column, row);
-			Gem componentInChildren = gameObject.GetComponentInChildren<Gem>();
+			Gem gem = gameObject.GetComponentInChildren<Gem>();
 			if (powerGem.BlockBehaviour)
 			{
 				// Replaces the blueprint's behaviour with a clone of the monster's configured one.
-				componentInChildren.Block.Behaviour = this.InstantiateBehaviour(powerGem.BlockBehaviour.GetType()).Construct(componentInChildren.Block);
+				gem.Block.Behaviour = this.InstantiateBehaviour(powerGem.BlockBehaviour.GetType()).Construct(gem.Block);
 			}
-			return componentInChildren;
+			return gem;
 		}
 		return null;
 	}
@@ -113,18 +113,18 @@ public class GemFactory : SceneSingleton<GemFactory>
 	private Element GetNewElement(int column, int row)
 	{
 		Element element = Elements.CreateRandom();
-		bool flag = false;
+		bool isEasyMap = false;
 		MapNode mapNode = Singleton<BattleContext>.Instance.BattleState as MapNode;
 		// Map numbers 1, 11, 21 and so on count as easy maps.
-		flag = (mapNode != null && mapNode.Number % 10 == 1);
-		bool flag2 = false;
+		isEasyMap = (mapNode != null && mapNode.Number % 10 == 1);
+		bool isEventMap = false;
 		if (mapNode != null)
 		{
-			flag2 = mapNode.IsEventMap;
+			isEventMap = mapNode.IsEventMap;
 		}
 		// Outside the easy cases, the chance is 1 in (WaveNumber + 1). Wave 0 always copies, wave
 		// 3 copies a quarter of the time.
-		if (flag2 || flag || NUF.EasyModeBoard() || UnityEngine.Random.Range(0, Singleton<BattleContext>.Instance.WaveNumber + 1) == 0)
+		if (isEventMap || isEasyMap || NUF.EasyModeBoard() || UnityEngine.Random.Range(0, Singleton<BattleContext>.Instance.WaveNumber + 1) == 0)
 		{
 			List<Gem> adjacent = this.m_board.GetAdjacent(column, row);
 			if (adjacent.Count > 0)

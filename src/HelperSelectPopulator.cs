@@ -378,11 +378,11 @@ public class HelperSelectPopulator : NewMonsterSelectPopulator
 
 	public void RefreshMercMonsterClicked()
 	{
-		bool flag = false;
-		flag = (m_mercRefreshState == MercRefreshState.ReadyPremium);
+		bool readyPremium = false;
+		readyPremium = (m_mercRefreshState == MercRefreshState.ReadyPremium);
 		// The portrait stays disabled until a new refresh is set up, which re-enables it.
 		StrangerSlot.Portrait.Disabled = true;
-		if (flag)
+		if (readyPremium)
 		{
 			if (m_refreshMercPricing.RequiresPremiumCurrency && !m_refreshMercPricing.CanAfford)
 			{

@@ -23,9 +23,9 @@ public class HelperState : MonoBehaviour
 	public static State GetFriendHelperState()
 	{
 		UserService service = CoreObjectManager.ServiceManager.GetService<UserService>();
-		bool flag = !service.IsCurrentUserAuthenticated || service.CurrentUser.IsAnonymous;
+		bool loginRequired = !service.IsCurrentUserAuthenticated || service.CurrentUser.IsAnonymous;
 		PlayerStateFriendHelper helper = Singleton<PlayerState>.Instance.Helper;
-		if (flag)
+		if (loginRequired)
 		{
 			return State.LoginRequired;
 		}
