@@ -205,9 +205,9 @@ public class AllianceContributionsScreen : MonoBehaviour
 		m_obsidianPrice.PremiumCurrency = premiumCurrencyCost;
 		// XP shown on each button is the rate times the donated value; for example a rate of 0.5
 		// and a value of 2000 show "give 1000".
-		float softCurrencyXP = rewards.SoftXPRate * (float)softCurrencyValue;
-		float allianceCurrencyXP = rewards.AllianceXPRate * (float)allianceCurrencyValue;
-		float premiumCurrencyXP = rewards.PremiumXPRate * (float)premiumCurrencyValue;
+		float softCurrencyXP = rewards.SoftXPRate * softCurrencyValue;
+		float allianceCurrencyXP = rewards.AllianceXPRate * allianceCurrencyValue;
+		float premiumCurrencyXP = rewards.PremiumXPRate * premiumCurrencyValue;
 		UpdateButton(softCurrencyXP, m_creditsButton, m_creditsButtonText);
 		UpdateButton(allianceCurrencyXP, m_arcButton, m_arcButtonText);
 		UpdateButton(premiumCurrencyXP, m_obsidianButton, m_obsidianButtonText);
