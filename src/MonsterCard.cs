@@ -306,7 +306,7 @@ public class MonsterCard : MonoBehaviour
             m_monster.Effects.MonsterHealed(amount);
             // A positive health change also brings the card out of the dead state. This lets
             // revives restore the skill bar and button.
-            SkillCastDisabled(m_silenced);
+            SkillCastDisabled(m_monster.CombatBehaviours.Silenced);
             m_animator.SetBool(s_dead, false);
             m_activatedSkill.gameObject.SetActive(true);
         }
@@ -565,7 +565,6 @@ public class MonsterCard : MonoBehaviour
     void OnMonsterSilenced(Monster monster, bool silenced)
     {
         // Silencing is handled in SkillCastDisabled
-        m_silenced = silenced;
         SkillCastDisabled(silenced);
     }
 
@@ -742,6 +741,4 @@ public class MonsterCard : MonoBehaviour
     }
 
     GameObject m_bloodVignette;
-
-    bool m_silenced;
 }
