@@ -350,7 +350,9 @@ public class ChatManager : Singleton<ChatManager>, IChatClientListener
         Log.DebugYellow("OnPrivateMessage: {0}", message);
         Dictionary<string, object> rawData = (Dictionary<string, object>)message;
         ChatKickMessage kickMessage = Chat.Factory.CreateKickedMessage(rawData);
-        if (kickMessage != null && kickMessage.KickedUserId == m_userId)
+        // Only a member whose role may kick this player is obeyed; the sender is the chat's own user id.
+        if (kickMessage != null && kickMessage.KickedUserId == m_userId
+            && AllianceMemberEntry.CanKick(m_alliance.GetMemberWithID(Convert.ToInt64(sender)), m_alliance.PlayerMember))
             HasBeenKicked();
     }
     #endregion
