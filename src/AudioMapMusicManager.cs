@@ -116,5 +116,7 @@ public class AudioMapMusicManager : SceneSingleton<AudioMapMusicManager>
         // not the last faction track.
         TransitionToZone(m_mapMusicEvent, m_musicIntroID);
         m_audioTriggerManager.TriggerAudioStop(m_mapMusicEvent);
+        // The master forgets the stopped map music, so the next SetupMusic starts it again.
+        m_audioMusicMaster.MusicStopped(m_mapMusicEvent);
     }
 }

@@ -59,6 +59,17 @@ public class AudioMusicMaster : SceneSingleton<AudioMusicMaster>
         m_currentState = to;
     }
 
+    /// <summary>
+    /// Called when a music event is stopped outside TransitionMusic, so asking for it again restarts it.
+    /// </summary>
+    public void MusicStopped(string stopped)
+    {
+        if (m_currentState == stopped)
+        {
+            m_currentState = null;
+        }
+    }
+
     private void StopMusic(string ignore = "")
     {
         if (ignore != MapMusicID)
