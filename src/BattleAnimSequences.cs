@@ -315,8 +315,8 @@ public partial class BattleAnimSequences : SceneSingleton<BattleAnimSequences>
 			MonsterLocator previousLocator = previousLocators[i];
 			previousLocator.Monster.OrientationChanged();
 			// Snap rather than tween, so a rotation never shows monsters gliding across the
-			// screen. The rebuilt locators start at Unset, so this call is never skipped as
-			// unchanged.
+			// screen. The rebuilt locators start off screen, so only a monster that was off screen
+			// is skipped as unchanged.
 			UpdateMonsterPosition(locator, previousLocator.ActiveState, true);
 		}
 	}
@@ -1106,10 +1106,10 @@ public partial class BattleAnimSequences : SceneSingleton<BattleAnimSequences>
 	}
 
 	/// <summary>
-	/// A struct, so each list entry is a copy: a locator passed to UpdateMonsterPosition is not the
-	/// one stored in the list.
+	/// A class, so a locator passed to UpdateMonsterPosition is the one stored in the list and keeps
+	/// the state it was moved to.
 	/// </summary>
-	private struct MonsterLocator
+	private class MonsterLocator
 	{
 		public Monster Monster;
 
