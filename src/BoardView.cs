@@ -63,13 +63,6 @@ public class BoardView : SceneSingleton<BoardView>
     [SerializeField] private HumanPlayer m_humanPlayer;
 	[SerializeField] private BattleFlow m_battleFlow;
 
-    private void Awake()
-    {
-        // Replaces the serialized reference with a scene copy, so later slider calls act on the
-        // copy and not on the original.
-        m_dotDamageSlider = Instantiate(m_dotDamageSlider);
-    }
-
     public void TouchGem(Gem gem, bool touch)
     {
         if (gem)
