@@ -200,6 +200,8 @@ public class ErrorPopup: SceneSingleton< ErrorPopup >
         }
 
         m_context = context;
+        // The earlier lock state is saved once per show, so UIOnClose can restore it.
+        m_lastModelLockState = BackButtonHandler.Instance.ModalLock;
 		
         PopulatePopup();
 		m_root.SetActive( true );
@@ -214,8 +216,6 @@ public class ErrorPopup: SceneSingleton< ErrorPopup >
 
         m_title.SetKey( m_context.TitleKey );
 
-        // The earlier lock state is saved so UIOnClose can restore it.
-        m_lastModelLockState = BackButtonHandler.Instance.ModalLock;
         // Without a No button the back key is always locked; with one it is locked unless
         // AllowBackButton is set.
         if (string.IsNullOrEmpty(m_context.No))
