@@ -80,6 +80,8 @@ public class GachaArtefactPopulator : MonoBehaviour
         List<GachaArtefact> artefacts = gachaState.Artefacts;
         int pool = gachaState.Artefacts.Count;
 
+        // Set before the state, whose refresh shows the timer only while it runs.
+        m_nextFreeTimer.Expires = PlayerState.Instance.Gacha.NextArtefactFreePlay;
         CurrentState = pool > 0 ? State.PoolAvailable : State.EmptyPool;
 
         if (pool > 0)
@@ -94,7 +96,6 @@ public class GachaArtefactPopulator : MonoBehaviour
         m_remainingArtefactsText.gameObject.SetActive(!noneLeftToSummon);
         m_remainingArtefactsText.SetText("GACHA_POOL_COUNT", remaining);
 
-        m_nextFreeTimer.Expires = PlayerState.Instance.Gacha.NextArtefactFreePlay;
         UpdatePrice();
         // Each refresh starts another waiting coroutine; each one only updates the price when the
         // timer finishes.

@@ -176,6 +176,7 @@ namespace Game.Tests
 				Assert.Equal(-1L, armoury.Find(a => Convert.ToInt64(a["id"]) == captured.Context.Identifier)["m"]);
 				flow.Trigger("Map");
 				TestGame.RunUntil(() => flow.ActiveState.Name == "Map" && price.PriceQuantity == 1);
+				Assert.True(TestGame.GetField<GameObject>(gacha, "m_timerContainer").activeSelf);
 			}
 			Assert.Equal(2, player.Artefacts.Count);
 			Assert.Equal(0, player.Wallet.PremiumCurrency);
