@@ -269,7 +269,6 @@ namespace MM.Online
         {
             KeyValueStorage.Remove("FenbeLioUser");
 
-            KeyValueStorage.Clear();
             KeyValueStorage.TempForceSave();
         }
 
