@@ -232,14 +232,15 @@ public class BattleFlow : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// PickStart and BoardStart both attach to PickPhase, so a callback added during the board
-	/// phase first fires at the next pick phase; other states attach nothing.
+	/// Attaches to the action of the phase that has started; other states attach nothing.
 	/// </summary>
 	public void AttachCurrentPhase( Action callback ) {
 		switch ( CurrentState ) {
 		case State.PickStart:
-		case State.BoardStart:
 			PickPhase += callback;
+			break;
+		case State.BoardStart:
+			BoardPhase += callback;
 			break;
 		case State.TargetStart:
 			TargetPhase += callback;
