@@ -30,10 +30,11 @@ namespace MM.Online
 
             yield return request.Wait();
 
-            // IsSuccessful is never set here, so callers cannot rely on it.
+            Status = request.Request.Status;
             if (request.IsSuccessful)
             {
                 Rewards = request.Data.RewardMessages;
+                IsSuccessful = true;
             }
         }
     }
