@@ -98,6 +98,7 @@ public class Monster : MonoBehaviour
         Attacker = GetComponent<MonsterAttack>();
         
         Health.Died += OnDied;
+        CombatBehaviours.OnEnable();
     }
 
     private void OnDisable()
@@ -240,6 +241,7 @@ public class Monster : MonoBehaviour
 
         ActivatedSkills.Dispose();
         ActivatedSkills = null;
+        CombatBehaviours.OnDisable();
     }
 
     public IEnumerator Load()

@@ -2,7 +2,7 @@ using UnityEngine;
 
 /// <summary>
 /// Plain serializable class, not a MonoBehaviour, so Unity never calls OnEnable and OnDisable here
-/// on its own; whatever owns it must call them.
+/// on its own; the owning Monster calls them.
 /// </summary>
 [System.Serializable]
 public class MonsterCombatBehaviours
@@ -69,12 +69,12 @@ public class MonsterCombatBehaviours
     // Runtime Behavioural State Changes
 
 
-    void OnEnable()
+    public void OnEnable()
     {
         Monster.Health.Died += OnMonsterDied;
     }
 
-    void OnDisable()
+    public void OnDisable()
     {
         Monster.Health.Died -= OnMonsterDied;
     }

@@ -661,8 +661,10 @@ public class BattleTests
 		BattleFlow flow = battle.GetComponent<BattleFlow>();
 		Assert.True(Play(battle, windows, () => flow.CurrentState == BattleFlow.State.BoardStart && battle.AttackerPlayer == Player.Type.Human));
 		Monster fallen = battle.PlayerMonster;
+		fallen.CombatBehaviours.Evading = 0.25f;
 		fallen.Health.Damage(fallen.Health.MaxHealth * 2);
 		Assert.True(fallen.Health.Dead);
+		Assert.Equal(0f, fallen.CombatBehaviours.Evading);
 		Engine.RunUntil(() => false, 90);
 		fallen.MonstersCard.RevivePressed(fallen);
 		Assert.True(popup.Canvas.gameObject.activeSelf);
