@@ -238,9 +238,10 @@ public class UIDebug : Window
             m_layouts.SetSelection(m_copy.Layout.name);
         }
 
-        m_playerMonsters.Clear();
+        // Each selected monster leaves through its remove handler, so its portrait goes with it.
+        new List<MonsterPortrait>(m_playerSelectedPortraits).ForEach(OnPlayerMonsterRemove);
         ClearAndLoad(m_opponentSelectedPortraits, Player.Type.Human, m_copy.OpponentMonsters, OnOpponentMonsterRemove);
-        m_opponentMonsters.Clear();
+        new List<MonsterPortrait>(m_opponentSelectedPortraits).ForEach(OnOpponentMonsterRemove);
         ClearAndLoad(m_playerSelectedPortraits, Player.Type.Opponent, m_copy.PlayerMonsters, OnPlayerMonsterRemove);
     }
     void OnLayoutsChanged(BoardLayout asset)
