@@ -8,7 +8,7 @@ namespace Definitions
         public string Skill;
         public string GemType;
         /// <summary>
-        /// Overwritten by MonstersDatabase.ConstructMonsterSkills on the shared instance.
+        /// Set by MonstersDatabase.ConstructMonsterSkills on each monster's own copy.
         /// </summary>
         public int TierUnlocked = 0;
 

@@ -280,10 +280,17 @@ public class MonstersDatabase : ScriptableObject
                 continue;
             }
 
-            MonsterSkillDefinition monsterSkillDefinition = Skills.Find(skill => skill.Identifier == skillIdentifier);
-            // Writes into the shared database entry, so every monster using this skill sees the
-            // last tier assigned.
-            monsterSkillDefinition.TierUnlocked = i;
+            MonsterSkillDefinition sharedSkillDefinition = Skills.Find(skill => skill.Identifier == skillIdentifier);
+            // A copy for this monster, so the tier it unlocks at is not written into the shared
+            // database entry that other monsters with this skill read.
+            MonsterSkillDefinition monsterSkillDefinition = new MonsterSkillDefinition
+            {
+                Identifier = sharedSkillDefinition.Identifier,
+                SkillType = sharedSkillDefinition.SkillType,
+                Skill = sharedSkillDefinition.Skill,
+                GemType = sharedSkillDefinition.GemType,
+                TierUnlocked = i
+            };
 
             if (monsterSkillDefinition.SkillType == "ACTIVE")
             {
