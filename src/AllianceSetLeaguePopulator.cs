@@ -187,9 +187,9 @@ public class AllianceSetLeaguePopulator : MonoBehaviour
 
         m_selectedLeague = entry;
         
-        if (previousEntry != entry)
+        // With nothing selected before there is no previous entry to switch off.
+        if (previousEntry != entry && previousEntry != null)
         {
-            // Throws when nothing was selected before, because previousEntry is then null.
             previousEntry.ToggleButton.Invoke();                    
         }        
     }
