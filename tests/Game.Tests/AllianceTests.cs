@@ -781,6 +781,58 @@ namespace Game.Tests
 			client.Disconnect();
 		}
 
+		/// <summary>
+		/// A kick sent through the chat is obeyed only from a member whose role may kick: a plain member's is ignored, the
+		/// leader's takes the player out of the alliance.
+		/// </summary>
+		[Fact]
+		public void AChatKickIsObeyedOnlyFromAMemberWhoMayKick()
+		{
+			GamePlayer leader = new GamePlayer(m_server);
+			Assert.True(leader.Call("/mm/alliance", "name", "Wolves", "ft", 1, "description", "hi", "invite", true, "free", true).IsSuccessful);
+			ServerAlliance wolves = Assert.Single(Run(MM.Online.Requests.AllianceRequest.SearchAllianceByKeyword("wol")).Alliances);
+			GamePlayer member = new GamePlayer(m_server);
+			Assert.True(member.Call("/mm/alliance/join", "alliance_id", wolves.Id).IsSuccessful);
+			Assert.True(Run(MM.Online.Requests.AllianceRequest.ApplyToJoin(wolves.Id)).IsSuccessful);
+			ChatManager chat = ChatManager.Instance;
+			TestGame.RunUntil(() => chat.ConnectionState == ChatManager.State.Connected && State.AllianceMembers.Count == 3);
+			bool kicked = false;
+			chat.Kicked += () => kicked = true;
+
+			ChatKick(member);
+			Engine.RunFrames(10);
+			Assert.False(kicked);
+			Assert.NotNull(State.Alliance);
+			ChatKick(leader);
+			TestGame.RunUntil(() => kicked);
+			Assert.Null(State.Alliance);
+		}
+
+		private void ChatKick(GamePlayer sender)
+		{
+			ExitGames.Client.Photon.Chat.ChatClient client = new ExitGames.Client.Photon.Chat.ChatClient(new ChatListener());
+			client.Connect("app", "1.0", new ExitGames.Client.Photon.Chat.AuthenticationValues(sender.Id.ToString()));
+			client.Service();
+			client.SendPrivateMessage(Me.Id.ToString(), new ChatKickMessage(sender.Id, "p" + sender.Id, TestGame.Player.Inventory.HelperMonster.MonsterIdentifier, 1, Me.Id).GetJson());
+			client.Disconnect();
+		}
+
+		/// <summary>
+		/// The raid's confirm popup is rebuilt while it is open, as its countdown changes; closing it still gives the back
+		/// button back.
+		/// </summary>
+		[Fact]
+		public void AConfirmRebuiltWhileOpenGivesTheBackButtonBackOnClose()
+		{
+			ErrorContext context = new ErrorContext("RAID_SHORT_MSG", "CONTINUE", "BACK", ButtonType.CTP, ButtonType.Normal, "ARE_YOU_SURE");
+			int ticks = 0;
+			m_error.StartCoroutine(m_error.ShowAndWaitWithAction(context, () => ++ticks == 1));
+			TestGame.RunUntil(() => ticks > 1);
+			Assert.True(BackButtonHandler.Instance.ModalLock);
+			m_error.UIOnClose(1);
+			Assert.False(BackButtonHandler.Instance.ModalLock);
+		}
+
 		[Fact]
 		public void FindJoinAndLeave()
 		{
